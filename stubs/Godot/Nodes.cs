@@ -1,0 +1,129 @@
+// Stands in for the Godot 4 engine's C# API (GodotSharp): Node, CanvasItem and Control. There is no
+// renderer: a CanvasItem records its draw calls in DrawCalls for the host and tests to read.
+namespace Godot;
+
+public class Node : GodotObject
+{
+    public enum InternalMode : long
+    {
+        Disabled = 0
+    }
+
+    private readonly List<Node> _children = new();
+    private Node? _parent;
+
+    public virtual void _Ready() { }
+
+    public virtual void _Process(double delta) { }
+
+    public virtual void _Input(InputEvent @event) { }
+
+    public void AddChild(Node node, bool forceReadableName = false, InternalMode @internal = InternalMode.Disabled)
+    {
+        node._parent?._children.Remove(node);
+        node._parent = this;
+        _children.Add(node);
+    }
+
+    /// <summary>Host hook, not Godot API: the node's children.</summary>
+    public IReadOnlyList<Node> Children => _children;
+
+    /// <summary>Frees the node and its children with the next deferred calls, as Godot does at the end of the frame.</summary>
+    public void QueueFree() => Callable.From(Free).CallDeferred();
+
+    private void Free()
+    {
+        foreach (var child in _children.ToArray()) child.Free();
+        _parent?._children.Remove(this);
+        _parent = null;
+        Dispose();
+    }
+}
+
+public enum HorizontalAlignment : long
+{
+    Left = 0,
+    Center = 1,
+    Right = 2,
+    Fill = 3
+}
+
+/// <summary>One recorded draw call: the CanvasItem method's name and its arguments.</summary>
+public sealed record DrawCall(string Method, params object?[] Args);
+
+public class CanvasItem : Node
+{
+    public const int NotificationDraw = 30;
+
+    public enum TextureFilterEnum : long
+    {
+        LinearWithMipmaps = 4
+    }
+
+    public TextureFilterEnum TextureFilter { get; set; }
+    public Color Modulate { get; set; } = new(1f, 1f, 1f);
+    public Color SelfModulate { get; set; } = new(1f, 1f, 1f);
+
+    /// <summary>Host hook, not Godot API: the calls the last _Draw made, in order.</summary>
+    public List<DrawCall> DrawCalls { get; } = new();
+
+    /// <summary>Host hook, not Godot API: set by QueueRedraw, cleared when the item is drawn.</summary>
+    public bool RedrawQueued { get; private set; }
+
+    public virtual void _Draw() { }
+
+    public void QueueRedraw() => RedrawQueued = true;
+
+    /// <summary>NotificationDraw drops the previous drawing and runs _Draw, as the engine's redraw does.</summary>
+    private protected override void OnEngineNotification(int what)
+    {
+        if (what != NotificationDraw) return;
+        RedrawQueued = false;
+        DrawCalls.Clear();
+        _Draw();
+    }
+
+    public void DrawRect(Rect2 rect, Color color, bool filled = true, float width = -1f, bool antialiased = false) =>
+        DrawCalls.Add(new DrawCall(nameof(DrawRect), rect, color, filled, width));
+
+    public void DrawLine(Vector2 from, Vector2 to, Color color, float width = -1f, bool antialiased = false) =>
+        DrawCalls.Add(new DrawCall(nameof(DrawLine), from, to, color, width));
+
+    public void DrawCircle(Vector2 position, float radius, Color color, bool filled = true, float width = -1f, bool antialiased = false) =>
+        DrawCalls.Add(new DrawCall(nameof(DrawCircle), position, radius, color, filled, width));
+
+    public void DrawTexture(Texture2D texture, Vector2 position, Color? modulate = null) =>
+        DrawCalls.Add(new DrawCall(nameof(DrawTexture), texture, position, modulate));
+
+    public void DrawTextureRect(Texture2D texture, Rect2 rect, bool tile, Color? modulate = null, bool transpose = false) =>
+        DrawCalls.Add(new DrawCall(nameof(DrawTextureRect), texture, rect, tile, modulate, transpose));
+
+    public void DrawTextureRectRegion(Texture2D texture, Rect2 rect, Rect2 srcRect, Color? modulate = null, bool transpose = false, bool clipUV = true) =>
+        DrawCalls.Add(new DrawCall(nameof(DrawTextureRectRegion), texture, rect, srcRect, modulate, transpose));
+
+    public void DrawColoredPolygon(Vector2[] points, Color color, Vector2[]? uvs = null, Texture2D? texture = null) =>
+        DrawCalls.Add(new DrawCall(nameof(DrawColoredPolygon), points, color, uvs, texture));
+
+    public void DrawPolygon(Vector2[] points, Color[] colors, Vector2[]? uvs = null, Texture2D? texture = null) =>
+        DrawCalls.Add(new DrawCall(nameof(DrawPolygon), points, colors, uvs, texture));
+
+    public void DrawString(Font font, Vector2 pos, string text, HorizontalAlignment alignment = HorizontalAlignment.Left, float width = -1f, int fontSize = 16, Color? modulate = null) =>
+        DrawCalls.Add(new DrawCall(nameof(DrawString), font, pos, text, alignment, width, fontSize, modulate));
+
+    public void DrawSetTransform(Vector2 position, float rotation = 0f, Vector2? scale = null) =>
+        DrawCalls.Add(new DrawCall(nameof(DrawSetTransform), position, rotation, scale));
+}
+
+public class Control : CanvasItem
+{
+    public enum MouseFilterEnum : long
+    {
+        Stop = 0,
+        Pass = 1,
+        Ignore = 2
+    }
+
+    public Vector2 CustomMinimumSize { get; set; }
+    public MouseFilterEnum MouseFilter { get; set; }
+    public Vector2 Size { get; set; }
+}
