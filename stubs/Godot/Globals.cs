@@ -54,8 +54,8 @@ public static class ProjectSettings
 
     /// <summary>
     /// res:// is the application folder, user:// the per-user data folder (GODOT_USER_DIR, else
-    /// ~/.local/share/godot/app_userdata/&lt;program name&gt; or the platform's equivalent). Other
-    /// paths come back unchanged.
+    /// ~/.local/share/godot/app_userdata/&lt;program name&gt; or the platform's equivalent), made on
+    /// first use as the engine makes it at start. Other paths come back unchanged.
     /// </summary>
     public static string GlobalizePath(string path)
     {
@@ -69,10 +69,14 @@ public static class ProjectSettings
     private static string UserDir()
     {
         string? dir = Environment.GetEnvironmentVariable(UserDirVariable);
-        if (!string.IsNullOrEmpty(dir)) return dir;
-        string app = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? "Godot";
-        return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
-            "godot", "app_userdata", app);
+        if (string.IsNullOrEmpty(dir))
+        {
+            string app = System.Reflection.Assembly.GetEntryAssembly()?.GetName().Name ?? "Godot";
+            dir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData, Environment.SpecialFolderOption.Create),
+                "godot", "app_userdata", app);
+        }
+        Directory.CreateDirectory(dir);
+        return dir;
     }
 }
 
