@@ -88,8 +88,10 @@ public static class Input
         }
     }
 
-    private static void Set<T>(HashSet<T> set, T item, bool pressed)
+    // Key.None and MouseButton.None name no key or button, so they are never held.
+    private static void Set<T>(HashSet<T> set, T item, bool pressed) where T : struct, Enum
     {
+        if (Convert.ToInt64(item) == 0) return;
         if (pressed) set.Add(item);
         else set.Remove(item);
     }
