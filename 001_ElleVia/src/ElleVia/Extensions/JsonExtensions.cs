@@ -69,7 +69,7 @@ public static class JsonExtensions
     
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static ReadOnlySpan<byte> Find(
-        ReadOnlySpan<byte> json,
+        this ReadOnlySpan<byte> json,
         ReadOnlySpan<byte> path,
         bool unquote = false)
     {

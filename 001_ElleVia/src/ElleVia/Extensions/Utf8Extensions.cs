@@ -28,6 +28,15 @@ public static partial class Utf8Extensions
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public static bool TryParseUtf8<T>(
+        this ReadOnlySpan<byte> span,
+        IFormatProvider? provider,
+        out T result) where T : IUtf8SpanParsable<T>
+    {
+        return T.TryParse(span, provider, out result);
+    }
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static T To<T>(this ReadOnlySpan<byte> span) where T : unmanaged => MemoryMarshal.Read<T>(span);
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
