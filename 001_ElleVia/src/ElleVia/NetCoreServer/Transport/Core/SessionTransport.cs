@@ -21,8 +21,7 @@ namespace ElleVia.NetCoreServer.Transport.Core;
 public partial class SessionTransport : IDisposable
 {
     /// <summary>
-    /// Backing buffer for SessionInfo. Cache rents it lazily, and ReleaseBuffers returns it to the
-    /// pool.
+    /// Backing buffer for SessionInfo. Cache rents it lazily, and Dispose returns it to the pool.
     /// </summary>
     private Buffer? _Cache;
     private bool _IsConnected;
@@ -723,6 +722,12 @@ public partial class SessionTransport : IDisposable
         {
             // Dispose managed resources here...
             Disconnect();
+
+            // The cache outlives Disconnect, so options set on a client survive a reconnect. It
+            // goes back to the pool only here; any later SessionInfo access rents a new,
+            // default-initialized one.
+            _Cache?.Dispose();
+            _Cache = null;
         }
 
         // Mark as disposed.
@@ -749,11 +754,6 @@ public partial class SessionTransport : IDisposable
 
             sendBuffer?.Dispose();
             sendBuffer = null;
-
-            // The cache goes last, after UnregisterSession has read SessionInfo.Id. Any later
-            // SessionInfo access rents a new, default-initialized one.
-            _Cache?.Dispose();
-            _Cache = null;
         }
     }
     #endregion
