@@ -205,6 +205,9 @@ internal sealed class JsonIndex
 
             if (_nodes[i].Value3 > offset)
                 _nodes[i].Value3 += shiftBy;
+            // A container holding the edited bytes grows or shrinks with them.
+            else if (_nodes[i].Value3 < offset && _nodes[i].Value3 + _nodes[i].Value4 > offset)
+                _nodes[i].Value4 += shiftBy;
         }
     }
 
