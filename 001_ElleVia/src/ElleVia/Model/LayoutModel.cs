@@ -68,6 +68,20 @@ public class LayoutModel : PooledObject
             return;
         }
 
+        // A nested record is its parent field's payload: the field is resized to the empty layout
+        // first, so the parent's later fields move instead of being overwritten.
+        if (parentOffset >= 0)
+        {
+            var payloadLength = Buffer.Read<int>(GetBaseOffset() - 4);
+            var diff = HeaderSize + (int) _totalFields * 8 - payloadLength;
+            if (diff > 0)
+                Buffer.Shift(GetBaseOffset() + payloadLength, diff);
+            else
+                Buffer.Unshift(GetBaseOffset() + payloadLength, -diff);
+            Buffer.Write(GetBaseOffset() - 4, payloadLength + diff, true);
+            ShiftFieldOffsets(parentOffset, childIndex, diff);
+        }
+
         Buffer.Write(GetBaseOffset(), MagicNumber, true);
         Buffer.Write(GetBaseOffset() + 4, Version, true);
         // Each write recomputes the base, which for a nested record means reading the parent's
@@ -220,8 +234,9 @@ public class LayoutModel : PooledObject
             // Notify parent of size change if we're nested
             if (parentOffset >= 0)
             {
-                // This record sits inside its parent's field, so the parent's later fields move by
-                // the same amount.
+                // This record sits inside its parent's field, so that field's length and the
+                // parent's later fields move by the same amount.
+                Buffer.Write(GetBaseOffset() - 4, Buffer.Read<int>(GetBaseOffset() - 4) + diff, true);
                 ShiftFieldOffsets(parentOffset, childIndex, diff);
             }
         }
