@@ -76,9 +76,9 @@ namespace ElleVia.NetCoreServer.Client
 		{
 			// While the header is incomplete the whole chunk goes to header parsing. size is then
 			// zeroed, so the body step below gets no bytes from this chunk.
-			if (Response.IsHeaderValid())
+			if (Response.IsPendingHeader())
 			{
-				if (Response.AppendHeader(buffer, (int)offset, (int)size))
+				if (Response.ReceiveHeader(buffer, (int)offset, (int)size))
 					OnReceivedResponseHeader(Response);
 				size = 0;
 			}
@@ -94,7 +94,7 @@ namespace ElleVia.NetCoreServer.Client
 
 			// A completed response is cleared after delivery, so the next response on this
 			// connection starts from an empty model.
-			if (Response.ApDataTfer(buffer, (int)offset, (int)size))
+			if (Response.ReceiveBody(buffer, (int)offset, (int)size))
 			{
 				OnReceivedResponse(Response);
 				Response.Clear();
@@ -114,7 +114,7 @@ namespace ElleVia.NetCoreServer.Client
 		{
 			// A response whose body is valid at disconnect is still delivered before the models
 			// are disposed.
-			if (Response.IsBodyValid())
+			if (Response.IsPendingBody())
 				OnReceivedResponse(Response);
 			
 			// Both models are disposed and nulled before base.OnDisconnected runs.
