@@ -59,13 +59,14 @@ public class UdpTests
         Assert.Equal(5, a.Send("again"u8));
         WaitFor(() => a.Received == "pingagain");
 
+        // A counter finishes after its datagram is out, so the test waits for the totals.
+        WaitFor(() => b.Sends == 1 && server.Created.Sum(s => s.Sends) == 3);
+
         // One session per client endpoint, the second datagram from a reusing a's session.
         Assert.Equal(2, server.ConnectedSessions);
         Assert.Equal([2, 1], server.Created.Select(s => s.Sends).OrderDescending());
         Assert.Equal(3, server.ServerInfo.Metric.DatagramsReceived);
         Assert.Equal(13, server.ServerInfo.Metric.BytesSent);
-
-        WaitFor(() => b.Sends == 1);
         Assert.Equal(2, a.Sends);
         Assert.Equal(9, a.SessionInfo.Metric.BytesSent);
         Assert.Equal(4, b.SessionInfo.Metric.BytesSent);
