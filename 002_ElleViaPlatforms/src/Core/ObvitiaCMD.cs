@@ -79,7 +79,7 @@ namespace ElleVia.Platforms.Core
             if (StartsWith<byte>(builder.Span, "/cmd "u8))
             {
                 effectiveInput = builder.Span;
-                ExecuteOSCommand(effectiveInput.Slice(5).Trim().ToUtf8String());
+                ExecuteOSCommand(Trim(effectiveInput.Slice(5)).ToUtf8String());
                 return true;
             }
 
@@ -90,7 +90,7 @@ namespace ElleVia.Platforms.Core
                 return true;
             }
 
-            var matched = s_commands.TryResolvePrefix(builder.Span, (byte)' ', ref method);
+            var matched = s_commands.TryResolvePrefix(builder.Span, (byte)' ', out method);
 
             if (!matched.IsEmpty && method != null)
             {

@@ -48,7 +48,7 @@ public class FirewallMiddleware
         // Blocking an address again replaces its end time rather than adding to it.
         _blockedIps[ip] = until;
         
-        Obvitia.Info($"Blocked IP: {ip} for {duration} minutes, until {until}", typeof(FirewallMiddleware));
+        Obvitia.Info<char>($"Blocked IP: {ip} for {duration} minutes, until {until}", typeof(FirewallMiddleware));
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
@@ -61,7 +61,7 @@ public class FirewallMiddleware
         string ip = args[0];
         if (_blockedIps.TryRemove(ip, out _))
         {
-            Obvitia.Info($"Unblocked IP: {ip}", typeof(FirewallMiddleware));
+            Obvitia.Info<char>($"Unblocked IP: {ip}", typeof(FirewallMiddleware));
         }
     }
 
@@ -81,7 +81,7 @@ public class FirewallMiddleware
 
             if (until > now)
             {
-                Obvitia.Info($"IP: {ip}, Blocked Until: {until}", typeof(FirewallMiddleware));
+                Obvitia.Info<char>($"IP: {ip}, Blocked Until: {until}", typeof(FirewallMiddleware));
             }
             else
             {

@@ -219,7 +219,7 @@ namespace ElleVia.Platforms.Utils
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static bool ShouldScan(string assemblyName)
+        public static bool ShouldScan(this string assemblyName)
         {
             if (string.IsNullOrEmpty(assemblyName))
             {

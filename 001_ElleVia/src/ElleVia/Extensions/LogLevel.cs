@@ -30,6 +30,13 @@ namespace ElleVia.Extensions
         /// <summary>
         /// Fatal messages that indicate a critical failure, typically causing the application to stop.
         /// </summary>
-        FATAL
+        FATAL,
+
+        // The same levels under the names Obvitia (002) logs with.
+        Info = INFO,
+        Warn = WARN,
+        Error = ERROR,
+        Debug = DEBUG,
+        Fatal = FATAL
     }
 }

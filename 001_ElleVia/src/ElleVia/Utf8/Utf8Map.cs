@@ -166,6 +166,15 @@ public class Utf8Map<T>(bool ignoreCase = false)
         return TryRemove(bytes, out value);
     }
 
+    /// <summary>
+    /// A string key (as chars) or a ByteString key (as bytes) reaches TryRemove through these.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public bool TryRemove(ReadOnlySpan<char> key, out T value) => TryRemove<char>(key, out value);
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public bool TryRemove(ReadOnlySpan<byte> key, out T value) => TryRemove<byte>(key, out value);
+
     #endregion
 
 
@@ -282,6 +291,15 @@ public class Utf8Map<T>(bool ignoreCase = false)
         var bytes = MemoryMarshal.AsBytes(keySpan);
         return TryGetValue(bytes, out value);
     }
+
+    /// <summary>
+    /// A string key (as chars) or a ByteString key (as bytes) reaches TryGetValue through these.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public bool TryGetValue(ReadOnlySpan<char> key, out T value) => TryGetValue<char>(key, out value);
+
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public bool TryGetValue(ReadOnlySpan<byte> key, out T value) => TryGetValue<byte>(key, out value);
 
     /// <summary>
     /// Tries to resolve the longest prefix key match using zero-copy lookup.
