@@ -33,9 +33,8 @@ namespace ElleVia.Platforms.Attributes
         public ConfigAttribute(string key, string? defaultValue = null, bool sync = false)
         {
             Key = key;
-            // A null default becomes an empty string, so DefaultValue is never null. An unset
-            // variable is then bound from "" instead of being skipped.
-            DefaultValue = defaultValue ?? string.Empty;
+            // A null default stays null, so a property whose variable is unset keeps its value.
+            DefaultValue = defaultValue;
             // With Sync = true the property is rebound whenever the config file changes after
             // startup.
             Sync = sync;

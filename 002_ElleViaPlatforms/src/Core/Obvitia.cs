@@ -27,9 +27,18 @@ namespace ElleVia.Platforms.Core
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         static Obvitia()
         {
-            Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.High;
+            try
+            {
+                Process.GetCurrentProcess().PriorityClass = ProcessPriorityClass.High;
+            }
+            catch (System.ComponentModel.Win32Exception)
+            {
+                // A user who may not raise the priority (not root on Linux) keeps the normal one.
+            }
 
             RuntimeHelpers.RunClassConstructor(typeof(ObvitiaDLL).TypeHandle);
+            // The config read below rents pooled file buffers, so the pool factories come first.
+            InitPool();
             RuntimeHelpers.RunClassConstructor(typeof(ObvitiaConfig).TypeHandle);
             RuntimeHelpers.RunClassConstructor(typeof(ObvitiaCMD).TypeHandle);
             RuntimeHelpers.RunClassConstructor(typeof(ObvitiaPlugin).TypeHandle);

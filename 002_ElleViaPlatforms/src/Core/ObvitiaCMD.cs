@@ -85,7 +85,7 @@ namespace ElleVia.Platforms.Core
 
             if (s_commands.TryGetValue(builder.Span, out MethodInfo? method))
             {
-                method.Invoke(null, null);
+                method.Invoke(null, method.GetParameters().Length == 0 ? null : [Array.Empty<string>()]);
 
                 return true;
             }
@@ -102,7 +102,7 @@ namespace ElleVia.Platforms.Core
 
                     executableArgs.AddRange(arguments.ToUtf8String().Split(' ', StringSplitOptions.RemoveEmptyEntries));
 
-                    method.Invoke(null, [executableArgs.ToArray()]);
+                    method.Invoke(null, method.GetParameters().Length == 0 ? null : [executableArgs.ToArray()]);
                 }
                     
 

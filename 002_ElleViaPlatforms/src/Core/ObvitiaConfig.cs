@@ -32,7 +32,7 @@ namespace ElleVia.Platforms.Core
             // Order matters: the watch is registered before the first bind, and _isInitialized is
             // set last. A callback that fires before that only fills environment variables, and
             // the full LoadConfig below then binds every property.
-            _cache = new FileCache();
+            _cache = new FileCache(false);
             InitConfig();
             LoadConfig();
             _isInitialized = true;

@@ -136,6 +136,10 @@ public abstract class ManagerBase
                 _wakeEvent.WaitOne();
             }
 
+            // A stopped manager runs no Update: the loop holds here until Start sets the running
+            // flag again.
+            while (!IsRunning)
+                WaitForWork(10);
 
             // Update exceptions are logged and the loop keeps going.
             try

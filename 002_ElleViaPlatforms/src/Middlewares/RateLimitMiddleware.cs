@@ -115,7 +115,8 @@ public class RateLimitMiddleware
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     private bool AllowLong(long key, int limit, int periodSeconds)
     {
-        var periodDouble = (double)periodSeconds;
+        // Time.time counts milliseconds.
+        var periodDouble = periodSeconds * 1000d;
 
         RateState handle;
         long now;
@@ -163,7 +164,8 @@ public class RateLimitMiddleware
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     private bool AllowString(ReadOnlySpan<byte> key, int limit, int periodSeconds)
     {
-        var periodDouble = (double)periodSeconds;
+        // Time.time counts milliseconds.
+        var periodDouble = periodSeconds * 1000d;
         
         RateState handle;
         long now;

@@ -257,10 +257,10 @@ namespace ElleVia.Platforms.Utils
         public static TimeoutEvent SetTimeout(Action action, long delayMs, long key = 0)
         {
             var pEvent        = Obvitia.Schedule<TimeoutEvent>(delayMs, key);
-            pEvent.TimeoutMs  = delayMs;
             // This wrapper discards the event argument; use the Action<TimeoutEvent> overload to
             // receive it.
             pEvent.OnExecute  = _ => action();
+            pEvent.TimeoutMs  = delayMs;
 
             return pEvent;
         }
@@ -275,10 +275,10 @@ namespace ElleVia.Platforms.Utils
         public static TimeIntervalEvent SetInterval(Action action, long intervalMs, long key = 0)
         {
             var pEvent          = Obvitia.Schedule<TimeIntervalEvent>(intervalMs, key);
+            pEvent.OnExecute    = _ => action();
             // Setting IntervalMs also arms the first run at Time.time plus the interval, with
             // negative values clamped to 0.
             pEvent.IntervalMs   = intervalMs;
-            pEvent.OnExecute    = _ => action();
 
             return pEvent;
         }
@@ -293,8 +293,8 @@ namespace ElleVia.Platforms.Utils
         public static TimeoutEvent SetTimeout(Action<TimeoutEvent> action, long delayMs, long key = 0)
         {
             var pEvent          = Obvitia.Schedule<TimeoutEvent>(delayMs, key);
-            pEvent.TimeoutMs    = delayMs;
             pEvent.OnExecute    = action;
+            pEvent.TimeoutMs    = delayMs;
             
             return pEvent;
         }
@@ -309,8 +309,8 @@ namespace ElleVia.Platforms.Utils
         public static TimeIntervalEvent SetInterval(Action<TimeIntervalEvent> action, long intervalMs, long key = 0)
         {
             var pEvent          = Obvitia.Schedule<TimeIntervalEvent>(intervalMs, key);
-            pEvent.IntervalMs   = intervalMs;
             pEvent.OnExecute    = action;
+            pEvent.IntervalMs   = intervalMs;
 
             return pEvent;
         }
