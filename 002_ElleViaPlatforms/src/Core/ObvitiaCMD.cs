@@ -79,18 +79,18 @@ namespace ElleVia.Platforms.Core
             if (StartsWith<byte>(builder.Span, "/cmd "u8))
             {
                 effectiveInput = builder.Span;
-                ExecuteOSCommand(effectiveInput.Slice(5).Trim().ToUtf8String());
+                ExecuteOSCommand(Trim(effectiveInput.Slice(5)).ToUtf8String());
                 return true;
             }
 
             if (s_commands.TryGetValue(builder.Span, out MethodInfo? method))
             {
-                method.Invoke(null, null);
+                method.Invoke(null, method.GetParameters().Length == 0 ? null : [Array.Empty<string>()]);
 
                 return true;
             }
 
-            var matched = s_commands.TryResolvePrefix(builder.Span, (byte)' ', ref method);
+            var matched = s_commands.TryResolvePrefix(builder.Span, (byte)' ', out method);
 
             if (!matched.IsEmpty && method != null)
             {
@@ -102,7 +102,7 @@ namespace ElleVia.Platforms.Core
 
                     executableArgs.AddRange(arguments.ToUtf8String().Split(' ', StringSplitOptions.RemoveEmptyEntries));
 
-                    method.Invoke(null, [executableArgs.ToArray()]);
+                    method.Invoke(null, method.GetParameters().Length == 0 ? null : [executableArgs.ToArray()]);
                 }
                     
 
