@@ -1,0 +1,9 @@
+using System;
+
+public class AutoMapMode
+{
+    public static void FinishXmap()
+    {
+        throw new NotImplementedException();
+    }
+}

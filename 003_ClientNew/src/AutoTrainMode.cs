@@ -1,0 +1,4 @@
+public class AutoTrainMode
+{
+    public static bool isAutoTrain;
+}

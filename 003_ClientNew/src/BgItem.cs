@@ -1,0 +1,55 @@
+using System;
+using RALDARO.ClientNew.Infrastructure.Collections;
+
+public class BgItem
+{
+    public static MyHashTable imgNew = new MyHashTable();
+    public static byte[] newSmallVersion;
+    public static MyVector vKeysLast = new MyVector();
+    public static MyVector vKeysNew = new MyVector();
+    public float animAmp;
+    public float animSpeed;
+    public int animType;
+    public int coronaColor;
+    public int coronaRadius;
+    public string decorType;
+    public short dx;
+    public short dy;
+    public bool enabled;
+    public int id;
+    public short idImage;
+    public bool isAutumn;
+    public bool isCenter;
+    public bool isEmissive;
+    public sbyte layer;
+    public int[] tileX;
+    public int[] tileY;
+    public int trans;
+    public short x;
+    public short y;
+
+    public static void clearHashTable()
+    {
+        throw new NotImplementedException();
+    }
+
+    public static bool isExistKeyNews(string key)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void AddEventId(int evId)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void changeColor()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void ResetEventIds()
+    {
+        throw new NotImplementedException();
+    }
+}

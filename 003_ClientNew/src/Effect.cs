@@ -1,0 +1,45 @@
+using System;
+
+public class Effect
+{
+    public static MyVector newEff = new MyVector();
+    public bool enabled;
+    public int indexFrom;
+    public int indexTo;
+    public bool isCenter;
+    public bool isMapStaticEff;
+    public int layer;
+    public WorldLightingManager.LightConfig LightingConfig;
+    public int trans;
+    public int typeEff;
+    public float x;
+    public int y;
+
+    public Effect(int efId, int ex, int ey, int loop, int dx, int dy)
+    {
+    }
+
+    public Effect(int efId, Char ex, sbyte ey, int loop, short dx, sbyte dy)
+    {
+    }
+
+    public static void ClearPendingEffectReloads()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void AddEventId(int evId)
+    {
+        throw new NotImplementedException();
+    }
+
+    public bool isPaintz()
+    {
+        throw new NotImplementedException();
+    }
+
+    public bool ShouldRenderNow()
+    {
+        throw new NotImplementedException();
+    }
+}

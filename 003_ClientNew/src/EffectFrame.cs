@@ -1,0 +1,6 @@
+public class EffectFrame
+{
+    public int[] dx;
+    public int[] dy;
+    public int[] idImg;
+}

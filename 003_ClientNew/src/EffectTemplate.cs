@@ -1,0 +1,4 @@
+public class EffectTemplate
+{
+    public int type;
+}

@@ -1,0 +1,272 @@
+using System;
+using RALDARO.ClientNew.Infrastructure.GodotAdapters;
+
+public class GameScr
+{
+    public static bool canAutoPlay;
+    public static int cmtoX;
+    public static int cmtoY;
+    public static int cmx;
+    public static int cmxLim;
+    public static int cmy;
+    public static int cmyLim;
+    public static Char currentCharViewInfo;
+    public static long deltaTime;
+    public static Image frBarLoad0;
+    public static Image frBarLoad1;
+    public static Image frBarLoad2;
+    public static Image frBarLoad20;
+    public static Image frBarLoad21;
+    public static Image frBarLoad22;
+    public static int gH;
+    public static int gW;
+    public static int hpPotion;
+    public static Image imgCapcha;
+    public static int indexRow;
+    public static InfoMe info1;
+    public static InfoMe info2;
+    public static GameScr instance;
+    public static bool isAutoPlay;
+    public static bool isChangeZone;
+    public static bool isLoadAllData;
+    public static bool isMapSyncReceived;
+    public static bool isNewClanMessage;
+    public static sbyte isNewMember;
+    public static bool isPaintInfoMe;
+    public static bool isRightMouseDown;
+    public static bool isShiftPressed;
+    public static bool isViewClanInvite;
+    public static Skill[] keySkill;
+    public static int lastRightMouseX;
+    public static int lastRightMouseY;
+    public static int lockTick;
+    public static sbyte mabuPercent;
+    public static int[] mapTasks;
+    public static NClass[] nClasss;
+    public static Skill[] onScreenSkill;
+    public static Part[] parts;
+    public static InfoPhuBan phuban_Info;
+    public static SkillPaint[] sks;
+    public static int[] tasks;
+    public static sbyte vcData;
+    public static MyVector vCharInMap = new MyVector();
+    public static sbyte vcItem;
+    public static sbyte vcMap;
+    public static sbyte vcSkill;
+    public static MyVector vFlag = new MyVector();
+    public static MyVector vItemMap = new MyVector();
+    public static MyVector vMob = new MyVector();
+    public static MyVector vNpc = new MyVector();
+    public static sbyte vsData;
+    public static sbyte vsItem;
+    public static sbyte vsMap;
+    public static sbyte vsSkill;
+    public bool activeRongThan;
+    public int auto;
+    public short bgRID;
+    public Command center;
+    public Command cmdFocus;
+    public int currentDragonEffId;
+    public long dHP;
+    public long dMP;
+    public ItemOptionTemplate[] iOptionTemplates;
+    public bool isFreez;
+    public bool isMeCallRongThan;
+    public bool isRongNamek;
+    public bool isRongThanXuatHien;
+    public int[] keyCapcha;
+    public string keyInput;
+    public Command left;
+    public MagicTree magicTree;
+    public short mapRID;
+    public int[] maxPlayer;
+    public Mob mobCapcha;
+    public int[] numPlayer;
+    public int[] pts;
+    public int[] rank1;
+    public int[] rank2;
+    public string[] rankName1;
+    public string[] rankName2;
+    public Command right;
+    public SkillOptionTemplate[] sOptionTemplates;
+    public string strCapcha;
+    public long timeRongThanEnd;
+    public int typeTrade;
+    public int typeTradeOrder;
+    public int xR;
+    public int yR;
+    public byte zoneRID;
+    public int[] zones;
+
+    public static void addEffectEnd(int effectId, int value1, int value2, int hw, int hh, int value3, int value4, int value5, Char char)
+    {
+        throw new NotImplementedException();
+    }
+
+    public static Char findCharInMap(int charId)
+    {
+        throw new NotImplementedException();
+    }
+
+    public static Mob findMobInMap(int mobId)
+    {
+        throw new NotImplementedException();
+    }
+
+    public static Npc findNPCInMap(int npcId)
+    {
+        throw new NotImplementedException();
+    }
+
+    public static GameScr gI()
+    {
+        if (instance == null)
+            instance = new GameScr();
+        return instance;
+    }
+
+    public static void loadCamera(bool flag, int value1, int value2)
+    {
+        throw new NotImplementedException();
+    }
+
+    public static void loadImg()
+    {
+        throw new NotImplementedException();
+    }
+
+    public static void OnRightMouseDrag(int dx, int dy)
+    {
+        throw new NotImplementedException();
+    }
+
+    public static void startFlyText(string miss, int x, int value1, int value2, int value3, int value4)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void activeRongThanEff(bool isOwner)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void callRongThan(int xR, int yR)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void chatVip(string arg)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void createMenu(string[] menu, Npc npc)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void doiMauTroi()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void getFlagImage(int charId, short value)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void giaodich(int charId)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void hideRongThan()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void hideRongThanEff()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void initSelectChar()
+    {
+        throw new NotImplementedException();
+    }
+
+    public bool isMeCanAttackMob(Mob mobFocus)
+    {
+        throw new NotImplementedException();
+    }
+
+    public bool isVS()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void loadGameScr()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void loadSkillShortcut()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void onCSkill(short[] values)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void onKSkill(short[] values)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void onOSkill(short[] values)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void readArrow()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void readDart()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void readEfect()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void readPart()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void readSkill()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void sortSkill()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void starVS()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void switchToMe()
+    {
+        throw new NotImplementedException();
+    }
+}

@@ -1,0 +1,7 @@
+using RALDARO.ClientNew.Infrastructure.GodotAdapters;
+
+public class GraphicsMode
+{
+    public static mFont DrawFont;
+    public static Image imgLogo;
+}

@@ -1,0 +1,9 @@
+public class InfoItem
+{
+    public Char charInfo;
+    public bool isOnline;
+
+    public InfoItem(string text)
+    {
+    }
+}

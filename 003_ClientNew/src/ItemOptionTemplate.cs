@@ -1,0 +1,6 @@
+public class ItemOptionTemplate
+{
+    public int id;
+    public string name;
+    public sbyte type;
+}

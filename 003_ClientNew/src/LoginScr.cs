@@ -1,0 +1,21 @@
+using System;
+
+public class LoginScr
+{
+    public static long currTimeLogin;
+    public static bool isContinueToLogin;
+    public static bool isLoggingIn;
+    public static bool isUpdateData;
+    public static bool isUpdateItem;
+    public static long lastTimeLogin;
+    public static string serverName;
+    public static short timeLogin;
+    public bool isLogin2;
+    public TField tfPass;
+    public TField tfUser;
+
+    public void switchToMe()
+    {
+        throw new NotImplementedException();
+    }
+}

@@ -1,0 +1,5 @@
+public class MobCapcha
+{
+    public static bool explode;
+    public static bool isAttack;
+}

@@ -1,0 +1,5 @@
+public class MovePoint
+{
+    public int xEnd;
+    public int yEnd;
+}

@@ -1,0 +1,6 @@
+public class NClass
+{
+    public byte classId;
+    public string name;
+    public SkillTemplate[] skillTemplates;
+}

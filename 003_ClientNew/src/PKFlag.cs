@@ -1,0 +1,5 @@
+public class PKFlag
+{
+    public sbyte cflag;
+    public short IDimageFlag;
+}

@@ -1,0 +1,192 @@
+using System;
+using System.Collections.Generic;
+using RALDARO.ClientNew.Infrastructure.GodotAdapters;
+
+public class Panel
+{
+    public static bool CanNapTien;
+    public static int graphics;
+    public static Image imgNew;
+    public static List<Panel.IntrinsicSlotInfo> intrinsicSlots = new List<Panel.IntrinsicSlotInfo>();
+    public static bool isShowingPetIntrinsic;
+    public static short spearcialImage;
+    public static string specialInfo;
+    public static string strWantToBuy;
+    public static MyVector vGameInfo = new MyVector();
+    public static int WIDTH_PANEL;
+    public Char charMenu;
+    public string clanReport;
+    public Clan[] clans;
+    public object cp;
+    public int currentListLength;
+    public int currentTabIndex;
+    public int[] currPageShop;
+    public int friendMoneyGD;
+    public int hasUse;
+    public bool isBoxClan;
+    public bool isFriendLock;
+    public bool isMessage;
+    public bool isSearchClan;
+    public bool isShow;
+    public bool isViewMember;
+    public int[] maxPageShop;
+    public MyVector member = new MyVector();
+    public MyVector myMember = new MyVector();
+    public string[][] shopTabName;
+    public string[][] speacialTabName;
+    public object tabIcon;
+    public string[][][] tabName;
+    public string topName;
+    public int type;
+    public MyVector vEnemy = new MyVector();
+    public MyVector vFlag = new MyVector();
+    public MyVector vFriendGD = new MyVector();
+    public MyVector vMyGD = new MyVector();
+    public MyVector vPlayerMenu = new MyVector();
+    public MyVector vPlayerMenu_id = new MyVector();
+    public MyVector vTop = new MyVector();
+
+    public static void updateCharms(string text)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void changeIcon()
+    {
+        throw new NotImplementedException();
+    }
+
+    public int getCompare(Item item)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void hide()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void hideNow()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void initLogMessage()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void initTabClans()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void itemRequest(sbyte blResult, string text, sbyte blMonNeed, sbyte blMonCountNeed)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void saleRequest(sbyte blInfo, string content, short quantity)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void setTabClans()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void setTabGiaoDich(bool crrItemGD)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void setTabPetInventory()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void setTabPlayerMenu()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void setTabSpeacialSkill()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void setTypeBodyOnly()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void setTypeBox()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void setTypeEnemy()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void setTypeFlag()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void setTypeGiaoDich(Char char2)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void setTypeKiGuiOnly()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void setTypePetMain()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void setTypeShop(sbyte blInfo)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void setTypeTop(sbyte value)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void setTypeZone()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void show()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void showIntrinsicPanel(bool flag)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void updateRequest(sbyte recieve, sbyte maxCap)
+    {
+        throw new NotImplementedException();
+    }
+
+    public class IntrinsicSlotInfo
+    {
+        public int countOpen;
+        public short icon;
+        public string rawDescription;
+        public string rawName;
+        public sbyte slotIndex;
+    }
+}

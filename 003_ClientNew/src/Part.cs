@@ -1,0 +1,4 @@
+public class Part
+{
+    public PartImage[] pi;
+}

@@ -1,0 +1,4 @@
+public class PartImage
+{
+    public int id;
+}

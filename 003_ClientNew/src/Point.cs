@@ -1,0 +1,7 @@
+public class Point
+{
+    public int id;
+    public sbyte type;
+    public short x;
+    public short y;
+}

@@ -1,0 +1,9 @@
+using System;
+
+public class PopUp
+{
+    public static void loadBg()
+    {
+        throw new NotImplementedException();
+    }
+}

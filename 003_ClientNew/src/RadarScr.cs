@@ -1,0 +1,35 @@
+using System;
+
+public class RadarScr
+{
+    private static RadarScr instance;
+    public static MyVector list = new MyVector();
+    public static MyVector listUse = new MyVector();
+
+    public static RadarScr gI()
+    {
+        if (instance == null)
+            instance = new RadarScr();
+        return instance;
+    }
+
+    public static void SetListUse()
+    {
+        throw new NotImplementedException();
+    }
+
+    public static void SetNum(int value1, int value2)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void SetRadarScr(MyVector myVector, int value1, short value2)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void switchToMe()
+    {
+        throw new NotImplementedException();
+    }
+}

@@ -1,0 +1,5 @@
+public class SkillOptionTemplate
+{
+    public short id;
+    public string name;
+}

@@ -1,0 +1,54 @@
+using System;
+
+public class SoundMn
+{
+    private static SoundMn instance;
+    public static int RAIN;
+
+    public static SoundMn gI()
+    {
+        if (instance == null)
+            instance = new SoundMn();
+        return instance;
+    }
+
+    public void explode_1()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void getStrOption()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void gong()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void HP_MPup()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void loadSound(int mapID)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void rain()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void stopAll()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void taitaoPause()
+    {
+        throw new NotImplementedException();
+    }
+}

@@ -1,0 +1,6 @@
+using RALDARO.ClientNew.Infrastructure.GodotAdapters;
+
+public class SplashScr
+{
+    public static Image imgLogo;
+}

@@ -1,0 +1,82 @@
+using System;
+using RALDARO.ClientNew.Infrastructure.GodotAdapters;
+
+public class TileMap
+{
+    public static bool allowFlood;
+    public static int bgID;
+    public static int bgType;
+    public static Image bong;
+    public static string currClimate;
+    public static int currGameDay;
+    public static double currGameHour;
+    public static int currHumidity;
+    public static string currSeason;
+    public static int currTemperature;
+    public static string currWeather;
+    public static bool isAutumn;
+    public static bool isRain;
+    public static bool isStorm;
+    public static int lastBgID;
+    public static int lastType;
+    public static int mapID;
+    public static string mapName;
+    public static string[] mapNames;
+    public static int[] maps;
+    public static int pxh;
+    public static int pxw;
+    public static int size;
+    public static int tileID;
+    public static ushort tmh;
+    public static ushort tmw;
+    public static int[] types;
+    public static MyVector vCurrItem = new MyVector();
+    public static MyVector vGo = new MyVector();
+    public static MyVector vItemBg = new MyVector();
+    public static byte zoneID;
+
+    public static BgItem getBIById(int bgId)
+    {
+        throw new NotImplementedException();
+    }
+
+    public static int GetGroundYAt(int tileX)
+    {
+        throw new NotImplementedException();
+    }
+
+    public static bool isExistMoreOne(int id)
+    {
+        throw new NotImplementedException();
+    }
+
+    public static bool isVoDaiMap()
+    {
+        throw new NotImplementedException();
+    }
+
+    public static void loadMainTile()
+    {
+        throw new NotImplementedException();
+    }
+
+    public static void loadMap(int tileID)
+    {
+        throw new NotImplementedException();
+    }
+
+    public static void OnTileDownloaded(int tileIdx)
+    {
+        throw new NotImplementedException();
+    }
+
+    public static bool tileTypeAt(int rootWorldX, int value1, int value2)
+    {
+        throw new NotImplementedException();
+    }
+
+    public static int tileTypeAtPixel(int cx, int cy)
+    {
+        throw new NotImplementedException();
+    }
+}

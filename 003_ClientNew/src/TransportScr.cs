@@ -1,0 +1,23 @@
+using System;
+
+public class TransportScr
+{
+    private static TransportScr instance;
+    public long curr;
+    public long last;
+    public short maxTime;
+    public int time;
+    public sbyte type;
+
+    public static TransportScr gI()
+    {
+        if (instance == null)
+            instance = new TransportScr();
+        return instance;
+    }
+
+    public void switchToMe()
+    {
+        throw new NotImplementedException();
+    }
+}

@@ -1,0 +1,9 @@
+using System;
+
+public class WorldWeatherEngine
+{
+    public static void Update()
+    {
+        throw new NotImplementedException();
+    }
+}

@@ -1,0 +1,39 @@
+using System;
+
+public class mFont
+{
+    public static int CENTER;
+    public static int FATAL;
+    public static int HP;
+    public static int LEFT;
+    public static int MISS;
+    public static int MP;
+    public static int ORANGE;
+    public static mFont tahoma_7;
+    public static mFont tahoma_7_green2;
+    public static mFont tahoma_7_white;
+    public static mFont tahoma_7_yellow;
+    public static mFont tahoma_7b_green2;
+    public static mFont tahoma_7b_white;
+    public static mFont tahoma_7b_yellow;
+
+    public static void init()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void drawString(mGraphics mGraphics, string truncatedName, int value1, int levelY, int value2)
+    {
+        throw new NotImplementedException();
+    }
+
+    public int getWidth(string text)
+    {
+        throw new NotImplementedException();
+    }
+
+    public string[] splitFontArray(string name, int descWidth)
+    {
+        throw new NotImplementedException();
+    }
+}
