@@ -6,7 +6,7 @@ public class BackgroudEffect
     public static bool isFog;
     public static int nCloud;
 
-    public static void addEffect(int beffId)
+    public static void addEffect(int typeEffect)
     {
         throw new NotImplementedException();
     }
@@ -21,12 +21,12 @@ public class BackgroudEffect
         throw new NotImplementedException();
     }
 
-    public static bool HasEffect(int value)
+    public static bool HasEffect(int typeEffect)
     {
         throw new NotImplementedException();
     }
 
-    public static void removeEffectType(int value)
+    public static void removeEffectType(int typeEffect)
     {
         throw new NotImplementedException();
     }

@@ -28,14 +28,25 @@ public class BgItem
     public short x;
     public short y;
 
+    /// <summary>
+    /// Drops every cached background image.
+    /// </summary>
     public static void clearHashTable()
     {
-        throw new NotImplementedException();
+        imgNew = new MyHashTable();
     }
 
+    /// <summary>
+    /// Whether the key is among the image keys of the map being loaded.
+    /// </summary>
     public static bool isExistKeyNews(string key)
     {
-        throw new NotImplementedException();
+        for (int i = 0; i < vKeysNew.size(); i++)
+        {
+            if ((string)vKeysNew.elementAt(i) == key)
+                return true;
+        }
+        return false;
     }
 
     public void AddEventId(int evId)

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 
 public class Char
 {
+    private static Char myChar;
+    private static Char myPet;
     public static int[][] Arr_Head_2Fr;
     public static int[][][] CharInfo;
     public static sbyte companionMaxSlots;
@@ -177,17 +179,27 @@ public class Char
     public string xuStr;
     public int ySd;
 
+    /// <summary>
+    /// The player's own character, created on first use.
+    /// </summary>
     public static Char myCharz()
     {
-        throw new NotImplementedException();
+        if (myChar == null)
+            myChar = new Char();
+        return myChar;
     }
 
+    /// <summary>
+    /// The player's pet, created on first use.
+    /// </summary>
     public static Char myPetz()
     {
-        throw new NotImplementedException();
+        if (myPet == null)
+            myPet = new Char();
+        return myPet;
     }
 
-    public static void taskAction(bool flag)
+    public static void taskAction(bool isNextStep)
     {
         throw new NotImplementedException();
     }
@@ -197,7 +209,7 @@ public class Char
         throw new NotImplementedException();
     }
 
-    public void addInfo(string text)
+    public void addInfo(string info)
     {
         throw new NotImplementedException();
     }
@@ -222,7 +234,7 @@ public class Char
         throw new NotImplementedException();
     }
 
-    public void createShadow(int cx, int cy, int value)
+    public void createShadow(int x, int y, int value)
     {
         throw new NotImplementedException();
     }
@@ -257,17 +269,17 @@ public class Char
         throw new NotImplementedException();
     }
 
-    public void moveTo(short value1, short value2, int value3)
+    public void moveTo(short toX, short toY, int value)
     {
         throw new NotImplementedException();
     }
 
-    public void paintHeadWithXY(mGraphics mGraphics, int value1, int value2, int value3)
+    public void paintHeadWithXY(mGraphics g, int x, int y, int anchor)
     {
         throw new NotImplementedException();
     }
 
-    public void removeEffChar(int value, int backEffId)
+    public void removeEffChar(int type, int effId)
     {
         throw new NotImplementedException();
     }
@@ -312,7 +324,7 @@ public class Char
         throw new NotImplementedException();
     }
 
-    public void setResetPoint(short value1, short value2)
+    public void setResetPoint(short x, short y)
     {
         throw new NotImplementedException();
     }
@@ -347,7 +359,7 @@ public class Char
         throw new NotImplementedException();
     }
 
-    public void waitToDie(short value1, short value2)
+    public void waitToDie(short x, short y)
     {
         throw new NotImplementedException();
     }

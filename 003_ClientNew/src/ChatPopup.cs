@@ -2,7 +2,7 @@ using System;
 
 public class ChatPopup
 {
-    public static void addChatPopup(string chatMessage, int value, Npc npc)
+    public static void addChatPopup(string chatMessage, int time, Npc npc)
     {
         throw new NotImplementedException();
     }

@@ -1,4 +1,3 @@
-using System;
 using RALDARO.ClientNew.Infrastructure.Collections;
 
 public class ClanImage
@@ -15,16 +14,25 @@ public class ClanImage
 
     public static void addClanImage(ClanImage clanImage)
     {
-        throw new NotImplementedException();
+        vClanImage.addElement(clanImage);
     }
 
+    /// <summary>
+    /// Returns the first clan image in vClanImage with this ID, or null.
+    /// </summary>
     public static ClanImage getClanImage(short id)
     {
-        throw new NotImplementedException();
+        for (int i = 0; i < vClanImage.size(); i++)
+        {
+            ClanImage clanImage = (ClanImage)vClanImage.elementAt(i);
+            if (clanImage.ID == id)
+                return clanImage;
+        }
+        return null;
     }
 
-    public static bool isExistClanImage(byte value)
+    public static bool isExistClanImage(byte id)
     {
-        throw new NotImplementedException();
+        return getClanImage(id) != null;
     }
 }

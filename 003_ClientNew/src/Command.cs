@@ -11,15 +11,15 @@ public class Command
     public static Image btn1right;
     public string caption2;
 
-    public Command(string text, int value, Char charFocus)
+    public Command(string caption, int actionId, Char target)
     {
     }
 
-    public Command(string text, GameCanvas gameCanvas, int value, string[] texts)
+    public Command(string caption, GameCanvas listener, int actionId, string[] data)
     {
     }
 
-    public Command(string text, GameCanvas gameCanvas, int value1, short value2)
+    public Command(string caption, GameCanvas listener, int actionId, short data)
     {
     }
 }

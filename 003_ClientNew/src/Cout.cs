@@ -1,14 +1,17 @@
-using System;
+using Godot;
 
+/// <summary>
+/// Console log of the client: lines go to the host's output, warnings to its error output.
+/// </summary>
 public class Cout
 {
     public static void LogWarning(string text)
     {
-        throw new NotImplementedException();
+        GD.PrintErr(text);
     }
 
     public static void println(string text)
     {
-        throw new NotImplementedException();
+        GD.Print(text);
     }
 }

@@ -11,12 +11,12 @@ public class CrackBallScr
         return instance;
     }
 
-    public void DoneCrackBallScr(short[] values)
+    public void DoneCrackBallScr(short[] ids)
     {
         throw new NotImplementedException();
     }
 
-    public void SetCrackBallScr(short[] values, byte isBa, int clanBallTime, short value)
+    public void SetCrackBallScr(short[] ids, byte isBa, int clanBallTime, short value)
     {
         throw new NotImplementedException();
     }

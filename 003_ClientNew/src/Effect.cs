@@ -15,11 +15,13 @@ public class Effect
     public float x;
     public int y;
 
-    public Effect(int efId, int ex, int ey, int loop, int dx, int dy)
+    public Effect(int effId, int x, int y, int loop, int dx, int dy)
     {
+        this.x = x;
+        this.y = y;
     }
 
-    public Effect(int efId, Char ex, sbyte ey, int loop, short dx, sbyte dy)
+    public Effect(int effId, Char owner, sbyte value1, int value2, short value3, sbyte value4)
     {
     }
 

@@ -9,12 +9,12 @@ public class EffectData
     public int typeData;
     public int width;
 
-    public ImageInfo getImageInfo(int value)
+    public ImageInfo getImageInfo(int id)
     {
         throw new NotImplementedException();
     }
 
-    public void paintFrame(mGraphics mGraphics, int value1, int cx, int cy, int value2, int value3)
+    public void paintFrame(mGraphics g, int frame, int x, int y, int value1, int value2)
     {
         throw new NotImplementedException();
     }

@@ -23,8 +23,8 @@ public class GameScr
     public static int hpPotion;
     public static Image imgCapcha;
     public static int indexRow;
-    public static InfoMe info1;
-    public static InfoMe info2;
+    public static InfoMe info1 = new InfoMe();
+    public static InfoMe info2 = new InfoMe();
     public static GameScr instance;
     public static bool isAutoPlay;
     public static bool isChangeZone;
@@ -98,19 +98,37 @@ public class GameScr
     public byte zoneRID;
     public int[] zones;
 
-    public static void addEffectEnd(int effectId, int value1, int value2, int hw, int hh, int value3, int value4, int value5, Char char)
+    public static void addEffectEnd(int effectId, int x, int y, int hw, int hh, int value1, int value2, int value3, Char target)
     {
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// Returns the first character in vCharInMap with this id, or null.
+    /// </summary>
     public static Char findCharInMap(int charId)
     {
-        throw new NotImplementedException();
+        for (int i = 0; i < vCharInMap.size(); i++)
+        {
+            Char ch = (Char)vCharInMap.elementAt(i);
+            if (ch.charID == charId)
+                return ch;
+        }
+        return null;
     }
 
+    /// <summary>
+    /// Returns the first mob in vMob with this id, or null.
+    /// </summary>
     public static Mob findMobInMap(int mobId)
     {
-        throw new NotImplementedException();
+        for (int i = 0; i < vMob.size(); i++)
+        {
+            Mob mob = (Mob)vMob.elementAt(i);
+            if (mob.mobId == mobId)
+                return mob;
+        }
+        return null;
     }
 
     public static Npc findNPCInMap(int npcId)
@@ -125,7 +143,7 @@ public class GameScr
         return instance;
     }
 
-    public static void loadCamera(bool flag, int value1, int value2)
+    public static void loadCamera(bool flag, int cx, int cy)
     {
         throw new NotImplementedException();
     }
@@ -140,7 +158,7 @@ public class GameScr
         throw new NotImplementedException();
     }
 
-    public static void startFlyText(string miss, int x, int value1, int value2, int value3, int value4)
+    public static void startFlyText(string text, int x, int y, int dx, int dy, int type)
     {
         throw new NotImplementedException();
     }
@@ -170,7 +188,7 @@ public class GameScr
         throw new NotImplementedException();
     }
 
-    public void getFlagImage(int charId, short value)
+    public void getFlagImage(int charId, short flagId)
     {
         throw new NotImplementedException();
     }
@@ -215,17 +233,17 @@ public class GameScr
         throw new NotImplementedException();
     }
 
-    public void onCSkill(short[] values)
+    public void onCSkill(short[] skillIds)
     {
         throw new NotImplementedException();
     }
 
-    public void onKSkill(short[] values)
+    public void onKSkill(short[] skillIds)
     {
         throw new NotImplementedException();
     }
 
-    public void onOSkill(short[] values)
+    public void onOSkill(short[] skillIds)
     {
         throw new NotImplementedException();
     }

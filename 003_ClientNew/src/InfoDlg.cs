@@ -9,7 +9,7 @@ public class InfoDlg
         throw new NotImplementedException();
     }
 
-    public static void show(string mapName, string text, int value)
+    public static void show(string text1, string text2, int value)
     {
         throw new NotImplementedException();
     }

@@ -3,7 +3,7 @@ public class InfoItem
     public Char charInfo;
     public bool isOnline;
 
-    public InfoItem(string text)
+    public InfoItem(string name)
     {
     }
 }

@@ -8,17 +8,17 @@ public class InfoMe
     public bool isDone;
     public bool isUpdate;
 
-    public void addInfo(string text)
+    public void addInfo(string info)
     {
         throw new NotImplementedException();
     }
 
-    public void addInfo(string arg, int value)
+    public void addInfo(string info, int type)
     {
         throw new NotImplementedException();
     }
 
-    public void addInfoWithChar(string arg, Char char2, bool flag)
+    public void addInfoWithChar(string info, Char ch, bool flag)
     {
         throw new NotImplementedException();
     }

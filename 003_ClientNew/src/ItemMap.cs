@@ -7,5 +7,6 @@ public class ItemMap
 
     public ItemMap(int ownerId, short itemId, int itemTemplateId, int itemX, int itemY, int cat)
     {
+        itemMapID = itemId;
     }
 }

@@ -1,10 +1,11 @@
 using System;
+using RALDARO.ClientNew.Network.Core;
 
 public class ItemOption
 {
     public sbyte activeCard;
 
-    public ItemOption(byte value, int[] values)
+    public ItemOption(byte optionId, int[] param)
     {
     }
 

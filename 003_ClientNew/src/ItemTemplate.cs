@@ -5,7 +5,10 @@ public class ItemTemplate
     public short part;
     public int type;
 
-    public ItemTemplate(short i, short t1, short iconId1, string name1, string desc1, short iconId, int price1, short pd1, short ps1, bool noSell1)
+    public ItemTemplate(short id, short type, short value1, string name, string description, short iconId, int price, short value2, short value3, bool noSell)
     {
+        this.id = id;
+        this.type = type;
+        this.name = name;
     }
 }

@@ -2,18 +2,30 @@ using System;
 
 public class ItemTime
 {
-    public ItemTime(short value, short seconds)
+    public short id;
+
+    public ItemTime(short id, short seconds)
     {
+        this.id = id;
     }
 
-    public static ItemTime getItemById(short value)
+    /// <summary>
+    /// Returns the first timed item in Char.vItemTime with this id, or null.
+    /// </summary>
+    public static ItemTime getItemById(short id)
     {
-        throw new NotImplementedException();
+        for (int i = 0; i < Char.vItemTime.size(); i++)
+        {
+            ItemTime itemTime = (ItemTime)Char.vItemTime.elementAt(i);
+            if (itemTime.id == id)
+                return itemTime;
+        }
+        return null;
     }
 
-    public static bool isExistItem(short value)
+    public static bool isExistItem(short id)
     {
-        throw new NotImplementedException();
+        return getItemById(id) != null;
     }
 
     public void initTime(short seconds)

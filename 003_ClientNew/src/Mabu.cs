@@ -1,6 +1,9 @@
 using System;
 
-public class Mabu
+/// <summary>
+/// A character of the map that the clan handler finds with GameScr.findCharInMap.
+/// </summary>
+public class Mabu : Char
 {
     public void eat(int value)
     {

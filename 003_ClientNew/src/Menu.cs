@@ -2,12 +2,12 @@ using System;
 
 public class Menu
 {
-    public void startAt(MyVector menuVect, int value)
+    public void startAt(MyVector menuItems, int pos)
     {
         throw new NotImplementedException();
     }
 
-    public void startWithoutCloseButton(MyVector myVector, int value)
+    public void startWithoutCloseButton(MyVector menuItems, int pos)
     {
         throw new NotImplementedException();
     }

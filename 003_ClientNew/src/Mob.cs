@@ -39,11 +39,19 @@ public class Mob
     {
     }
 
-    public Mob(int i, bool isNPC, bool isAttack, bool isFromDead, bool isBlind, bool isDontMove, short templateId, short status, long hp, int levelBoss, long maxHp, int cx, int cy, short level, short bossState)
+    public Mob(int mobId, bool isNPC, bool isAttack, bool isFromDead, bool isBlind, bool isDontMove, short templateId, short status, long hp, int levelBoss, long maxHp, int x, int y, short level, short bossState)
     {
+        this.mobId = mobId;
+        this.templateId = templateId;
+        this.status = status;
+        this.hp = hp;
+        this.maxHp = maxHp;
+        this.x = x;
+        this.y = y;
+        this.level = level;
     }
 
-    public void attackOtherMob(Mob mobInMap)
+    public void attackOtherMob(Mob mob)
     {
         throw new NotImplementedException();
     }
@@ -73,7 +81,7 @@ public class Mob
         throw new NotImplementedException();
     }
 
-    public void setAttack(Char ch2)
+    public void setAttack(Char ch)
     {
         throw new NotImplementedException();
     }

@@ -2,7 +2,7 @@ using System;
 
 public class MonsterDart
 {
-    public static void addMonsterDart(int value1, int value2, bool flag, long value3, long value4, Char char, int value5)
+    public static void addMonsterDart(int x, int y, bool flag, long value1, long value2, Char target, int type)
     {
         throw new NotImplementedException();
     }

@@ -1,52 +1,63 @@
-using System;
+using System.Collections.Generic;
 
+/// <summary>
+/// The client's list of objects, in insertion order.
+/// </summary>
 public class MyVector
 {
+    private readonly List<object> items = new List<object>();
+
     public MyVector()
     {
     }
 
-    public MyVector(string text)
+    public MyVector(string name)
     {
     }
 
-    public void addElement(object skill)
+    public void addElement(object o)
     {
-        throw new NotImplementedException();
+        items.Add(o);
     }
 
-    public object elementAt(int i)
+    /// <summary>
+    /// An index outside the list gives null: the handlers look up entries by indexes the server
+    /// sends and test the result for null.
+    /// </summary>
+    public object elementAt(int index)
     {
-        throw new NotImplementedException();
+        if (index < 0 || index >= items.Count)
+            return null;
+        return items[index];
     }
 
-    public void insertElementAt(object member2, int i)
+    public void insertElementAt(object o, int index)
     {
-        throw new NotImplementedException();
+        items.Insert(index, o);
     }
 
     public void removeAllElements()
     {
-        throw new NotImplementedException();
+        items.Clear();
     }
 
-    public void removeElement(object member3)
+    public void removeElement(object o)
     {
-        throw new NotImplementedException();
+        items.Remove(o);
     }
 
-    public void removeElementAt(int i)
+    public void removeElementAt(int index)
     {
-        throw new NotImplementedException();
+        items.RemoveAt(index);
     }
 
-    public void setElementAt(object skill, int i)
+    public void setElementAt(object o, int index)
     {
-        throw new NotImplementedException();
+        items[index] = o;
     }
 
     public int size()
     {
-        throw new NotImplementedException();
+        return items.Count;
     }
 }

@@ -2,7 +2,7 @@ using System;
 
 public class NinjaUtil
 {
-    public static string getDate(int value)
+    public static string getDate(int seconds)
     {
         throw new NotImplementedException();
     }

@@ -9,8 +9,10 @@ public class Npc
     public int npcId;
     public NpcTemplate template;
 
-    public Npc(int i, short npcStatus, int nx, int value, int templateId, int uid)
+    public Npc(int npcId, int status, int cx, int cy, int templateId, int avatar)
     {
+        this.npcId = npcId;
+        this.avatar = avatar;
     }
 
     public static void clearEffTask()
@@ -23,7 +25,7 @@ public class Npc
         throw new NotImplementedException();
     }
 
-    public void addInfo(string text)
+    public void addInfo(string info)
     {
         throw new NotImplementedException();
     }

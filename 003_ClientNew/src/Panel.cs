@@ -46,7 +46,7 @@ public class Panel
     public MyVector vPlayerMenu_id = new MyVector();
     public MyVector vTop = new MyVector();
 
-    public static void updateCharms(string text)
+    public static void updateCharms(string value)
     {
         throw new NotImplementedException();
     }
@@ -136,7 +136,7 @@ public class Panel
         throw new NotImplementedException();
     }
 
-    public void setTypeGiaoDich(Char char2)
+    public void setTypeGiaoDich(Char ch)
     {
         throw new NotImplementedException();
     }
@@ -151,12 +151,12 @@ public class Panel
         throw new NotImplementedException();
     }
 
-    public void setTypeShop(sbyte blInfo)
+    public void setTypeShop(sbyte type)
     {
         throw new NotImplementedException();
     }
 
-    public void setTypeTop(sbyte value)
+    public void setTypeTop(sbyte type)
     {
         throw new NotImplementedException();
     }
@@ -171,7 +171,7 @@ public class Panel
         throw new NotImplementedException();
     }
 
-    public void showIntrinsicPanel(bool flag)
+    public void showIntrinsicPanel(bool isPet)
     {
         throw new NotImplementedException();
     }

@@ -23,7 +23,7 @@ public class RadarScr
         throw new NotImplementedException();
     }
 
-    public void SetRadarScr(MyVector myVector, int value1, short value2)
+    public void SetRadarScr(MyVector list, int value, short count)
     {
         throw new NotImplementedException();
     }

@@ -7,37 +7,37 @@ public class Rms
         throw new NotImplementedException();
     }
 
-    public static void DeleteStorage(string text)
+    public static void DeleteStorage(string key)
     {
         throw new NotImplementedException();
     }
 
-    public static byte[] loadRMS(string text)
+    public static byte[] loadRMS(string key)
     {
         throw new NotImplementedException();
     }
 
-    public static int loadRMSInt(string text)
+    public static int loadRMSInt(string key)
     {
         throw new NotImplementedException();
     }
 
-    public static string loadRMSString(string text)
+    public static string loadRMSString(string key)
     {
         throw new NotImplementedException();
     }
 
-    public static void saveRMS(string key, byte[] rmsBody)
+    public static void saveRMS(string key, byte[] data)
     {
         throw new NotImplementedException();
     }
 
-    public static void saveRMSInt(string text, int typeClient)
+    public static void saveRMSInt(string key, int value)
     {
         throw new NotImplementedException();
     }
 
-    public static void saveRMSString(string text, string username)
+    public static void saveRMSString(string key, string value)
     {
         throw new NotImplementedException();
     }

@@ -2,12 +2,12 @@ using System;
 
 public class ServerEffect
 {
-    public static void addServerEffect(int value1, Char ch, int value2)
+    public static void addServerEffect(int effId, Char ch, int value)
     {
         throw new NotImplementedException();
     }
 
-    public static void addServerEffect(int value1, int x, int y, int value2)
+    public static void addServerEffect(int effId, int x, int y, int value)
     {
         throw new NotImplementedException();
     }

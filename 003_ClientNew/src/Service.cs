@@ -35,22 +35,22 @@ public class Service
         throw new NotImplementedException();
     }
 
-    public void getPlayerMenu(int value)
+    public void getPlayerMenu(int charId)
     {
         throw new NotImplementedException();
     }
 
-    public void getResource(int value, MyVector myVector)
+    public void getResource(int action, MyVector keys)
     {
         throw new NotImplementedException();
     }
 
-    public void login(string user, string text1, string text2, int value)
+    public void login(string username, string pass, string version, int type)
     {
         throw new NotImplementedException();
     }
 
-    public void magicTree(int value)
+    public void magicTree(int type)
     {
         throw new NotImplementedException();
     }
@@ -60,7 +60,7 @@ public class Service
         throw new NotImplementedException();
     }
 
-    public void requestI18nSync(int value, sbyte entryType, int id)
+    public void requestI18nSync(int version, sbyte entryType, int id)
     {
         throw new NotImplementedException();
     }
@@ -80,7 +80,7 @@ public class Service
         throw new NotImplementedException();
     }
 
-    public void sendServerData(int value1, int value2, byte[] data)
+    public void sendServerData(int action, int id, byte[] data)
     {
         throw new NotImplementedException();
     }
@@ -90,7 +90,7 @@ public class Service
         throw new NotImplementedException();
     }
 
-    public void updateCaption(sbyte cgender)
+    public void updateCaption(sbyte gender)
     {
         throw new NotImplementedException();
     }

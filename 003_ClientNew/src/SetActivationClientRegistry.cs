@@ -1,16 +1,23 @@
-using System;
 using System.Collections.Generic;
 
+/// <summary>
+/// The item sets the server has sent, by set id.
+/// </summary>
 public class SetActivationClientRegistry
 {
+    private static readonly Dictionary<short, SetInfo> sets = new Dictionary<short, SetInfo>();
+
     public static void Clear()
     {
-        throw new NotImplementedException();
+        sets.Clear();
     }
 
+    /// <summary>
+    /// Adds the set, or replaces the one with the same id.
+    /// </summary>
     public static void Register(SetActivationClientRegistry.SetInfo setInfo)
     {
-        throw new NotImplementedException();
+        sets[setInfo.SetId] = setInfo;
     }
 
     public class SetBonusInfo

@@ -19,13 +19,21 @@ public class SmallImage
         throw new NotImplementedException();
     }
 
-    public static void drawSmallImageFit(mGraphics mGraphics, int headId, int cx, int cy, int maxW, int maxH, int value1, int value2)
+    public static void drawSmallImageFit(mGraphics g, int id, int x, int y, int maxW, int maxH, int transform, int anchor)
     {
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// Grows imgNew so that id is a valid index. A negative id changes nothing.
+    /// </summary>
     public static void EnsureCapacity(int id)
     {
-        throw new NotImplementedException();
+        if (id < 0)
+            return;
+        if (imgNew == null)
+            imgNew = new Assets.src.e.Small[id + 1];
+        else if (id >= imgNew.Length)
+            Array.Resize(ref imgNew, id + 1);
     }
 }

@@ -2,7 +2,7 @@ using System;
 
 public class Sound
 {
-    public static void sTopSoundBG(int value)
+    public static void sTopSoundBG(int id)
     {
         throw new NotImplementedException();
     }

@@ -10,7 +10,7 @@ public class TField
     public static int INPUT_TYPE_PASSWORD;
     public string name;
 
-    public void setIputType(int value)
+    public void setIputType(int inputType)
     {
         throw new NotImplementedException();
     }

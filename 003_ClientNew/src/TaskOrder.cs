@@ -3,7 +3,9 @@ public class TaskOrder
     public short count;
     public sbyte taskId;
 
-    public TaskOrder(sbyte value1, short value2, short value3, string text1, string text2, sbyte value4, sbyte value5)
+    public TaskOrder(sbyte taskId, short count, short maxCount, string name, string description, sbyte value1, sbyte value2)
     {
+        this.taskId = taskId;
+        this.count = count;
     }
 }

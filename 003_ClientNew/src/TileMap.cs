@@ -35,9 +35,18 @@ public class TileMap
     public static MyVector vItemBg = new MyVector();
     public static byte zoneID;
 
-    public static BgItem getBIById(int bgId)
+    /// <summary>
+    /// Returns the first background item template in vItemBg with this id, or null.
+    /// </summary>
+    public static BgItem getBIById(int id)
     {
-        throw new NotImplementedException();
+        for (int i = 0; i < vItemBg.size(); i++)
+        {
+            BgItem bgItem = (BgItem)vItemBg.elementAt(i);
+            if (bgItem.id == id)
+                return bgItem;
+        }
+        return null;
     }
 
     public static int GetGroundYAt(int tileX)

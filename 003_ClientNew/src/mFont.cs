@@ -22,7 +22,7 @@ public class mFont
         throw new NotImplementedException();
     }
 
-    public void drawString(mGraphics mGraphics, string truncatedName, int value1, int levelY, int value2)
+    public void drawString(mGraphics g, string text, int x, int y, int align)
     {
         throw new NotImplementedException();
     }
@@ -32,7 +32,7 @@ public class mFont
         throw new NotImplementedException();
     }
 
-    public string[] splitFontArray(string name, int descWidth)
+    public string[] splitFontArray(string text, int width)
     {
         throw new NotImplementedException();
     }

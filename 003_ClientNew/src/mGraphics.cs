@@ -11,17 +11,17 @@ public class mGraphics
         throw new NotImplementedException();
     }
 
-    public void drawRect(int avatarX, int avatarY, int avatarW, int avatarH)
+    public void drawRect(int x, int y, int w, int h)
     {
         throw new NotImplementedException();
     }
 
-    public void drawRegionScaled(Image img, int x0, int y0, int w, int h, int value1, int value2, int value3, int scaledImgW, int scaledImgH, int value4)
+    public void drawRegionScaled(Image img, int x0, int y0, int w, int h, int transform, int x, int y, int scaledW, int scaledH, int anchor)
     {
         throw new NotImplementedException();
     }
 
-    public void drawRoundRect(int x, int y, int value1, int value2, int value3, int value4)
+    public void drawRoundRect(int x, int y, int w, int h, int arcW, int arcH)
     {
         throw new NotImplementedException();
     }
@@ -31,12 +31,12 @@ public class mGraphics
         throw new NotImplementedException();
     }
 
-    public void fillRect(int avatarX, int avatarY, int avatarW, int avatarH)
+    public void fillRect(int x, int y, int w, int h)
     {
         throw new NotImplementedException();
     }
 
-    public void fillRoundRect(int x, int y, int value1, int value2, int value3, int value4)
+    public void fillRoundRect(int x, int y, int w, int h, int arcW, int arcH)
     {
         throw new NotImplementedException();
     }
@@ -51,7 +51,7 @@ public class mGraphics
         throw new NotImplementedException();
     }
 
-    public void setColor(int value)
+    public void setColor(int rgb)
     {
         throw new NotImplementedException();
     }
