@@ -16,6 +16,7 @@ using ElleVia.NetCoreServer.Client;
 using ElleVia.NetCoreServer.Transport.SSL;
 
 namespace RALDARO.ClientNew.Network;
+using Task = System.Threading.Tasks.Task;
 
 /// <summary>
 /// Manages the two-phase CDN boot pipeline:

@@ -5,6 +5,7 @@ using RALDARO.ClientNew.Localization;
 using RALDARO.ClientNew.Network.Core;
 using RALDARO.ClientNew.Engine;
 using RALDARO.ClientNew.GameplayModes;
+using RALDARO.ClientNew.Infrastructure.Collections;
 
 namespace RALDARO.ClientNew.Network.Handlers;
 

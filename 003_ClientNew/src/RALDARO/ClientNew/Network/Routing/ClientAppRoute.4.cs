@@ -12,6 +12,7 @@ using ElleVia.Utf8;
 using RALDARO.ClientNew.Network.Handlers;
 
 namespace RALDARO.ClientNew.Network.Routing;
+using Task = System.Threading.Tasks.Task;
 
 public static partial class ClientAppRoute
 {

@@ -8,7 +8,6 @@ using ElleVia.Contract;
 using ElleVia.NetCoreServer.Transport.Core;
 
 namespace RALDARO.ClientNew.Network.Routing;
-[StoreRoute]
 public static partial class ClientAppRoute
 {
     /// <summary>
