@@ -1,0 +1,18 @@
+using RALDARO.ClientNew.Infrastructure.GodotAdapters;
+
+namespace Assets.src.e;
+
+/// <summary>
+/// One small image of SmallImage.imgNew, kept under its id.
+/// </summary>
+public class Small
+{
+    public Image img;
+    public int id;
+
+    public Small(Image img, int id)
+    {
+        this.img = img;
+        this.id = id;
+    }
+}

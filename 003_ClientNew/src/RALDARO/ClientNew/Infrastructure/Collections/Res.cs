@@ -1,0 +1,46 @@
+using System;
+
+namespace RALDARO.ClientNew.Infrastructure.Collections;
+
+public class Res
+{
+    public static int abs(int i)
+    {
+        return i >= 0 ? i : -i;
+    }
+
+    /// <summary>
+    /// A number from a up to b, b left out. Example: random(0, 3) gives 0, 1 or 2.
+    /// </summary>
+    public static int random(int a, int b)
+    {
+        return Random.Shared.Next(a, b);
+    }
+
+    /// <summary>
+    /// Cuts text at every separator. The pieces start at index start, so the first start entries
+    /// of the result stay null. Example: split("a/b", "/", 0) gives ["a", "b"].
+    /// </summary>
+    public static string[] split(string text, string separator, int start)
+    {
+        string[] parts = text.Split(separator);
+        string[] result = new string[start + parts.Length];
+        Array.Copy(parts, 0, result, start, parts.Length);
+        return result;
+    }
+
+    public static void err(string s)
+    {
+        Godot.GD.PrintErr(s);
+    }
+
+    public static string changeString(string str)
+    {
+        throw new NotImplementedException();
+    }
+
+    public static string formatNumber(long number)
+    {
+        throw new NotImplementedException();
+    }
+}

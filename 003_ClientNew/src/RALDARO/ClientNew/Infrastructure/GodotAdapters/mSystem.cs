@@ -1,0 +1,58 @@
+using System;
+
+namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
+{
+    /// <summary>
+    /// System services of the client: the clock, memory, images and the connection callbacks.
+    /// </summary>
+    public class mSystem
+    {
+        public static string publicID;
+        public static string strAdmob;
+        public static sbyte curINAPP;
+        public static sbyte maxINAPP;
+
+        /// <summary>
+        /// Milliseconds since 1970-01-01 UTC.
+        /// </summary>
+        public static long currentTimeMillis()
+        {
+            return DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
+        }
+
+        public static void gcc()
+        {
+            GC.Collect();
+        }
+
+        public static Image loadImage(string path)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static string numberTostring(long number)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static void createAdmob()
+        {
+            throw new NotImplementedException();
+        }
+
+        public static void onConnectOK()
+        {
+            throw new NotImplementedException();
+        }
+
+        public static void onConnectionFail()
+        {
+            throw new NotImplementedException();
+        }
+
+        public static void onDisconnected()
+        {
+            throw new NotImplementedException();
+        }
+    }
+}
