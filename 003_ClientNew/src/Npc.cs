@@ -1,0 +1,42 @@
+using System;
+
+public class Npc
+{
+    public static NpcTemplate[] arrNpcTemplate;
+    public int avatar;
+    public sbyte cdir;
+    public int[] duahau;
+    public int npcId;
+    public NpcTemplate template;
+
+    public Npc(int npcId, int status, int cx, int cy, int templateId, int avatar)
+    {
+        this.npcId = npcId;
+        this.avatar = avatar;
+    }
+
+    public static void clearEffTask()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void AddEventId(int evId)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void addInfo(string info)
+    {
+        throw new NotImplementedException();
+    }
+
+    public void ResetEventIds()
+    {
+        throw new NotImplementedException();
+    }
+
+    public void setStatus(int value1, int value2)
+    {
+        throw new NotImplementedException();
+    }
+}
