@@ -249,9 +249,19 @@ public class Char
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// The small image the server pairs with this head (Char.idHead / Char.idAvatar), or -1.
+    /// </summary>
     public int getAvatar(short head)
     {
-        throw new NotImplementedException();
+        if (idHead == null || idAvatar == null)
+            return -1;
+        for (int i = 0; i < idHead.Length && i < idAvatar.Length; i++)
+        {
+            if (idHead[i] == head)
+                return idAvatar[i];
+        }
+        return -1;
     }
 
     public void hide()
@@ -274,9 +284,18 @@ public class Char
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// The head part's standing image at (x, y) by anchor; nothing while the parts or their images
+    /// have not arrived.
+    /// </summary>
     public void paintHeadWithXY(mGraphics g, int x, int y, int anchor)
     {
-        throw new NotImplementedException();
+        if (GameScr.parts == null || head < 0 || head >= GameScr.parts.Length || CharInfo == null)
+            return;
+        Part part = GameScr.parts[head];
+        if (part?.pi == null || part.pi.Length == 0)
+            return;
+        SmallImage.drawSmallImageFit(g, part.pi[CharInfo[0][0][0]].id, x, y, int.MaxValue, int.MaxValue, 0, anchor);
     }
 
     public void removeEffChar(int type, int effId)

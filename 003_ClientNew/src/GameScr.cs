@@ -1,5 +1,7 @@
 using System;
+using RALDARO.ClientNew.Engine;
 using RALDARO.ClientNew.Infrastructure.GodotAdapters;
+using RALDARO.ClientNew.UI.Components;
 
 public class GameScr
 {
@@ -283,8 +285,42 @@ public class GameScr
         throw new NotImplementedException();
     }
 
+    /// <summary>Makes the map screen the one the canvas paints.</summary>
     public void switchToMe()
     {
-        throw new NotImplementedException();
+        GameCanvas.currentScreen = this;
+    }
+
+    /// <summary>
+    /// The map screen, back to front: the lights behind the tiles, each character's sun shadow,
+    /// the glow of front-layer effects, then the HUD frames of my character and of what it has
+    /// in focus. Tiles, background items, bodies and effects have no art of their own here.
+    /// </summary>
+    public void paint(mGraphics g)
+    {
+        WorldLightingManager.UpdateFrameLightSources();
+        WorldLightingManager.PaintBehindTileRadialLights(g);
+        paintSunShadow(g, Char.myCharz());
+        for (int i = 0; i < vCharInMap.size(); i++)
+            paintSunShadow(g, (Char)vCharInMap.elementAt(i));
+        for (int i = 0; i < EffecMn.vEff.size(); i++)
+        {
+            // Lights of layers up to 3 were drawn behind the tiles; the front layer's go on top.
+            if (EffecMn.vEff.elementAt(i) is Effect eff && (eff.layer == 4 || eff.layer == -4) && eff.isPaintz())
+                WorldLightingManager.PaintEffectRadialLight(g, (int)eff.x, eff.y, eff);
+        }
+        UnitFrameRenderer.PaintPlayerFrame(g, 2, 2);
+        UnitFrameRenderer.PaintTargetFrame(g, 2 + UnitFrameRenderer.FRAME_WIDTH + 4, 2);
+    }
+
+    /// <summary>The shadow under a character's feet, thrown by the sun of the map's hour.</summary>
+    private static void paintSunShadow(mGraphics g, Char c)
+    {
+        if (c == null || TileMap.bong == null)
+            return;
+        var shadow = WorldLightingManager.GetSunShadow(TileMap.currGameHour, c.ch);
+        if (shadow.Alpha <= 0.01f)
+            return;
+        g.drawShadow(TileMap.bong, c.cx - cmx + (int)shadow.X, c.cy - cmy, shadow.Scale, shadow.SkewX, shadow.Alpha);
     }
 }

@@ -66,9 +66,12 @@ public class Mob
         throw new NotImplementedException();
     }
 
+    /// <summary>The template of templateId in Mob.arrMobTemplate, or null before it arrived.</summary>
     public MobTemplate getTemplate()
     {
-        throw new NotImplementedException();
+        if (arrMobTemplate == null || templateId < 0 || templateId >= arrMobTemplate.Length)
+            return null;
+        return arrMobTemplate[templateId];
     }
 
     public int getY()

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using RALDARO.ClientNew.Engine;
 using RALDARO.ClientNew.Infrastructure.GodotAdapters;
 
 public class Panel
@@ -164,6 +165,20 @@ public class Panel
     public void setTypeZone()
     {
         throw new NotImplementedException();
+    }
+
+    /// <summary>
+    /// The panel's frame down the left of the screen in the theme's colours: background, a bottom
+    /// bar and the border. Its lists and icons have no art here.
+    /// </summary>
+    public void paint(mGraphics g)
+    {
+        g.setColor(UITheme.PanelBackground);
+        g.fillRect(0, 0, WIDTH_PANEL, GameCanvas.h);
+        g.setColor(UITheme.BottomBar);
+        g.fillRect(0, GameCanvas.h - 20, WIDTH_PANEL, 20);
+        g.setColor(UITheme.PanelBorder);
+        g.drawRect(0, 0, WIDTH_PANEL - 1, GameCanvas.h - 1);
     }
 
     public void show()

@@ -19,9 +19,21 @@ public class SmallImage
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// Draws small image id at (x, y), shrunk to fit maxW x maxH with its proportions kept, never
+    /// enlarged. An id with no image yet draws nothing.
+    /// </summary>
     public static void drawSmallImageFit(mGraphics g, int id, int x, int y, int maxW, int maxH, int transform, int anchor)
     {
-        throw new NotImplementedException();
+        if (imgNew == null || id < 0 || id >= imgNew.Length)
+            return;
+        Image img = imgNew[id]?.img;
+        if (img?.texture == null)
+            return;
+        int w = img.texture.GetWidth();
+        int h = img.texture.GetHeight();
+        float scale = Math.Min(1f, Math.Min((float)maxW / w, (float)maxH / h));
+        g.drawRegionScaled(img, 0, 0, w, h, transform, x, y, Math.Max(1, (int)(w * scale)), Math.Max(1, (int)(h * scale)), anchor);
     }
 
     /// <summary>

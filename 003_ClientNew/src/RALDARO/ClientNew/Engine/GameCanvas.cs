@@ -161,9 +161,13 @@ public class GameCanvas
         throw new NotImplementedException();
     }
 
+    /// <summary>Paints the current screen, then the panel over it while the panel is shown.</summary>
     public void paint(mGraphics g)
     {
-        throw new NotImplementedException();
+        if (currentScreen is GameScr gameScr)
+            gameScr.paint(g);
+        if (panel != null && panel.isShow)
+            panel.paint(g);
     }
 
     public void pointerDragged(int x, int y)

@@ -7,9 +7,16 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
     /// </summary>
     public class Image
     {
+        /// <summary>The pixels as the engine draws them.</summary>
+        public Godot.Texture2D texture;
+
+        /// <summary>Decodes PNG bytes; null when they are no image.</summary>
         public static Image createImage(ReadOnlySpan<byte> data)
         {
-            throw new NotImplementedException();
+            var img = new Godot.Image();
+            if (img.LoadPngFromBuffer(data) != Godot.Error.Ok)
+                return null;
+            return new Image { texture = Godot.ImageTexture.CreateFromImage(img) };
         }
 
         public static Image createImage(byte[] data, int offset, int length)
