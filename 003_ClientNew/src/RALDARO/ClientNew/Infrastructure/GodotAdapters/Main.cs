@@ -1,4 +1,6 @@
 using System;
+using RALDARO.ClientNew.Engine;
+using RALDARO.ClientNew.Network;
 
 namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
 {
@@ -19,12 +21,23 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
 
         private void Start()
         {
-            throw new NotImplementedException();
+            g = new mGraphics();
+            GameMidlet.gameCanvas = new GameCanvas();
+            GameCanvas.instance = GameMidlet.gameCanvas;
+            // 2 is the zoom ResourcesShim falls back to when none is set.
+            mGraphics.zoomLevel = 2;
+            res = "res";
+            // server.json gives the cluster URL; the CDN sync then applies the server list and
+            // connects.
+            ServerConfig.Load();
+            CdnBootstrapClient.Start(ServerConfig.ClusterUrl);
         }
 
         public void FixedUpdate()
         {
-            throw new NotImplementedException();
+            if (GameMidlet.gameCanvas == null) return;
+            // One game tick per 60 Hz step; per-tick work (lighting) keys on it.
+            GameCanvas.gameTick++;
         }
     }
 }

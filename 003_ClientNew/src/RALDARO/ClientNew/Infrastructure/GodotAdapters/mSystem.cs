@@ -1,4 +1,5 @@
 using System;
+using RALDARO.ClientNew.Network.Core;
 
 namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
 {
@@ -42,17 +43,21 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
 
         public static void onConnectOK()
         {
-            throw new NotImplementedException();
+            CmdModel.isConnectOK = true;
+            CmdModel.isConnectionFail = false;
+            CmdModel.isDisconnected = false;
         }
 
         public static void onConnectionFail()
         {
-            throw new NotImplementedException();
+            CmdModel.isConnectOK = false;
+            CmdModel.isConnectionFail = true;
         }
 
         public static void onDisconnected()
         {
-            throw new NotImplementedException();
+            CmdModel.isConnectOK = false;
+            CmdModel.isDisconnected = true;
         }
     }
 }
