@@ -72,7 +72,8 @@ public class TcpTests
         client.SendAsync("one"u8);
         WaitFor(() => client.Received == "one");
 
-        Assert.True(client.Reconnect());
+        Assert.True(client.ReconnectAsync());
+        WaitFor(() => client.IsConnected);
         Assert.True(client.SessionInfo.Options.OptionNoDelay);
         Assert.Equal(1, client.Disconnects);
         client.SendAsync("two"u8);
