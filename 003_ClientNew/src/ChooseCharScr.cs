@@ -4,13 +4,20 @@ public class ChooseCharScr
 {
     public static PlayerData[] playerData;
 
+    /// <summary>
+    /// How many of playerData the screen lists; the selection starts at the first.
+    /// </summary>
+    public int nChar;
+    public int indexSelect;
+
     public void switchToMe()
     {
-        throw new NotImplementedException();
+        RALDARO.ClientNew.Engine.GameCanvas.currentScreen = this;
     }
 
     public void updateChooseCharacter(byte value)
     {
-        throw new NotImplementedException();
+        nChar = value;
+        indexSelect = 0;
     }
 }

@@ -11,13 +11,27 @@ public class CrackBallScr
         return instance;
     }
 
+    public short[] idBalls;
+    public short[] idResults;
+    public byte isBa;
+    public int clanBallTime;
+    public short price;
+
+    /// <summary>
+    /// The cracked balls' results; the screen stays open to show them.
+    /// </summary>
     public void DoneCrackBallScr(short[] ids)
     {
-        throw new NotImplementedException();
+        idResults = ids;
     }
 
     public void SetCrackBallScr(short[] ids, byte isBa, int clanBallTime, short value)
     {
-        throw new NotImplementedException();
+        idBalls = ids;
+        idResults = null;
+        this.isBa = isBa;
+        this.clanBallTime = clanBallTime;
+        price = value;
+        RALDARO.ClientNew.Engine.GameCanvas.currentScreen = this;
     }
 }

@@ -14,6 +14,6 @@ public class CreateCharScr
 
     public void switchToMe()
     {
-        throw new NotImplementedException();
+        RALDARO.ClientNew.Engine.GameCanvas.currentScreen = this;
     }
 }

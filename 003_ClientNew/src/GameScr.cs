@@ -131,9 +131,18 @@ public class GameScr
         return null;
     }
 
+    /// <summary>
+    /// Returns the first NPC in vNpc with this id, or null.
+    /// </summary>
     public static Npc findNPCInMap(int npcId)
     {
-        throw new NotImplementedException();
+        for (int i = 0; i < vNpc.size(); i++)
+        {
+            Npc npc = (Npc)vNpc.elementAt(i);
+            if (npc.npcId == npcId)
+                return npc;
+        }
+        return null;
     }
 
     public static GameScr gI()

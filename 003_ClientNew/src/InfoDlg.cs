@@ -6,7 +6,7 @@ public class InfoDlg
 
     public static void hide()
     {
-        throw new NotImplementedException();
+        isShow = false;
     }
 
     public static void show(string text1, string text2, int value)

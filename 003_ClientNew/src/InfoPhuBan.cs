@@ -3,6 +3,12 @@ using System;
 public class InfoPhuBan
 {
     public int maxLife;
+    public int life1;
+    public int life2;
+    public int point1;
+    public int point2;
+    public int timeLimit;
+    public long timeStart;
 
     public InfoPhuBan(int value1, int value2, string text1, string text2, int value3, int value4)
     {
@@ -10,16 +16,22 @@ public class InfoPhuBan
 
     public void updateLife(int value1, int value2, int value3)
     {
-        throw new NotImplementedException();
+        life1 = value2;
+        life2 = value3;
     }
 
     public void updatePoint(int value1, int value2, int value3)
     {
-        throw new NotImplementedException();
+        point1 = value2;
+        point2 = value3;
     }
 
+    /// <summary>
+    /// Restarts the countdown: time seconds from now.
+    /// </summary>
     public void updateTime(int value, int time)
     {
-        throw new NotImplementedException();
+        timeLimit = time;
+        timeStart = RALDARO.ClientNew.Infrastructure.GodotAdapters.mSystem.currentTimeMillis();
     }
 }

@@ -14,8 +14,15 @@ public class LoginScr
     public TField tfPass;
     public TField tfUser;
 
+    public LoginScr()
+    {
+        tfUser = new TField();
+        tfPass = new TField();
+        tfPass.setIputType(TField.INPUT_TYPE_PASSWORD);
+    }
+
     public void switchToMe()
     {
-        throw new NotImplementedException();
+        RALDARO.ClientNew.Engine.GameCanvas.currentScreen = this;
     }
 }

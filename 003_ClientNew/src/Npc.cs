@@ -8,6 +8,12 @@ public class Npc
     public int[] duahau;
     public int npcId;
     public NpcTemplate template;
+    public int statusMe;
+    public int timeStatus;
+    /// <summary>
+    /// The dialog lines the server gave this NPC, oldest first.
+    /// </summary>
+    public MyVector vInfo = new MyVector();
 
     public Npc(int npcId, int status, int cx, int cy, int templateId, int avatar)
     {
@@ -27,7 +33,7 @@ public class Npc
 
     public void addInfo(string info)
     {
-        throw new NotImplementedException();
+        vInfo.addElement(info);
     }
 
     public void ResetEventIds()
@@ -37,6 +43,7 @@ public class Npc
 
     public void setStatus(int value1, int value2)
     {
-        throw new NotImplementedException();
+        statusMe = value1;
+        timeStatus = value2;
     }
 }

@@ -5,18 +5,20 @@ public class TField
 {
     public static TField currentTField;
     public static Image imgTf;
-    public static int INPUT_TYPE_ANY;
-    public static int INPUT_TYPE_NUMERIC;
-    public static int INPUT_TYPE_PASSWORD;
+    public static int INPUT_TYPE_ANY = 0;
+    public static int INPUT_TYPE_NUMERIC = 1;
+    public static int INPUT_TYPE_PASSWORD = 2;
     public string name;
+    public int inputType = INPUT_TYPE_ANY;
+    public string text = string.Empty;
 
     public void setIputType(int inputType)
     {
-        throw new NotImplementedException();
+        this.inputType = inputType;
     }
 
     public void setText(string username)
     {
-        throw new NotImplementedException();
+        text = username ?? string.Empty;
     }
 }

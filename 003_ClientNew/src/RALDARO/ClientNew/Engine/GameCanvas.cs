@@ -76,9 +76,20 @@ public class GameCanvas
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// The OK dialog startOK opened: its text and the action id its OK runs. Null text when no
+    /// dialog is up.
+    /// </summary>
+    public static string dlgText;
+    public static int dlgActionId;
+
+    /// <summary>
+    /// Closes the OK dialog and the wait dialog.
+    /// </summary>
     public static void endDlg()
     {
-        throw new NotImplementedException();
+        dlgText = null;
+        InfoDlg.hide();
     }
 
     public static bool IsBootstrapReady()
@@ -86,9 +97,12 @@ public class GameCanvas
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// server.json's auto_download_resource: whether the server's -74 download runs.
+    /// </summary>
     public static bool isGetResourceFromServer()
     {
-        throw new NotImplementedException();
+        return ServerConfig.AutoDownloadResource;
     }
 
     public static void loadBG(int bgID)
@@ -133,7 +147,8 @@ public class GameCanvas
 
     public static void startOK(string info, int actionID, object p)
     {
-        throw new NotImplementedException();
+        dlgText = info;
+        dlgActionId = actionID;
     }
 
     public static void startOKDlg(string info)
@@ -146,9 +161,20 @@ public class GameCanvas
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// Back to the given server screen with the connection target taken from the selected
+    /// server, so the next connect goes there.
+    /// </summary>
     public void doResetToLoginScr(ServerListScreen serverListScreen)
     {
-        throw new NotImplementedException();
+        int i = ServerListScreen.ipSelect;
+        if (ServerListScreen.address != null && i >= 0 && i < ServerListScreen.address.Length)
+        {
+            GameMidlet.IP = ServerListScreen.address[i];
+            GameMidlet.PORT = (ushort)ServerListScreen.port[i];
+            LoginScr.serverName = ServerListScreen.nameServer[i];
+        }
+        serverListScreen.switchToMe();
     }
 
     public void keyPressedz(int keyCode)

@@ -35,9 +35,12 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The ad service lives outside the client; this build has none, so nothing is shown.
+        /// publicID and strAdmob stay as the server sent them.
+        /// </summary>
         public static void createAdmob()
         {
-            throw new NotImplementedException();
         }
 
         public static void onConnectOK()

@@ -11,6 +11,7 @@ public class ClientInput
     private static ClientInput instance;
 
     public TField[] tf;
+    public string title;
 
     public static ClientInput gI()
     {
@@ -19,8 +20,14 @@ public class ClientInput
         return instance;
     }
 
+    /// <summary>
+    /// Opens the dialog with count empty fields of type any.
+    /// </summary>
     public void setInput(int count, string title)
     {
-        throw new NotImplementedException();
+        this.title = title;
+        tf = new TField[count];
+        for (int i = 0; i < count; i++)
+            tf[i] = new TField();
     }
 }
