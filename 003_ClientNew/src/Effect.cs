@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using RALDARO.ClientNew.Engine;
 
 public class Effect
 {
@@ -15,14 +17,19 @@ public class Effect
     public float x;
     public int y;
 
+    /// <summary>World events the effect belongs to; empty when it belongs to none.</summary>
+    private readonly List<int> eventIds = new List<int>();
+
     public Effect(int effId, int x, int y, int loop, int dx, int dy)
     {
         this.x = x;
         this.y = y;
+        enabled = true;
     }
 
     public Effect(int effId, Char owner, sbyte value1, int value2, short value3, sbyte value4)
     {
+        enabled = true;
     }
 
     public static void ClearPendingEffectReloads()
@@ -32,16 +39,26 @@ public class Effect
 
     public void AddEventId(int evId)
     {
-        throw new NotImplementedException();
+        if (!eventIds.Contains(evId))
+            eventIds.Add(evId);
     }
 
+    /// <summary>False while the map has the effect switched off.</summary>
     public bool isPaintz()
     {
-        throw new NotImplementedException();
+        return enabled;
     }
 
+    /// <summary>An effect of world events shows only while one of its events is active.</summary>
     public bool ShouldRenderNow()
     {
-        throw new NotImplementedException();
+        if (eventIds.Count == 0)
+            return true;
+        for (int i = 0; i < eventIds.Count; i++)
+        {
+            if (GameCanvas.activeWorldEventIds != null && GameCanvas.activeWorldEventIds.Contains(eventIds[i]))
+                return true;
+        }
+        return false;
     }
 }

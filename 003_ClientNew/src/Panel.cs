@@ -14,7 +14,8 @@ public class Panel
     public static string specialInfo;
     public static string strWantToBuy;
     public static MyVector vGameInfo = new MyVector();
-    public static int WIDTH_PANEL;
+    /// <summary>Width of the panel in game pixels; the first commit names no value, 176 is chosen here.</summary>
+    public static int WIDTH_PANEL = 176;
     public Char charMenu;
     public string clanReport;
     public Clan[] clans;

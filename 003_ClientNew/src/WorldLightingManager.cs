@@ -540,7 +540,7 @@ public static class WorldLightingManager
     public static void PaintRadialLight(mGraphics g, float worldX, float worldY, float radius, Color lightColor, float intensity = 1.0f)
     {
         if (g == null) return;
-        if (!IsNight(TileMap.currGameHour)) return;
+        if (!IsNightTime()) return;
 
         ImageTexture tex = GetRadialGlowTexture();
         if (tex == null) return;

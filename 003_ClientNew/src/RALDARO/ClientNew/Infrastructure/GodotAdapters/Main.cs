@@ -26,6 +26,11 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
             GameCanvas.instance = GameMidlet.gameCanvas;
             // 2 is the zoom ResourcesShim falls back to when none is set.
             mGraphics.zoomLevel = 2;
+            // The canvas in game pixels: the host node's area at this zoom.
+            GameCanvas.w = (int)(MainGodot.Instance.CustomMinimumSize.X / mGraphics.zoomLevel);
+            GameCanvas.h = (int)(MainGodot.Instance.CustomMinimumSize.Y / mGraphics.zoomLevel);
+            GameCanvas.hw = GameCanvas.w / 2;
+            GameCanvas.hh = GameCanvas.h / 2;
             res = "res";
             // server.json gives the cluster URL; the CDN sync then applies the server list and
             // connects.
