@@ -19,7 +19,13 @@ public class mFont
 
     public static void init()
     {
-        throw new NotImplementedException();
+        tahoma_7 = new mFont();
+        tahoma_7_green2 = new mFont();
+        tahoma_7_white = new mFont();
+        tahoma_7_yellow = new mFont();
+        tahoma_7b_green2 = new mFont();
+        tahoma_7b_white = new mFont();
+        tahoma_7b_yellow = new mFont();
     }
 
     public void drawString(mGraphics g, string text, int x, int y, int align)

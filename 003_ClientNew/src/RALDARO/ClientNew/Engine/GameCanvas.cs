@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using RALDARO.ClientNew.Infrastructure.Collections;
 using RALDARO.ClientNew.Infrastructure.GodotAdapters;
+using RALDARO.ClientNew.Network.Core;
+using ElleVia.Extensions;
 
 namespace RALDARO.ClientNew.Engine;
 
@@ -68,7 +70,17 @@ public class GameCanvas
 
     public static void connect()
     {
-        throw new NotImplementedException();
+        // The transport registered at start keeps the address it was made with; once the cluster
+        // JSON has moved GameMidlet.IP/PORT, a transport for the new address takes its place.
+        var client = DIExtensions.GetModelI<RaldaroClientTransport>();
+        if (client.Host != GameMidlet.IP || client.Port != GameMidlet.PORT)
+        {
+            client.Disconnect();
+            client = new RaldaroClientTransport(GameMidlet.IP, GameMidlet.PORT);
+            DIExtensions.SetModelI(client);
+        }
+        if (!client.IsConnected)
+            client.ConnectAsync();
     }
 
     public static void debug(string tag, int level)
@@ -94,7 +106,14 @@ public class GameCanvas
 
     public static bool IsBootstrapReady()
     {
-        throw new NotImplementedException();
+        // Ready once every bootstrap file the cluster JSON names is in the resources cache.
+        string cacheRoot = Godot.ProjectSettings.GlobalizePath("user://resources_cache");
+        foreach (var file in ServerConfig.BootstrapFiles)
+        {
+            if (!System.IO.File.Exists(System.IO.Path.Combine(cacheRoot, file)))
+                return false;
+        }
+        return true;
     }
 
     /// <summary>
@@ -117,7 +136,7 @@ public class GameCanvas
 
     public static Image loadImage(string path)
     {
-        throw new NotImplementedException();
+        return mSystem.loadImage(path);
     }
 
     public static void loadNatureEffectsConfig(bool force)
@@ -142,7 +161,9 @@ public class GameCanvas
 
     public static void ReloadAllAssets()
     {
-        throw new NotImplementedException();
+        // The canvas's own images, read again from the resources cache (null while not there).
+        imgLoadingBg = loadImage("/mainImage/loading_bg.png");
+        imgShuriken = loadImage("/mainImage/myTexture2df.png");
     }
 
     public static void startOK(string info, int actionID, object p)

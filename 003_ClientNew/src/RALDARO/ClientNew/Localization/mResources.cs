@@ -34,7 +34,28 @@ namespace RALDARO.ClientNew.Localization
 
         public static void loadLanguague()
         {
-            throw new NotImplementedException();
+            // The tree holds no text tables, so both languages get these plain English texts; what the
+            // server sends is translated by LocalizationBridge.
+            CANCEL = "Cancel";
+            cannot_find_clan = "Clan not found";
+            donate = "Donate";
+            downloading_data = "Downloading data";
+            inventory = new string[] { "Inventory" };
+            hasJustUpgrade1 = "You have just upgraded ";
+            hasJustUpgrade2 = ".";
+            HP = "HP";
+            KI = "KI";
+            petMainTab = new string[][] { new string[] { "Pet" } };
+            LEARN_SKILL = "Learned";
+            miss = "Miss";
+            playNew = "Play new";
+            receive = "Receive";
+            zone = "Zone";
+            // Messages and questions.
+            pls_restart_game_error = "An error occurred, please restart the game";
+            plsRestartGame = "Please restart the game";
+            say_wat_do_u_want_to_buy = "What do you want to buy?";
+            say_wat_do_u_want_to_buy2 = "What else do you want to buy?";
         }
     }
 }

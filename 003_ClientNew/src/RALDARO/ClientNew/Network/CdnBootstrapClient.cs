@@ -100,6 +100,9 @@ public static class CdnBootstrapClient
                 {
                     IsBootstrapDone = bootstrapReady;
                     HasFailed = !bootstrapReady;
+                    // server.json's auto_download_resource starts phase 2 once the bootstrap is in.
+                    if (bootstrapReady && ServerConfig.AutoDownloadResource)
+                        StartAssetsDownload();
                 }
             }
             catch (Exception ex)

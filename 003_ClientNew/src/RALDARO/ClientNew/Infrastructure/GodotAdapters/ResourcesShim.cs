@@ -58,6 +58,8 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
             // become visible.
             lock (_cacheLock)
             {
+                // Disposing stops the dropped cache's file watcher.
+                _fileCache?.Dispose();
                 _fileCache = null;
             }
         }
@@ -158,8 +160,10 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
                 foreach (var ext in exts)
                 {
                     string vPath = "/" + attempt + ext;
-                    if (fileCache.TryGetValue(vPath.AsSpan(), out bytes))
+                    // A miss gives an empty array, not null, so bytes is set only on a hit.
+                    if (fileCache.TryGetValue(vPath.AsSpan(), out var hit))
                     {
+                        bytes = hit;
                         loadedPath = vPath;
                         break;
                     }
@@ -186,8 +190,9 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
                     foreach (var ext in exts)
                     {
                         string xzoomVPath = "/" + xzoomPath + ext;
-                        if (fileCache.TryGetValue(xzoomVPath.AsSpan(), out bytes))
+                        if (fileCache.TryGetValue(xzoomVPath.AsSpan(), out var hit))
                         {
+                            bytes = hit;
                             loadedPath = xzoomVPath;
                             break;
                         }

@@ -28,7 +28,9 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
 
         public static Image loadImage(string path)
         {
-            throw new NotImplementedException();
+            // Null when the file is not in the resources.
+            byte[] data = Resources.ReadResourceBytes(path);
+            return data == null || data.Length == 0 ? null : Image.createImage(data);
         }
 
         public static string numberTostring(long number)
