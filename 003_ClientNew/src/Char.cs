@@ -206,7 +206,9 @@ public class Char
 
     public void addEffChar(Effect effect)
     {
-        throw new NotImplementedException();
+        // An effect with the id of one already on the character replaces it.
+        removeEffChar(0, effect.effId);
+        vEffChar.addElement(effect);
     }
 
     public void addInfo(string info)
@@ -216,37 +218,73 @@ public class Char
 
     public void applyCharLevelPercent()
     {
-        throw new NotImplementedException();
+        // cLevelPercent is kept in hundredths of a percent, the scale the HUD divides by 100.
+        cLevelPercent = RALDARO.ClientNew.Engine.LevelExpEngine.CalculateLevelAndExp(cExp).percent;
     }
 
     public void boxSort()
     {
-        throw new NotImplementedException();
+        // The items of the box move to the front in their order; the empty slots go to the end.
+        if (arrItemBox == null)
+            return;
+        var items = new List<Item>();
+        foreach (var item in arrItemBox)
+        {
+            if (item != null)
+                items.Add(item);
+        }
+        for (int i = 0; i < arrItemBox.Length; i++)
+        {
+            arrItemBox[i] = i < items.Count ? items[i] : null;
+            if (arrItemBox[i] != null)
+                arrItemBox[i].indexUI = i;
+        }
     }
 
     public void checkHaveFoot()
     {
-        throw new NotImplementedException();
+        // The foot decoration is painted from idFoot, which -71 sends; a negative id means none.
+        if (idFoot < 0)
+            idFoot = -1;
     }
 
     public void checkHavePet()
     {
-        throw new NotImplementedException();
+        // A follower pet stays only while the character has one (idPet from -71).
+        if (idPet < 0 && petFollow != null)
+        {
+            petFollow.remove();
+            petFollow = null;
+        }
     }
 
     public void createShadow(int x, int y, int value)
     {
-        throw new NotImplementedException();
+        // The afterimage left where the character stood, shown for value ticks.
+        xShadow = x;
+        yShadow = y;
+        tShadow = value;
     }
 
     public void doInjure()
     {
-        throw new NotImplementedException();
+        // The hit pose without damage figures, the one a server effect of type 2 asks for.
+        tInjure = 4;
     }
 
     public void doInjure(long hpLoss, long value, bool isCrit, bool flag)
     {
-        throw new NotImplementedException();
+        // HP falls by the damage; the figure flies above the head, a critical in the fatal font, a
+        // miss when nothing was lost.
+        cHP = Math.Max(0L, cHP - hpLoss);
+        cMP = Math.Max(0L, cMP - value);
+        tInjure = 4;
+        if (hpLoss > 0)
+            GameScr.startFlyText("-" + hpLoss, cx, cy - ch - 10, 0, -2, isCrit ? mFont.FATAL : mFont.ORANGE);
+        else
+            GameScr.startFlyText(RALDARO.ClientNew.Localization.mResources.miss, cx, cy - ch - 10, 0, -2, mFont.MISS);
+        if (cHP == 0L)
+            statusMe = 14;
     }
 
     public int getAvatar(short head)
@@ -256,22 +294,35 @@ public class Char
 
     public void hide()
     {
-        throw new NotImplementedException();
+        isHide = true;
     }
 
     public bool isAttacPlayerStatus()
     {
-        throw new NotImplementedException();
+        // A PK type other than 0 makes the character one the player may attack.
+        return cTypePk != 0;
     }
 
     public void liveFromDead()
     {
-        throw new NotImplementedException();
+        // Back on its feet with full HP and MP, standing.
+        cHP = cHPFull;
+        cMP = cMPFull;
+        isDie = false;
+        statusMe = 1;
+        isLockMove = false;
     }
 
     public void moveTo(short toX, short toY, int value)
     {
-        throw new NotImplementedException();
+        // The character walks from where it is to the point the server sends; the move is
+        // completed by its update, which reads currentMovePoint.
+        if (cx == toX && cy == toY)
+            return;
+        currentMovePoint = new MovePoint { xEnd = toX, yEnd = toY };
+        cdir = toX > cx ? 1 : (toX < cx ? -1 : cdir);
+        if (statusMe != 14 && statusMe != 5)
+            statusMe = 2;
     }
 
     public void paintHeadWithXY(mGraphics g, int x, int y, int anchor)
@@ -281,37 +332,57 @@ public class Char
 
     public void removeEffChar(int type, int effId)
     {
-        throw new NotImplementedException();
+        // type -1 takes every effect off; otherwise the effects with this id.
+        if (type == -1)
+        {
+            vEffChar.removeAllElements();
+            return;
+        }
+        for (int i = vEffChar.size() - 1; i >= 0; i--)
+        {
+            if (((Effect)vEffChar.elementAt(i)).effId == effId)
+                vEffChar.removeElementAt(i);
+        }
     }
 
     public void saveLoadPreviousSkill()
     {
-        throw new NotImplementedException();
+        // After a skill that took the place of the selected one, the selected one comes back.
+        if (previousSkill != null)
+        {
+            myskill = previousSkill;
+            previousSkill = null;
+        }
     }
 
     public void setAutoSkillPaint(SkillPaint skillPaint, int value)
     {
-        throw new NotImplementedException();
+        // A skill that keeps playing by itself until the server stops it.
+        skillPaintRandomPaint = skillPaint;
+        setSkillPaint(skillPaint, value);
     }
 
     public void setDefaultBody()
     {
-        throw new NotImplementedException();
+        body = defaultPart(1);
     }
 
     public void setDefaultLeg()
     {
-        throw new NotImplementedException();
+        leg = defaultPart(2);
     }
 
     public void setDefaultPart()
     {
-        throw new NotImplementedException();
+        // No item on the body: the bare parts of the character's gender.
+        setDefaultWeapon();
+        setDefaultBody();
+        setDefaultLeg();
     }
 
     public void setDefaultWeapon()
     {
-        throw new NotImplementedException();
+        wp = -1;
     }
 
     public void setFusion(int fusionState, int maxHp, int xHp, int xExp, int xDame)
@@ -331,38 +402,92 @@ public class Char
 
     public void setSkillPaint(SkillPaint skillPaint, int value)
     {
-        throw new NotImplementedException();
+        // value 0 plays the skill's standing frames, 1 its frames in the air.
+        this.skillPaint = skillPaint;
+        isSkillFly = value == 1;
+        indexSkillPaint = 0;
     }
 
     public void SetSkillPaint_NEW(short skillId, bool isPaint, sbyte blChargeEffect, sbyte cachedChargeId, sbyte blTypeSkill, short skillId2, sbyte cachedVariant)
     {
-        throw new NotImplementedException();
+        // The skill the character uses now; painted only when the server says so.
+        skillTemplateId = skillId;
+        if (!isPaint)
+            return;
+        setSkillPaint(GameScr.sks != null && skillId2 >= 0 && skillId2 < GameScr.sks.Length ? GameScr.sks[skillId2] : null, blTypeSkill);
+        isCharge = blChargeEffect > 0;
     }
 
     public void SetSkillPaint_STT(int value, short skillId, Point batchStart, short timeFinish, short batchEnd, sbyte batchSize, Point[] points, sbyte packetSize)
     {
-        throw new NotImplementedException();
+        // A skill aimed at a point: the character turns to it and plays the skill.
+        skillTemplateId = skillId;
+        if (batchStart != null && batchStart.x != cx)
+            cdir = batchStart.x > cx ? 1 : -1;
+        setSkillPaint(GameScr.sks != null && skillId >= 0 && skillId < GameScr.sks.Length ? GameScr.sks[skillId] : null, value);
     }
 
     public void show()
     {
-        throw new NotImplementedException();
+        isHide = false;
     }
 
     public void stopUseChargeSkill()
     {
-        throw new NotImplementedException();
+        isCharge = false;
+        isFlyAndCharge = false;
+        isStandAndCharge = false;
+        isLockMove = false;
     }
 
     public void useChargeSkill(bool flag)
     {
-        throw new NotImplementedException();
+        // flag picks charging in the air over charging on the ground; the character holds still.
+        isCharge = true;
+        isFlyAndCharge = flag;
+        isStandAndCharge = !flag;
+        isLockMove = true;
     }
 
     public void waitToDie(short x, short y)
     {
-        throw new NotImplementedException();
+        // Killed: the character falls to where the server says and lies dead there.
+        cHP = 0L;
+        isDie = true;
+        statusMe = 14;
+        cx = x;
+        cy = y;
+        if (this == myChar)
+        {
+            meDead = true;
+            isLockMove = true;
+        }
     }
+
+    /// <summary>
+    /// The default part of the character's gender at index (1 body, 2 legs) of the table -30
+    /// sends in GameScr.info1.charId, or -1 before it came.
+    /// </summary>
+    private short defaultPart(int index)
+    {
+        int[][] ids = GameScr.info1?.charId;
+        if (ids == null || cgender < 0 || cgender >= ids.Length || ids[cgender] == null)
+            return -1;
+        return (short)ids[cgender][index];
+    }
+
+    /// <summary>
+    /// The effects shown on the character (-128, back decorations), by effect id.
+    /// </summary>
+    public MyVector vEffChar = new MyVector();
+    public bool isHide;
+    public int xShadow;
+    public int yShadow;
+    public int tShadow;
+    public int tInjure;
+    public Skill previousSkill;
+    public bool isSkillFly;
+    public int indexSkillPaint;
 
     public class BackDeco
     {

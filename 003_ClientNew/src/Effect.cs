@@ -1,8 +1,12 @@
 using System;
+using System.Collections.Generic;
 
 public class Effect
 {
     public static MyVector newEff = new MyVector();
+    public int effId;
+    public Char c;
+    public List<int> eventIds = new List<int>();
     public bool enabled;
     public int indexFrom;
     public int indexTo;
@@ -17,12 +21,18 @@ public class Effect
 
     public Effect(int effId, int x, int y, int loop, int dx, int dy)
     {
+        this.effId = effId;
+        enabled = true;
         this.x = x;
         this.y = y;
     }
 
     public Effect(int effId, Char owner, sbyte value1, int value2, short value3, sbyte value4)
     {
+        this.effId = effId;
+        c = owner;
+        layer = value1;
+        enabled = true;
     }
 
     public static void ClearPendingEffectReloads()
@@ -32,7 +42,9 @@ public class Effect
 
     public void AddEventId(int evId)
     {
-        throw new NotImplementedException();
+        // The world events this effect belongs to; each id is kept once.
+        if (!eventIds.Contains(evId))
+            eventIds.Add(evId);
     }
 
     public bool isPaintz()

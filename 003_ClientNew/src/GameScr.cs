@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using RALDARO.ClientNew.Engine;
 using RALDARO.ClientNew.Infrastructure.GodotAdapters;
 
 public class GameScr
@@ -97,6 +99,9 @@ public class GameScr
     public int yR;
     public byte zoneRID;
     public int[] zones;
+    public static List<FlyText> vFlyText = new List<FlyText>();
+    public bool isVSStarted;
+    public long timeStartVS;
 
     public static void addEffectEnd(int effectId, int x, int y, int hw, int hh, int value1, int value2, int value3, Char target)
     {
@@ -150,7 +155,14 @@ public class GameScr
 
     public static void loadImg()
     {
-        throw new NotImplementedException();
+        // The bars of the game screen, from the same files the resource loader reads; each is loaded
+        // once.
+        frBarLoad0 ??= GameCanvas.loadImage("/mainImage/myTexture2dlineColor20.png");
+        frBarLoad1 ??= GameCanvas.loadImage("/mainImage/myTexture2dlineColor21.png");
+        frBarLoad2 ??= GameCanvas.loadImage("/mainImage/myTexture2dlineColor22.png");
+        frBarLoad20 ??= GameCanvas.loadImage("/mainImage/myTexture2dlineColor00.png");
+        frBarLoad21 ??= GameCanvas.loadImage("/mainImage/myTexture2dlineColor01.png");
+        frBarLoad22 ??= GameCanvas.loadImage("/mainImage/myTexture2dlineColor02.png");
     }
 
     public static void OnRightMouseDrag(int dx, int dy)
@@ -160,17 +172,23 @@ public class GameScr
 
     public static void startFlyText(string text, int x, int y, int dx, int dy, int type)
     {
-        throw new NotImplementedException();
+        // A figure or word that rises from (x, y) by (dx, dy) per tick, in the font of type.
+        vFlyText.Add(new FlyText { text = text, x = x, y = y, dx = dx, dy = dy, type = type });
     }
 
     public void activeRongThanEff(bool isOwner)
     {
-        throw new NotImplementedException();
+        // The dragon appears in the map; the owner's screen darkens with it.
+        callRongThan(xR, yR);
+        if (isOwner)
+            doiMauTroi();
     }
 
     public void callRongThan(int xR, int yR)
     {
-        throw new NotImplementedException();
+        this.xR = xR;
+        this.yR = yR;
+        isRongThanXuatHien = true;
     }
 
     public void chatVip(string arg)
@@ -185,12 +203,25 @@ public class GameScr
 
     public void doiMauTroi()
     {
-        throw new NotImplementedException();
+        // The sky goes dark while the dragon is out and back when it leaves.
+        GameCanvas.isNightSky = isRongThanXuatHien;
     }
 
     public void getFlagImage(int charId, short flagId)
     {
-        throw new NotImplementedException();
+        // The image of a PK flag the server has listed (-103 type 2), given to the character flying it.
+        Char ch = charId == Char.myCharz().charID ? Char.myCharz() : findCharInMap(charId);
+        if (ch == null)
+            return;
+        for (int i = 0; i < vFlag.size(); i++)
+        {
+            PKFlag flag = (PKFlag)vFlag.elementAt(i);
+            if (flag.cflag == flagId)
+            {
+                ch.flagImage = flag.IDimageFlag;
+                return;
+            }
+        }
     }
 
     public void giaodich(int charId)
@@ -200,12 +231,15 @@ public class GameScr
 
     public void hideRongThan()
     {
-        throw new NotImplementedException();
+        isRongThanXuatHien = false;
     }
 
     public void hideRongThanEff()
     {
-        throw new NotImplementedException();
+        // The dragon leaves the map it was called in, and the sky clears.
+        activeRongThan = false;
+        hideRongThan();
+        doiMauTroi();
     }
 
     public void initSelectChar()
@@ -215,12 +249,13 @@ public class GameScr
 
     public bool isMeCanAttackMob(Mob mobFocus)
     {
-        throw new NotImplementedException();
+        // Monsters can always be attacked; a player's summoned monster only in a PK state.
+        return mobFocus != null && (!mobFocus.isMobMe || Char.myCharz().cTypePk != 0);
     }
 
     public bool isVS()
     {
-        throw new NotImplementedException();
+        return isVSStarted;
     }
 
     public void loadGameScr()
@@ -230,22 +265,29 @@ public class GameScr
 
     public void loadSkillShortcut()
     {
-        throw new NotImplementedException();
+        // Without shortcuts from the server the fight skills fill the keys and the screen in order.
+        if (keySkill == null)
+            keySkill = fightSkills();
+        if (onScreenSkill == null)
+            onScreenSkill = fightSkills();
     }
 
     public void onCSkill(short[] skillIds)
     {
-        throw new NotImplementedException();
+        // The selected skill, by template id.
+        Skill[] skills = findSkills(skillIds);
+        if (skills.Length > 0 && skills[0] != null)
+            Char.myCharz().myskill = skills[0];
     }
 
     public void onKSkill(short[] skillIds)
     {
-        throw new NotImplementedException();
+        keySkill = findSkills(skillIds);
     }
 
     public void onOSkill(short[] skillIds)
     {
-        throw new NotImplementedException();
+        onScreenSkill = findSkills(skillIds);
     }
 
     public void readArrow()
@@ -275,16 +317,80 @@ public class GameScr
 
     public void sortSkill()
     {
-        throw new NotImplementedException();
+        // Skills are listed by template id.
+        sortByTemplate(Char.myCharz().vSkill);
+        sortByTemplate(Char.myCharz().vSkillFight);
     }
 
     public void starVS()
     {
-        throw new NotImplementedException();
+        // The fight in the arena starts now.
+        isVSStarted = true;
+        timeStartVS = mSystem.currentTimeMillis();
     }
 
     public void switchToMe()
     {
         throw new NotImplementedException();
+    }
+
+    /// <summary>
+    /// The fight skills of my character, in order.
+    /// </summary>
+    private static Skill[] fightSkills()
+    {
+        MyVector v = Char.myCharz().vSkillFight;
+        Skill[] skills = new Skill[v.size()];
+        for (int i = 0; i < skills.Length; i++)
+            skills[i] = (Skill)v.elementAt(i);
+        return skills;
+    }
+
+    /// <summary>
+    /// My character's skills of these template ids; an id it has no skill for (or -1) leaves an
+    /// empty slot.
+    /// </summary>
+    private static Skill[] findSkills(short[] templateIds)
+    {
+        if (templateIds == null)
+            return new Skill[0];
+        Skill[] skills = new Skill[templateIds.Length];
+        MyVector v = Char.myCharz().vSkill;
+        for (int i = 0; i < templateIds.Length; i++)
+        {
+            for (int j = 0; j < v.size(); j++)
+            {
+                Skill skill = (Skill)v.elementAt(j);
+                if (skill.template != null && skill.template.id == templateIds[i])
+                {
+                    skills[i] = skill;
+                    break;
+                }
+            }
+        }
+        return skills;
+    }
+
+    private static void sortByTemplate(MyVector v)
+    {
+        List<Skill> skills = new List<Skill>();
+        for (int i = 0; i < v.size(); i++)
+            skills.Add((Skill)v.elementAt(i));
+        skills.Sort((a, b) => (a.template?.id ?? 0).CompareTo(b.template?.id ?? 0));
+        for (int i = 0; i < skills.Count; i++)
+            v.setElementAt(skills[i], i);
+    }
+
+    /// <summary>
+    /// One text of startFlyText.
+    /// </summary>
+    public class FlyText
+    {
+        public string text;
+        public int x;
+        public int y;
+        public int dx;
+        public int dy;
+        public int type;
     }
 }

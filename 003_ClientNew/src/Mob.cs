@@ -34,6 +34,10 @@ public class Mob
     public int y;
     public int yFirst;
     public int ySd;
+    public Mob mobToAttack;
+    public EffectFrame[] frameCache;
+    public int tInjure;
+    public int per;
 
     public Mob()
     {
@@ -53,7 +57,11 @@ public class Mob
 
     public void attackOtherMob(Mob mob)
     {
-        throw new NotImplementedException();
+        // A summoned monster turns on another monster.
+        if (mob == null)
+            return;
+        mobToAttack = mob;
+        dir = mob.x > x ? 1 : -1;
     }
 
     public void getData()
@@ -63,41 +71,53 @@ public class Mob
 
     public int getH()
     {
-        throw new NotImplementedException();
+        if (h > 0)
+            return h;
+        MobTemplate template = getTemplate();
+        return template?.data != null ? template.data.height : 0;
     }
 
     public MobTemplate getTemplate()
     {
-        throw new NotImplementedException();
+        return arrMobTemplate != null && templateId >= 0 && templateId < arrMobTemplate.Length ? arrMobTemplate[templateId] : null;
     }
 
     public int getY()
     {
-        throw new NotImplementedException();
+        return y;
     }
 
     public void ResetFrameCache()
     {
-        throw new NotImplementedException();
+        // The next paint takes its frames from the template's data again.
+        frameCache = null;
     }
 
     public void setAttack(Char ch)
     {
-        throw new NotImplementedException();
+        // The monster strikes the character with the damage the server set in dame.
+        if (ch == null)
+            return;
+        dir = ch.cx > x ? 1 : -1;
+        ch.doInjure(dame, dameMp, false, true);
     }
 
     public void setInjure()
     {
-        throw new NotImplementedException();
+        tInjure = 4;
     }
 
     public void startDie()
     {
-        throw new NotImplementedException();
+        // Status 0 is a dead monster; the handlers skip one already dead.
+        hp = 0;
+        status = 0;
+        updateHp_bar();
     }
 
     public void updateHp_bar()
     {
-        throw new NotImplementedException();
+        // The HP bar shows the percent of HP left.
+        per = maxHp > 0 ? (int)Math.Clamp(hp * 100 / maxHp, 0L, 100L) : 0;
     }
 }
