@@ -7,19 +7,32 @@ public class InfoMe
     public int cmy;
     public bool isDone;
     public bool isUpdate;
+    public MyVector vInfo = new MyVector();
 
     public void addInfo(string info)
     {
-        throw new NotImplementedException();
+        addInfo(info, 0);
     }
 
     public void addInfo(string info, int type)
     {
-        throw new NotImplementedException();
+        // Messages queue up and are shown one after another.
+        vInfo.addElement(new Info { text = info, type = type });
+        isUpdate = true;
+        isDone = false;
     }
 
     public void addInfoWithChar(string info, Char ch, bool flag)
     {
         throw new NotImplementedException();
+    }
+
+    /// <summary>
+    /// One message of addInfo and its kind.
+    /// </summary>
+    public class Info
+    {
+        public string text;
+        public int type;
     }
 }

@@ -20,14 +20,22 @@ public class Item
     public int quantity;
     public string reason;
     public ItemTemplate template;
+    public short headTemp;
+    public short bodyTemp;
+    public short legTemp;
+    public short bagTemp;
 
     public void getCompare()
     {
-        throw new NotImplementedException();
+        compare = RALDARO.ClientNew.Engine.GameCanvas.panel.getCompare(this);
     }
 
     public void setPartTemp(short value1, short value2, short value3, short value4)
     {
-        throw new NotImplementedException();
+        // The parts a character would wear with this item, for trying it on in a shop.
+        headTemp = value1;
+        bodyTemp = value2;
+        legTemp = value3;
+        bagTemp = value4;
     }
 }

@@ -4,9 +4,14 @@ public class ItemTime
 {
     public short id;
 
+    public int seconds;
+    public long curr;
+    public long last;
+
     public ItemTime(short id, short seconds)
     {
         this.id = id;
+        initTime(seconds);
     }
 
     /// <summary>
@@ -30,6 +35,8 @@ public class ItemTime
 
     public void initTime(short seconds)
     {
-        throw new NotImplementedException();
+        // The timer starts again from seconds.
+        this.seconds = seconds;
+        curr = last = RALDARO.ClientNew.Infrastructure.GodotAdapters.mSystem.currentTimeMillis();
     }
 }

@@ -2,13 +2,26 @@ using System;
 
 public class Menu
 {
+    public MyVector menuItems;
+    public int pos;
+    public int selected;
+    public bool showCloseButton;
+    public bool showMenu;
+
     public void startAt(MyVector menuItems, int pos)
     {
-        throw new NotImplementedException();
+        // The menu opens with these commands at position pos.
+        this.menuItems = menuItems;
+        this.pos = pos;
+        selected = 0;
+        showCloseButton = true;
+        showMenu = true;
     }
 
     public void startWithoutCloseButton(MyVector menuItems, int pos)
     {
-        throw new NotImplementedException();
+        // A menu whose only way out is one of its commands.
+        startAt(menuItems, pos);
+        showCloseButton = false;
     }
 }

@@ -46,6 +46,55 @@ public class Panel
     public MyVector vPlayerMenu_id = new MyVector();
     public MyVector vTop = new MyVector();
 
+    /// <summary>
+    /// Panel types: the index of the panel's tabs in tabName. 1, 7, 21 and 25 are the ones the
+    /// handlers name; the others are chosen here.
+    /// </summary>
+    public const int TYPE_SHOP = 1;
+    public const int TYPE_ZONE = 3;
+    public const int TYPE_BODY = 7;
+    public const int TYPE_FLAG = 10;
+    public const int TYPE_ENEMY = 11;
+    public const int TYPE_KIGUI = 12;
+    public const int TYPE_PET_MAIN = 21;
+    public const int TYPE_INTRINSIC = 25;
+    public sbyte shopType;
+    public sbyte requestResult;
+    public string requestText;
+    public sbyte requestMonNeed;
+    public sbyte requestMonCountNeed;
+    public sbyte saleInfo;
+    public string saleContent;
+    public short saleQuantity;
+
+    public Panel()
+    {
+        tabName = new string[TYPE_INTRINSIC + 1][][];
+    }
+
+    private void setType(int type)
+    {
+        this.type = type;
+        currentTabIndex = 0;
+    }
+
+    private static long optionSum(Item item)
+    {
+        long sum = 0;
+        if (item.itemOption != null)
+        {
+            foreach (ItemOption option in item.itemOption)
+            {
+                if (option?.param != null)
+                {
+                    foreach (int value in option.param)
+                        sum += value;
+                }
+            }
+        }
+        return sum;
+    }
+
     public static void updateCharms(string value)
     {
         throw new NotImplementedException();
@@ -58,17 +107,29 @@ public class Panel
 
     public int getCompare(Item item)
     {
-        throw new NotImplementedException();
+        // How the item stands against the one of its type on my body: 1 better, 0 equal, -1 worse;
+        // -1 also when it cannot be compared.
+        if (item?.template == null || item.itemOption == null)
+            return -1;
+        Item[] body = Char.myCharz().arrItemBody;
+        if (body == null)
+            return 1;
+        foreach (Item worn in body)
+        {
+            if (worn?.template != null && worn.template.type == item.template.type)
+                return Math.Sign(optionSum(item) - optionSum(worn));
+        }
+        return 1;
     }
 
     public void hide()
     {
-        throw new NotImplementedException();
+        isShow = false;
     }
 
     public void hideNow()
     {
-        throw new NotImplementedException();
+        isShow = false;
     }
 
     public void initLogMessage()
@@ -83,12 +144,19 @@ public class Panel
 
     public void itemRequest(sbyte blResult, string text, sbyte blMonNeed, sbyte blMonCountNeed)
     {
-        throw new NotImplementedException();
+        // The server's answer to an item request: its result, text and the monsters it still needs.
+        requestResult = blResult;
+        requestText = text;
+        requestMonNeed = blMonNeed;
+        requestMonCountNeed = blMonCountNeed;
     }
 
     public void saleRequest(sbyte blInfo, string content, short quantity)
     {
-        throw new NotImplementedException();
+        // The server's answer to a sale: its kind, text and the quantity it is about.
+        saleInfo = blInfo;
+        saleContent = content;
+        saleQuantity = quantity;
     }
 
     public void setTabClans()
@@ -103,22 +171,24 @@ public class Panel
 
     public void setTabPetInventory()
     {
-        throw new NotImplementedException();
+        currentTabIndex = 0;
+        currentListLength = Char.myPetz().arrItemBody != null ? Char.myPetz().arrItemBody.Length : 0;
     }
 
     public void setTabPlayerMenu()
     {
-        throw new NotImplementedException();
+        currentListLength = vPlayerMenu.size();
     }
 
     public void setTabSpeacialSkill()
     {
-        throw new NotImplementedException();
+        string[][] info = (isShowingPetIntrinsic ? Char.myPetz() : Char.myCharz()).infoSpeacialSkill;
+        currentListLength = info != null && currentTabIndex >= 0 && currentTabIndex < info.Length ? info[currentTabIndex].Length : 0;
     }
 
     public void setTypeBodyOnly()
     {
-        throw new NotImplementedException();
+        setType(TYPE_BODY);
     }
 
     public void setTypeBox()
@@ -128,12 +198,14 @@ public class Panel
 
     public void setTypeEnemy()
     {
-        throw new NotImplementedException();
+        setType(TYPE_ENEMY);
+        currentListLength = vEnemy.size();
     }
 
     public void setTypeFlag()
     {
-        throw new NotImplementedException();
+        setType(TYPE_FLAG);
+        currentListLength = vFlag.size();
     }
 
     public void setTypeGiaoDich(Char ch)
@@ -143,17 +215,20 @@ public class Panel
 
     public void setTypeKiGuiOnly()
     {
-        throw new NotImplementedException();
+        setType(TYPE_KIGUI);
     }
 
     public void setTypePetMain()
     {
-        throw new NotImplementedException();
+        setType(TYPE_PET_MAIN);
+        setTabPetInventory();
     }
 
     public void setTypeShop(sbyte type)
     {
-        throw new NotImplementedException();
+        // type is the kind of shop the server opened (-44); the tabs are in tabName[TYPE_SHOP].
+        setType(TYPE_SHOP);
+        shopType = type;
     }
 
     public void setTypeTop(sbyte type)
@@ -163,17 +238,19 @@ public class Panel
 
     public void setTypeZone()
     {
-        throw new NotImplementedException();
+        setType(TYPE_ZONE);
+        currentListLength = GameScr.gI().zones != null ? GameScr.gI().zones.Length : 0;
     }
 
     public void show()
     {
-        throw new NotImplementedException();
+        isShow = true;
     }
 
     public void showIntrinsicPanel(bool isPet)
     {
-        throw new NotImplementedException();
+        isShowingPetIntrinsic = isPet;
+        setType(TYPE_INTRINSIC);
     }
 
     public void updateRequest(sbyte recieve, sbyte maxCap)

@@ -30,6 +30,6 @@ public class RadarScr
 
     public void switchToMe()
     {
-        throw new NotImplementedException();
+        RALDARO.ClientNew.Engine.GameCanvas.currentScreen = this;
     }
 }

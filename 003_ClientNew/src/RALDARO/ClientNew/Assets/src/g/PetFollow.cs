@@ -23,6 +23,9 @@ public class PetFollow
 
     public void remove()
     {
-        throw new NotImplementedException();
+        // The pet leaves: it has nowhere left to go.
+        cmtoX = cmx;
+        cmtoY = cmy;
+        idleFrames = runFrames = attackFrames = null;
     }
 }

@@ -16,6 +16,6 @@ public class RegisterScreen
 
     public void switchToMe()
     {
-        throw new NotImplementedException();
+        RALDARO.ClientNew.Engine.GameCanvas.currentScreen = this;
     }
 }
