@@ -33,7 +33,7 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
 
         public static string numberTostring(long number)
         {
-            throw new NotImplementedException();
+            return RALDARO.ClientNew.Infrastructure.Collections.Res.formatNumber(number);
         }
 
         /// <summary>
