@@ -22,6 +22,8 @@ public class Effect
     public Effect(int effId, int x, int y, int loop, int dx, int dy)
     {
         this.effId = effId;
+        // The fourth value is the layer the effect is painted in, as -113 sends it.
+        layer = loop;
         enabled = true;
         this.x = x;
         this.y = y;

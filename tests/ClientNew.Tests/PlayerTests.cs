@@ -48,4 +48,37 @@ public class PlayerTests(ClientHarness client)
         Assert.Equal(150, other.cx);
         Assert.Same(GameScr.nClasss[1], other.nClass);
     }
+
+    [Fact]
+    public void EffectsAurasAndBackDecorationsOnACharacterAndEffectsInTheMap()
+    {
+        var ch = OtherInMap(78);
+        client.Feed(-128, ClientHarness.Payload(m => m.writeByte(0).writeInt(78)
+            .writeShort(40).writeByte(1).writeByte(-1).writeShort(10).writeByte(1)));
+        client.Feed(-128, ClientHarness.Payload(m => m.writeByte(10).writeInt(78).writeShort(9)));
+        client.Feed(-128, ClientHarness.Payload(m => m.writeByte(14).writeInt(78).writeShort(5)
+            .writeByte(2).writeShort(31).writeByte(4).writeShort(30).writeByte(1)));
+        Assert.Equal(40, ((Effect)ch.vEffChar.elementAt(0)).effId);
+        Assert.Equal([9], ch.auras);
+        Assert.Equal([30, 31], ch.backDecos.Select(d => (int)d.id));
+        Assert.Equal(31, ch.bag);
+
+        client.Feed(-128, ClientHarness.Payload(m => m.writeByte(1).writeInt(78).writeShort(40)));
+        Assert.Equal(0, ch.vEffChar.size());
+
+        client.Feed(-64, ClientHarness.Payload(m => m.writeInt(78).writeByte(230)));
+        var back = (Effect)ch.vEffChar.elementAt(0);
+        Assert.Equal((230, 5), (back.effId, back.typeEff));
+
+        int served = ServerEffect.vEffect.size();
+        client.Feed(-30, ClientHarness.Payload(m => m.writeByte(14).writeInt(78).writeLong(640).writeByte(1)));
+        Assert.Equal(640, ch.cHP);
+        Assert.Equal(served + 2, ServerEffect.vEffect.size());
+
+        EffecMn.vEff.removeAllElements();
+        client.Feed(113, ClientHarness.Payload(m => m.writeByte(1).writeByte(0).writeByte(3).writeShort(120).writeShort(90)));
+        var eff = (Effect)EffecMn.vEff.elementAt(0);
+        Assert.Equal((3, 120f, 90, 3), (eff.effId, eff.x, eff.y, eff.layer));
+        Assert.True(BackgroudEffect.HasEffect(3) && TileMap.isStorm);
+    }
 }
