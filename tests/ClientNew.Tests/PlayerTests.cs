@@ -81,4 +81,40 @@ public class PlayerTests(ClientHarness client)
         Assert.Equal((3, 120f, 90, 3), (eff.effId, eff.x, eff.y, eff.layer));
         Assert.True(BackgroudEffect.HasEffect(3) && TileMap.isStorm);
     }
+
+    [Fact]
+    public void PetInfoWithCompanionsThenNoPet()
+    {
+        client.Feed(-107, ClientHarness.Payload(m => m.writeByte(2).writeShort(55)
+            .writeByte(1).writeShort(-1)
+            .writeLong(500).writeLong(900).writeLong(300).writeLong(600).writeLong(80)
+            .writeUTF("Pet").writeUTF("Lv").writeLong(150)
+            .writeLong(7).writeByte(1).writeShort(10).writeShort(20).writeByte(3).writeLong(9)
+            .writeByte(1).writeShort(-1).writeUTF("locked")
+            .writeByte(1).writeByte(0).writeByte(3).writeByte(0)
+            .writeUTF("Ally").writeShort(4).writeInt(6).writeLong(1000).writeBoolean(true)));
+        var pet = Char.myPetz();
+        Assert.True(Char.myCharz().havePet);
+        Assert.Equal((55, 500L, "Pet"), ((int)pet.head, pet.cHP, pet.cName));
+        Assert.Equal(1666, pet.cLevelPercent);
+        Assert.Equal("locked", pet.arrPetSkill[0].moreInfo);
+        Assert.Equal(("Ally", 6, true), (Char.companionParty[0].name, Char.companionParty[0].level, Char.companionParty[0].isVanguard));
+        Assert.Equal(3, Char.companionMaxSlots);
+        Assert.True(GameCanvas.panel.isShow && GameCanvas.panel.type == Panel.TYPE_PET_MAIN);
+
+        client.Feed(-109, ClientHarness.Payload(m => m.writeLong(1000).writeLong(2000).writeLong(30).writeLong(40).writeInt(5)));
+        Assert.Equal((1000L, 2000L, 30L, 40L, 5), (pet.cHPGoc, pet.cMPGoc, pet.cDamGoc, pet.cDefGoc, pet.cCriticalGoc));
+
+        client.Feed(-107, ClientHarness.Payload(m => m.writeByte(0)));
+        Assert.False(Char.myCharz().havePet);
+        Assert.Empty(Char.companionParty);
+    }
+
+    [Fact]
+    public void PetBaseStatsInTheShortIntLayout()
+    {
+        client.Feed(-109, ClientHarness.Payload(m => m.writeInt(1100).writeInt(2100).writeInt(31).writeInt(41).writeByte(6)));
+        var pet = Char.myPetz();
+        Assert.Equal((1100L, 2100L, 31L, 41L, 6), (pet.cHPGoc, pet.cMPGoc, pet.cDamGoc, pet.cDefGoc, pet.cCriticalGoc));
+    }
 }

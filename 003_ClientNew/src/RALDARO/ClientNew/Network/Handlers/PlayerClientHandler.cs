@@ -132,10 +132,13 @@ public class PlayerClientHandler
         {
             return;
         }
-        Char.myPetz().cHPGoc = (packet.RemainingBytes >= 8) ? packet.Read<long>() : packet.Read<int>();
-        Char.myPetz().cMPGoc = (packet.RemainingBytes >= 8) ? packet.Read<long>() : packet.Read<int>();
-        Char.myPetz().cDamGoc = (packet.RemainingBytes >= 8) ? packet.Read<long>() : packet.Read<int>();
-        Char.myPetz().cDefGoc = (packet.RemainingBytes >= 8) ? packet.Read<long>() : packet.Read<int>();
+        // Four longs and an int take 36 bytes; the int layout (four ints and a byte, 33 with the
+        // per-point block) never does.
+        var isLong = packet.RemainingBytes >= 36;
+        Char.myPetz().cHPGoc = isLong ? packet.Read<long>() : packet.Read<int>();
+        Char.myPetz().cMPGoc = isLong ? packet.Read<long>() : packet.Read<int>();
+        Char.myPetz().cDamGoc = isLong ? packet.Read<long>() : packet.Read<int>();
+        Char.myPetz().cDefGoc = isLong ? packet.Read<long>() : packet.Read<int>();
         Char.myPetz().cCriticalGoc = ((packet.RemainingBytes >= 4) ? packet.Read<int>() : packet.Read<sbyte>());
         if (packet.RemainingBytes >= 16)
         {
