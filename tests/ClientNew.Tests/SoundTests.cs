@@ -1,0 +1,38 @@
+using System.Text;
+using Godot;
+using RALDARO.ClientNew.Network.Handlers;
+
+namespace ClientNew.Tests;
+
+[Collection("Client")]
+public class SoundTests(ClientHarness client)
+{
+    /// <summary>A 16-bit mono WAV of two silent samples.</summary>
+    private static byte[] Wav()
+    {
+        using var m = new MemoryStream();
+        using var w = new BinaryWriter(m);
+        w.Write(Encoding.ASCII.GetBytes("RIFF")); w.Write(40); w.Write(Encoding.ASCII.GetBytes("WAVEfmt "));
+        w.Write(16); w.Write((short)1); w.Write((short)1); w.Write(8000); w.Write(16000); w.Write((short)2); w.Write((short)16);
+        w.Write(Encoding.ASCII.GetBytes("data")); w.Write(4); w.Write(0);
+        return m.ToArray();
+    }
+
+    [Fact]
+    public void RainWeatherLoopsTheRainSoundUntilTheWeatherTurns()
+    {
+        string dir = Path.Combine(client.UserDir, "resources_cache", "sound");
+        Directory.CreateDirectory(dir);
+        File.WriteAllBytes(Path.Combine(dir, "rain.wav"), Wav());
+        RALDARO.ClientNew.Infrastructure.GodotAdapters.Resources.InvalidateCache();
+
+        ClientPacketHelper.KeyValueAction("weather", "RainLight");
+        client.Step();
+        var player = client.Node.Children.OfType<AudioStreamPlayer>().Single(p => p.Playing);
+        Assert.Equal(AudioStreamWav.LoopModeEnum.Forward, Assert.IsType<AudioStreamWav>(player.Stream).LoopMode);
+
+        ClientPacketHelper.KeyValueAction("weather", "Snow");
+        client.Step();
+        Assert.False(player.Playing);
+    }
+}
