@@ -223,6 +223,7 @@ public class ItemClientHandler
         }
         global::Char.myCharz().checkHaveFoot();
         global::Char.myCharz().checkHavePet();
+        SkillAssetPreloader.PreloadAllEquippedSkills();
     }
 
     [Route("MSG", "/-35")]

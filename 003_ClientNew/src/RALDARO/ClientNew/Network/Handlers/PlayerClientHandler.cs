@@ -219,6 +219,7 @@ public class PlayerClientHandler
             }
             num3++;
         }
+        SkillAssetPreloader.PreloadAllEquippedSkills();
         Char.myPetz().cHP = packet.Read<long>();
         Char.myPetz().cHPFull = packet.Read<long>();
         Char.myPetz().cMP = packet.Read<long>();
@@ -1803,6 +1804,7 @@ public class PlayerClientHandler
                     }
                     Char.myCharz().checkHaveFoot();
                     Char.myCharz().checkHavePet();
+                    SkillAssetPreloader.PreloadAllEquippedSkills();
                     Char.myCharz().arrItemBag = new Item[packet.Read<short>()];
                     GameScr.hpPotion = 0;
                     for (int l = 0; l < Char.myCharz().arrItemBag.Length; l++)
