@@ -178,6 +178,8 @@ public class Char
     public int xuInBox;
     public string xuStr;
     public int ySd;
+    public string chatInfo;
+    public bool isMabuHold;
 
     /// <summary>
     /// The player's own character, created on first use.
@@ -201,7 +203,22 @@ public class Char
 
     public static void taskAction(bool isNextStep)
     {
-        throw new NotImplementedException();
+        // A new quest shows its name, a next step the name of that step. The npc the quest leads
+        // to is marked.
+        Task task = myCharz().taskMaint;
+        string text = isNextStep ? (task.index < task.subNames.Length ? task.subNames[task.index] : null) : string.Join(" ", task.names);
+        if (text != null)
+        {
+            GameScr.info1.addInfo(text, 0);
+        }
+        for (int i = 0; i < GameScr.vNpc.size(); i++)
+        {
+            Npc npc = (Npc)GameScr.vNpc.elementAt(i);
+            if (npc.template != null && npc.template.npcTemplateId == task.count)
+            {
+                npc.isTaskEff = true;
+            }
+        }
     }
 
     public void addEffChar(Effect effect)
@@ -211,7 +228,10 @@ public class Char
 
     public void addInfo(string info)
     {
-        throw new NotImplementedException();
+        // What the character says shows over its head and goes to the chat line with the
+        // character.
+        chatInfo = info;
+        GameScr.info2.addInfoWithChar(info, this, true);
     }
 
     public void applyCharLevelPercent()
@@ -226,12 +246,19 @@ public class Char
 
     public void checkHaveFoot()
     {
-        throw new NotImplementedException();
+        // The foot shown stays only while a worn item has that part.
+        if (!isWearingPart(idFoot))
+        {
+            idFoot = -1;
+        }
     }
 
     public void checkHavePet()
     {
-        throw new NotImplementedException();
+        if (!isWearingPart(idPet))
+        {
+            idPet = -1;
+        }
     }
 
     public void createShadow(int x, int y, int value)
@@ -296,17 +323,20 @@ public class Char
 
     public void setDefaultBody()
     {
-        throw new NotImplementedException();
+        body = (short)GameScr.info1.charId[cgender][1];
     }
 
     public void setDefaultLeg()
     {
-        throw new NotImplementedException();
+        leg = (short)GameScr.info1.charId[cgender][2];
     }
 
     public void setDefaultPart()
     {
-        throw new NotImplementedException();
+        // The parts worn with nothing on, per gender, as the server sent them in
+        // GameScr.info1.charId.
+        setDefaultBody();
+        setDefaultLeg();
     }
 
     public void setDefaultWeapon()
@@ -321,12 +351,18 @@ public class Char
 
     public void setMabuHold(bool holding)
     {
-        throw new NotImplementedException();
+        isMabuHold = holding;
     }
 
     public void setResetPoint(short x, short y)
     {
-        throw new NotImplementedException();
+        // The server puts the character back here. Any move in progress is dropped.
+        cx = x;
+        cy = y;
+        cxSend = x;
+        cySend = y;
+        cvx = 0;
+        currentMovePoint = null;
     }
 
     public void setSkillPaint(SkillPaint skillPaint, int value)
@@ -362,6 +398,22 @@ public class Char
     public void waitToDie(short x, short y)
     {
         throw new NotImplementedException();
+    }
+
+    private bool isWearingPart(short part)
+    {
+        if (arrItemBody == null)
+        {
+            return false;
+        }
+        for (int i = 0; i < arrItemBody.Length; i++)
+        {
+            if (arrItemBody[i] != null && arrItemBody[i].template != null && arrItemBody[i].template.part == part)
+            {
+                return true;
+            }
+        }
+        return false;
     }
 
     public class BackDeco

@@ -1,9 +1,27 @@
 using System;
 
+/// <summary>
+/// What an npc says to the player, shown over the game with the npc's menu beneath it.
+/// </summary>
 public class ChatPopup
 {
+    /// <summary>
+    /// The popup being shown, or null.
+    /// </summary>
+    public static ChatPopup currChatPopup;
+    public string[] says;
+    public int delay;
+    public Npc c;
+
+    /// <summary>
+    /// Replaces the popup being shown. The text is cut into lines at its line breaks.
+    /// </summary>
     public static void addChatPopup(string chatMessage, int time, Npc npc)
     {
-        throw new NotImplementedException();
+        ChatPopup chatPopup = new ChatPopup();
+        chatPopup.says = chatMessage.Split('\n');
+        chatPopup.delay = time;
+        chatPopup.c = npc;
+        currChatPopup = chatPopup;
     }
 }

@@ -10,16 +10,31 @@ public class Command
     public static Image btn1mid;
     public static Image btn1right;
     public string caption2;
+    public string caption;
+    public GameCanvas actionListener;
+    public int idAction;
+    public object p;
 
     public Command(string caption, int actionId, Char target)
     {
+        this.caption = caption;
+        idAction = actionId;
+        p = target;
     }
 
     public Command(string caption, GameCanvas listener, int actionId, string[] data)
     {
+        this.caption = caption;
+        actionListener = listener;
+        idAction = actionId;
+        p = data;
     }
 
     public Command(string caption, GameCanvas listener, int actionId, short data)
     {
+        this.caption = caption;
+        actionListener = listener;
+        idAction = actionId;
+        p = data;
     }
 }

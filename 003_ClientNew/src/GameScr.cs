@@ -1,4 +1,5 @@
 using System;
+using RALDARO.ClientNew.Engine;
 using RALDARO.ClientNew.Infrastructure.GodotAdapters;
 
 public class GameScr
@@ -50,6 +51,7 @@ public class GameScr
     public static int[] tasks;
     public static sbyte vcData;
     public static MyVector vCharInMap = new MyVector();
+    public static MyVector vFlyText = new MyVector();
     public static sbyte vcItem;
     public static sbyte vcMap;
     public static sbyte vcSkill;
@@ -97,6 +99,8 @@ public class GameScr
     public int yR;
     public byte zoneRID;
     public int[] zones;
+    public MyVector vChatVip = new MyVector();
+    public int giaoDichCharId = -1;
 
     public static void addEffectEnd(int effectId, int x, int y, int hw, int hh, int value1, int value2, int value3, Char target)
     {
@@ -160,7 +164,15 @@ public class GameScr
 
     public static void startFlyText(string text, int x, int y, int dx, int dy, int type)
     {
-        throw new NotImplementedException();
+        // The text starts at x, y and moves by dx, dy; type picks its look.
+        FlyText flyText = new FlyText();
+        flyText.text = text;
+        flyText.x = x;
+        flyText.y = y;
+        flyText.dx = dx;
+        flyText.dy = dy;
+        flyText.type = type;
+        vFlyText.addElement(flyText);
     }
 
     public void activeRongThanEff(bool isOwner)
@@ -175,12 +187,18 @@ public class GameScr
 
     public void chatVip(string arg)
     {
-        throw new NotImplementedException();
+        vChatVip.addElement(arg);
     }
 
     public void createMenu(string[] menu, Npc npc)
     {
-        throw new NotImplementedException();
+        // Each entry answers the npc with its index, as the menus of message 27 do.
+        MyVector myVector = new MyVector();
+        for (int i = 0; i < menu.Length; i++)
+        {
+            myVector.addElement(new Command(menu[i], GameCanvas.instance, 88819, (short)i));
+        }
+        GameCanvas.menu.startAt(myVector, 3);
     }
 
     public void doiMauTroi()
@@ -195,7 +213,8 @@ public class GameScr
 
     public void giaodich(int charId)
     {
-        throw new NotImplementedException();
+        // The player who asks to trade, kept until the trade opens.
+        giaoDichCharId = charId;
     }
 
     public void hideRongThan()
@@ -286,5 +305,15 @@ public class GameScr
     public void switchToMe()
     {
         throw new NotImplementedException();
+    }
+
+    public class FlyText
+    {
+        public string text;
+        public int x;
+        public int y;
+        public int dx;
+        public int dy;
+        public int type;
     }
 }

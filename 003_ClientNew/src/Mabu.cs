@@ -5,13 +5,25 @@ using System;
 /// </summary>
 public class Mabu : Char
 {
+    public sbyte skillId;
+    public short timeStart;
+    public short skillValue;
+    public Char[] targets;
+    public int[] targetValues;
+    public int eatCharId = -1;
+
     public void eat(int value)
     {
-        throw new NotImplementedException();
+        // value is the id of the character eaten.
+        eatCharId = value;
     }
 
     public void setSkill(sbyte skillId, short timeStart, short value, Char[] chars, int[] values)
     {
-        throw new NotImplementedException();
+        this.skillId = skillId;
+        this.timeStart = timeStart;
+        skillValue = value;
+        targets = chars;
+        targetValues = values;
     }
 }

@@ -34,6 +34,7 @@ public class Mob
     public int y;
     public int yFirst;
     public int ySd;
+    public int per;
 
     public Mob()
     {
@@ -98,6 +99,7 @@ public class Mob
 
     public void updateHp_bar()
     {
-        throw new NotImplementedException();
+        // The HP bar in percent. Example: 250 of 1000 gives 25.
+        per = maxHp > 0 ? (int)(hp * 100 / maxHp) : 0;
     }
 }

@@ -8,16 +8,24 @@ public class Npc
     public int[] duahau;
     public int npcId;
     public NpcTemplate template;
+    public bool isTaskEff;
 
     public Npc(int npcId, int status, int cx, int cy, int templateId, int avatar)
     {
         this.npcId = npcId;
         this.avatar = avatar;
+        if (arrNpcTemplate != null && templateId >= 0 && templateId < arrNpcTemplate.Length)
+        {
+            template = arrNpcTemplate[templateId];
+        }
     }
 
     public static void clearEffTask()
     {
-        throw new NotImplementedException();
+        for (int i = 0; i < GameScr.vNpc.size(); i++)
+        {
+            ((Npc)GameScr.vNpc.elementAt(i)).isTaskEff = false;
+        }
     }
 
     public void AddEventId(int evId)

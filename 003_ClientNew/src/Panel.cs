@@ -45,6 +45,8 @@ public class Panel
     public MyVector vPlayerMenu = new MyVector();
     public MyVector vPlayerMenu_id = new MyVector();
     public MyVector vTop = new MyVector();
+    public MyVector logChat = new MyVector();
+    public sbyte typeTop;
 
     public static void updateCharms(string value)
     {
@@ -53,17 +55,32 @@ public class Panel
 
     public void changeIcon()
     {
-        throw new NotImplementedException();
+        // The clan tab shows the catalogue entry of this player's clan icon.
+        tabIcon = ClanImage.getClanImage((short)Char.myCharz().clan.imgID);
     }
 
     public int getCompare(Item item)
     {
-        throw new NotImplementedException();
+        // The sum of the item's option values less that of the worn item of the same type, so a
+        // positive result is an upgrade. With nothing of that type worn every option counts.
+        int compare = sumOptions(item);
+        Item[] body = Char.myCharz().arrItemBody;
+        if (body != null && item.template != null)
+        {
+            for (int i = 0; i < body.Length; i++)
+            {
+                if (body[i] != null && body[i] != item && body[i].template != null && body[i].template.type == item.template.type)
+                {
+                    return compare - sumOptions(body[i]);
+                }
+            }
+        }
+        return compare;
     }
 
     public void hide()
     {
-        throw new NotImplementedException();
+        isShow = false;
     }
 
     public void hideNow()
@@ -73,12 +90,43 @@ public class Panel
 
     public void initLogMessage()
     {
-        throw new NotImplementedException();
+        // Type 8 lists the chat lines said by characters, oldest first.
+        logChat = new MyVector();
+        for (int i = 0; i < GameScr.info2.infoWaitToShow.size(); i++)
+        {
+            InfoItem infoItem = (InfoItem)GameScr.info2.infoWaitToShow.elementAt(i);
+            if (infoItem.charInfo != null)
+            {
+                logChat.addElement(infoItem);
+            }
+        }
+        currentListLength = logChat.size();
     }
 
     public void initTabClans()
     {
-        throw new NotImplementedException();
+        // The clan tab lists search results, another clan's members, this clan's messages or
+        // its members, in that order of the panel's mode.
+        if (isSearchClan)
+        {
+            currentListLength = clans == null ? 0 : clans.Length;
+        }
+        else if (isViewMember)
+        {
+            currentListLength = member == null ? 0 : member.size();
+        }
+        else if (Char.myCharz().clan == null)
+        {
+            currentListLength = 0;
+        }
+        else if (isMessage)
+        {
+            currentListLength = ClanMessage.vMessage.size();
+        }
+        else
+        {
+            currentListLength = myMember == null ? 0 : myMember.size();
+        }
     }
 
     public void itemRequest(sbyte blResult, string text, sbyte blMonNeed, sbyte blMonCountNeed)
@@ -93,12 +141,17 @@ public class Panel
 
     public void setTabClans()
     {
-        throw new NotImplementedException();
+        // Back to this player's own clan, or to nothing when there is none.
+        isSearchClan = false;
+        isViewMember = false;
+        isMessage = false;
+        initTabClans();
     }
 
     public void setTabGiaoDich(bool crrItemGD)
     {
-        throw new NotImplementedException();
+        // true lists what this player offers, false what the other player offers.
+        currentListLength = crrItemGD ? vMyGD.size() : vFriendGD.size();
     }
 
     public void setTabPetInventory()
@@ -123,7 +176,9 @@ public class Panel
 
     public void setTypeBox()
     {
-        throw new NotImplementedException();
+        type = 1;
+        currentTabIndex = 0;
+        currentListLength = Char.myCharz().arrItemBox == null ? 0 : Char.myCharz().arrItemBox.Length;
     }
 
     public void setTypeEnemy()
@@ -138,7 +193,15 @@ public class Panel
 
     public void setTypeGiaoDich(Char ch)
     {
-        throw new NotImplementedException();
+        // A new trade with ch: both offers empty and unlocked.
+        type = 13;
+        charMenu = ch;
+        currentTabIndex = 0;
+        vMyGD.removeAllElements();
+        vFriendGD.removeAllElements();
+        isFriendLock = false;
+        friendMoneyGD = 0;
+        currentListLength = 0;
     }
 
     public void setTypeKiGuiOnly()
@@ -158,7 +221,10 @@ public class Panel
 
     public void setTypeTop(sbyte type)
     {
-        throw new NotImplementedException();
+        this.type = 15;
+        typeTop = type;
+        currentTabIndex = 0;
+        currentListLength = vTop.size();
     }
 
     public void setTypeZone()
@@ -168,7 +234,7 @@ public class Panel
 
     public void show()
     {
-        throw new NotImplementedException();
+        isShow = true;
     }
 
     public void showIntrinsicPanel(bool isPet)
@@ -179,6 +245,22 @@ public class Panel
     public void updateRequest(sbyte recieve, sbyte maxCap)
     {
         throw new NotImplementedException();
+    }
+
+    private static int sumOptions(Item item)
+    {
+        int sum = 0;
+        if (item.itemOption != null)
+        {
+            for (int i = 0; i < item.itemOption.Length; i++)
+            {
+                if (item.itemOption[i] != null)
+                {
+                    sum += item.itemOption[i].param;
+                }
+            }
+        }
+        return sum;
     }
 
     public class IntrinsicSlotInfo

@@ -15,6 +15,7 @@ public class GameCanvas
     public static bool allowDayNight;
     public static bool boltActive;
     public static ChooseCharScr chooseCharScr;
+    public static object currentDialog;
     public static object currentScreen;
     public static string customBgLayersStr;
     public static int customSkyColor;
@@ -73,12 +74,13 @@ public class GameCanvas
 
     public static void debug(string tag, int level)
     {
-        throw new NotImplementedException();
+        // A trace of where a handler is, by tag.
+        Cout.println("[debug " + level + "] " + tag);
     }
 
     public static void endDlg()
     {
-        throw new NotImplementedException();
+        currentDialog = null;
     }
 
     public static bool IsBootstrapReady()

@@ -8,9 +8,17 @@ namespace RALDARO.ClientNew.GameplayModes;
 /// </summary>
 public class ElleViaMode
 {
+    /// <summary>
+    /// The last server notice that speaks of a boss, or null.
+    /// </summary>
+    public static string lastBossNotice;
+
     public static void CheckBossNotice(string text)
     {
-        throw new NotImplementedException();
+        if (text.Contains("boss", StringComparison.OrdinalIgnoreCase))
+        {
+            lastBossNotice = text;
+        }
     }
 
     public static bool isBoss(Char c)

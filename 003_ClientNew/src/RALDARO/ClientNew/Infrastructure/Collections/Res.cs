@@ -34,13 +34,20 @@ public class Res
         Godot.GD.PrintErr(s);
     }
 
+    /// <summary>
+    /// Server text writes a line break as a backslash followed by n. Example: a\nb as sent gives
+    /// a, a line break, then b.
+    /// </summary>
     public static string changeString(string str)
     {
-        throw new NotImplementedException();
+        return str.Replace("\\n", "\n");
     }
 
+    /// <summary>
+    /// Groups the digits by thousands. Example: 1234567 gives "1,234,567".
+    /// </summary>
     public static string formatNumber(long number)
     {
-        throw new NotImplementedException();
+        return number.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture);
     }
 }
