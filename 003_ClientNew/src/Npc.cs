@@ -9,6 +9,12 @@ public class Npc
     public int npcId;
     public NpcTemplate template;
     public bool isTaskEff;
+    public int statusMe;
+    public int timeStatus;
+    /// <summary>
+    /// The dialog lines the server gave this NPC, oldest first.
+    /// </summary>
+    public MyVector vInfo = new MyVector();
 
     public Npc(int npcId, int status, int cx, int cy, int templateId, int avatar)
     {
@@ -35,7 +41,7 @@ public class Npc
 
     public void addInfo(string info)
     {
-        throw new NotImplementedException();
+        vInfo.addElement(info);
     }
 
     public void ResetEventIds()
@@ -45,6 +51,7 @@ public class Npc
 
     public void setStatus(int value1, int value2)
     {
-        throw new NotImplementedException();
+        statusMe = value1;
+        timeStatus = value2;
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using RALDARO.ClientNew.Network.Core;
 
 namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
 {
@@ -35,24 +36,31 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The ad service lives outside the client; this build has none, so nothing is shown.
+        /// publicID and strAdmob stay as the server sent them.
+        /// </summary>
         public static void createAdmob()
         {
-            throw new NotImplementedException();
         }
 
         public static void onConnectOK()
         {
-            throw new NotImplementedException();
+            CmdModel.isConnectOK = true;
+            CmdModel.isConnectionFail = false;
+            CmdModel.isDisconnected = false;
         }
 
         public static void onConnectionFail()
         {
-            throw new NotImplementedException();
+            CmdModel.isConnectOK = false;
+            CmdModel.isConnectionFail = true;
         }
 
         public static void onDisconnected()
         {
-            throw new NotImplementedException();
+            CmdModel.isConnectOK = false;
+            CmdModel.isDisconnected = true;
         }
     }
 }
