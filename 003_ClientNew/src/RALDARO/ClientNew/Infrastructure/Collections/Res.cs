@@ -39,8 +39,12 @@ public class Res
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// Groups of three digits separated by dots. Example: formatNumber(-1234567) gives
+    /// "-1.234.567".
+    /// </summary>
     public static string formatNumber(long number)
     {
-        throw new NotImplementedException();
+        return number.ToString("#,0", new System.Globalization.NumberFormatInfo { NumberGroupSeparator = ".", NegativeSign = "-" });
     }
 }
