@@ -44,10 +44,11 @@ public class Res
     }
 
     /// <summary>
-    /// Groups the digits by thousands. Example: 1234567 gives "1,234,567".
+    /// Groups of three digits separated by dots. Example: formatNumber(-1234567) gives
+    /// "-1.234.567".
     /// </summary>
     public static string formatNumber(long number)
     {
-        return number.ToString("#,0", System.Globalization.CultureInfo.InvariantCulture);
+        return number.ToString("#,0", new System.Globalization.NumberFormatInfo { NumberGroupSeparator = ".", NegativeSign = "-" });
     }
 }
