@@ -38,11 +38,11 @@ public class GameCanvas
     public static int lightningTimer;
     public static LoginScr loginScr;
     public static bool lowGraphic;
-    public static Menu menu;
+    public static Menu menu = new Menu();
     public static MyVector messageServer = new MyVector();
     public static float minutesPerGameDay;
     public static bool open3Hour;
-    public static Panel panel;
+    public static Panel panel = new Panel();
     public static Panel panel2;
     public static Assets.src.g.RegisterScreen registerScr;
     public static ServerListScreen serverScr;

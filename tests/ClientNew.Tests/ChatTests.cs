@@ -1,0 +1,90 @@
+using RALDARO.ClientNew.Engine;
+using RALDARO.ClientNew.GameplayModes;
+
+namespace ClientNew.Tests;
+
+[Collection("Client")]
+public class ChatTests(ClientHarness client)
+{
+    private static Char OnMap(int id, string name)
+    {
+        GameScr.vCharInMap.removeAllElements();
+        var ch = new Char { charID = id, cName = name };
+        GameScr.vCharInMap.addElement(ch);
+        return ch;
+    }
+
+    private static InfoItem LastLine(InfoMe info) => (InfoItem)info.infoWaitToShow.elementAt(info.infoWaitToShow.size() - 1);
+
+    [Fact]
+    public void ChatLineReachesTheCharacterAndTheChatLine()
+    {
+        var ch = OnMap(501, "Lan");
+        client.Feed(44, ClientHarness.Payload(m => m.writeInt(501).writeUTF("hello")));
+        Assert.Equal("hello", ch.chatInfo);
+        Assert.Same(ch, LastLine(GameScr.info2).charInfo);
+        Assert.Equal("hello", LastLine(GameScr.info2).s);
+
+        // Someone not on the map: nothing is said and no line is added.
+        int lines = GameScr.info2.infoWaitToShow.size();
+        client.Feed(44, ClientHarness.Payload(m => m.writeInt(999).writeUTF("lost")));
+        Assert.Equal(lines, GameScr.info2.infoWaitToShow.size());
+    }
+
+    [Fact]
+    public void SystemMessageGoesToTheInfoLine()
+    {
+        client.Feed(92, ClientHarness.Payload(m => m.writeUTF("").writeUTF("Boss Cell appeared\\nat the city")));
+        Assert.Equal("Boss Cell appeared\nat the city", LastLine(GameScr.info1).s);
+        Assert.Null(LastLine(GameScr.info1).charInfo);
+        Assert.Equal("Boss Cell appeared\nat the city", ElleViaMode.lastBossNotice);
+    }
+
+    [Fact]
+    public void WorldChatKeepsTheSenderAndRebuildsTheOpenMessageLog()
+    {
+        GameCanvas.panel.type = 8;
+        GameCanvas.panel.isShow = true;
+        client.Feed(92, ClientHarness.Payload(m => m.writeUTF("Goku").writeUTF("hi all")
+            .writeInt(77).writeShort(1).writeShort(2).writeShort(3).writeShort(4).writeShort(5).writeByte(0)));
+        GameCanvas.panel.isShow = false;
+
+        var line = LastLine(GameScr.info2);
+        Assert.Equal("hi all", line.s);
+        Assert.Equal(77, line.charInfo.charID);
+        Assert.Equal("Goku", line.charInfo.cName);
+        Assert.Equal(3, line.charInfo.body);
+        Assert.True(line.isOnline);
+        Assert.Same(line, GameCanvas.panel.logChat.elementAt(GameCanvas.panel.logChat.size() - 1));
+        Assert.Equal(GameCanvas.panel.logChat.size(), GameCanvas.panel.currentListLength);
+    }
+
+    [Fact]
+    public void VipChatLineIsKept()
+    {
+        client.Feed(93, ClientHarness.Payload(m => m.writeUTF("VIP Vegeta: sale today")));
+        var vip = GameScr.gI().vChatVip;
+        Assert.Equal("VIP Vegeta: sale today", vip.elementAt(vip.size() - 1));
+    }
+
+    [Fact]
+    public void MissAndResetPointAndClanIdUpdate()
+    {
+        GameScr.vMob.removeAllElements();
+        var mob = new Mob { maxHp = 1000, x = 40, y = 90, h = 30 };
+        GameScr.vMob.addElement(mob);
+        GameScr.vFlyText.removeAllElements();
+        client.Feed(45, ClientHarness.Payload(m => m.writeByte(0).writeInt(250)));
+        Assert.Equal(250, mob.hp);
+        Assert.Equal(25, mob.per);
+        var fly = (GameScr.FlyText)GameScr.vFlyText.elementAt(0);
+        Assert.Equal((40, 60, -2), (fly.x, fly.y, fly.dy));
+
+        client.Feed(46, ClientHarness.Payload(m => m.writeShort(120).writeShort(336)));
+        Assert.Equal((120, 336), (Char.myCharz().cx, Char.myCharz().cy));
+
+        var copy = OnMap(600, "copy");
+        client.Feed(-61, ClientHarness.Payload(m => m.writeInt(600).writeInt(-2)));
+        Assert.True(copy.isCopy);
+    }
+}
