@@ -203,18 +203,19 @@ public class Char
 
     public static void taskAction(bool isNextStep)
     {
-        // A new quest shows its name, a next step the name of that step. The npc the quest leads
-        // to is marked.
+        // A new quest shows its name, a next step the name of that step. The npc of the current
+        // step (GameScr.tasks, by npc template id) is marked.
         Task task = myCharz().taskMaint;
-        string text = isNextStep ? (task.index < task.subNames.Length ? task.subNames[task.index] : null) : string.Join(" ", task.names);
+        bool hasStep = task.index < task.subNames.Length;
+        string text = isNextStep ? (hasStep ? task.subNames[task.index] : null) : string.Join(" ", task.names);
         if (text != null)
         {
             GameScr.info1.addInfo(text, 0);
         }
-        for (int i = 0; i < GameScr.vNpc.size(); i++)
+        for (int i = 0; hasStep && i < GameScr.vNpc.size(); i++)
         {
             Npc npc = (Npc)GameScr.vNpc.elementAt(i);
-            if (npc.template != null && npc.template.npcTemplateId == task.count)
+            if (npc.template != null && npc.template.npcTemplateId == GameScr.tasks[task.index])
             {
                 npc.isTaskEff = true;
             }
