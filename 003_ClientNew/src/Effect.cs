@@ -5,6 +5,9 @@ using RALDARO.ClientNew.Engine;
 public class Effect
 {
     public static MyVector newEff = new MyVector();
+    public int effId;
+    public Char c;
+    public List<int> eventIds = new List<int>();
     public bool enabled;
     public int indexFrom;
     public int indexTo;
@@ -17,18 +20,19 @@ public class Effect
     public float x;
     public int y;
 
-    /// <summary>World events the effect belongs to; empty when it belongs to none.</summary>
-    private readonly List<int> eventIds = new List<int>();
-
     public Effect(int effId, int x, int y, int loop, int dx, int dy)
     {
+        this.effId = effId;
+        enabled = true;
         this.x = x;
         this.y = y;
-        enabled = true;
     }
 
     public Effect(int effId, Char owner, sbyte value1, int value2, short value3, sbyte value4)
     {
+        this.effId = effId;
+        c = owner;
+        layer = value1;
         enabled = true;
     }
 
@@ -39,6 +43,7 @@ public class Effect
 
     public void AddEventId(int evId)
     {
+        // The world events this effect belongs to; each id is kept once.
         if (!eventIds.Contains(evId))
             eventIds.Add(evId);
     }

@@ -21,6 +21,7 @@ public class InfoDlg
 
     public static void show(string text1, string text2, int value)
     {
+        // A dialog with a title and a line under it, shown for value ticks.
         title = text1;
         subtitle = text2;
         delay = value;
@@ -33,7 +34,8 @@ public class InfoDlg
     /// </summary>
     public static void showWait()
     {
-        show(string.Empty, null, 1000);
+        // The wait dialog: no text, up until hide.
+        show(null, null, -1);
         isWait = true;
     }
 }

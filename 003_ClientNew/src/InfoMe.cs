@@ -1,7 +1,7 @@
 using System;
 
 /// <summary>
-/// A line of notices over the game. Lines wait in infoWaitToShow, oldest first.
+/// A line of notices over the game. Lines wait in vInfo, oldest first.
 /// </summary>
 public class InfoMe
 {
@@ -10,7 +10,7 @@ public class InfoMe
     public int cmy;
     public bool isDone;
     public bool isUpdate;
-    public MyVector infoWaitToShow = new MyVector();
+    public MyVector vInfo = new MyVector();
 
     public void addInfo(string info)
     {
@@ -19,7 +19,10 @@ public class InfoMe
 
     public void addInfo(string info, int type)
     {
-        infoWaitToShow.addElement(new InfoItem(info));
+        // Messages queue up and are shown one after another.
+        vInfo.addElement(new Info { text = info, type = type });
+        isUpdate = true;
+        isDone = false;
     }
 
     /// <summary>
@@ -27,9 +30,19 @@ public class InfoMe
     /// </summary>
     public void addInfoWithChar(string info, Char ch, bool flag)
     {
-        InfoItem infoItem = new InfoItem(info);
-        infoItem.charInfo = ch;
-        infoItem.isOnline = flag;
-        infoWaitToShow.addElement(infoItem);
+        vInfo.addElement(new Info { text = info, charInfo = ch, isOnline = flag });
+        isUpdate = true;
+        isDone = false;
+    }
+
+    /// <summary>
+    /// One message of addInfo or addInfoWithChar: its kind, and who said it.
+    /// </summary>
+    public class Info
+    {
+        public string text;
+        public int type;
+        public Char charInfo;
+        public bool isOnline;
     }
 }

@@ -5,18 +5,19 @@ public class ItemOption
 {
     public sbyte activeCard;
     public byte optionId;
-    public int param;
+    public int[] param;
 
     public ItemOption(byte optionId, int[] param)
     {
         this.optionId = optionId;
-        this.param = param[0];
+        this.param = param;
     }
 
     public static ItemOption ReadPacket(CmdModel packet)
     {
-        // An option on the wire: its id as a byte, then its value as an int.
+        // An option is its id and one parameter, as the radar cards carry them (-127).
         byte optionId = packet.Read<byte>();
-        return new ItemOption(optionId, new int[] { packet.Read<int>() });
+        int param = packet.Read<int>();
+        return new ItemOption(optionId, new int[] { param });
     }
 }

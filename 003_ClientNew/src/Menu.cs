@@ -5,24 +5,26 @@ using System;
 /// </summary>
 public class Menu
 {
-    public bool showMenu;
     public MyVector menuItems;
-    public int menuSelectedItem;
     public int pos;
+    public int selected;
+    public bool showCloseButton;
+    public bool showMenu;
 
-    /// <summary>
-    /// Shows the commands with the first one selected.
-    /// </summary>
     public void startAt(MyVector menuItems, int pos)
     {
+        // The menu opens with these commands at position pos.
         this.menuItems = menuItems;
         this.pos = pos;
-        menuSelectedItem = 0;
+        selected = 0;
+        showCloseButton = true;
         showMenu = true;
     }
 
     public void startWithoutCloseButton(MyVector menuItems, int pos)
     {
-        throw new NotImplementedException();
+        // A menu whose only way out is one of its commands.
+        startAt(menuItems, pos);
+        showCloseButton = false;
     }
 }

@@ -34,6 +34,9 @@ public class Mob
     public int y;
     public int yFirst;
     public int ySd;
+    public Mob mobToAttack;
+    public EffectFrame[] frameCache;
+    public int tInjure;
     public int per;
 
     public Mob()
@@ -54,7 +57,11 @@ public class Mob
 
     public void attackOtherMob(Mob mob)
     {
-        throw new NotImplementedException();
+        // A summoned monster turns on another monster.
+        if (mob == null)
+            return;
+        mobToAttack = mob;
+        dir = mob.x > x ? 1 : -1;
     }
 
     public void getData()
@@ -64,45 +71,54 @@ public class Mob
 
     public int getH()
     {
-        throw new NotImplementedException();
+        if (h > 0)
+            return h;
+        MobTemplate template = getTemplate();
+        return template?.data != null ? template.data.height : 0;
     }
 
     /// <summary>The template of templateId in Mob.arrMobTemplate, or null before it arrived.</summary>
     public MobTemplate getTemplate()
     {
-        if (arrMobTemplate == null || templateId < 0 || templateId >= arrMobTemplate.Length)
-            return null;
-        return arrMobTemplate[templateId];
+        return arrMobTemplate != null && templateId >= 0 && templateId < arrMobTemplate.Length ? arrMobTemplate[templateId] : null;
     }
 
     public int getY()
     {
-        throw new NotImplementedException();
+        return y;
     }
 
     public void ResetFrameCache()
     {
-        throw new NotImplementedException();
+        // The next paint takes its frames from the template's data again.
+        frameCache = null;
     }
 
     public void setAttack(Char ch)
     {
-        throw new NotImplementedException();
+        // The monster strikes the character with the damage the server set in dame.
+        if (ch == null)
+            return;
+        dir = ch.cx > x ? 1 : -1;
+        ch.doInjure(dame, dameMp, false, true);
     }
 
     public void setInjure()
     {
-        throw new NotImplementedException();
+        tInjure = 4;
     }
 
     public void startDie()
     {
-        throw new NotImplementedException();
+        // Status 0 is a dead monster; the handlers skip one already dead.
+        hp = 0;
+        status = 0;
+        updateHp_bar();
     }
 
     public void updateHp_bar()
     {
-        // The HP bar in percent. Example: 250 of 1000 gives 25.
-        per = maxHp > 0 ? (int)(hp * 100 / maxHp) : 0;
+        // The HP bar shows the percent of HP left.
+        per = maxHp > 0 ? (int)Math.Clamp(hp * 100 / maxHp, 0L, 100L) : 0;
     }
 }

@@ -4,8 +4,17 @@ using RALDARO.ClientNew.GameplayModes;
 namespace ClientNew.Tests;
 
 [Collection("Client")]
-public class ChatTests(ClientHarness client)
+public class ChatTests
 {
+    private readonly ClientHarness client;
+
+    public ChatTests(ClientHarness client)
+    {
+        this.client = client;
+        // The start makes the panel; a test elsewhere may have dropped it.
+        GameCanvas.panel ??= new Panel();
+    }
+
     private static Char OnMap(int id, string name)
     {
         GameScr.vCharInMap.removeAllElements();
@@ -14,7 +23,7 @@ public class ChatTests(ClientHarness client)
         return ch;
     }
 
-    private static InfoItem LastLine(InfoMe info) => (InfoItem)info.infoWaitToShow.elementAt(info.infoWaitToShow.size() - 1);
+    private static InfoMe.Info LastLine(InfoMe info) => (InfoMe.Info)info.vInfo.elementAt(info.vInfo.size() - 1);
 
     [Fact]
     public void ChatLineReachesTheCharacterAndTheChatLine()
@@ -23,19 +32,19 @@ public class ChatTests(ClientHarness client)
         client.Feed(44, ClientHarness.Payload(m => m.writeInt(501).writeUTF("hello")));
         Assert.Equal("hello", ch.chatInfo);
         Assert.Same(ch, LastLine(GameScr.info2).charInfo);
-        Assert.Equal("hello", LastLine(GameScr.info2).s);
+        Assert.Equal("hello", LastLine(GameScr.info2).text);
 
         // Someone not on the map: nothing is said and no line is added.
-        int lines = GameScr.info2.infoWaitToShow.size();
+        int lines = GameScr.info2.vInfo.size();
         client.Feed(44, ClientHarness.Payload(m => m.writeInt(999).writeUTF("lost")));
-        Assert.Equal(lines, GameScr.info2.infoWaitToShow.size());
+        Assert.Equal(lines, GameScr.info2.vInfo.size());
     }
 
     [Fact]
     public void SystemMessageGoesToTheInfoLine()
     {
         client.Feed(92, ClientHarness.Payload(m => m.writeUTF("").writeUTF("Boss Cell appeared\\nat the city")));
-        Assert.Equal("Boss Cell appeared\nat the city", LastLine(GameScr.info1).s);
+        Assert.Equal("Boss Cell appeared\nat the city", LastLine(GameScr.info1).text);
         Assert.Null(LastLine(GameScr.info1).charInfo);
         Assert.Equal("Boss Cell appeared\nat the city", ElleViaMode.lastBossNotice);
     }
@@ -50,7 +59,7 @@ public class ChatTests(ClientHarness client)
         GameCanvas.panel.isShow = false;
 
         var line = LastLine(GameScr.info2);
-        Assert.Equal("hi all", line.s);
+        Assert.Equal("hi all", line.text);
         Assert.Equal(77, line.charInfo.charID);
         Assert.Equal("Goku", line.charInfo.cName);
         Assert.Equal(3, line.charInfo.body);
@@ -73,11 +82,11 @@ public class ChatTests(ClientHarness client)
         GameScr.vMob.removeAllElements();
         var mob = new Mob { maxHp = 1000, x = 40, y = 90, h = 30 };
         GameScr.vMob.addElement(mob);
-        GameScr.vFlyText.removeAllElements();
+        GameScr.vFlyText.Clear();
         client.Feed(45, ClientHarness.Payload(m => m.writeByte(0).writeInt(250)));
         Assert.Equal(250, mob.hp);
         Assert.Equal(25, mob.per);
-        var fly = (GameScr.FlyText)GameScr.vFlyText.elementAt(0);
+        var fly = GameScr.vFlyText[0];
         Assert.Equal((40, 60, -2), (fly.x, fly.y, fly.dy));
 
         client.Feed(46, ClientHarness.Payload(m => m.writeShort(120).writeShort(336)));

@@ -4,8 +4,17 @@ using RALDARO.ClientNew.Network.Core;
 namespace ClientNew.Tests;
 
 [Collection("Client")]
-public class ClanTests(ClientHarness client)
+public class ClanTests
 {
+    private readonly ClientHarness client;
+
+    public ClanTests(ClientHarness client)
+    {
+        this.client = client;
+        // The start makes the panel; a test elsewhere may have dropped it.
+        GameCanvas.panel ??= new Panel();
+    }
+
     private static void WriteMember(CmdModel m, int id, string name, sbyte role, string exp)
     {
         m.writeInt(id).writeShort(1).writeShort(2).writeShort(3).writeShort(4).writeUTF(name).writeByte(role).writeUTF(exp)
@@ -65,6 +74,7 @@ public class ClanTests(ClientHarness client)
     {
         Char.myCharz().clan = new Clan();
         ClanMessage.vMessage.addElement(new ClanMessage());
+        GameCanvas.panel.myMember = new MyVector();
         GameCanvas.panel.myMember.addElement(new Member());
         client.Feed(-53, ClientHarness.Payload(m => m.writeInt(-1)));
         Assert.Null(Char.myCharz().clan);

@@ -175,7 +175,8 @@ public class GameCanvas
 
     public static void startOKDlg(string info)
     {
-        throw new NotImplementedException();
+        // An OK dialog whose OK only closes it.
+        startOK(info, 0, null);
     }
 
     public static void StartUiFadeIn()
