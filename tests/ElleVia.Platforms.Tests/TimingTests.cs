@@ -36,11 +36,12 @@ public class TimingTests
     public void Every_immediate_timeout_fires()
     {
         Obvitia.CMD("sa");
-        const int count = 10_000;
+        const int count = 20_000;
         var fired = 0;
+        // A pending event keeps the simulation thread ticking while the timeouts are set.
+        Time.SetTimeout(() => { }, 5_000);
 
-        for (var i = 0; i < count; i++)
-            Time.SetTimeout(() => Interlocked.Increment(ref fired), 0);
+        Parallel.For(0, count, _ => Time.SetTimeout(() => Interlocked.Increment(ref fired), 0));
 
         Assert.True(Wait.Until(() => Volatile.Read(ref fired) == count, 10_000), $"{fired} of {count} fired");
     }
