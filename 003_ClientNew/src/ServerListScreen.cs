@@ -73,6 +73,6 @@ public class ServerListScreen
 
     public void switchToMe()
     {
-        throw new NotImplementedException();
+        RALDARO.ClientNew.Engine.GameCanvas.currentScreen = this;
     }
 }

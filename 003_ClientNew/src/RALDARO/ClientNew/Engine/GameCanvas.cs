@@ -51,6 +51,17 @@ public class GameCanvas
     public static int timeLoading;
     public static float weatherCelestialVisibility;
 
+    /// <summary>
+    /// The screens the server's commands switch between exist from the start; serverScr and
+    /// serverScreen are the one server list screen.
+    /// </summary>
+    public GameCanvas()
+    {
+        serverScreen = serverScr = new ServerListScreen();
+        loginScr = new LoginScr();
+        chooseCharScr = new ChooseCharScr();
+    }
+
     public static void clearAllPointerEvent()
     {
         throw new NotImplementedException();

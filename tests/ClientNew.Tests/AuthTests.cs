@@ -1,0 +1,176 @@
+using RALDARO.ClientNew.Assets.src.g;
+using RALDARO.ClientNew.Engine;
+using RALDARO.ClientNew.Network.Core;
+
+namespace ClientNew.Tests;
+
+/// <summary>
+/// AuthClientHandler's commands, each fed as a frame to the started client.
+/// </summary>
+[Collection("Client")]
+public class AuthTests(ClientHarness client)
+{
+    private static byte[] P(Action<CmdModel> write) => ClientHarness.Payload(write);
+
+    [Fact]
+    public void CharacterListOpensChooseScreen()
+    {
+        client.Feed(0, P(m =>
+        {
+            m.writeByte(2);
+            foreach (var name in new[] { "goku", "vegeta" })
+                m.writeInt(7).writeUTF(name).writeShort(1).writeShort(2).writeShort(3).writeLong(1000);
+        }));
+
+        Assert.Same(GameCanvas.chooseCharScr, GameCanvas.currentScreen);
+        Assert.Equal(2, ChooseCharScr.playerData.Length);
+        Assert.Equal(2, GameCanvas.chooseCharScr.nChar);
+    }
+
+    [Fact]
+    public void InputDialogNamesAndTypesItsFields()
+    {
+        ChatTextField.gI().isShow = true;
+        client.Feed(-125, P(m => m.writeUTF("Gift code").writeByte(3)
+            .writeUTF("Code").writeByte(0).writeUTF("Secret").writeByte(2).writeUTF("Other").writeByte(9)));
+
+        var input = ClientInput.gI();
+        Assert.False(ChatTextField.gI().isShow);
+        Assert.Equal("Gift code", input.title);
+        Assert.Equal(["Code", "Secret", "Other"], input.tf.Select(f => f.name));
+        Assert.Equal([TField.INPUT_TYPE_NUMERIC, TField.INPUT_TYPE_PASSWORD, TField.INPUT_TYPE_ANY], input.tf.Select(f => f.inputType));
+    }
+
+    [Fact]
+    public void LoginTimerStartsAndClosesDialog()
+    {
+        GameCanvas.startOK("wait", 1, null);
+        client.Feed(122, P(m => m.writeShort(30)));
+
+        Assert.Equal(30, LoginScr.timeLogin);
+        Assert.True(LoginScr.currTimeLogin > 0);
+        Assert.Equal(LoginScr.lastTimeLogin, LoginScr.currTimeLogin);
+        Assert.Null(GameCanvas.dlgText);
+    }
+
+    [Fact]
+    public void DataArraysAndVersionKeptInRms()
+    {
+        Rms.saveRMS("NRdata", [1]);
+        GameScr.isLoadAllData = true;
+        try
+        {
+            client.Feed(-87, P(m =>
+            {
+                m.writeByte(9);
+                for (int i = 0; i < 5; i++)
+                    m.writeInt(2).write(new byte[] { (byte)i, 0x7F });
+            }));
+        }
+        finally { GameScr.isLoadAllData = false; }
+
+        Assert.Equal(new byte[] { 0, 0x7F }, Rms.loadRMS("NR_dart"));
+        Assert.Equal(new byte[] { 4, 0x7F }, Rms.loadRMS("NR_skill"));
+        Assert.Null(Rms.loadRMS("NRdata"));
+        Assert.Equal(new byte[] { 9 }, Rms.loadRMS("NRdataVersion"));
+        Assert.Equal(9, GameScr.vsData);
+    }
+
+    [Fact]
+    public void LinkDefaultSyncSelectsSavedServer()
+    {
+        Rms.saveRMSInt("svselect", 1);
+        client.Feed(-29, P(m => m.writeByte(2).writeUTF("One:127.0.0.1:14445:0,Two:127.0.0.1:40000:1").writeByte(1).writeByte(5)));
+
+        Assert.Equal(["One", "Two"], ServerListScreen.nameServer);
+        Assert.Equal(1, ServerListScreen.ipSelect);
+        Assert.Equal("Two", LoginScr.serverName);
+        Assert.True(Panel.CanNapTien);
+        Assert.Equal(5, Rms.loadRMSInt("AdminLink"));
+
+        // A saved selection outside the new list falls back to the first server.
+        Rms.saveRMSInt("svselect", 4);
+        client.Feed(-29, P(m => m.writeByte(2).writeUTF("One:127.0.0.1:14445:0")));
+        Assert.Equal(0, ServerListScreen.ipSelect);
+    }
+
+    [Fact]
+    public void ServerChangeReturnsToServerScreenWithItsAddress()
+    {
+        client.Feed(-29, P(m => m.writeByte(2).writeUTF("One:127.0.0.1:14445:0,Two:127.0.0.1:40000:1")));
+        client.Feed(48, P(m => m.writeByte(1)));
+
+        Assert.Equal(1, ServerListScreen.ipSelect);
+        Assert.Same(GameCanvas.serverScreen, GameCanvas.currentScreen);
+        Assert.Equal(40000, GameMidlet.PORT);
+        Assert.True(ServerListScreen.waitToLogin);
+    }
+
+    [Fact]
+    public void NpcDialogLineAndStatusGoToTheNpcInMap()
+    {
+        var npc = new Npc(31, 0, 0, 0, 1, 0);
+        GameScr.vNpc.addElement(npc);
+        try
+        {
+            client.Feed(124, P(m => m.writeShort(31).writeUTF("Xin chào")));
+            client.Feed(124, P(m => m.writeShort(32).writeUTF("nobody")));
+            client.Feed(-122, P(m => m.writeShort(31).writeByte(2).writeShort(5).writeShort(6).writeByte(3).writeInt(600)));
+        }
+        finally { GameScr.vNpc.removeElement(npc); }
+
+        Assert.Equal(1, npc.vInfo.size());
+        Assert.Equal("Xin chào", npc.vInfo.elementAt(0));
+        Assert.Equal([5, 6], npc.duahau);
+        Assert.Equal(3, npc.statusMe);
+        Assert.Equal(600, npc.timeStatus);
+    }
+
+    [Fact]
+    public void CrackBallScreenOpensThenShowsResults()
+    {
+        client.Feed(-127, P(m => m.writeByte(0).writeByte(2).writeShort(10).writeShort(11).writeByte(1).writeInt(60).writeShort(5)));
+        var scr = CrackBallScr.gI();
+        Assert.Same(scr, GameCanvas.currentScreen);
+        Assert.Equal(new short[] { 10, 11 }, scr.idBalls);
+
+        client.Feed(-127, P(m => m.writeByte(1).writeByte(1).writeShort(42)));
+        Assert.Equal(new short[] { 42 }, scr.idResults);
+    }
+
+    [Fact]
+    public void ImageSourceListDropsImagesWhoseVersionChanged()
+    {
+        client.Feed(-111, P(m => m.writeShort(2).writeUTF("a").writeByte(1).writeUTF("b").writeByte(1)));
+        Rms.saveRMS("a", [1]);
+        Rms.saveRMS("b", [1]);
+
+        client.Feed(-111, P(m => m.writeShort(2).writeUTF("a").writeByte(2).writeUTF("b").writeByte(1)));
+
+        Assert.Null(Rms.loadRMS("a"));
+        Assert.NotNull(Rms.loadRMS("b"));
+        Assert.Equal(2, ImageSource.vSource.size());
+    }
+
+    [Fact]
+    public void AdsKeepTheirIdsAndShowNothing()
+    {
+        var before = GameCanvas.currentScreen;
+        client.Feed(121, P(m => m.writeUTF("pub").writeUTF("unit")));
+
+        Assert.Equal("pub", RALDARO.ClientNew.Infrastructure.GodotAdapters.mSystem.publicID);
+        Assert.Equal("unit", RALDARO.ClientNew.Infrastructure.GodotAdapters.mSystem.strAdmob);
+        Assert.Same(before, GameCanvas.currentScreen);
+    }
+
+    [Fact]
+    public void ShortFrameIsLoggedAndNextFrameHandled()
+    {
+        LoginScr.timeLogin = 0;
+        client.Feed(122, [1]);
+        client.Feed(99, [1, 2, 3]);
+        client.Feed(122, P(m => m.writeShort(7)));
+
+        Assert.Equal(7, LoginScr.timeLogin);
+    }
+}
