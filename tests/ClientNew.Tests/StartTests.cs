@@ -1,4 +1,9 @@
+using System.Diagnostics;
+using System.Runtime.InteropServices;
 using ElleVia.Extensions;
+using RALDARO.ClientNew.Engine;
+using RALDARO.ClientNew.Infrastructure.GodotAdapters;
+using RALDARO.ClientNew.Network;
 using RALDARO.ClientNew.Network.Core;
 
 namespace ClientNew.Tests;
@@ -7,10 +12,94 @@ namespace ClientNew.Tests;
 public class StartTests(ClientHarness client)
 {
     [Fact]
-    public void FedFrameReachesItsHandler()
+    public void Ready_starts_the_client_and_a_fed_frame_reaches_its_handler()
     {
+        Assert.Same(client.Node, MainGodot.Instance);
+        Assert.NotNull(DIExtensions.GetModelI<RaldaroClientTransport>());
+        Assert.NotNull(Main.g);
+        Assert.Same(GameMidlet.gameCanvas, GameCanvas.instance);
+        Assert.Equal(2, mGraphics.zoomLevel);
+        // Main.Start read the harness's user://server.json.
+        Assert.StartsWith("https://127.0.0.1:", ServerConfig.ClusterUrl);
+
+        // Routes registered by the start: cmd -121's handler stamps the time of its reply.
         Service.curCheckMap = 0;
         client.Feed(-121, []);
         Assert.True(Service.curCheckMap > 0);
+    }
+
+    [DllImport("libc")]
+    private static extern int setenv(string name, string value, int overwrite);
+
+    [Fact]
+    public void Cdn_sync_applies_the_cluster_saves_the_files_and_skips_a_known_version()
+    {
+        string dir = Path.Combine(client.UserDir, "cdn-served");
+        Directory.CreateDirectory(Path.Combine(dir, "assets", "mainImage"));
+        File.WriteAllText(Path.Combine(dir, "assets", "mainImage", "theme.json"), "{}");
+        File.WriteAllText(Path.Combine(dir, "assets", "a.txt"), "asset");
+        File.WriteAllText(Path.Combine(dir, "manifest.json"), "{\"files\": [{\"path\": \"a.txt\", \"size\": 5}]}");
+
+        string cert = Path.Combine(client.UserDir, "cdn.pem");
+        var cdn = Process.Start(new ProcessStartInfo("dotnet", [Path.Combine(AppContext.BaseDirectory, "Cdn.dll"), "0", dir, cert])
+        {
+            RedirectStandardOutput = true,
+        })!;
+        try
+        {
+            // "serving <folder> on https://127.0.0.1:<port>/, certificate in <file>"
+            string line = cdn.StandardOutput.ReadLine()!;
+            string url = line.Split(" on ")[1].Split('/', 4)[2];
+            // .NET reads SSL_CERT_FILE from the native environment at its first TLS validation.
+            setenv("SSL_CERT_FILE", cert, 1);
+            using var game = new LoopbackServer();
+            File.WriteAllText(Path.Combine(dir, "cluster.json"), $$"""
+                {"res_version": 7, "cdn_base_url": "https://{{url}}/assets", "manifest_url": "https://{{url}}/manifest.json",
+                 "servers": [{"host": "127.0.0.1", "port": {{game.Port}}}], "bootstrap": ["mainImage/theme.json"]}
+                """);
+
+            CdnBootstrapClient.Start($"https://{url}/cluster.json");
+            Assert.True(client.StepUntil(() => CdnBootstrapClient.IsAllSynced || CdnBootstrapClient.HasFailed));
+            Assert.True(CdnBootstrapClient.IsAllSynced);
+            Assert.Equal(["Obvitia Server"], ServerListScreen.nameServer);
+            Assert.Equal(("127.0.0.1", game.Port), (GameMidlet.IP, GameMidlet.PORT));
+            string cache = Path.Combine(client.UserDir, "resources_cache");
+            Assert.Equal("asset", File.ReadAllText(Path.Combine(cache, "a.txt")));
+            Assert.True(File.Exists(Path.Combine(cache, "mainImage", "theme.json")));
+            Assert.Equal("7", Rms.loadRMSString("CdnResVersion"));
+            // After the full sync the client connects to the server the cluster named.
+            game.Accept();
+
+            // Same version: nothing is downloaded again.
+            File.Delete(Path.Combine(cache, "a.txt"));
+            CdnBootstrapClient.Start($"https://{url}/cluster.json");
+            Assert.True(client.StepUntil(() => CdnBootstrapClient.IsAllSynced || CdnBootstrapClient.HasFailed));
+            Assert.True(CdnBootstrapClient.IsAllSynced);
+            Assert.False(File.Exists(Path.Combine(cache, "a.txt")));
+        }
+        finally
+        {
+            cdn.Kill();
+            cdn.WaitForExit();
+        }
+    }
+
+    [Fact]
+    public void Resources_load_finds_a_downloaded_file_under_each_path_variant()
+    {
+        string cache = Path.Combine(client.UserDir, "resources_cache");
+        foreach (var file in new[] { "tile/5.txt", "res/ui/b.txt", "bg/c.txt", "res/d.txt" })
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(cache, file))!);
+            File.WriteAllText(Path.Combine(cache, file), file);
+        }
+        Resources.InvalidateCache();
+
+        string Text(string path) => (Resources.Load(path, typeof(TextAsset)) as TextAsset)?.text;
+        Assert.Equal("tile/5.txt", Text("res/t/5"));
+        Assert.Equal("res/ui/b.txt", Text("res/img/b"));
+        Assert.Equal("bg/c.txt", Text("c"));
+        Assert.Equal("res/d.txt", Text("res/x2/d"));
+        Assert.Null(Text("res/none"));
     }
 }

@@ -64,6 +64,19 @@ public class GameCanvas
         chooseCharScr = new ChooseCharScr();
     }
 
+    /// <summary>
+    /// Input as MainGodot hands it over, by the game's key code (MyKeyMap's, or the typed
+    /// character): keys held down, keys pressed since last cleared and the last key pressed; the
+    /// pointer in game coordinates, whether the left button is down, and wheel turns not yet taken.
+    /// </summary>
+    public static readonly HashSet<int> keyHold = new HashSet<int>();
+    public static readonly HashSet<int> keyPressed = new HashSet<int>();
+    public static int keyAsciiPress;
+    public static int px;
+    public static int py;
+    public static bool isPointerDown;
+    public static int scrollDelta;
+
     public static void clearAllPointerEvent()
     {
         throw new NotImplementedException();
@@ -71,12 +84,13 @@ public class GameCanvas
 
     public static void clearKeyHold()
     {
-        throw new NotImplementedException();
+        keyHold.Clear();
     }
 
     public static void clearKeyPressed()
     {
-        throw new NotImplementedException();
+        keyPressed.Clear();
+        keyAsciiPress = 0;
     }
 
     public static void connect()
@@ -211,12 +225,14 @@ public class GameCanvas
 
     public void keyPressedz(int keyCode)
     {
-        throw new NotImplementedException();
+        keyAsciiPress = keyCode;
+        keyHold.Add(keyCode);
+        keyPressed.Add(keyCode);
     }
 
     public void keyReleasedz(int keyCode)
     {
-        throw new NotImplementedException();
+        keyHold.Remove(keyCode);
     }
 
     /// <summary>Paints the current screen, then the panel over it while the panel is shown.</summary>
@@ -230,26 +246,32 @@ public class GameCanvas
 
     public void pointerDragged(int x, int y)
     {
-        throw new NotImplementedException();
+        px = x;
+        py = y;
     }
 
     public void pointerMouse(int x, int y)
     {
-        throw new NotImplementedException();
+        px = x;
+        py = y;
     }
 
     public void pointerPressed(int x, int y)
     {
-        throw new NotImplementedException();
+        px = x;
+        py = y;
+        isPointerDown = true;
     }
 
     public void pointerReleased(int x, int y)
     {
-        throw new NotImplementedException();
+        px = x;
+        py = y;
+        isPointerDown = false;
     }
 
     public void scrollMouse(int direction)
     {
-        throw new NotImplementedException();
+        scrollDelta += direction;
     }
 }
