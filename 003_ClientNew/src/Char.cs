@@ -178,6 +178,8 @@ public class Char
     public int xuInBox;
     public string xuStr;
     public int ySd;
+    public string chatInfo;
+    public bool isMabuHold;
 
     /// <summary>
     /// The player's own character, created on first use.
@@ -201,7 +203,23 @@ public class Char
 
     public static void taskAction(bool isNextStep)
     {
-        throw new NotImplementedException();
+        // A new quest shows its name, a next step the name of that step. The npc of the current
+        // step (GameScr.tasks, by npc template id) is marked.
+        Task task = myCharz().taskMaint;
+        bool hasStep = task.index < task.subNames.Length;
+        string text = isNextStep ? (hasStep ? task.subNames[task.index] : null) : string.Join(" ", task.names);
+        if (text != null)
+        {
+            GameScr.info1.addInfo(text, 0);
+        }
+        for (int i = 0; hasStep && i < GameScr.vNpc.size(); i++)
+        {
+            Npc npc = (Npc)GameScr.vNpc.elementAt(i);
+            if (npc.template != null && npc.template.npcTemplateId == GameScr.tasks[task.index])
+            {
+                npc.isTaskEff = true;
+            }
+        }
     }
 
     public void addEffChar(Effect effect)
@@ -213,7 +231,10 @@ public class Char
 
     public void addInfo(string info)
     {
-        throw new NotImplementedException();
+        // What the character says shows over its head and goes to the chat line with the
+        // character.
+        chatInfo = info;
+        GameScr.info2.addInfoWithChar(info, this, true);
     }
 
     public void applyCharLevelPercent()
@@ -411,12 +432,18 @@ public class Char
 
     public void setMabuHold(bool holding)
     {
-        throw new NotImplementedException();
+        isMabuHold = holding;
     }
 
     public void setResetPoint(short x, short y)
     {
-        throw new NotImplementedException();
+        // The server puts the character back here. Any move in progress is dropped.
+        cx = x;
+        cy = y;
+        cxSend = x;
+        cySend = y;
+        cvx = 0;
+        currentMovePoint = null;
     }
 
     public void setSkillPaint(SkillPaint skillPaint, int value)

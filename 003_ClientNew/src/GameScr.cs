@@ -101,6 +101,8 @@ public class GameScr
     public byte zoneRID;
     public int[] zones;
     public static List<FlyText> vFlyText = new List<FlyText>();
+    public MyVector vChatVip = new MyVector();
+    public int giaoDichCharId = -1;
     public bool isVSStarted;
     public long timeStartVS;
 
@@ -203,12 +205,18 @@ public class GameScr
 
     public void chatVip(string arg)
     {
-        throw new NotImplementedException();
+        vChatVip.addElement(arg);
     }
 
     public void createMenu(string[] menu, Npc npc)
     {
-        throw new NotImplementedException();
+        // Each entry answers the npc with its index, as the menus of message 27 do.
+        MyVector myVector = new MyVector();
+        for (int i = 0; i < menu.Length; i++)
+        {
+            myVector.addElement(new Command(menu[i], GameCanvas.instance, 88819, (short)i));
+        }
+        GameCanvas.menu.startAt(myVector, 3);
     }
 
     public void doiMauTroi()
@@ -236,7 +244,8 @@ public class GameScr
 
     public void giaodich(int charId)
     {
-        throw new NotImplementedException();
+        // The player who asks to trade, kept until the trade opens.
+        giaoDichCharId = charId;
     }
 
     public void hideRongThan()

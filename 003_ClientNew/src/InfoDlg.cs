@@ -1,5 +1,8 @@
 using System;
 
+/// <summary>
+/// The small notice box over the game: a title, an optional second line, and how long it stays.
+/// </summary>
 public class InfoDlg
 {
     public static bool isShow;
@@ -10,6 +13,9 @@ public class InfoDlg
 
     public static void hide()
     {
+        title = string.Empty;
+        subtitle = null;
+        isWait = false;
         isShow = false;
     }
 
@@ -23,6 +29,9 @@ public class InfoDlg
         isShow = true;
     }
 
+    /// <summary>
+    /// The box with no text, shown while an answer from the server is awaited.
+    /// </summary>
     public static void showWait()
     {
         // The wait dialog: no text, up until hide.

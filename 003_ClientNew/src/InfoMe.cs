@@ -1,8 +1,11 @@
 using System;
 
+/// <summary>
+/// A line of notices over the game. Lines wait in vInfo, oldest first.
+/// </summary>
 public class InfoMe
 {
-    public int[][] charId;
+    public int[][] charId = new int[][] { new int[3], new int[3], new int[3] };
     public int cmx;
     public int cmy;
     public bool isDone;
@@ -22,17 +25,24 @@ public class InfoMe
         isDone = false;
     }
 
+    /// <summary>
+    /// A line said by a character, kept with that character.
+    /// </summary>
     public void addInfoWithChar(string info, Char ch, bool flag)
     {
-        throw new NotImplementedException();
+        vInfo.addElement(new Info { text = info, charInfo = ch, isOnline = flag });
+        isUpdate = true;
+        isDone = false;
     }
 
     /// <summary>
-    /// One message of addInfo and its kind.
+    /// One message of addInfo or addInfoWithChar: its kind, and who said it.
     /// </summary>
     public class Info
     {
         public string text;
         public int type;
+        public Char charInfo;
+        public bool isOnline;
     }
 }

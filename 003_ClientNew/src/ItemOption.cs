@@ -4,7 +4,6 @@ using RALDARO.ClientNew.Network.Core;
 public class ItemOption
 {
     public sbyte activeCard;
-
     public byte optionId;
     public int[] param;
 

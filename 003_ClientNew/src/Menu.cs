@@ -1,5 +1,8 @@
 using System;
 
+/// <summary>
+/// A list of commands shown for the player to pick one.
+/// </summary>
 public class Menu
 {
     public MyVector menuItems;

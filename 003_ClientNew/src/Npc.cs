@@ -8,6 +8,7 @@ public class Npc
     public int[] duahau;
     public int npcId;
     public NpcTemplate template;
+    public bool isTaskEff;
     public int statusMe;
     public int timeStatus;
     /// <summary>
@@ -19,11 +20,18 @@ public class Npc
     {
         this.npcId = npcId;
         this.avatar = avatar;
+        if (arrNpcTemplate != null && templateId >= 0 && templateId < arrNpcTemplate.Length)
+        {
+            template = arrNpcTemplate[templateId];
+        }
     }
 
     public static void clearEffTask()
     {
-        throw new NotImplementedException();
+        for (int i = 0; i < GameScr.vNpc.size(); i++)
+        {
+            ((Npc)GameScr.vNpc.elementAt(i)).isTaskEff = false;
+        }
     }
 
     public void AddEventId(int evId)

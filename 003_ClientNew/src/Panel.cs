@@ -47,6 +47,8 @@ public class Panel
     public MyVector vPlayerMenu = new MyVector();
     public MyVector vPlayerMenu_id = new MyVector();
     public MyVector vTop = new MyVector();
+    public MyVector logChat = new MyVector();
+    public sbyte typeTop;
 
     /// <summary>
     /// Panel types: the index of the panel's tabs in tabName. 1, 7, 21 and 25 are the ones the
@@ -60,6 +62,9 @@ public class Panel
     public const int TYPE_KIGUI = 12;
     public const int TYPE_PET_MAIN = 21;
     public const int TYPE_INTRINSIC = 25;
+    public const int TYPE_BOX = 2;
+    public const int TYPE_GIAODICH = 13;
+    public const int TYPE_TOP = 15;
     public sbyte shopType;
     public sbyte requestResult;
     public string requestText;
@@ -104,7 +109,8 @@ public class Panel
 
     public void changeIcon()
     {
-        throw new NotImplementedException();
+        // The clan tab shows the catalogue entry of this player's clan icon.
+        tabIcon = ClanImage.getClanImage((short)Char.myCharz().clan.imgID);
     }
 
     public int getCompare(Item item)
@@ -136,12 +142,43 @@ public class Panel
 
     public void initLogMessage()
     {
-        throw new NotImplementedException();
+        // Type 8 lists the chat lines said by characters, oldest first.
+        logChat = new MyVector();
+        for (int i = 0; i < GameScr.info2.vInfo.size(); i++)
+        {
+            InfoMe.Info info = (InfoMe.Info)GameScr.info2.vInfo.elementAt(i);
+            if (info.charInfo != null)
+            {
+                logChat.addElement(info);
+            }
+        }
+        currentListLength = logChat.size();
     }
 
     public void initTabClans()
     {
-        throw new NotImplementedException();
+        // The clan tab lists search results, another clan's members, this clan's messages or
+        // its members, in that order of the panel's mode.
+        if (isSearchClan)
+        {
+            currentListLength = clans == null ? 0 : clans.Length;
+        }
+        else if (isViewMember)
+        {
+            currentListLength = member == null ? 0 : member.size();
+        }
+        else if (Char.myCharz().clan == null)
+        {
+            currentListLength = 0;
+        }
+        else if (isMessage)
+        {
+            currentListLength = ClanMessage.vMessage.size();
+        }
+        else
+        {
+            currentListLength = myMember == null ? 0 : myMember.size();
+        }
     }
 
     public void itemRequest(sbyte blResult, string text, sbyte blMonNeed, sbyte blMonCountNeed)
@@ -163,12 +200,17 @@ public class Panel
 
     public void setTabClans()
     {
-        throw new NotImplementedException();
+        // Back to this player's own clan, or to nothing when there is none.
+        isSearchClan = false;
+        isViewMember = false;
+        isMessage = false;
+        initTabClans();
     }
 
     public void setTabGiaoDich(bool crrItemGD)
     {
-        throw new NotImplementedException();
+        // true lists what this player offers, false what the other player offers.
+        currentListLength = crrItemGD ? vMyGD.size() : vFriendGD.size();
     }
 
     public void setTabPetInventory()
@@ -195,7 +237,8 @@ public class Panel
 
     public void setTypeBox()
     {
-        throw new NotImplementedException();
+        setType(TYPE_BOX);
+        currentListLength = Char.myCharz().arrItemBox == null ? 0 : Char.myCharz().arrItemBox.Length;
     }
 
     public void setTypeEnemy()
@@ -212,7 +255,14 @@ public class Panel
 
     public void setTypeGiaoDich(Char ch)
     {
-        throw new NotImplementedException();
+        // A new trade with ch: both offers empty and unlocked.
+        setType(TYPE_GIAODICH);
+        charMenu = ch;
+        vMyGD.removeAllElements();
+        vFriendGD.removeAllElements();
+        isFriendLock = false;
+        friendMoneyGD = 0;
+        currentListLength = 0;
     }
 
     public void setTypeKiGuiOnly()
@@ -235,7 +285,9 @@ public class Panel
 
     public void setTypeTop(sbyte type)
     {
-        throw new NotImplementedException();
+        setType(TYPE_TOP);
+        typeTop = type;
+        currentListLength = vTop.size();
     }
 
     public void setTypeZone()

@@ -34,9 +34,13 @@ public class Res
         Godot.GD.PrintErr(s);
     }
 
+    /// <summary>
+    /// Server text writes a line break as a backslash followed by n. Example: a\nb as sent gives
+    /// a, a line break, then b.
+    /// </summary>
     public static string changeString(string str)
     {
-        throw new NotImplementedException();
+        return str.Replace("\\n", "\n");
     }
 
     /// <summary>
