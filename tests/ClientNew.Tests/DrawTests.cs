@@ -41,11 +41,15 @@ public class DrawTests(ClientHarness client)
             Assert.Superset(new HashSet<string> { "Slime", "Lv.5", "700/1K", "∞/∞" }, texts.ToHashSet());
 
             me.mobFocus = null;
-            Assert.DoesNotContain("Slime", Texts());
+            me.charFocus = new Char { charID = 7, cName = "Rival", clevel = 3, cHP = 10, cHPFull = 20 };
+            texts = Texts();
+            Assert.DoesNotContain("Slime", texts);
+            Assert.Superset(new HashSet<string> { "Rival", "Lv.3", "10/20" }, texts.ToHashSet());
         }
         finally
         {
             me.mobFocus = null;
+            me.charFocus = null;
             GameCanvas.currentScreen = null;
         }
     }

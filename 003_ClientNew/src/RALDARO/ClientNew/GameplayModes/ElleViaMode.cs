@@ -21,8 +21,12 @@ public class ElleViaMode
         }
     }
 
+    /// <summary>
+    /// A character is a boss when the last boss notice names it.
+    /// </summary>
     public static bool isBoss(Char c)
     {
-        throw new NotImplementedException();
+        string name = c?.cName?.Trim();
+        return !string.IsNullOrEmpty(name) && lastBossNotice != null && lastBossNotice.Contains(name, StringComparison.OrdinalIgnoreCase);
     }
 }
