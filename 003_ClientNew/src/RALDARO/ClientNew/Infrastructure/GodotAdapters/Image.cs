@@ -21,12 +21,26 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
 
         public static Image createImage(byte[] data, int offset, int length)
         {
-            throw new NotImplementedException();
+            return createImage(new ReadOnlySpan<byte>(data, offset, length));
         }
 
+        /// <summary>
+        /// rgb holds w x h pixels as 0xAARRGGBB, row by row. Without processAlpha every pixel is
+        /// opaque. An all-zero 1 x 1 image is the blank placeholder for art that has not arrived.
+        /// </summary>
         public static Image createRGBImage(int[] rgb, int w, int h, bool processAlpha)
         {
-            throw new NotImplementedException();
+            byte[] data = new byte[w * h * 4];
+            for (int i = 0; i < w * h; i++)
+            {
+                int argb = rgb[i];
+                data[i * 4] = (byte)(argb >> 16);
+                data[i * 4 + 1] = (byte)(argb >> 8);
+                data[i * 4 + 2] = (byte)argb;
+                data[i * 4 + 3] = processAlpha ? (byte)(argb >> 24) : (byte)0xFF;
+            }
+            var img = Godot.Image.CreateFromData(w, h, false, Godot.Image.Format.Rgba8, data);
+            return new Image { texture = Godot.ImageTexture.CreateFromImage(img) };
         }
     }
 }
