@@ -56,12 +56,19 @@ public class TileMap
 
     public static bool isExistMoreOne(int id)
     {
-        throw new NotImplementedException();
+        // Whether the map already holds a background item of this id, so the next one is a repeat.
+        for (int i = 0; i < vCurrItem.size(); i++)
+        {
+            if (((BgItem)vCurrItem.elementAt(i)).id == id)
+                return true;
+        }
+        return false;
     }
 
     public static bool isVoDaiMap()
     {
-        throw new NotImplementedException();
+        // The arena map, where -30's PK change starts a fight (map 130).
+        return mapID == 130;
     }
 
     public static void loadMainTile()
@@ -71,7 +78,9 @@ public class TileMap
 
     public static void loadMap(int tileID)
     {
-        throw new NotImplementedException();
+        // The map's size in pixels follows from its tiles.
+        pxw = tmw * size;
+        pxh = tmh * size;
     }
 
     public static void OnTileDownloaded(int tileIdx)
@@ -86,6 +95,13 @@ public class TileMap
 
     public static int tileTypeAtPixel(int cx, int cy)
     {
-        throw new NotImplementedException();
+        // The type flags of the tile under a pixel; 0 outside the map or before one is loaded.
+        if (types == null || size <= 0 || cx < 0 || cy < 0)
+            return 0;
+        int tx = cx / size;
+        int ty = cy / size;
+        if (tx >= tmw || ty >= tmh || ty * tmw + tx >= types.Length)
+            return 0;
+        return types[ty * tmw + tx];
     }
 }

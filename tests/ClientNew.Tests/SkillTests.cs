@@ -1,0 +1,40 @@
+namespace ClientNew.Tests;
+
+[Collection("Client")]
+public class SkillTests(ClientHarness client)
+{
+    [Fact]
+    public void MySkillListShortcutsAndCooldownAndASkillUsedByAnother()
+    {
+        GameScr.nClasss = [new NClass(), new NClass()];
+        var basic = new SkillTemplate { id = 0, type = 1 };
+        var heal = new SkillTemplate { id = 1, type = 4, maxPoint = 7 };
+        var kick = new SkillTemplate { id = 3, type = 1, maxPoint = 7 };
+        Skills.add(new Skill { skillId = 130, template = kick });
+        Skills.add(new Skill { skillId = 110, template = heal, point = 2 });
+        Skills.add(new Skill { skillId = 100, template = basic });
+        var me = Char.myCharz();
+
+        client.Feed(-30, ClientHarness.Payload(m => m.writeByte(1).writeByte(1).writeLong(0)));
+        client.Feed(-30, ClientHarness.Payload(m => m.writeByte(2).writeByte(3).writeShort(130).writeShort(110).writeShort(100)));
+        Assert.Same(GameScr.nClasss[1], me.nClass);
+        Assert.Equal([100, 110, 130], Enumerable.Range(0, me.vSkill.size()).Select(i => (int)((Skill)me.vSkill.elementAt(i)).skillId));
+        // A skill with points to learn fights only once learned.
+        Assert.Equal([100, 110], Enumerable.Range(0, me.vSkillFight.size()).Select(i => (int)((Skill)me.vSkillFight.elementAt(i)).skillId));
+
+        client.Feed(-30, ClientHarness.Payload(m => m.writeByte(61).writeUTF("KSkill").writeInt(2).writeShort(3).writeShort(0)));
+        Assert.Equal([130, 100], GameScr.keySkill.Select(s => (int)s.skillId));
+
+        client.Feed(-45, ClientHarness.Payload(m => m.writeByte(7).writeInt(me.charID).writeShort(110).writeShort(1500)));
+        Assert.Equal(1500, me.seconds);
+        Assert.True(me.last > 0);
+
+        GameScr.sks = [new SkillPaint { id = 0 }, new SkillPaint { id = 1 }, new SkillPaint { id = 2 }];
+        GameScr.vCharInMap.removeAllElements();
+        var other = new Char { charID = 79 };
+        GameScr.vCharInMap.addElement(other);
+        client.Feed(-45, ClientHarness.Payload(m => m.writeByte(0).writeInt(79).writeShort(2).writeShort(0).writeByte(0)));
+        Assert.Same(GameScr.sks[2], other.skillPaint);
+        Assert.True(other.isSkillFly);
+    }
+}
