@@ -3024,7 +3024,8 @@ public class PlayerClientHandler
     [Route("MSG", "/-8")]
     public void HandleCmd_Minus8(RaldaroClientTransport client, CmdModel packet)
     {
-        var ch = GameScr.findCharInMap(packet.RemainingBytes >= 7 ? packet.Read<int>() : packet.Read<short>());
+        // An int id makes 9 bytes with the PK byte and the point; a short id makes 7.
+        var ch = GameScr.findCharInMap(packet.RemainingBytes >= 9 ? packet.Read<int>() : packet.Read<short>());
         if (ch == null)
         {
             return;
