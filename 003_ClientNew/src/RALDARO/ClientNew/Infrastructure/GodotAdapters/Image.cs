@@ -7,19 +7,38 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
     /// </summary>
     public class Image
     {
+        /// <summary>
+        /// The pixels, in the engine's image.
+        /// </summary>
+        public Godot.Image image;
+
         public static Image createImage(ReadOnlySpan<byte> data)
         {
-            throw new NotImplementedException();
+            // Bytes that are no PNG image throw, as a decoder does.
+            var image = new Godot.Image();
+            if (image.LoadPngFromBuffer(data) != Godot.Error.Ok)
+                throw new ArgumentException("The bytes are no PNG image.");
+            return new Image { image = image };
         }
 
         public static Image createImage(byte[] data, int offset, int length)
         {
-            throw new NotImplementedException();
+            return createImage(data.AsSpan(offset, length));
         }
 
         public static Image createRGBImage(int[] rgb, int w, int h, bool processAlpha)
         {
-            throw new NotImplementedException();
+            // rgb holds w*h ARGB pixels row by row; without processAlpha every pixel is opaque.
+            byte[] rgba = new byte[w * h * 4];
+            for (int i = 0; i < w * h; i++)
+            {
+                int argb = rgb[i];
+                rgba[i * 4] = (byte)(argb >> 16);
+                rgba[i * 4 + 1] = (byte)(argb >> 8);
+                rgba[i * 4 + 2] = (byte)argb;
+                rgba[i * 4 + 3] = processAlpha ? (byte)(argb >>> 24) : (byte)255;
+            }
+            return new Image { image = Godot.Image.CreateFromData(w, h, false, Godot.Image.Format.Rgba8, rgba) };
         }
     }
 }
