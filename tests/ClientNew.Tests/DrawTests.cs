@@ -1,3 +1,4 @@
+using System.IO.Compression;
 using Godot;
 using RALDARO.ClientNew.Engine;
 using RALDARO.ClientNew.Network.Handlers;
@@ -103,5 +104,41 @@ public class DrawTests(ClientHarness client)
             UITheme.SelectedThemeId = "classic";
             UITheme.ResetToDefault();
         }
+    }
+
+    /// <summary>A 1 x 1 PNG (chunk CRCs left zero).</summary>
+    private static byte[] Png()
+    {
+        using var pixels = new MemoryStream();
+        using (var z = new ZLibStream(pixels, CompressionLevel.Fastest, true)) z.Write([0, 255, 0, 0, 255]);
+        using var m = new MemoryStream();
+        m.Write([0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A]);
+        void Chunk(string type, byte[] body)
+        {
+            m.Write([(byte)(body.Length >> 24), (byte)(body.Length >> 16), (byte)(body.Length >> 8), (byte)body.Length]);
+            m.Write(System.Text.Encoding.ASCII.GetBytes(type));
+            m.Write(body);
+            m.Write([0, 0, 0, 0]);
+        }
+        Chunk("IHDR", [0, 0, 0, 1, 0, 0, 0, 1, 8, 6, 0, 0, 0]);
+        Chunk("IDAT", pixels.ToArray());
+        Chunk("IEND", []);
+        return m.ToArray();
+    }
+
+    [Fact]
+    public void EquippingASkillBookPreloadsItsSkillFrames()
+    {
+        // Book 1425 gives skill 24 painted as type 2, five frames, kept by name as the server sent them.
+        for (int i = 0; i < 5; i++)
+            ImgByName.saveRMS($"Skills_24_2_{i}", 0, Png(), 0, 0);
+        ItemTemplates.UpsertAtomic(new ItemTemplate(1425, 35, 0, "Book", "", 0, 0, 0, 0, false));
+
+        // My worn items (-37): the book alone.
+        client.Feed(-37, ClientHarness.Payload(m => m.writeByte(0).writeShort(1).writeByte(1)
+            .writeShort(1425).writeInt(1).writeUTF("").writeUTF("").writeByte(0)));
+        for (int i = 0; i < 5; i++)
+            Assert.True(ImgByName.hashImagePath.containsKey($"Skills_24_2_{i}"));
+        Assert.False(ImgByName.hashImagePath.containsKey("Skills_24_0_0"));
     }
 }
