@@ -1,4 +1,5 @@
 using System;
+using RALDARO.ClientNew.Engine;
 
 /// <summary>
 /// The small notice box over the game: a title, an optional second line, and how long it stays.
@@ -27,6 +28,29 @@ public class InfoDlg
         delay = value;
         isWait = false;
         isShow = true;
+    }
+
+    /// <summary>The box in the theme's popup colours, its lines centred in it.</summary>
+    public static void paint(mGraphics g)
+    {
+        paintBox(g, title, subtitle);
+    }
+
+    /// <summary>A popup box near the top middle of the screen, one or two lines high.</summary>
+    internal static void paintBox(mGraphics g, string line1, string line2)
+    {
+        int w = 160;
+        int h = line2 == null ? 24 : 36;
+        int x = GameCanvas.hw - w / 2;
+        int y = 40;
+        g.setColor(UITheme.PopupBackground);
+        g.fillRect(x, y, w, h);
+        g.setColor(UITheme.PopupBorder);
+        g.drawRect(x, y, w, h);
+        if (!string.IsNullOrEmpty(line1))
+            mFont.tahoma_7.drawString(g, line1, GameCanvas.hw, y + 8, mFont.CENTER);
+        if (!string.IsNullOrEmpty(line2))
+            mFont.tahoma_7.drawString(g, line2, GameCanvas.hw, y + 20, mFont.CENTER);
     }
 
     /// <summary>

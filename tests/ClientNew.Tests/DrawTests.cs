@@ -82,25 +82,28 @@ public class DrawTests(ClientHarness client)
     }
 
     [Fact]
-    public void PanelDrawnInTheLoadedThemeWithClassicShadesRemapped()
+    public void PanelAndNoticeDrawnInTheLoadedThemeWithClassicShadesRemapped()
     {
         string dir = Path.Combine(client.UserDir, "resources_cache", "mainImage");
         Directory.CreateDirectory(dir);
         File.WriteAllText(Path.Combine(dir, "theme.json"),
-            """{"selectedTheme": "dark", "themes": [{"id": "dark", "panelBackground": "#101820", "slotNormal": "#303030"}]}""");
+            """{"selectedTheme": "dark", "themes": [{"id": "dark", "panelBackground": "#101820", "slotNormal": "#303030", "popupBackground": "#404040"}]}""");
         RALDARO.ClientNew.Infrastructure.GodotAdapters.Resources.InvalidateCache();
         UITheme.LoadTheme();
         GameCanvas.panel = new Panel { isShow = true };
+        InfoDlg.show("Saved", null, 10);
         try
         {
             var fills = Frame().Where(c => c.Method == "DrawRect" && (bool)c.Args[2]!).Select(c => (Godot.Color)c.Args[1]!).ToList();
             Assert.Contains(new Godot.Color(0x10 / 255f, 0x18 / 255f, 0x20 / 255f), fills);
             // The bottom bar keeps the classic 0xB49F84, which the theme maps to its slot colour.
             Assert.Contains(new Godot.Color(0x30 / 255f, 0x30 / 255f, 0x30 / 255f), fills);
+            Assert.Contains(new Godot.Color(0x40 / 255f, 0x40 / 255f, 0x40 / 255f), fills);
         }
         finally
         {
             GameCanvas.panel = null;
+            InfoDlg.hide();
             UITheme.SelectedThemeId = "classic";
             UITheme.ResetToDefault();
         }

@@ -237,13 +237,20 @@ public class GameCanvas
         keyHold.Remove(keyCode);
     }
 
-    /// <summary>Paints the current screen, then the panel over it while the panel is shown.</summary>
+    /// <summary>
+    /// Paints the current screen, then over it the panel while it is shown, the notice box and the
+    /// OK dialog.
+    /// </summary>
     public void paint(mGraphics g)
     {
         if (currentScreen is GameScr gameScr)
             gameScr.paint(g);
         if (panel != null && panel.isShow)
             panel.paint(g);
+        if (InfoDlg.isShow)
+            InfoDlg.paint(g);
+        if (dlgText != null)
+            InfoDlg.paintBox(g, dlgText, null);
     }
 
     public void pointerDragged(int x, int y)
