@@ -363,6 +363,7 @@ public class GameScr
     {
         WorldLightingManager.UpdateFrameLightSources();
         WorldLightingManager.PaintBehindTileRadialLights(g);
+        paintBgItems(g, false);
         paintSunShadow(g, Char.myCharz());
         for (int i = 0; i < vCharInMap.size(); i++)
             paintSunShadow(g, (Char)vCharInMap.elementAt(i));
@@ -372,8 +373,29 @@ public class GameScr
             if (EffecMn.vEff.elementAt(i) is Effect eff && (eff.layer == 4 || eff.layer == -4) && eff.isPaintz())
                 WorldLightingManager.PaintEffectRadialLight(g, (int)eff.x, eff.y, eff);
         }
+        paintBgItems(g, true);
         UnitFrameRenderer.PaintPlayerFrame(g, 2, 2);
         UnitFrameRenderer.PaintTargetFrame(g, 2 + UnitFrameRenderer.FRAME_WIDTH + 4, 2);
+    }
+
+    /// <summary>
+    /// The map's background items of the front layer (4) or of the others, each in the light of
+    /// the map's hour where it stands; an emissive item shines in its own colours.
+    /// </summary>
+    private static void paintBgItems(mGraphics g, bool front)
+    {
+        for (int i = 0; i < TileMap.vCurrItem.size(); i++)
+        {
+            if (TileMap.vCurrItem.elementAt(i) is not BgItem bi || (bi.layer == 4) != front)
+                continue;
+            if (BgItem.imgNew.get(bi.idImage + string.Empty) is not Image img || img.texture == null)
+                continue;
+            int w = img.texture.GetWidth();
+            int h = img.texture.GetHeight();
+            g.setTint(bi.isEmissive ? new Godot.Color(1f, 1f, 1f) : WorldLightingManager.GetFoliageModulate(bi.x, bi.y, TileMap.currGameHour, bi.layer));
+            g.drawRegionScaled(img, 0, 0, w, h, bi.trans, bi.x - cmx, bi.y - cmy, w, h, bi.isCenter ? 3 : 0);
+        }
+        g.setTint(new Godot.Color(1f, 1f, 1f));
     }
 
     /// <summary>The shadow under a character's feet, thrown by the sun of the map's hour.</summary>

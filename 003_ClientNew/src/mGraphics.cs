@@ -12,6 +12,7 @@ public class mGraphics
     public static int zoomLevel;
 
     private Godot.Color color = new Godot.Color(0f, 0f, 0f);
+    private Godot.Color tint = new Godot.Color(1f, 1f, 1f);
     private bool isClip;
     private int clipX;
     private int clipY;
@@ -59,7 +60,7 @@ public class mGraphics
         var dest = transform == 2
             ? new Godot.Rect2((x + scaledW) * zoomLevel, y * zoomLevel, -scaledW * zoomLevel, scaledH * zoomLevel)
             : new Godot.Rect2(x * zoomLevel, y * zoomLevel, scaledW * zoomLevel, scaledH * zoomLevel);
-        currentCanvasItem.DrawTextureRectRegion(img.texture, dest, new Godot.Rect2(x0, y0, w, h));
+        currentCanvasItem.DrawTextureRectRegion(img.texture, dest, new Godot.Rect2(x0, y0, w, h), tint);
     }
 
     /// <summary>Rounded corners are drawn square: the engine stand-in has no arcs.</summary>
@@ -98,11 +99,18 @@ public class mGraphics
         fillRect(x, y, w, h);
     }
 
-    /// <summary>Back to black and no clip, ready for the next frame.</summary>
+    /// <summary>Back to black, no tint and no clip, ready for the next frame.</summary>
     public void reset()
     {
         color = new Godot.Color(0f, 0f, 0f);
+        tint = new Godot.Color(1f, 1f, 1f);
         isClip = false;
+    }
+
+    /// <summary>The light images are drawn in until the next setTint: white leaves them as they are.</summary>
+    public void setTint(Godot.Color modulate)
+    {
+        tint = modulate;
     }
 
     public void setClip(int x, int y, int w, int h)

@@ -55,20 +55,27 @@ public class DrawTests(ClientHarness client)
         }
     }
 
+    private Godot.Color? BgItemTint() => (Godot.Color?)Frame().Single(c => c.Method == "DrawTextureRectRegion").Args[3];
+
     [Fact]
-    public void MapLightsDrawnAtNightAndUnderTheNightSkyButNotByDay()
+    public void MapLightsAndNightTintDrawnAtNightAndUnderTheNightSkyButNotByDay()
     {
-        // A map effect with a light, as the map's key/values bring it.
+        // A map effect with a light, as the map's key/values bring it, and a background item far from it.
         Me();
         ClientPacketHelper.KeyValueAction("eff", "1.0.100.100.-1.1.0.0.0.1.90.FF9933.1.0");
+        TileMap.vCurrItem.addElement(new BgItem { idImage = 77, x = 600, y = 100, layer = 3 });
+        BgItem.imgNew.put("77", RALDARO.ClientNew.Infrastructure.GodotAdapters.Image.createRGBImage([-1], 1, 1, true));
         GameScr.gI().switchToMe();
+        var night = new Godot.Color(0.55f, 0.58f, 0.72f);
         try
         {
             TileMap.currGameHour = 12;
             Assert.Equal(0, GlowDraws());
+            Assert.Equal(WorldLightingManager.GetAmbientModulate(12), BgItemTint());
             TileMap.currGameHour = 22;
             // The glow and its brighter core.
             Assert.Equal(2, GlowDraws());
+            Assert.Equal(night, BgItemTint());
             TileMap.currGameHour = 12;
             ClientPacketHelper.KeyValueAction("is_dark", "1");
             Assert.Equal(2, GlowDraws());
@@ -76,6 +83,7 @@ public class DrawTests(ClientHarness client)
         finally
         {
             GameCanvas.isNightSky = false;
+            TileMap.vCurrItem.removeAllElements();
             EffecMn.vEff.removeAllElements();
             GameCanvas.currentScreen = null;
         }

@@ -14,6 +14,13 @@ public class MyHashTable
         h[k] = v;
     }
 
+    /// <summary>The value put under k, or null.</summary>
+    public object get(object k)
+    {
+        h.TryGetValue(k, out object v);
+        return v;
+    }
+
     public bool containsKey(object k)
     {
         return h.ContainsKey(k);
