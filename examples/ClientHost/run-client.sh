@@ -15,7 +15,7 @@ cleanup() { for p in "${pids[@]}"; do kill "$p" 2>/dev/null || true; done; rm -r
 trap cleanup EXIT
 
 for p in stubs/Cdn stubs/GameServer examples/ClientHost; do
-    dotnet build "$root/$p" -v q -nologo | grep -E "error|Error" || true
+    dotnet build "$root/$p" -v q -nologo > "$work/build.log" || { cat "$work/build.log"; exit 1; }
 done
 
 bin=bin/Debug/net10.0
