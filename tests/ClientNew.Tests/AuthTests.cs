@@ -163,6 +163,65 @@ public class AuthTests(ClientHarness client)
         Assert.Same(before, GameCanvas.currentScreen);
     }
 
+    /// <summary>A game-server peer the client is connected to, as after the cluster JSON.</summary>
+    private static LoopbackServer Connected()
+    {
+        var server = new LoopbackServer();
+        (GameMidlet.IP, GameMidlet.PORT) = ("127.0.0.1", server.Port);
+        GameCanvas.connect();
+        server.Accept();
+        return server;
+    }
+
+    private static string Utf(byte[] payload, ref int at)
+    {
+        int len = payload[at] << 8 | payload[at + 1];
+        string s = System.Text.Encoding.UTF8.GetString(payload, at + 2, len);
+        at += 2 + len;
+        return s;
+    }
+
+    [Fact]
+    public void ReconnectSendsLoginForTheGivenUser()
+    {
+        using var server = new LoopbackServer();
+        (GameMidlet.IP, GameMidlet.PORT) = ("127.0.0.1", server.Port);
+        ServerListScreen.ipSelect = 0;
+        GameCanvas.loginScr.tfPass.setText("old");
+
+        client.Feed(-101, P(m => m.writeUTF("guest7")));
+        server.Accept();
+
+        Assert.Equal(-101, server.ReadFrame().cmd);
+        var (cmd, payload) = server.ReadFrame();
+        int at = 0;
+        Assert.Equal(Service.CMD_REQUEST, cmd);
+        Assert.Equal("guest7", Utf(payload, ref at));
+        Assert.Equal("", Utf(payload, ref at));
+        Assert.Equal("guest7", Rms.loadRMSString("userAo0"));
+        Assert.True(GameCanvas.loginScr.isLogin2);
+        Assert.Equal("", GameCanvas.loginScr.tfPass.text);
+    }
+
+    [Fact]
+    public void ChecksAndServerDataAreAnswered()
+    {
+        using var server = Connected();
+        client.Feed(-121, []);
+        client.Feed(-120, []);
+        Assert.Equal(-121, server.ReadFrame().cmd);
+        Assert.Equal(-120, server.ReadFrame().cmd);
+
+        client.Feed(-110, P(m => m.writeByte(0).writeInt(77).writeShort(3).write(new byte[] { 1, 2, 3 })));
+        client.Feed(-110, P(m => m.writeByte(1).writeInt(77)));
+        client.Feed(-110, P(m => m.writeByte(1).writeInt(78)));
+
+        var known = server.ReadFrame();
+        Assert.Equal(-110, known.cmd);
+        Assert.Equal(new byte[] { 0, 0, 0, 1, 0, 0, 0, 77, 0, 0, 0, 3, 1, 2, 3 }, known.payload);
+        Assert.Equal(new byte[] { 0, 0, 0, 1, 0xFF, 0xFF, 0xFF, 0xFF, 0, 0, 0, 0 }, server.ReadFrame().payload);
+    }
+
     [Fact]
     public void ShortFrameIsLoggedAndNextFrameHandled()
     {

@@ -90,8 +90,9 @@ public class GameCanvas
             client = new RaldaroClientTransport(GameMidlet.IP, GameMidlet.PORT);
             DIExtensions.SetModelI(client);
         }
+        // Connected before returning: the -101 handler sends its login right after this call.
         if (!client.IsConnected)
-            client.ConnectAsync();
+            client.Connect();
     }
 
     public static void debug(string tag, int level)
