@@ -173,6 +173,10 @@ public class AuthTests(ClientHarness client)
         return server;
     }
 
+    /// <summary>Handles received frames, as _Process does, until the condition holds (5 s at most).</summary>
+    private static bool Handled(Func<bool> condition) =>
+        SpinWait.SpinUntil(() => { CmdModel.Update(); return condition(); }, 5000);
+
     private static string Utf(byte[] payload, ref int at)
     {
         int len = payload[at] << 8 | payload[at + 1];
@@ -220,6 +224,63 @@ public class AuthTests(ClientHarness client)
         Assert.Equal(-110, known.cmd);
         Assert.Equal(new byte[] { 0, 0, 0, 1, 0, 0, 0, 77, 0, 0, 0, 3, 1, 2, 3 }, known.payload);
         Assert.Equal(new byte[] { 0, 0, 0, 1, 0xFF, 0xFF, 0xFF, 0xFF, 0, 0, 0, 0 }, server.ReadFrame().payload);
+    }
+
+    [Fact]
+    public void ResourceDownloadRunsFromVersionCheckToReload()
+    {
+        using var server = Connected();
+        Rms.DeleteStorage("ResVersion");
+        GameCanvas.currentScreen = null;
+        void Send(Action<CmdModel> write) => server.Send(ClientHarness.Frame(-74, P(write)));
+        void Next(sbyte action)
+        {
+            var (cmd, payload) = server.ReadFrame();
+            Assert.Equal(-74, cmd);
+            Assert.Equal(new byte[] { 0, 0, 0, (byte)action }, payload);
+        }
+
+        Send(m => m.writeByte(0).writeInt(5));
+        Assert.True(Handled(() => ServerListScreen.isGetData));
+        Next(1);
+        Send(m => m.writeByte(1).writeShort(2));
+        Assert.True(Handled(() => ServerListScreen.nBig == 2));
+        Next(2);
+        Send(m => m.writeByte(2).writeUTF("/mainImage/new.png").writeInt(1).write(new byte[] { 7 }));
+        // A path leading out of the cache folder is not written there; the record is still kept.
+        Send(m => m.writeByte(2).writeUTF("/a/../../escape.txt").writeInt(1).write(new byte[] { 8 }));
+        Send(m => m.writeByte(3).writeInt(5));
+        Assert.True(Handled(() => ServerListScreen.bigOk));
+        Next(3);
+
+        Assert.Equal(100, ServerListScreen.percent);
+        string cache = Godot.ProjectSettings.GlobalizePath("user://resources_cache");
+        Assert.True(File.Exists(Path.Combine(cache, "mainImage", "new.png")));
+        Assert.False(File.Exists(Path.Combine(cache, "..", "escape.txt")));
+        Assert.Equal(new byte[] { 8 }, Rms.loadRMS("x" + mGraphics.zoomLevel + "escape.txt"));
+        Assert.Equal("5", Rms.loadRMSString("ResVersion"));
+        Assert.False(string.IsNullOrEmpty(RALDARO.ClientNew.Localization.mResources.playNew));
+        Assert.Same(GameCanvas.serverScreen, GameCanvas.currentScreen);
+
+        // The same version again goes straight to the server list without a download.
+        GameCanvas.currentScreen = null;
+        Send(m => m.writeByte(0).writeInt(5));
+        Assert.True(Handled(() => GameCanvas.currentScreen == GameCanvas.serverScreen));
+    }
+
+    [Fact]
+    public void WithoutServerResourcesLoginFollows()
+    {
+        ServerConfig.AutoDownloadResource = false;
+        try
+        {
+            Rms.saveRMSString("acc", "a");
+            client.Feed(-74, []);
+        }
+        finally { ServerConfig.AutoDownloadResource = true; }
+
+        Assert.Same(GameCanvas.loginScr, GameCanvas.currentScreen);
+        Assert.True(LoginScr.isContinueToLogin);
     }
 
     [Fact]
