@@ -164,7 +164,7 @@ public class AuthTests(ClientHarness client)
     }
 
     /// <summary>A game-server peer the client is connected to, as after the cluster JSON.</summary>
-    private static LoopbackServer Connected()
+    internal static LoopbackServer Connected()
     {
         var server = new LoopbackServer();
         (GameMidlet.IP, GameMidlet.PORT) = ("127.0.0.1", server.Port);

@@ -54,11 +54,15 @@ public class LocalizationTests(ClientHarness client)
     public void PulledEntryAnswersAStaleButton()
     {
         Download("/configs/i18n/i18n.json", I18n);
+        using var server = AuthTests.Connected();
         try
         {
             mResources.language = 1;
             // Version 9 is newer than the cached 2: the cached text shows while the pull is out.
             Assert.Equal("Open", LocalizationBridge.Resolve("@btn:9:3"));
+            var (cmd, payload) = server.ReadFrame();
+            Assert.Equal(Service.CMD_REQUEST, cmd);
+            Assert.Equal(new byte[] { 0, 0, 0, 2, 1, 0, 0, 0, 3 }, payload);
 
             client.Feed(-30, ClientHarness.Payload(m => m.writeByte(127).writeByte(2)
                 .writeByte(1).writeInt(3).writeShort(9).writeUTF("Mở ra").writeUTF("Open up").writeByte(0)));
