@@ -231,6 +231,7 @@ public class AuthTests(ClientHarness client)
     {
         using var server = Connected();
         Rms.DeleteStorage("ResVersion");
+        (ServerListScreen.isGetData, ServerListScreen.nBig) = (false, 0);
         GameCanvas.currentScreen = null;
         void Send(Action<CmdModel> write) => server.Send(ClientHarness.Frame(-74, P(write)));
         void Next(sbyte action)
@@ -250,7 +251,7 @@ public class AuthTests(ClientHarness client)
         // A path leading out of the cache folder is not written there; the record is still kept.
         Send(m => m.writeByte(2).writeUTF("/a/../../escape.txt").writeInt(1).write(new byte[] { 8 }));
         Send(m => m.writeByte(3).writeInt(5));
-        Assert.True(Handled(() => ServerListScreen.bigOk));
+        Assert.True(Handled(() => Rms.loadRMSString("ResVersion") == "5"));
         Next(3);
 
         Assert.Equal(100, ServerListScreen.percent);
