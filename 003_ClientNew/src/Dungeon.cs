@@ -32,13 +32,17 @@ public class Task
         detail = LocalizationBridge.Translate(detail);
         if (subNames != null)
         {
+            // A null step is one the quest frame left empty on purpose; Translate would make it "".
             for (int i = 0; i < subNames.Length; i++)
-                subNames[i] = LocalizationBridge.Translate(subNames[i]);
+                if (subNames[i] != null)
+                    subNames[i] = LocalizationBridge.Translate(subNames[i]);
         }
         if (contentInfo != null)
         {
+            // A null step is one the quest frame left empty on purpose; Translate would make it "".
             for (int i = 0; i < contentInfo.Length; i++)
-                contentInfo[i] = LocalizationBridge.Translate(contentInfo[i]);
+                if (contentInfo[i] != null)
+                    contentInfo[i] = LocalizationBridge.Translate(contentInfo[i]);
         }
         this.names = mFont.tahoma_7b_green2.splitFontArray(name, Panel.WIDTH_PANEL - 20);
         this.details = mFont.tahoma_7.splitFontArray(detail, Panel.WIDTH_PANEL - 20);

@@ -3,12 +3,35 @@ using System.Reflection;
 namespace ClientNew.Tests;
 
 /// <summary>
-/// Dungeon.cs: ServerConfig.Load from server.json (user:// here) in each form it reads.
+/// Dungeon.cs: a quest (Task) translated and wrapped to the panel; ServerConfig.Load from
+/// server.json (user:// here) in each form it reads.
 /// </summary>
 [Collection("Client")]
 public class QuestTests(ClientHarness client)
 {
     private static readonly FieldInfo IsLoaded = typeof(ServerConfig).GetField("isLoaded", BindingFlags.NonPublic | BindingFlags.Static)!;
+
+    [Fact]
+    public void QuestIsTranslatedAndWrappedKeepingEmptySteps()
+    {
+        RALDARO.ClientNew.Localization.LocalizationBridge.ViToEnMap["Nhiệm vụ"] = "Quest";
+        RALDARO.ClientNew.Localization.LocalizationBridge.ViToEnMap["Bước"] = "Step";
+        RALDARO.ClientNew.Localization.mResources.language = 1;
+        try
+        {
+            string detail = string.Join(" ", Enumerable.Repeat("word", 40));
+            var task = new Task(3, 1, "Nhiệm vụ", detail, ["Bước", null], [-1, -1], 5, ["Bước", null]);
+
+            Assert.Equal(["Quest"], task.names);
+            Assert.True(task.details.Length > 1);
+            Assert.Equal(detail, string.Join(" ", task.details));
+            Assert.All(task.details, line => Assert.True(mFont.tahoma_7.getWidth(line) <= Panel.WIDTH_PANEL - 20));
+            // A step the quest frame left empty stays null for the panel to skip.
+            Assert.Equal(["Step", null], task.subNames);
+            Assert.Equal(["Step", null], task.contentInfo);
+        }
+        finally { RALDARO.ClientNew.Localization.mResources.language = 0; }
+    }
 
     [Theory]
     [InlineData("""{"server": " 127.0.0.1:7000 ", "server_name": "Test"}""", "127.0.0.1", 7000, "Test")]
