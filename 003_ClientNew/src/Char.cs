@@ -333,9 +333,13 @@ public class Char
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// State 1 is fused, as the fusion byte of -30 reads. The character keeps no field for the
+    /// multipliers, so they are not stored.
+    /// </summary>
     public void setFusion(int fusionState, int maxHp, int xHp, int xExp, int xDame)
     {
-        throw new NotImplementedException();
+        isNhapThe = fusionState == 1;
     }
 
     public void setMabuHold(bool holding)

@@ -100,9 +100,15 @@ public class GameScr
     public byte zoneRID;
     public int[] zones;
 
+    /// <summary>
+    /// An effect played once at (hw, hh), the screen's middle when x is -1, moving by (value1,
+    /// value2) per frame.
+    /// </summary>
     public static void addEffectEnd(int effectId, int x, int y, int hw, int hh, int value1, int value2, int value3, Char target)
     {
-        throw new NotImplementedException();
+        Effect eff = new Effect(effectId, hw, hh, 1, value1, value2);
+        eff.isCenter = x == -1;
+        EffecMn.addEff(eff);
     }
 
     /// <summary>

@@ -14,9 +14,17 @@ public class SmallImage
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// Makes the small image with this id from the copy -67 stored in Rms, or the empty image
+    /// while there is none. An image already made is kept.
+    /// </summary>
     public static void createImage(short data)
     {
-        throw new NotImplementedException();
+        EnsureCapacity(data);
+        if (data < 0 || imgNew[data] != null)
+            return;
+        byte[] bytes = Rms.loadRMS(mGraphics.zoomLevel + "Small" + data);
+        imgNew[data] = new Assets.src.e.Small((bytes != null ? Image.createImage(bytes) : null) ?? imgEmpty, data);
     }
 
     /// <summary>

@@ -17,9 +17,12 @@ public class SoundMn
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// The options screen reads its texts from the current state when drawn, so no text is kept
+    /// here to rebuild.
+    /// </summary>
     public void getStrOption()
     {
-        throw new NotImplementedException();
     }
 
     public void gong()

@@ -285,6 +285,77 @@ public class AuthTests(ClientHarness client)
     }
 
     [Fact]
+    public void CharacterCreationOpensCreateScreen()
+    {
+        GameScr.isLoadAllData = true;
+        try { client.Feed(2, []); }
+        finally { GameScr.isLoadAllData = false; }
+
+        Assert.Same(CreateCharScr.gI(), GameCanvas.currentScreen);
+        Assert.True(CreateCharScr.isCreateChar);
+    }
+
+    [Fact]
+    public void DungeonInfoFollowsLifePointsTimeAndEnd()
+    {
+        client.Feed(20, P(m => m.writeByte(0).writeByte(0).writeShort(21).writeUTF("a").writeUTF("b").writeInt(0).writeShort(0).writeByte(3)));
+        var info = GameScr.phuban_Info;
+        client.Feed(20, P(m => m.writeByte(0).writeByte(4).writeByte(2).writeByte(1)));
+        client.Feed(20, P(m => m.writeByte(0).writeByte(1).writeInt(10).writeInt(20)));
+        client.Feed(20, P(m => m.writeByte(0).writeByte(5).writeShort(90)));
+        Assert.Equal((3, 2, 1, 10, 20, 90), (info.maxLife, info.life1, info.life2, info.point1, info.point2, info.timeLimit));
+
+        int effects = EffecMn.vEff.size();
+        client.Feed(20, P(m => m.writeByte(0).writeByte(2).writeByte(1)));
+        Assert.Null(GameScr.phuban_Info);
+        Assert.Equal(effects + 1, EffecMn.vEff.size());
+    }
+
+    [Fact]
+    public void ServerExtrasSetHatTitleWaterAndMessage()
+    {
+        client.Feed(24, P(m => m.writeByte(0).writeShort(12)));
+        client.Feed(24, P(m => m.writeByte(3).writeShort(9)));
+        client.Feed(24, P(m => m.writeByte(4).writeUTF("maintenance")));
+
+        Assert.Equal(12, Char.myCharz().idHat);
+        Assert.Equal(9, BackgroudEffect.id_water1);
+        Assert.NotNull(SmallImage.imgNew[9]);
+        Assert.Equal("maintenance", GameCanvas.messageServer.elementAt(GameCanvas.messageServer.size() - 1));
+    }
+
+    [Fact]
+    public void FusionGoesToMeOrTheCharInMap()
+    {
+        var other = new Char { charID = 555 };
+        GameScr.vCharInMap.addElement(other);
+        try
+        {
+            client.Feed(125, P(m => m.writeByte(1).writeInt(Char.myCharz().charID)));
+            client.Feed(125, P(m => m.writeByte(1).writeInt(555).writeShort(1).writeShort(2).writeShort(3).writeShort(4)));
+        }
+        finally { GameScr.vCharInMap.removeElement(other); }
+
+        Assert.True(Char.myCharz().isNhapThe);
+        Assert.True(other.isNhapThe);
+    }
+
+    [Fact]
+    public void BagListAndQuantityKeepPotionCount()
+    {
+        ItemTemplates.UpsertAtomic(new ItemTemplate(300, 6, 0, "potion", "", 0, 0, 0, 0, false));
+        client.Feed(-36, P(m => m.writeByte(0).writeShort(2).writeShort(-1)
+            .writeShort(300).writeInt(10).writeUTF("i").writeUTF("c").writeByte(0)));
+        Assert.Null(Char.myCharz().arrItemBag[0]);
+        Assert.Equal(10, GameScr.hpPotion);
+
+        client.Feed(-36, P(m => m.writeByte(2).writeByte(1).writeInt(7)));
+        Assert.Equal(7, GameScr.hpPotion);
+        client.Feed(-36, P(m => m.writeByte(2).writeByte(1).writeInt(0)));
+        Assert.Null(Char.myCharz().arrItemBag[1]);
+    }
+
+    [Fact]
     public void ShortFrameIsLoggedAndNextFrameHandled()
     {
         LoginScr.timeLogin = 0;

@@ -155,9 +155,15 @@ public class GameCanvas
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// The dialog border pieces /mainImage/bd0.png to bd2.png (null while not in the resources).
+    /// </summary>
+    public static Image[] imgBorder = new Image[3];
+
     public static void loadBorder()
     {
-        throw new NotImplementedException();
+        for (int i = 0; i < imgBorder.Length; i++)
+            imgBorder[i] = loadImage("/mainImage/bd" + i + ".png");
     }
 
     public static Image loadImage(string path)
