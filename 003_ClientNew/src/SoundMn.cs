@@ -23,9 +23,12 @@ public class SoundMn
         Sound.play("explode_1");
     }
 
+    /// <summary>
+    /// The options screen reads its texts from the current state when drawn, so no text is kept
+    /// here to rebuild.
+    /// </summary>
     public void getStrOption()
     {
-        throw new NotImplementedException();
     }
 
     public void gong()
