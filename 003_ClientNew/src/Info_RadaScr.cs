@@ -4,6 +4,18 @@ public class Info_RadaScr
 {
     public short id;
     public int level;
+    public short idIcon;
+    public short idOption;
+    public sbyte rank;
+    public sbyte typeUse;
+    public short iconUse;
+    public string name;
+    public string content;
+    public Char charUse;
+    public ItemOption[] itemOption;
+    public sbyte use;
+    public sbyte amount;
+    public sbyte maxAmount;
 
     /// <summary>
     /// Returns the first entry of the list with this id, or null.
@@ -21,17 +33,29 @@ public class Info_RadaScr
 
     public static Char SetCharInfo(short value1, short value2, short value3, short value4)
     {
-        throw new NotImplementedException();
+        // The character drawn on a card: its head, body, legs and bag.
+        return new Char { head = value1, body = value2, leg = value3, bag = value4 };
     }
 
     public void SetAmount(sbyte value1, sbyte value2)
     {
-        throw new NotImplementedException();
+        amount = value1;
+        maxAmount = value2;
     }
 
     public void SetInfo(short iconId, int id, short idOption, sbyte type3, sbyte type5, short iconUse, string name, string content, Char chUse, ItemOption[] itemOptions)
     {
-        throw new NotImplementedException();
+        // type5 0 shows the card with iconUse, otherwise with the character chUse.
+        idIcon = iconId;
+        this.id = (short)id;
+        this.idOption = idOption;
+        rank = type3;
+        typeUse = type5;
+        this.iconUse = iconUse;
+        this.name = name;
+        this.content = content;
+        charUse = chUse;
+        itemOption = itemOptions;
     }
 
     public void SetLevel(sbyte level)
@@ -41,6 +65,6 @@ public class Info_RadaScr
 
     public void SetUse(sbyte use)
     {
-        throw new NotImplementedException();
+        this.use = use;
     }
 }

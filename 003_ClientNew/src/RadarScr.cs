@@ -5,6 +5,8 @@ public class RadarScr
     private static RadarScr instance;
     public static MyVector list = new MyVector();
     public static MyVector listUse = new MyVector();
+    public static int num;
+    public static int numMax;
 
     public static RadarScr gI()
     {
@@ -15,17 +17,28 @@ public class RadarScr
 
     public static void SetListUse()
     {
-        throw new NotImplementedException();
+        // The cards in use, in the order of the list.
+        listUse = new MyVector();
+        for (int i = 0; i < list.size(); i++)
+        {
+            Info_RadaScr info = (Info_RadaScr)list.elementAt(i);
+            if (info.use != 0)
+                listUse.addElement(info);
+        }
     }
 
     public static void SetNum(int value1, int value2)
     {
-        throw new NotImplementedException();
+        // value1 cards of value2 have a level.
+        num = value1;
+        numMax = value2;
     }
 
     public void SetRadarScr(MyVector list, int value, short count)
     {
-        throw new NotImplementedException();
+        RadarScr.list = list;
+        SetNum(value, count);
+        SetListUse();
     }
 
     public void switchToMe()

@@ -1,4 +1,5 @@
 using RALDARO.ClientNew.Engine;
+using RALDARO.ClientNew.Infrastructure.GodotAdapters;
 using RALDARO.ClientNew.Network.Core;
 
 namespace ClientNew.Tests;
@@ -116,5 +117,31 @@ public class PlayerTests(ClientHarness client)
         client.Feed(-109, ClientHarness.Payload(m => m.writeInt(1100).writeInt(2100).writeInt(31).writeInt(41).writeByte(6)));
         var pet = Char.myPetz();
         Assert.Equal((1100L, 2100L, 31L, 41L, 6), (pet.cHPGoc, pet.cMPGoc, pet.cDamGoc, pet.cDefGoc, pet.cCriticalGoc));
+    }
+
+    [Fact]
+    public void RadarCardsAndTheInAppCounters()
+    {
+        client.Feed(127, ClientHarness.Payload(m => m.writeByte(0).writeShort(2)
+            .writeShort(500).writeShort(1).writeByte(10).writeByte(2).writeByte(3).writeByte(0).writeShort(501)
+            .writeUTF("Card A").writeUTF("desc").writeByte(1).writeByte(1).writeByte(1).writeByte(7).writeInt(25).writeByte(1)
+            .writeShort(600).writeShort(2).writeByte(10).writeByte(1).writeByte(0).writeByte(1)
+            .writeShort(1).writeShort(2).writeShort(3).writeShort(4)
+            .writeUTF("Card B").writeUTF("").writeByte(0).writeByte(0).writeByte(0)));
+        Assert.Same(RadarScr.gI(), GameCanvas.currentScreen);
+        Assert.Equal((2, 1), (RadarScr.list.size(), RadarScr.num));
+        var a = (Info_RadaScr)RadarScr.listUse.elementAt(0);
+        Assert.Equal(("Card A", 1, 3, 10), (a.name, (int)a.id, (int)a.amount, (int)a.maxAmount));
+        Assert.Equal((25, 1), (a.itemOption[0].param[0], (int)a.itemOption[0].activeCard));
+        var b = Info_RadaScr.GetInfo(RadarScr.list, 2);
+        Assert.Equal(2, b.charUse.body);
+
+        client.Feed(127, ClientHarness.Payload(m => m.writeByte(1).writeShort(2).writeByte(1)));
+        Assert.Equal(2, RadarScr.listUse.size());
+        client.Feed(127, ClientHarness.Payload(m => m.writeByte(2).writeShort(2).writeByte(3)));
+        Assert.Equal((2, 3), (RadarScr.num, b.level));
+
+        client.Feed(114, ClientHarness.Payload(m => m.writeUTF("shop").writeByte(2).writeByte(5)));
+        Assert.Equal((2, 5), ((int)mSystem.curINAPP, (int)mSystem.maxINAPP));
     }
 }
