@@ -1,5 +1,6 @@
 using RALDARO.ClientNew.Engine;
 using RALDARO.ClientNew.Infrastructure.GodotAdapters;
+using RALDARO.ClientNew.Localization;
 using RALDARO.ClientNew.Network.Core;
 
 namespace ClientNew.Tests;
@@ -143,5 +144,21 @@ public class PlayerTests(ClientHarness client)
 
         client.Feed(114, ClientHarness.Payload(m => m.writeUTF("shop").writeByte(2).writeByte(5)));
         Assert.Equal((2, 5), ((int)mSystem.curINAPP, (int)mSystem.maxINAPP));
+    }
+
+    [Fact]
+    public void I18nSnapshotSavedAndAPulledButtonAnswered()
+    {
+        var json = System.Text.Encoding.UTF8.GetBytes("{\"version\": 7}");
+        client.Feed(-30, ClientHarness.Payload(m => m.writeByte(127).writeByte(1).writeInt(7).writeInt(json.Length).write(json)));
+        Assert.Equal(json, File.ReadAllBytes(Path.Combine(client.UserDir, "resources_cache/configs/i18n/i18n.json")));
+        Assert.Equal(7, LocalizationBridge.CurrentVersion);
+
+        mResources.language = 0;
+        // Version 3 of button 9077 is not cached: the text waits for the pull.
+        Assert.Equal("...", LocalizationBridge.Resolve("@btn:3:9077"));
+        client.Feed(-30, ClientHarness.Payload(m => m.writeByte(127).writeByte(2)
+            .writeByte(1).writeInt(9077).writeShort(3).writeUTF("Mở").writeUTF("Open").writeByte(0)));
+        Assert.Equal("Mở", LocalizationBridge.Resolve("@btn:3:9077"));
     }
 }
