@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using RALDARO.ClientNew.Infrastructure.Collections;
 
 public class BgItem
@@ -27,6 +28,7 @@ public class BgItem
     public int trans;
     public short x;
     public short y;
+    public List<int> eventIds = new List<int>();
 
     /// <summary>
     /// Drops every cached background image.
@@ -51,7 +53,9 @@ public class BgItem
 
     public void AddEventId(int evId)
     {
-        throw new NotImplementedException();
+        // The world events this one belongs to; each id is kept once.
+        if (!eventIds.Contains(evId))
+            eventIds.Add(evId);
     }
 
     public void changeColor()
@@ -61,6 +65,6 @@ public class BgItem
 
     public void ResetEventIds()
     {
-        throw new NotImplementedException();
+        eventIds.Clear();
     }
 }

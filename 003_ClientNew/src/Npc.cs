@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 public class Npc
 {
@@ -8,6 +9,7 @@ public class Npc
     public int[] duahau;
     public int npcId;
     public NpcTemplate template;
+    public List<int> eventIds = new List<int>();
     public int statusMe;
     public int timeStatus;
     /// <summary>
@@ -28,7 +30,9 @@ public class Npc
 
     public void AddEventId(int evId)
     {
-        throw new NotImplementedException();
+        // The world events this one belongs to; each id is kept once.
+        if (!eventIds.Contains(evId))
+            eventIds.Add(evId);
     }
 
     public void addInfo(string info)
@@ -38,7 +42,7 @@ public class Npc
 
     public void ResetEventIds()
     {
-        throw new NotImplementedException();
+        eventIds.Clear();
     }
 
     public void setStatus(int value1, int value2)

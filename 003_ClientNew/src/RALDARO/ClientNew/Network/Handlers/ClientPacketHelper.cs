@@ -1285,8 +1285,7 @@ public static class ClientPacketHelper
             int loop = int.Parse(p[1]);
             int ex = int.Parse(p[2]);
             int ey = int.Parse(p[3]);
-            int dx, dy;
-            if (p.Length <= 4) { dx = -1; dy = 1; } else { dx = int.Parse(p[4]); dy = int.Parse(p[5]); }
+            int dx = p.Length > 4 ? int.Parse(p[4]) : -1, dy = p.Length > 5 ? int.Parse(p[5]) : 1;
             var eff = new Effect(efId, ex, ey, loop, dx, dy)
             {
                 isMapStaticEff = true
@@ -1296,7 +1295,7 @@ public static class ClientPacketHelper
                 int typeEff = int.Parse(p[6]);
                 if (typeEff > 0)
                     eff.typeEff = typeEff;
-                if (p.Length > 7)
+                if (p.Length > 8)
                 {
                     eff.indexFrom = int.Parse(p[7]);
                     eff.indexTo = int.Parse(p[8]);
