@@ -1,12 +1,12 @@
 using System;
 using System.Collections.Generic;
+using RALDARO.ClientNew.Engine;
 
 public class Effect
 {
     public static MyVector newEff = new MyVector();
     public int effId;
     public Char c;
-    public List<int> eventIds = new List<int>();
     public bool enabled;
     public int indexFrom;
     public int indexTo;
@@ -18,6 +18,9 @@ public class Effect
     public int typeEff;
     public float x;
     public int y;
+
+    /// <summary>World events the effect belongs to; empty when it belongs to none.</summary>
+    public readonly List<int> eventIds = new List<int>();
 
     public Effect(int effId, int x, int y, int loop, int dx, int dy)
     {
@@ -44,18 +47,26 @@ public class Effect
 
     public void AddEventId(int evId)
     {
-        // The world events this effect belongs to; each id is kept once.
         if (!eventIds.Contains(evId))
             eventIds.Add(evId);
     }
 
+    /// <summary>False while the map has the effect switched off.</summary>
     public bool isPaintz()
     {
-        throw new NotImplementedException();
+        return enabled;
     }
 
+    /// <summary>An effect of world events shows only while one of its events is active.</summary>
     public bool ShouldRenderNow()
     {
-        throw new NotImplementedException();
+        if (eventIds.Count == 0)
+            return true;
+        for (int i = 0; i < eventIds.Count; i++)
+        {
+            if (GameCanvas.activeWorldEventIds != null && GameCanvas.activeWorldEventIds.Contains(eventIds[i]))
+                return true;
+        }
+        return false;
     }
 }

@@ -95,7 +95,7 @@ public class MapTests(ClientHarness client)
         Assert.Equal([7, 8, 9], SmallImage.newSmallVersion);
         var png = Png(255, 0, 0);
         client.Feed(-67, ClientHarness.Payload(m => m.writeInt(2).writeInt(png.Length).write(png)));
-        Assert.Equal(new Godot.Color(1, 0, 0, 1), SmallImage.imgNew[2].img.image.GetPixel(0, 0));
+        Assert.Equal(new Godot.Color(1, 0, 0, 1), SmallImage.imgNew[2].img.texture.GetImage().GetPixel(0, 0));
         Assert.Equal(png, Rms.loadRMS(mGraphics.zoomLevel + "Small2"));
 
         var me = Char.myCharz();

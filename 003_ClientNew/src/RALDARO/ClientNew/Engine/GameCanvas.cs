@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using RALDARO.ClientNew.Infrastructure.Collections;
 using RALDARO.ClientNew.Infrastructure.GodotAdapters;
+using RALDARO.ClientNew.Network.Core;
+using ElleVia.Extensions;
 
 namespace RALDARO.ClientNew.Engine;
 
@@ -51,6 +53,30 @@ public class GameCanvas
     public static int timeLoading;
     public static float weatherCelestialVisibility;
 
+    /// <summary>
+    /// The screens the server's commands switch between exist from the start; serverScr and
+    /// serverScreen are the one server list screen.
+    /// </summary>
+    public GameCanvas()
+    {
+        serverScreen = serverScr = new ServerListScreen();
+        loginScr = new LoginScr();
+        chooseCharScr = new ChooseCharScr();
+    }
+
+    /// <summary>
+    /// Input as MainGodot hands it over, by the game's key code (MyKeyMap's, or the typed
+    /// character): keys held down, keys pressed since last cleared and the last key pressed; the
+    /// pointer in game coordinates, whether the left button is down, and wheel turns not yet taken.
+    /// </summary>
+    public static readonly HashSet<int> keyHold = new HashSet<int>();
+    public static readonly HashSet<int> keyPressed = new HashSet<int>();
+    public static int keyAsciiPress;
+    public static int px;
+    public static int py;
+    public static bool isPointerDown;
+    public static int scrollDelta;
+
     public static void clearAllPointerEvent()
     {
         throw new NotImplementedException();
@@ -58,17 +84,28 @@ public class GameCanvas
 
     public static void clearKeyHold()
     {
-        throw new NotImplementedException();
+        keyHold.Clear();
     }
 
     public static void clearKeyPressed()
     {
-        throw new NotImplementedException();
+        keyPressed.Clear();
+        keyAsciiPress = 0;
     }
 
     public static void connect()
     {
-        throw new NotImplementedException();
+        // The transport registered at start keeps the address it was made with; once the cluster
+        // JSON has moved GameMidlet.IP/PORT, a transport for the new address takes its place.
+        var client = DIExtensions.GetModelI<RaldaroClientTransport>();
+        if (client.Host != GameMidlet.IP || client.Port != GameMidlet.PORT)
+        {
+            client.Disconnect();
+            client = new RaldaroClientTransport(GameMidlet.IP, GameMidlet.PORT);
+            DIExtensions.SetModelI(client);
+        }
+        if (!client.IsConnected)
+            client.ConnectAsync();
     }
 
     public static void debug(string tag, int level)
@@ -94,7 +131,14 @@ public class GameCanvas
 
     public static bool IsBootstrapReady()
     {
-        throw new NotImplementedException();
+        // Ready once every bootstrap file the cluster JSON names is in the resources cache.
+        string cacheRoot = Godot.ProjectSettings.GlobalizePath("user://resources_cache");
+        foreach (var file in ServerConfig.BootstrapFiles)
+        {
+            if (!System.IO.File.Exists(System.IO.Path.Combine(cacheRoot, file)))
+                return false;
+        }
+        return true;
     }
 
     /// <summary>
@@ -117,7 +161,7 @@ public class GameCanvas
 
     public static Image loadImage(string path)
     {
-        throw new NotImplementedException();
+        return mSystem.loadImage(path);
     }
 
     public static void loadNatureEffectsConfig(bool force)
@@ -142,7 +186,9 @@ public class GameCanvas
 
     public static void ReloadAllAssets()
     {
-        throw new NotImplementedException();
+        // The canvas's own images, read again from the resources cache (null while not there).
+        imgLoadingBg = loadImage("/mainImage/loading_bg.png");
+        imgShuriken = loadImage("/mainImage/myTexture2df.png");
     }
 
     public static void startOK(string info, int actionID, object p)
@@ -180,41 +226,53 @@ public class GameCanvas
 
     public void keyPressedz(int keyCode)
     {
-        throw new NotImplementedException();
+        keyAsciiPress = keyCode;
+        keyHold.Add(keyCode);
+        keyPressed.Add(keyCode);
     }
 
     public void keyReleasedz(int keyCode)
     {
-        throw new NotImplementedException();
+        keyHold.Remove(keyCode);
     }
 
+    /// <summary>Paints the current screen, then the panel over it while the panel is shown.</summary>
     public void paint(mGraphics g)
     {
-        throw new NotImplementedException();
+        if (currentScreen is GameScr gameScr)
+            gameScr.paint(g);
+        if (panel != null && panel.isShow)
+            panel.paint(g);
     }
 
     public void pointerDragged(int x, int y)
     {
-        throw new NotImplementedException();
+        px = x;
+        py = y;
     }
 
     public void pointerMouse(int x, int y)
     {
-        throw new NotImplementedException();
+        px = x;
+        py = y;
     }
 
     public void pointerPressed(int x, int y)
     {
-        throw new NotImplementedException();
+        px = x;
+        py = y;
+        isPointerDown = true;
     }
 
     public void pointerReleased(int x, int y)
     {
-        throw new NotImplementedException();
+        px = x;
+        py = y;
+        isPointerDown = false;
     }
 
     public void scrollMouse(int direction)
     {
-        throw new NotImplementedException();
+        scrollDelta += direction;
     }
 }
