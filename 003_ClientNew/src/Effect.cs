@@ -7,7 +7,6 @@ public class Effect
     public static MyVector newEff = new MyVector();
     public int effId;
     public Char c;
-    public List<int> eventIds = new List<int>();
     public bool enabled;
     public int indexFrom;
     public int indexTo;
@@ -19,6 +18,9 @@ public class Effect
     public int typeEff;
     public float x;
     public int y;
+
+    /// <summary>World events the effect belongs to; empty when it belongs to none.</summary>
+    public readonly List<int> eventIds = new List<int>();
 
     public Effect(int effId, int x, int y, int loop, int dx, int dy)
     {
@@ -45,7 +47,6 @@ public class Effect
 
     public void AddEventId(int evId)
     {
-        // The world events this effect belongs to; each id is kept once.
         if (!eventIds.Contains(evId))
             eventIds.Add(evId);
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 public class Npc
 {
@@ -9,6 +10,7 @@ public class Npc
     public int npcId;
     public NpcTemplate template;
     public bool isTaskEff;
+    public List<int> eventIds = new List<int>();
     public int statusMe;
     public int timeStatus;
     /// <summary>
@@ -36,7 +38,9 @@ public class Npc
 
     public void AddEventId(int evId)
     {
-        throw new NotImplementedException();
+        // The world events this one belongs to; each id is kept once.
+        if (!eventIds.Contains(evId))
+            eventIds.Add(evId);
     }
 
     public void addInfo(string info)
@@ -46,7 +50,7 @@ public class Npc
 
     public void ResetEventIds()
     {
-        throw new NotImplementedException();
+        eventIds.Clear();
     }
 
     public void setStatus(int value1, int value2)

@@ -7,43 +7,40 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
     /// </summary>
     public class Image
     {
-        /// <summary>
-        /// The pixels, in the engine's image.
-        /// </summary>
-        public Godot.Image image;
+        /// <summary>The pixels as the engine draws them.</summary>
+        public Godot.Texture2D texture;
 
+        /// <summary>Decodes PNG bytes; null when they are no image.</summary>
         public static Image createImage(ReadOnlySpan<byte> data)
         {
-            // Bytes that are no PNG image throw, as a decoder does.
-            var image = new Godot.Image();
-            if (image.LoadPngFromBuffer(data) != Godot.Error.Ok)
-                throw new ArgumentException("The bytes are no PNG image.");
-            return new Image { image = image };
+            var img = new Godot.Image();
+            if (img.LoadPngFromBuffer(data) != Godot.Error.Ok)
+                return null;
+            return new Image { texture = Godot.ImageTexture.CreateFromImage(img) };
         }
 
         public static Image createImage(byte[] data, int offset, int length)
         {
-            return createImage(data.AsSpan(offset, length));
+            return createImage(new ReadOnlySpan<byte>(data, offset, length));
         }
 
+        /// <summary>
+        /// rgb holds w x h pixels as 0xAARRGGBB, row by row. Without processAlpha every pixel is
+        /// opaque. An all-zero 1 x 1 image is the blank placeholder for art that has not arrived.
+        /// </summary>
         public static Image createRGBImage(int[] rgb, int w, int h, bool processAlpha)
         {
-            // rgb holds w*h ARGB pixels row by row; without processAlpha every pixel is opaque.
-            byte[] rgba = new byte[w * h * 4];
+            byte[] data = new byte[w * h * 4];
             for (int i = 0; i < w * h; i++)
             {
                 int argb = rgb[i];
-                rgba[i * 4] = (byte)(argb >> 16);
-                rgba[i * 4 + 1] = (byte)(argb >> 8);
-                rgba[i * 4 + 2] = (byte)argb;
-                rgba[i * 4 + 3] = processAlpha ? (byte)(argb >>> 24) : (byte)255;
+                data[i * 4] = (byte)(argb >> 16);
+                data[i * 4 + 1] = (byte)(argb >> 8);
+                data[i * 4 + 2] = (byte)argb;
+                data[i * 4 + 3] = processAlpha ? (byte)(argb >> 24) : (byte)0xFF;
             }
-            return new Image { image = Godot.Image.CreateFromData(w, h, false, Godot.Image.Format.Rgba8, rgba) };
+            var img = Godot.Image.CreateFromData(w, h, false, Godot.Image.Format.Rgba8, data);
+            return new Image { texture = Godot.ImageTexture.CreateFromImage(img) };
         }
-
-        private Godot.ImageTexture _texture;
-
-        /// <summary>The texture the engine draws, made from image when first drawn.</summary>
-        public Godot.ImageTexture texture => image == null ? null : _texture ??= Godot.ImageTexture.CreateFromImage(image);
     }
 }
