@@ -361,12 +361,14 @@ public class GameScr
     }
 
     /// <summary>
-    /// The map screen, back to front: the lights behind the tiles, each character's sun shadow,
-    /// the glow of front-layer effects, then the HUD frames of my character and of what it has
-    /// in focus. Tiles, background items, bodies and effects have no art of their own here.
+    /// The map screen under this frame's sky, back to front: the lights behind the tiles, the
+    /// background items, each character's sun shadow, the glow of front-layer effects, the front
+    /// background items, then the HUD frames of my character and of what it has in focus. Tiles,
+    /// bodies and effects have no art of their own here.
     /// </summary>
     public void paint(mGraphics g)
     {
+        WorldWeatherEngine.Update();
         WorldLightingManager.UpdateFrameLightSources();
         WorldLightingManager.PaintBehindTileRadialLights(g);
         paintBgItems(g, false);
@@ -386,7 +388,8 @@ public class GameScr
 
     /// <summary>
     /// The map's background items of the front layer (4) or of the others, each in the light of
-    /// the map's hour where it stands; an emissive item shines in its own colours.
+    /// the map's hour where it stands; an emissive item shines in its own colours. One standing on
+    /// ground casts its canopy's shadow first.
     /// </summary>
     private static void paintBgItems(mGraphics g, bool front)
     {
@@ -398,6 +401,11 @@ public class GameScr
                 continue;
             int w = img.texture.GetWidth();
             int h = img.texture.GetHeight();
+            int x = bi.x - cmx;
+            int y = bi.y - cmy;
+            mGraphics.anchorBox(ref x, ref y, w, h, bi.isCenter ? 3 : 0);
+            if (!front)
+                WorldLightingManager.PaintTreeCanopyShadow(g, img, x, y, w, h);
             g.setTint(bi.isEmissive ? new Godot.Color(1f, 1f, 1f) : WorldLightingManager.GetFoliageModulate(bi.x, bi.y, TileMap.currGameHour, bi.layer));
             g.drawRegionScaled(img, 0, 0, w, h, bi.trans, bi.x - cmx, bi.y - cmy, w, h, bi.isCenter ? 3 : 0);
         }

@@ -49,9 +49,18 @@ public class TileMap
         return null;
     }
 
+    /// <summary>
+    /// The top, in pixels, of the highest ground tile (type 2) in column tileX; the map's bottom
+    /// when the column has none.
+    /// </summary>
     public static int GetGroundYAt(int tileX)
     {
-        throw new NotImplementedException();
+        for (int ty = 0; ty < tmh; ty++)
+        {
+            if (tileTypeAt(tileX * size, ty * size, 2))
+                return ty * size;
+        }
+        return tmh * size;
     }
 
     public static bool isExistMoreOne(int id)
@@ -88,9 +97,10 @@ public class TileMap
         throw new NotImplementedException();
     }
 
+    /// <summary>Whether the tile under pixel (rootWorldX, value1) has all the type flags value2.</summary>
     public static bool tileTypeAt(int rootWorldX, int value1, int value2)
     {
-        throw new NotImplementedException();
+        return (tileTypeAtPixel(rootWorldX, value1) & value2) == value2;
     }
 
     public static int tileTypeAtPixel(int cx, int cy)

@@ -69,14 +69,14 @@ public class DrawTests(ClientHarness client)
         var night = new Godot.Color(0.55f, 0.58f, 0.72f);
         try
         {
-            TileMap.currGameHour = 12;
+            ClientPacketHelper.KeyValueAction("game_hour", "12");
             Assert.Equal(0, GlowDraws());
             Assert.Equal(WorldLightingManager.GetAmbientModulate(12), BgItemTint());
-            TileMap.currGameHour = 22;
+            ClientPacketHelper.KeyValueAction("game_hour", "22");
             // The glow and its brighter core.
             Assert.Equal(2, GlowDraws());
             Assert.Equal(night, BgItemTint());
-            TileMap.currGameHour = 12;
+            ClientPacketHelper.KeyValueAction("game_hour", "12");
             ClientPacketHelper.KeyValueAction("is_dark", "1");
             Assert.Equal(2, GlowDraws());
         }
@@ -85,6 +85,42 @@ public class DrawTests(ClientHarness client)
             GameCanvas.isNightSky = false;
             TileMap.vCurrItem.removeAllElements();
             EffecMn.vEff.removeAllElements();
+            GameCanvas.currentScreen = null;
+        }
+    }
+
+    /// <summary>Middle of my shadow in game pixels, or null when none is drawn.</summary>
+    private float? ShadowMiddle()
+    {
+        var call = Frame().SingleOrDefault(c => c.Method == "DrawTextureRect" && c.Args[0] == TileMap.bong.texture);
+        return call == null ? null : (((Rect2)call.Args[1]!).Position.X + ((Rect2)call.Args[1]!).Size.X / 2) / mGraphics.zoomLevel;
+    }
+
+    [Fact]
+    public void MyShadowFallsAwayFromTheMorningSunUnderMeAtNightAndNotInRain()
+    {
+        var me = Me();
+        (me.cx, me.cy, me.ch, GameScr.cmx, GameScr.cmy) = (200, 100, 30, 0, 0);
+        TileMap.bong = RALDARO.ClientNew.Infrastructure.GodotAdapters.Image.createRGBImage(new int[8], 4, 2, true);
+        // Alone in the map, so the one shadow is mine.
+        var others = GameScr.vCharInMap;
+        GameScr.vCharInMap = new MyVector();
+        GameScr.gI().switchToMe();
+        try
+        {
+            ClientPacketHelper.KeyValueAction("weather", "Clear");
+            ClientPacketHelper.KeyValueAction("game_hour", "8");
+            Assert.True(ShadowMiddle() > 210);
+            ClientPacketHelper.KeyValueAction("game_hour", "22");
+            Assert.Equal(200, ShadowMiddle());
+            ClientPacketHelper.KeyValueAction("weather", "RainLight");
+            Assert.Null(ShadowMiddle());
+        }
+        finally
+        {
+            ClientPacketHelper.KeyValueAction("weather", "Clear");
+            GameScr.vCharInMap = others;
+            TileMap.bong = null;
             GameCanvas.currentScreen = null;
         }
     }
