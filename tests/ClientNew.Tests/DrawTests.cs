@@ -17,6 +17,15 @@ public class DrawTests(ClientHarness client)
         return me;
     }
 
+    /// <summary>A file as the resource download leaves it in user://resources_cache.</summary>
+    internal static void Download(ClientHarness client, string relPath, byte[] bytes)
+    {
+        string path = Path.Combine(client.UserDir, "resources_cache", relPath);
+        Directory.CreateDirectory(Path.GetDirectoryName(path)!);
+        File.WriteAllBytes(path, bytes);
+        RALDARO.ClientNew.Infrastructure.GodotAdapters.Resources.InvalidateCache();
+    }
+
     private List<DrawCall> Frame()
     {
         client.Step();
@@ -128,11 +137,8 @@ public class DrawTests(ClientHarness client)
     [Fact]
     public void PanelAndNoticeDrawnInTheLoadedThemeWithClassicShadesRemapped()
     {
-        string dir = Path.Combine(client.UserDir, "resources_cache", "mainImage");
-        Directory.CreateDirectory(dir);
-        File.WriteAllText(Path.Combine(dir, "theme.json"),
-            """{"selectedTheme": "dark", "themes": [{"id": "dark", "panelBackground": "#101820", "slotNormal": "#303030", "popupBackground": "#404040"}]}""");
-        RALDARO.ClientNew.Infrastructure.GodotAdapters.Resources.InvalidateCache();
+        Download(client, "mainImage/theme.json", System.Text.Encoding.UTF8.GetBytes(
+            """{"selectedTheme": "dark", "themes": [{"id": "dark", "panelBackground": "#101820", "slotNormal": "#303030", "popupBackground": "#404040"}]}"""));
         UITheme.LoadTheme();
         GameCanvas.panel = new Panel { isShow = true };
         InfoDlg.show("Saved", null, 10);
@@ -171,6 +177,16 @@ public class DrawTests(ClientHarness client)
         Chunk("IDAT", pixels.ToArray());
         Chunk("IEND", []);
         return m.ToArray();
+    }
+
+    [Fact]
+    public void DownloadedArtLoadsAsAnImageAndMissingArtAsNone()
+    {
+        Download(client, "mapBackGround/5.png", Png());
+
+        var img = GameCanvas.loadImage("/mapBackGround/5.png");
+        Assert.Equal(1, img.texture.GetWidth());
+        Assert.Null(GameCanvas.loadImage("/mapBackGround/6.png"));
     }
 
     [Fact]

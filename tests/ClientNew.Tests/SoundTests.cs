@@ -21,10 +21,7 @@ public class SoundTests(ClientHarness client)
     [Fact]
     public void RainWeatherLoopsTheRainSoundUntilTheWeatherTurns()
     {
-        string dir = Path.Combine(client.UserDir, "resources_cache", "sound");
-        Directory.CreateDirectory(dir);
-        File.WriteAllBytes(Path.Combine(dir, "rain.wav"), Wav());
-        RALDARO.ClientNew.Infrastructure.GodotAdapters.Resources.InvalidateCache();
+        DrawTests.Download(client, "sound/rain.wav", Wav());
 
         ClientPacketHelper.KeyValueAction("weather", "RainLight");
         client.Step();

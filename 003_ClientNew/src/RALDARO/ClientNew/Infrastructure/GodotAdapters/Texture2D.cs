@@ -10,6 +10,8 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
     {
         private int width;
         private int height;
+        /// <summary>The decoded pixels.</summary>
+        internal Godot.Image image;
 
         public Texture2D(int width, int height)
         {
@@ -19,7 +21,13 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
 
         public bool LoadImage(byte[] data)
         {
-            throw new NotImplementedException();
+            var decoded = new Godot.Image();
+            if (decoded.LoadPngFromBuffer(data) != Godot.Error.Ok)
+                return false;
+            image = decoded;
+            width = decoded.GetWidth();
+            height = decoded.GetHeight();
+            return true;
         }
     }
 }

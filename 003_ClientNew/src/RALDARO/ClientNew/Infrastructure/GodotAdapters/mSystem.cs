@@ -28,9 +28,11 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
 
         public static Image loadImage(string path)
         {
-            // Null when the file is not in the resources.
-            byte[] data = Resources.ReadResourceBytes(path);
-            return data == null || data.Length == 0 ? null : Image.createImage(data);
+            // Null when the file is not in the resources. Resources.Load hands a PNG back decoded,
+            // as a Texture2D.
+            return Resources.Load(Main.res + path, typeof(Texture2D)) is Texture2D tex
+                ? new Image { texture = Godot.ImageTexture.CreateFromImage(tex.image) }
+                : null;
         }
 
         public static string numberTostring(long number)
