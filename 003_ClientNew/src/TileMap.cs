@@ -74,9 +74,12 @@ public class TileMap
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// Tiles are read from the resources cache when the map draws them, and the handler has just
+    /// dropped the cache's file list, so no tile image is held here to replace.
+    /// </summary>
     public static void OnTileDownloaded(int tileIdx)
     {
-        throw new NotImplementedException();
     }
 
     public static bool tileTypeAt(int rootWorldX, int value1, int value2)
