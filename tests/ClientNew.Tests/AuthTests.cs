@@ -164,13 +164,30 @@ public class AuthTests(ClientHarness client)
     }
 
     /// <summary>A game-server peer the client is connected to, as after the cluster JSON.</summary>
-    internal static LoopbackServer Connected()
+    internal static Peer Connected()
     {
-        var server = new LoopbackServer();
-        (GameMidlet.IP, GameMidlet.PORT) = ("127.0.0.1", server.Port);
+        var peer = new Peer();
+        (GameMidlet.IP, GameMidlet.PORT) = ("127.0.0.1", peer.Server.Port);
         GameCanvas.connect();
-        server.Accept();
-        return server;
+        peer.Server.Accept();
+        return peer;
+    }
+
+    /// <summary>
+    /// Disposing disconnects the client first, so its disconnect reset runs now and not in a
+    /// later test.
+    /// </summary>
+    internal sealed class Peer : IDisposable
+    {
+        public readonly LoopbackServer Server = new();
+        public (sbyte cmd, byte[] payload) ReadFrame() => Server.ReadFrame();
+        public void Send(byte[] bytes) => Server.Send(bytes);
+
+        public void Dispose()
+        {
+            ElleVia.Extensions.DIExtensions.GetModelI<RaldaroClientTransport>().Disconnect();
+            Server.Dispose();
+        }
     }
 
     /// <summary>Handles received frames, as _Process does, until the condition holds (5 s at most).</summary>
@@ -188,13 +205,13 @@ public class AuthTests(ClientHarness client)
     [Fact]
     public void ReconnectSendsLoginForTheGivenUser()
     {
-        using var server = new LoopbackServer();
-        (GameMidlet.IP, GameMidlet.PORT) = ("127.0.0.1", server.Port);
+        using var server = new Peer();
+        (GameMidlet.IP, GameMidlet.PORT) = ("127.0.0.1", server.Server.Port);
         ServerListScreen.ipSelect = 0;
         GameCanvas.loginScr.tfPass.setText("old");
 
         client.Feed(-101, P(m => m.writeUTF("guest7")));
-        server.Accept();
+        server.Server.Accept();
 
         Assert.Equal(-101, server.ReadFrame().cmd);
         var (cmd, payload) = server.ReadFrame();
