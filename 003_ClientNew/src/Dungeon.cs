@@ -32,17 +32,13 @@ public class Task
         detail = LocalizationBridge.Translate(detail);
         if (subNames != null)
         {
-            // A null step is one the quest frame left empty on purpose; Translate would make it "".
             for (int i = 0; i < subNames.Length; i++)
-                if (subNames[i] != null)
-                    subNames[i] = LocalizationBridge.Translate(subNames[i]);
+                subNames[i] = subNames[i] == null ? null : LocalizationBridge.Translate(subNames[i]);
         }
         if (contentInfo != null)
         {
-            // A null step is one the quest frame left empty on purpose; Translate would make it "".
             for (int i = 0; i < contentInfo.Length; i++)
-                if (contentInfo[i] != null)
-                    contentInfo[i] = LocalizationBridge.Translate(contentInfo[i]);
+                contentInfo[i] = contentInfo[i] == null ? null : LocalizationBridge.Translate(contentInfo[i]);
         }
         this.names = mFont.tahoma_7b_green2.splitFontArray(name, Panel.WIDTH_PANEL - 20);
         this.details = mFont.tahoma_7.splitFontArray(detail, Panel.WIDTH_PANEL - 20);
