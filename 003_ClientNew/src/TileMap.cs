@@ -92,9 +92,12 @@ public class TileMap
         pxh = tmh * size;
     }
 
+    /// <summary>
+    /// Tiles are read from the resources cache when the map draws them, and the handler has just
+    /// dropped the cache's file list, so no tile image is held here to replace.
+    /// </summary>
     public static void OnTileDownloaded(int tileIdx)
     {
-        throw new NotImplementedException();
     }
 
     /// <summary>Whether the tile under pixel (rootWorldX, value1) has all the type flags value2.</summary>
