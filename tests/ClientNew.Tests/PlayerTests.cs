@@ -28,6 +28,18 @@ public class PlayerTests(ClientHarness client)
             .writeShort(10).writeLong(4).writeByte(3)));
         var me = Char.myCharz();
         Assert.Equal(900, me.cHP);
+
+        GameScr.nClasss = [new NClass(), new NClass()];
+        client.Feed(-30, ClientHarness.Payload(m => m.writeByte(0).writeInt(5).writeByte(0).writeShort(0).writeShort(1)
+            .writeUTF("Me").writeShort(0).writeShort(0).writeLong(150).writeShort(0).writeShort(0).writeShort(1).writeByte(0)
+            .writeLong(100).writeInt(1).writeInt(2)
+            .writeByte(1).writeShort(-1).writeShort(2).writeShort(-1).writeShort(-1).writeShort(1).writeShort(-1)
+            .writeShort(1).writeShort(1).writeInt(2).writeShort(1).writeShort(2).writeShort(3)
+            .writeByte(0).writeInt(0).writeByte(0)));
+        Assert.Equal((5, "Me", 4), (me.charID, me.cName, me.statusMe));
+        Assert.Equal(1666, me.cLevelPercent);
+        Assert.Equal((2, 2), (me.luong, me.arrItemBag.Length));
+        Assert.Equal([1], Char.idHead);
         Assert.Equal(1200, me.cHPFull);
         Assert.Equal(12345, me.statPoint);
 
@@ -37,7 +49,6 @@ public class PlayerTests(ClientHarness client)
         Assert.Equal("1.234.567", me.xuStr);
         Assert.Equal(850, me.cHP);
 
-        GameScr.nClasss = [new NClass(), new NClass()];
         var other = OtherInMap(77);
         client.Feed(-30, ClientHarness.Payload(m => m.writeByte(7).writeInt(77).writeInt(-1)
             .writeByte(12).writeBoolean(false).writeShort(0).writeShort(1).writeShort(1).writeShort(6)
