@@ -325,8 +325,8 @@ public class Char
 
     public void moveTo(short toX, short toY, int value)
     {
-        // The character walks from where it is to the point the server sends; the move is
-        // completed by its update, which reads currentMovePoint.
+        // The character walks from where it is to the point the server sends; -60 puts one
+        // still on its way at the end point.
         if (cx == toX && cy == toY)
             return;
         currentMovePoint = new MovePoint { xEnd = toX, yEnd = toY };

@@ -68,6 +68,8 @@ public class Panel
     public sbyte saleInfo;
     public string saleContent;
     public short saleQuantity;
+    public sbyte requestRecieve;
+    public sbyte requestMaxCap;
 
     public Panel()
     {
@@ -271,7 +273,9 @@ public class Panel
 
     public void updateRequest(sbyte recieve, sbyte maxCap)
     {
-        throw new NotImplementedException();
+        // The donation request open in the clan panel: how much it has of what it asks.
+        requestRecieve = recieve;
+        requestMaxCap = maxCap;
     }
 
     public class IntrinsicSlotInfo
