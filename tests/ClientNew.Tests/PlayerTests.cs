@@ -76,12 +76,18 @@ public class PlayerTests(ClientHarness client)
         Assert.Equal([30, 31], ch.backDecos.Select(d => (int)d.id));
         Assert.Equal(31, ch.bag);
 
+        // The same effect again replaces the first; type 1 takes it off by id, type 2 takes all.
+        client.Feed(-128, ClientHarness.Payload(m => m.writeByte(0).writeInt(78)
+            .writeShort(40).writeByte(1).writeByte(-1).writeShort(10).writeByte(1)));
+        Assert.Equal(1, ch.vEffChar.size());
         client.Feed(-128, ClientHarness.Payload(m => m.writeByte(1).writeInt(78).writeShort(40)));
         Assert.Equal(0, ch.vEffChar.size());
 
         client.Feed(-64, ClientHarness.Payload(m => m.writeInt(78).writeByte(230)));
         var back = (Effect)ch.vEffChar.elementAt(0);
         Assert.Equal((230, 5), (back.effId, back.typeEff));
+        client.Feed(-128, ClientHarness.Payload(m => m.writeByte(2).writeInt(78)));
+        Assert.Equal(0, ch.vEffChar.size());
 
         int served = ServerEffect.vEffect.size();
         client.Feed(-30, ClientHarness.Payload(m => m.writeByte(14).writeInt(78).writeLong(640).writeByte(1)));
@@ -162,7 +168,8 @@ public class PlayerTests(ClientHarness client)
     {
         var json = System.Text.Encoding.UTF8.GetBytes("{\"version\": 7}");
         client.Feed(-30, ClientHarness.Payload(m => m.writeByte(127).writeByte(1).writeInt(7).writeInt(json.Length).write(json)));
-        Assert.Equal(json, File.ReadAllBytes(Path.Combine(client.UserDir, "resources_cache/configs/i18n/i18n.json")));
+        var file = Path.Combine(client.UserDir, "resources_cache/configs/i18n/i18n.json");
+        Assert.Equal(7, System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file))!["version"]!.GetValue<int>());
         Assert.Equal(7, LocalizationBridge.CurrentVersion);
 
         mResources.language = 0;
@@ -171,5 +178,7 @@ public class PlayerTests(ClientHarness client)
         client.Feed(-30, ClientHarness.Payload(m => m.writeByte(127).writeByte(2)
             .writeByte(1).writeInt(9077).writeShort(3).writeUTF("Mở").writeUTF("Open").writeByte(0)));
         Assert.Equal("Mở", LocalizationBridge.Resolve("@btn:3:9077"));
+        // The pulled entry is also written into the saved snapshot, off the handler's thread.
+        Assert.True(SpinWait.SpinUntil(() => File.ReadAllText(file).Contains("9077"), 5000));
     }
 }
