@@ -163,6 +163,215 @@ public class AuthTests(ClientHarness client)
         Assert.Same(before, GameCanvas.currentScreen);
     }
 
+    /// <summary>A game-server peer the client is connected to, as after the cluster JSON.</summary>
+    internal static Peer Connected()
+    {
+        var peer = new Peer();
+        (GameMidlet.IP, GameMidlet.PORT) = ("127.0.0.1", peer.Server.Port);
+        GameCanvas.connect();
+        peer.Server.Accept();
+        return peer;
+    }
+
+    /// <summary>
+    /// Disposing disconnects the client first, so its disconnect reset runs now and not in a
+    /// later test.
+    /// </summary>
+    internal sealed class Peer : IDisposable
+    {
+        public readonly LoopbackServer Server = new();
+        public (sbyte cmd, byte[] payload) ReadFrame() => Server.ReadFrame();
+        public void Send(byte[] bytes) => Server.Send(bytes);
+
+        public void Dispose()
+        {
+            ElleVia.Extensions.DIExtensions.GetModelI<RaldaroClientTransport>().Disconnect();
+            Server.Dispose();
+        }
+    }
+
+    /// <summary>Handles received frames, as _Process does, until the condition holds (5 s at most).</summary>
+    private static bool Handled(Func<bool> condition) =>
+        SpinWait.SpinUntil(() => { CmdModel.Update(); return condition(); }, 5000);
+
+    private static string Utf(byte[] payload, ref int at)
+    {
+        int len = payload[at] << 8 | payload[at + 1];
+        string s = System.Text.Encoding.UTF8.GetString(payload, at + 2, len);
+        at += 2 + len;
+        return s;
+    }
+
+    [Fact]
+    public void ReconnectSendsLoginForTheGivenUser()
+    {
+        using var server = new Peer();
+        (GameMidlet.IP, GameMidlet.PORT) = ("127.0.0.1", server.Server.Port);
+        ServerListScreen.ipSelect = 0;
+        GameCanvas.loginScr.tfPass.setText("old");
+
+        client.Feed(-101, P(m => m.writeUTF("guest7")));
+        server.Server.Accept();
+
+        Assert.Equal(-101, server.ReadFrame().cmd);
+        var (cmd, payload) = server.ReadFrame();
+        int at = 0;
+        Assert.Equal(Service.CMD_REQUEST, cmd);
+        Assert.Equal("guest7", Utf(payload, ref at));
+        Assert.Equal("", Utf(payload, ref at));
+        Assert.Equal("guest7", Rms.loadRMSString("userAo0"));
+        Assert.True(GameCanvas.loginScr.isLogin2);
+        Assert.Equal("", GameCanvas.loginScr.tfPass.text);
+    }
+
+    [Fact]
+    public void ChecksAndServerDataAreAnswered()
+    {
+        using var server = Connected();
+        client.Feed(-121, []);
+        client.Feed(-120, []);
+        Assert.Equal(-121, server.ReadFrame().cmd);
+        Assert.Equal(-120, server.ReadFrame().cmd);
+
+        client.Feed(-110, P(m => m.writeByte(0).writeInt(77).writeShort(3).write(new byte[] { 1, 2, 3 })));
+        client.Feed(-110, P(m => m.writeByte(1).writeInt(77)));
+        client.Feed(-110, P(m => m.writeByte(1).writeInt(78)));
+
+        var known = server.ReadFrame();
+        Assert.Equal(-110, known.cmd);
+        Assert.Equal(new byte[] { 0, 0, 0, 1, 0, 0, 0, 77, 0, 0, 0, 3, 1, 2, 3 }, known.payload);
+        Assert.Equal(new byte[] { 0, 0, 0, 1, 0xFF, 0xFF, 0xFF, 0xFF, 0, 0, 0, 0 }, server.ReadFrame().payload);
+    }
+
+    [Fact]
+    public void ResourceDownloadRunsFromVersionCheckToReload()
+    {
+        using var server = Connected();
+        Rms.DeleteStorage("ResVersion");
+        (ServerListScreen.isGetData, ServerListScreen.nBig) = (false, 0);
+        GameCanvas.currentScreen = null;
+        void Send(Action<CmdModel> write) => server.Send(ClientHarness.Frame(-74, P(write)));
+        void Next(sbyte action)
+        {
+            var (cmd, payload) = server.ReadFrame();
+            Assert.Equal(-74, cmd);
+            Assert.Equal(new byte[] { 0, 0, 0, (byte)action }, payload);
+        }
+
+        Send(m => m.writeByte(0).writeInt(5));
+        Assert.True(Handled(() => ServerListScreen.isGetData));
+        Next(1);
+        Send(m => m.writeByte(1).writeShort(2));
+        Assert.True(Handled(() => ServerListScreen.nBig == 2));
+        Next(2);
+        Send(m => m.writeByte(2).writeUTF("/mainImage/new.png").writeInt(1).write(new byte[] { 7 }));
+        // A path leading out of the cache folder is not written there; the record is still kept.
+        Send(m => m.writeByte(2).writeUTF("/a/../../escape.txt").writeInt(1).write(new byte[] { 8 }));
+        Send(m => m.writeByte(3).writeInt(5));
+        Assert.True(Handled(() => Rms.loadRMSString("ResVersion") == "5"));
+        Next(3);
+
+        Assert.Equal(100, ServerListScreen.percent);
+        string cache = Godot.ProjectSettings.GlobalizePath("user://resources_cache");
+        Assert.True(File.Exists(Path.Combine(cache, "mainImage", "new.png")));
+        Assert.False(File.Exists(Path.Combine(cache, "..", "escape.txt")));
+        Assert.Equal(new byte[] { 8 }, Rms.loadRMS("x" + mGraphics.zoomLevel + "escape.txt"));
+        Assert.Equal("5", Rms.loadRMSString("ResVersion"));
+        Assert.False(string.IsNullOrEmpty(RALDARO.ClientNew.Localization.mResources.playNew));
+        Assert.Same(GameCanvas.serverScreen, GameCanvas.currentScreen);
+
+        // The same version again goes straight to the server list without a download.
+        GameCanvas.currentScreen = null;
+        Send(m => m.writeByte(0).writeInt(5));
+        Assert.True(Handled(() => GameCanvas.currentScreen == GameCanvas.serverScreen));
+    }
+
+    [Fact]
+    public void WithoutServerResourcesLoginFollows()
+    {
+        ServerConfig.AutoDownloadResource = false;
+        try
+        {
+            Rms.saveRMSString("acc", "a");
+            client.Feed(-74, []);
+        }
+        finally { ServerConfig.AutoDownloadResource = true; }
+
+        Assert.Same(GameCanvas.loginScr, GameCanvas.currentScreen);
+        Assert.True(LoginScr.isContinueToLogin);
+    }
+
+    [Fact]
+    public void CharacterCreationOpensCreateScreen()
+    {
+        GameScr.isLoadAllData = true;
+        try { client.Feed(2, []); }
+        finally { GameScr.isLoadAllData = false; }
+
+        Assert.Same(CreateCharScr.gI(), GameCanvas.currentScreen);
+        Assert.True(CreateCharScr.isCreateChar);
+    }
+
+    [Fact]
+    public void DungeonInfoFollowsLifePointsTimeAndEnd()
+    {
+        client.Feed(20, P(m => m.writeByte(0).writeByte(0).writeShort(21).writeUTF("a").writeUTF("b").writeInt(0).writeShort(0).writeByte(3)));
+        var info = GameScr.phuban_Info;
+        client.Feed(20, P(m => m.writeByte(0).writeByte(4).writeByte(2).writeByte(1)));
+        client.Feed(20, P(m => m.writeByte(0).writeByte(1).writeInt(10).writeInt(20)));
+        client.Feed(20, P(m => m.writeByte(0).writeByte(5).writeShort(90)));
+        Assert.Equal((3, 2, 1, 10, 20, 90), (info.maxLife, info.life1, info.life2, info.point1, info.point2, info.timeLimit));
+
+        int effects = EffecMn.vEff.size();
+        client.Feed(20, P(m => m.writeByte(0).writeByte(2).writeByte(1)));
+        Assert.Null(GameScr.phuban_Info);
+        Assert.Equal(effects + 1, EffecMn.vEff.size());
+    }
+
+    [Fact]
+    public void ServerExtrasSetHatTitleWaterAndMessage()
+    {
+        client.Feed(24, P(m => m.writeByte(0).writeShort(12)));
+        client.Feed(24, P(m => m.writeByte(3).writeShort(9)));
+        client.Feed(24, P(m => m.writeByte(4).writeUTF("maintenance")));
+
+        Assert.Equal(12, Char.myCharz().idHat);
+        Assert.Equal(9, BackgroudEffect.id_water1);
+        Assert.NotNull(SmallImage.imgNew[9]);
+        Assert.Equal("maintenance", GameCanvas.messageServer.elementAt(GameCanvas.messageServer.size() - 1));
+    }
+
+    [Fact]
+    public void FusionGoesToMeOrTheCharInMap()
+    {
+        var other = new Char { charID = 555 };
+        GameScr.vCharInMap.addElement(other);
+        try
+        {
+            client.Feed(125, P(m => m.writeByte(1).writeInt(Char.myCharz().charID)));
+            client.Feed(125, P(m => m.writeByte(1).writeInt(555).writeShort(1).writeShort(2).writeShort(3).writeShort(4)));
+        }
+        finally { GameScr.vCharInMap.removeElement(other); }
+
+        Assert.True(Char.myCharz().isNhapThe);
+        Assert.True(other.isNhapThe);
+    }
+
+    [Fact]
+    public void BagListAndQuantityKeepPotionCount()
+    {
+        ItemTemplates.UpsertAtomic(new ItemTemplate(300, 6, 0, "potion", "", 0, 0, 0, 0, false));
+        client.Feed(-36, P(m => m.writeByte(0).writeShort(2).writeShort(-1)
+            .writeShort(300).writeInt(10).writeUTF("i").writeUTF("c").writeByte(0)));
+        Assert.Null(Char.myCharz().arrItemBag[0]);
+        Assert.Equal(10, GameScr.hpPotion);
+
+        client.Feed(-36, P(m => m.writeByte(2).writeByte(1).writeInt(7)));
+        Assert.Equal(7, GameScr.hpPotion);
+        client.Feed(-36, P(m => m.writeByte(2).writeByte(1).writeInt(0)));
+        Assert.Null(Char.myCharz().arrItemBag[1]);
+    }
+
     [Fact]
     public void ShortFrameIsLoggedAndNextFrameHandled()
     {

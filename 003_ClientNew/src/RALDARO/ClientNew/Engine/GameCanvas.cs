@@ -104,8 +104,9 @@ public class GameCanvas
             client = new RaldaroClientTransport(GameMidlet.IP, GameMidlet.PORT);
             DIExtensions.SetModelI(client);
         }
+        // Connected before returning: the -101 handler sends its login right after this call.
         if (!client.IsConnected)
-            client.ConnectAsync();
+            client.Connect();
     }
 
     public static void debug(string tag, int level)
@@ -154,9 +155,15 @@ public class GameCanvas
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// The dialog border pieces /mainImage/bd0.png to bd2.png (null while not in the resources).
+    /// </summary>
+    public static Image[] imgBorder = new Image[3];
+
     public static void loadBorder()
     {
-        throw new NotImplementedException();
+        for (int i = 0; i < imgBorder.Length; i++)
+            imgBorder[i] = loadImage("/mainImage/bd" + i + ".png");
     }
 
     public static Image loadImage(string path)
