@@ -20,6 +20,8 @@ public class MapTests(ClientHarness client)
     [Fact]
     public void MovingDyingRevivingTeleportAndTheZoneList()
     {
+        // The start makes the panel; a test elsewhere may have dropped it.
+        GameCanvas.panel ??= new Panel();
         var ch = OtherInMap(300);
         client.Feed(-7, ClientHarness.Payload(m => m.writeInt(300).writeShort(140).writeShort(20)));
         Assert.Equal((140, 20), (ch.currentMovePoint.xEnd, ch.currentMovePoint.yEnd));

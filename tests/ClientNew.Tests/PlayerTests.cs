@@ -19,6 +19,7 @@ public class PlayerTests(ClientHarness client)
     [Fact]
     public void MyStatsAndMoneyAndAnotherPlayersInfo()
     {
+        GameCanvas.panel ??= new Panel();
         client.Feed(-42, ClientHarness.Payload(m => m
             .writeLong(100).writeLong(50).writeLong(7)          // base HP, MP, damage
             .writeLong(1200).writeLong(800).writeLong(900).writeLong(600)
@@ -104,6 +105,8 @@ public class PlayerTests(ClientHarness client)
     [Fact]
     public void PetInfoWithCompanionsThenNoPet()
     {
+        // The start makes the panel; a test elsewhere may have dropped it.
+        GameCanvas.panel ??= new Panel();
         client.Feed(-107, ClientHarness.Payload(m => m.writeByte(2).writeShort(55)
             .writeByte(1).writeShort(-1)
             .writeLong(500).writeLong(900).writeLong(300).writeLong(600).writeLong(80)
