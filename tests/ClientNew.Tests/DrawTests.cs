@@ -140,6 +140,7 @@ public class DrawTests(ClientHarness client)
         Download(client, "mainImage/theme.json", System.Text.Encoding.UTF8.GetBytes(
             """{"selectedTheme": "dark", "themes": [{"id": "dark", "panelBackground": "#101820", "slotNormal": "#303030", "popupBackground": "#404040"}]}"""));
         UITheme.LoadTheme();
+        var panel = GameCanvas.panel;
         GameCanvas.panel = new Panel { isShow = true };
         InfoDlg.show("Saved", null, 10);
         try
@@ -152,7 +153,7 @@ public class DrawTests(ClientHarness client)
         }
         finally
         {
-            GameCanvas.panel = null;
+            GameCanvas.panel = panel;
             InfoDlg.hide();
             UITheme.SelectedThemeId = "classic";
             UITheme.ResetToDefault();
