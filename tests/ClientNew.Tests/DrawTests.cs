@@ -43,6 +43,7 @@ public class DrawTests(ClientHarness client)
         (me.cHP, me.cHPFull, me.cMP, me.cMPFull) = (1500, 3000, 200, 400);
         Mob.arrMobTemplate = [new MobTemplate { name = "Slime" }];
         me.mobFocus = new Mob(1, false, false, false, false, false, 0, 5, 700, 0, 1000, 50, 50, 5, 0);
+        var screen = GameCanvas.currentScreen;
         GameScr.gI().switchToMe();
         try
         {
@@ -60,7 +61,7 @@ public class DrawTests(ClientHarness client)
         {
             me.mobFocus = null;
             me.charFocus = null;
-            GameCanvas.currentScreen = null;
+            GameCanvas.currentScreen = screen;
         }
     }
 
@@ -74,6 +75,7 @@ public class DrawTests(ClientHarness client)
         ClientPacketHelper.KeyValueAction("eff", "1.0.100.100.-1.1.0.0.0.1.90.FF9933.1.0");
         TileMap.vCurrItem.addElement(new BgItem { idImage = 77, x = 600, y = 100, layer = 3 });
         BgItem.imgNew.put("77", RALDARO.ClientNew.Infrastructure.GodotAdapters.Image.createRGBImage([-1], 1, 1, true));
+        var screen = GameCanvas.currentScreen;
         GameScr.gI().switchToMe();
         var night = new Godot.Color(0.55f, 0.58f, 0.72f);
         try
@@ -94,7 +96,7 @@ public class DrawTests(ClientHarness client)
             GameCanvas.isNightSky = false;
             TileMap.vCurrItem.removeAllElements();
             EffecMn.vEff.removeAllElements();
-            GameCanvas.currentScreen = null;
+            GameCanvas.currentScreen = screen;
         }
     }
 
@@ -114,6 +116,7 @@ public class DrawTests(ClientHarness client)
         // Alone in the map, so the one shadow is mine.
         var others = GameScr.vCharInMap;
         GameScr.vCharInMap = new MyVector();
+        var screen = GameCanvas.currentScreen;
         GameScr.gI().switchToMe();
         try
         {
@@ -130,7 +133,7 @@ public class DrawTests(ClientHarness client)
             ClientPacketHelper.KeyValueAction("weather", "Clear");
             GameScr.vCharInMap = others;
             TileMap.bong = null;
-            GameCanvas.currentScreen = null;
+            GameCanvas.currentScreen = screen;
         }
     }
 
