@@ -128,34 +128,44 @@ public class MapTests(ClientHarness client)
     [Fact]
     public void MapPatchAppliesEffectsLightNpcEventsAndClimate()
     {
-        GameScr.isLoadAllData = true;
-        TileMap.mapID = 21;
-        EffecMn.vEff.removeAllElements();
-        EffecMn.addEff(new Effect(1, 0, 0, 0, 0, 0) { isMapStaticEff = true });
-        client.Feed(-30, MapPatch(21, [
-            ("eff", "7.1.100.50.-1.1.0.2.5.1.80.#ff8800.50.-10.3_4"),
-            ("npcdir", "0:1"), ("npcevents", "0:5_6"), ("climate", "temperate"), ("season", "Autumn")], 1));
-        var eff = (Effect)EffecMn.vEff.elementAt(0);
-        Assert.Equal(1, EffecMn.vEff.size());
-        Assert.Equal((7, 100f, 50, 2, 5), (eff.effId, eff.x, eff.y, eff.indexFrom, eff.indexTo));
-        Assert.Equal((true, 80f, 0.5f, -10f), (eff.LightingConfig.Enabled, eff.LightingConfig.Radius, eff.LightingConfig.Intensity, eff.LightingConfig.OffsetY));
-        Assert.Equal([3, 4], eff.eventIds);
-        var npc = (Npc)GameScr.vNpc.elementAt(0);
-        Assert.Equal((1, 5), ((int)npc.cdir, npc.avatar));
-        Assert.Equal([5, 6], npc.eventIds);
-        Assert.Equal(1, TileMap.vGo.size());
-        Assert.True(TileMap.isAutumn);
+        try
+        {
+            GameScr.isLoadAllData = true;
+            TileMap.mapID = 21;
+            EffecMn.vEff.removeAllElements();
+            EffecMn.addEff(new Effect(1, 0, 0, 0, 0, 0) { isMapStaticEff = true });
+            client.Feed(-30, MapPatch(21, [
+                ("eff", "7.1.100.50.-1.1.0.2.5.1.80.#ff8800.50.-10.3_4"),
+                ("npcdir", "0:1"), ("npcevents", "0:5_6"), ("climate", "temperate"), ("season", "Autumn")], 1));
+            var eff = (Effect)EffecMn.vEff.elementAt(0);
+            Assert.Equal(1, EffecMn.vEff.size());
+            Assert.Equal((7, 100f, 50, 2, 5), (eff.effId, eff.x, eff.y, eff.indexFrom, eff.indexTo));
+            Assert.Equal((true, 80f, 0.5f, -10f), (eff.LightingConfig.Enabled, eff.LightingConfig.Radius, eff.LightingConfig.Intensity, eff.LightingConfig.OffsetY));
+            Assert.Equal([3, 4], eff.eventIds);
+            var npc = (Npc)GameScr.vNpc.elementAt(0);
+            Assert.Equal((1, 5), ((int)npc.cdir, npc.avatar));
+            Assert.Equal([5, 6], npc.eventIds);
+            Assert.Equal(1, TileMap.vGo.size());
+            Assert.True(TileMap.isAutumn);
+        }
+        // The map the patch was for is no longer loaded for the tests after this one.
+        finally { GameScr.isLoadAllData = false; }
     }
 
     [Fact]
     public void MapEffectsWithFiveOrEightFieldsDoNotStopThePatch()
     {
-        GameScr.isLoadAllData = true;
-        TileMap.mapID = 22;
-        TileMap.currClimate = null;
-        EffecMn.vEff.removeAllElements();
-        client.Feed(-30, MapPatch(22, [("eff", "8.1.10.20.2"), ("eff", "9.1.10.20.-1.1.0.3"), ("climate", "cold")], 0));
-        Assert.Equal([8, 9], Enumerable.Range(0, EffecMn.vEff.size()).Select(i => ((Effect)EffecMn.vEff.elementAt(i)).effId));
-        Assert.Equal("cold", TileMap.currClimate);
+        try
+        {
+            GameScr.isLoadAllData = true;
+            TileMap.mapID = 22;
+            TileMap.currClimate = null;
+            EffecMn.vEff.removeAllElements();
+            client.Feed(-30, MapPatch(22, [("eff", "8.1.10.20.2"), ("eff", "9.1.10.20.-1.1.0.3"), ("climate", "cold")], 0));
+            Assert.Equal([8, 9], Enumerable.Range(0, EffecMn.vEff.size()).Select(i => ((Effect)EffecMn.vEff.elementAt(i)).effId));
+            Assert.Equal("cold", TileMap.currClimate);
+        }
+        // The map the patch was for is no longer loaded for the tests after this one.
+        finally { GameScr.isLoadAllData = false; }
     }
 }
