@@ -1,7 +1,13 @@
 using System;
 
+/// <summary>
+/// The game's sound effects, each played through Sound by its own name (the file sound/&lt;name&gt;),
+/// and the rain loop, background sound RAIN.
+/// </summary>
 public class SoundMn
 {
+    private static readonly string[] names = { "explode_1", "gong", "HP_MPup", "rain", "taitaoPause" };
+
     private static SoundMn instance;
     public static int RAIN;
 
@@ -14,7 +20,7 @@ public class SoundMn
 
     public void explode_1()
     {
-        throw new NotImplementedException();
+        Sound.play("explode_1");
     }
 
     /// <summary>
@@ -27,31 +33,37 @@ public class SoundMn
 
     public void gong()
     {
-        throw new NotImplementedException();
+        Sound.play("gong");
     }
 
     public void HP_MPup()
     {
-        throw new NotImplementedException();
+        Sound.play("HP_MPup");
     }
 
+    /// <summary>
+    /// Reads every sound's clip ahead of play. No file is named per map, so every map loads the
+    /// same set.
+    /// </summary>
     public void loadSound(int mapID)
     {
-        throw new NotImplementedException();
+        for (int i = 0; i < names.Length; i++)
+            Sound.getClip(names[i]);
     }
 
     public void rain()
     {
-        throw new NotImplementedException();
+        Sound.playBG(RAIN, "rain");
     }
 
+    /// <summary>Stops the background sounds; effects played once end by themselves.</summary>
     public void stopAll()
     {
-        throw new NotImplementedException();
+        Sound.stopAllBG();
     }
 
     public void taitaoPause()
     {
-        throw new NotImplementedException();
+        Sound.play("taitaoPause");
     }
 }
