@@ -134,9 +134,16 @@ public class MapTests(ClientHarness client)
             TileMap.mapID = 21;
             EffecMn.vEff.removeAllElements();
             EffecMn.addEff(new Effect(1, 0, 0, 0, 0, 0) { isMapStaticEff = true });
+            var tree = new BgItem { id = 4 };
+            TileMap.vCurrItem.removeAllElements();
+            TileMap.vCurrItem.addElement(tree);
             client.Feed(-30, MapPatch(21, [
                 ("eff", "7.1.100.50.-1.1.0.2.5.1.80.#ff8800.50.-10.3_4"),
-                ("npcdir", "0:1"), ("npcevents", "0:5_6"), ("climate", "temperate"), ("season", "Autumn")], 1));
+                ("npcdir", "0:1"), ("npcevents", "0:5_6"), ("climate", "temperate"), ("season", "Autumn"),
+                ("bganim", "0:2:0.05:1.5:1"), ("bgevents", "0:1:8_9"), ("weather", "RainHeavy")], 1));
+            Assert.Equal((2, 1.5f, true), (tree.animType, tree.animSpeed, tree.isAutumn));
+            Assert.Equal([8, 9], tree.eventIds);
+            Assert.True(TileMap.isRain && BackgroudEffect.HasEffect(0) && BackgroudEffect.HasEffect(12));
             var eff = (Effect)EffecMn.vEff.elementAt(0);
             Assert.Equal(1, EffecMn.vEff.size());
             Assert.Equal((7, 100f, 50, 2, 5), (eff.effId, eff.x, eff.y, eff.indexFrom, eff.indexTo));
