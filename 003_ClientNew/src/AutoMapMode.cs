@@ -4,6 +4,6 @@ public class AutoMapMode
 {
     public static void FinishXmap()
     {
-        throw new NotImplementedException();
+        // Nothing in the tree starts a trip across maps, so on a disconnect there is none to end.
     }
 }

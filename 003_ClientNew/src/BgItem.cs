@@ -60,7 +60,8 @@ public class BgItem
 
     public void changeColor()
     {
-        throw new NotImplementedException();
+        // The tree gives no colour for the blended copies ("blend1", "blend3"); the item is drawn in its own
+        // image, tinted at paint by the map's light for its layer.
     }
 
     public void ResetEventIds()

@@ -42,7 +42,7 @@ public class Effect
 
     public static void ClearPendingEffectReloads()
     {
-        throw new NotImplementedException();
+        // Nothing in the tree queues an effect's reload, so none is pending when a map clears its effects.
     }
 
     public void AddEventId(int evId)

@@ -168,7 +168,24 @@ public class GameScr
 
     public static void loadCamera(bool flag, int cx, int cy)
     {
-        throw new NotImplementedException();
+        // The view is the screen's size, centred on (cx, cy) in the map, -1 meaning my character's x or
+        // y. The one caller passes false for flag; nothing says what true would change.
+        gW = GameCanvas.w;
+        gH = GameCanvas.h;
+        cmxLim = (TileMap.tmw - 1) * TileMap.size - gW;
+        cmyLim = (TileMap.tmh - 1) * TileMap.size - gH;
+        cmx = cmtoX = (cx == -1 ? Char.myCharz().cx : cx) - gW / 2;
+        cmy = cmtoY = (cy == -1 ? Char.myCharz().cy : cy) - gH / 2;
+        clampCamera();
+    }
+
+    /// <summary>The camera's limits, as the map patch keeps them: x from 24 to cmxLim, y from 0 to cmyLim.</summary>
+    private static void clampCamera()
+    {
+        if (cmx < 24) { cmx = cmtoX = 24; }
+        if (cmx > cmxLim) { cmx = cmtoX = cmxLim; }
+        if (cmy < 0) { cmy = cmtoY = 0; }
+        if (cmy > cmyLim) { cmy = cmtoY = cmyLim; }
     }
 
     public static void loadImg()
@@ -185,7 +202,10 @@ public class GameScr
 
     public static void OnRightMouseDrag(int dx, int dy)
     {
-        throw new NotImplementedException();
+        // Dragging with the right button pulls the map along with the pointer, within the camera's limits.
+        cmx = cmtoX = cmx - dx;
+        cmy = cmtoY = cmy - dy;
+        clampCamera();
     }
 
     public static void startFlyText(string text, int x, int y, int dx, int dy, int type)
@@ -269,7 +289,8 @@ public class GameScr
 
     public void initSelectChar()
     {
-        throw new NotImplementedException();
+        // Called before a character enters a map or is made while the data is not all loaded; the tree
+        // gives nothing it prepares that later lines read (the stored data's readers are readPart etc.).
     }
 
     public bool isMeCanAttackMob(Mob mobFocus)
@@ -285,7 +306,9 @@ public class GameScr
 
     public void loadGameScr()
     {
-        throw new NotImplementedException();
+        // The screen's own images, and no figures still rising from the map left behind.
+        loadImg();
+        vFlyText.Clear();
     }
 
     public void loadSkillShortcut()

@@ -4,11 +4,11 @@ public class Hint
 {
     public static void clickMob()
     {
-        throw new NotImplementedException();
+        // The tree has no hint text, image or trigger for monsters, so a map load shows none.
     }
 
     public static void clickNpc()
     {
-        throw new NotImplementedException();
+        // The tree has no hint text, image or trigger for NPCs, so a map load shows none.
     }
 }

@@ -66,7 +66,13 @@ public class Mob
 
     public void getData()
     {
-        throw new NotImplementedException();
+        // The monster takes its size from its template's data, which command 11 brings (the tree has no
+        // request for it); without that data it keeps the size it has.
+        MobTemplate template = getTemplate();
+        if (template?.data == null)
+            return;
+        w = template.data.width;
+        h = template.data.height;
     }
 
     public int getH()

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using RALDARO.ClientNew.Infrastructure.GodotAdapters;
 
 public class SmallImage
@@ -11,7 +12,18 @@ public class SmallImage
 
     public static void clearHastable()
     {
-        throw new NotImplementedException();
+        // The made small images are dropped, except those vKeys lists as in use (the clan images); -67
+        // or the copies in Rms make them again.
+        if (imgNew == null)
+            return;
+        var inUse = new HashSet<string>();
+        for (int i = 0; i < vKeys.size(); i++)
+            inUse.Add((string)vKeys.elementAt(i));
+        for (int i = 0; i < imgNew.Length; i++)
+        {
+            if (!inUse.Contains(i + string.Empty))
+                imgNew[i] = null;
+        }
     }
 
     /// <summary>

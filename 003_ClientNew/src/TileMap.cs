@@ -82,7 +82,8 @@ public class TileMap
 
     public static void loadMainTile()
     {
-        throw new NotImplementedException();
+        // Tiles are single files (t/<index>.png in the resources cache) read when drawn; the tree names no
+        // sheet or tile size for a tile set, so none is held for tileID.
     }
 
     public static void loadMap(int tileID)

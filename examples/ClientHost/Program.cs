@@ -2,6 +2,7 @@
 // frame _Process(delta), the deferred calls, and _Draw. Runs until Ctrl+C, or for the number of
 // frames given as the first argument. As the engine does, an exception thrown by a callback is
 // printed and the frames go on (each distinct error printed once here, to keep the output short).
+// At the end it prints a summary of the last frame's draw record.
 using System.Diagnostics;
 using Godot;
 
@@ -25,6 +26,12 @@ for (int i = 0; !stop && i != frames; i++)
     Call(() => Callable.FlushDeferred());
     Call(() => node.Notification(CanvasItem.NotificationDraw));
 }
+
+// What the last frame drew, as the stand-in recorded it: the calls of each kind and the texts.
+var calls = node.DrawCalls;
+Console.WriteLine($"[host] last frame: {calls.Count} draw call(s)" +
+    string.Concat(calls.GroupBy(c => c.Method).Select(g => $", {g.Key} x{g.Count()}")));
+Console.WriteLine("[host] texts: " + string.Join(" | ", calls.Where(c => c.Method == "DrawString").Select(c => c.Args[2])));
 
 void Call(Action callback)
 {

@@ -79,7 +79,9 @@ public class GameCanvas
 
     public static void clearAllPointerEvent()
     {
-        throw new NotImplementedException();
+        // A press or wheel turn from before is not carried into what comes next; the pointer stays where it is.
+        isPointerDown = false;
+        scrollDelta = 0;
     }
 
     public static void clearKeyHold()
@@ -153,7 +155,13 @@ public class GameCanvas
 
     public static void loadBG(int bgID)
     {
-        throw new NotImplementedException();
+        // The same background and type are not built twice; callers set TileMap.lastBgID to -1 to force it.
+        if (bgID == TileMap.lastBgID && TileMap.bgType == TileMap.lastType)
+            return;
+        TileMap.lastBgID = bgID;
+        TileMap.lastType = TileMap.bgType;
+        // The tree names no file for a background's layers (nor the form of "bglayers"), so no layer
+        // image is loaded.
     }
 
     /// <summary>
@@ -213,7 +221,7 @@ public class GameCanvas
 
     public static void StartUiFadeIn()
     {
-        throw new NotImplementedException();
+        // The tree gives no length or painter for the fade, so the screen that follows shows at once.
     }
 
     /// <summary>
