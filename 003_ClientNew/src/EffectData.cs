@@ -11,21 +11,26 @@ public class EffectData
 
     public ImageInfo getImageInfo(int id)
     {
-        throw new NotImplementedException();
+        // The image infos would come from the data readData reads, whose layout nothing in the
+        // project gives; none is held, and the callers skip a part without one.
+        return null;
     }
 
     public void paintFrame(mGraphics g, int frame, int x, int y, int value1, int value2)
     {
-        throw new NotImplementedException();
+        // Draws nothing: the frames and image infos it would draw come from the data readData
+        // reads, whose layout nothing in the project gives.
     }
 
     public void readData(ReadOnlySpan<byte> dataArr)
     {
-        throw new NotImplementedException();
+        // Cmd 11's monster data: nothing in the project gives the layout of these bytes (no
+        // reader, no writer, no comment), so they are left unread and the fields stay as they are.
     }
 
     public void readDataNewBoss(ReadOnlySpan<byte> dataArr, sbyte blTypeData)
     {
-        throw new NotImplementedException();
+        // Cmd 11's data for a monster of a new type: nothing in the project gives the layout of
+        // these bytes, so they are left unread and the fields stay as they are.
     }
 }

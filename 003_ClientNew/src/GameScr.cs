@@ -317,27 +317,32 @@ public class GameScr
 
     public void readArrow()
     {
-        throw new NotImplementedException();
+        // NR_arrow as -87 keeps it in Rms: nothing in the project gives the layout of its bytes
+        // (no reader, no writer, no comment), so it is left unread.
     }
 
     public void readDart()
     {
-        throw new NotImplementedException();
+        // NR_dart as -87 keeps it in Rms: nothing in the project gives the layout of its bytes
+        // (no reader, no writer, no comment), so it is left unread.
     }
 
     public void readEfect()
     {
-        throw new NotImplementedException();
+        // NR_effect as -87 keeps it in Rms: nothing in the project gives the layout of its bytes
+        // (no reader, no writer, no comment), so it is left unread.
     }
 
     public void readPart()
     {
-        throw new NotImplementedException();
+        // NR_part as -87 keeps it in Rms: nothing in the project gives the layout of its bytes (no
+        // reader, no writer, no comment), so it is left unread and parts stays as it is.
     }
 
     public void readSkill()
     {
-        throw new NotImplementedException();
+        // NR_skill as -87 keeps it in Rms: nothing in the project gives the layout of its bytes
+        // (no reader, no writer, no comment), so it is left unread and sks stays as it is.
     }
 
     public void sortSkill()

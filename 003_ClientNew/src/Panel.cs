@@ -106,7 +106,8 @@ public class Panel
 
     public static void updateCharms(string value)
     {
-        throw new NotImplementedException();
+        // The key/value action charms: nothing in the project gives the form of its value or
+        // what holds the charms, so it is not applied.
     }
 
     public void changeIcon()

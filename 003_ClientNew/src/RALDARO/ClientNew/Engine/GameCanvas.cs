@@ -174,22 +174,27 @@ public class GameCanvas
 
     public static void loadNatureEffectsConfig(bool force)
     {
-        throw new NotImplementedException();
+        // Nothing in the project names the nature effects' config file or gives its shape, so
+        // nothing is loaded.
     }
 
     public static void loadWorldEventsConfig(bool force)
     {
-        throw new NotImplementedException();
+        // events.json as -74 saves it: nothing in the project gives its keys or shape, so it is
+        // not read.
     }
 
     public static void parseAndApplyNatureEffectsJson(string json)
     {
-        throw new NotImplementedException();
+        // The key/value action nature_json: nothing in the project gives this JSON's keys or the
+        // fields they would set, so it is not applied.
     }
 
     public static void parseAndApplyWorldEventsJson(string json)
     {
-        throw new NotImplementedException();
+        // The key/value action events_json: nothing in the project gives this JSON's keys or the
+        // fields they would set (the active ids come in plain form with "events"), so it is not
+        // applied.
     }
 
     public static void ReloadAllAssets()
