@@ -33,12 +33,12 @@ public class Task
         if (subNames != null)
         {
             for (int i = 0; i < subNames.Length; i++)
-                subNames[i] = LocalizationBridge.Translate(subNames[i]);
+                subNames[i] = subNames[i] == null ? null : LocalizationBridge.Translate(subNames[i]);
         }
         if (contentInfo != null)
         {
             for (int i = 0; i < contentInfo.Length; i++)
-                contentInfo[i] = LocalizationBridge.Translate(contentInfo[i]);
+                contentInfo[i] = contentInfo[i] == null ? null : LocalizationBridge.Translate(contentInfo[i]);
         }
         this.names = mFont.tahoma_7b_green2.splitFontArray(name, Panel.WIDTH_PANEL - 20);
         this.details = mFont.tahoma_7.splitFontArray(detail, Panel.WIDTH_PANEL - 20);
