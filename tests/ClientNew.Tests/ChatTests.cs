@@ -3,17 +3,20 @@ using RALDARO.ClientNew.GameplayModes;
 
 namespace ClientNew.Tests;
 
-[Collection("Client")]
-public class ChatTests
+internal static class ClientPanel
 {
-    private readonly ClientHarness client;
-
-    public ChatTests(ClientHarness client)
+    /// <summary>The start makes the panel; a test elsewhere may have dropped it.</summary>
+    public static ClientHarness WithPanel(this ClientHarness client)
     {
-        this.client = client;
-        // The start makes the panel; a test elsewhere may have dropped it.
         GameCanvas.panel ??= new Panel();
+        return client;
     }
+}
+
+[Collection("Client")]
+public class ChatTests(ClientHarness harness)
+{
+    private readonly ClientHarness client = harness.WithPanel();
 
     private static Char OnMap(int id, string name)
     {

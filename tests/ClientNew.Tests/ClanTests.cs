@@ -4,16 +4,9 @@ using RALDARO.ClientNew.Network.Core;
 namespace ClientNew.Tests;
 
 [Collection("Client")]
-public class ClanTests
+public class ClanTests(ClientHarness harness)
 {
-    private readonly ClientHarness client;
-
-    public ClanTests(ClientHarness client)
-    {
-        this.client = client;
-        // The start makes the panel; a test elsewhere may have dropped it.
-        GameCanvas.panel ??= new Panel();
-    }
+    private readonly ClientHarness client = harness.WithPanel();
 
     private static void WriteMember(CmdModel m, int id, string name, sbyte role, string exp)
     {

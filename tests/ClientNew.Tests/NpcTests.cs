@@ -7,11 +7,9 @@ public class NpcTests
 {
     private readonly ClientHarness client;
 
-    public NpcTests(ClientHarness client)
+    public NpcTests(ClientHarness harness)
     {
-        this.client = client;
-        // The start makes the panel; a test elsewhere may have dropped it.
-        GameCanvas.panel ??= new Panel();
+        client = harness.WithPanel();
         Npc.arrNpcTemplate = new NpcTemplate[10];
         Npc.arrNpcTemplate[5] = new NpcTemplate { npcTemplateId = 5, name = "Bulma", menu = [["Shop", "1"], ["Upgrade", "2"]] };
         Npc.arrNpcTemplate[9] = new NpcTemplate { npcTemplateId = 9, name = "Whis", menu = [] };
