@@ -77,7 +77,6 @@ public class Mob
         return template?.data != null ? template.data.height : 0;
     }
 
-    /// <summary>The template of templateId in Mob.arrMobTemplate, or null before it arrived.</summary>
     public MobTemplate getTemplate()
     {
         return arrMobTemplate != null && templateId >= 0 && templateId < arrMobTemplate.Length ? arrMobTemplate[templateId] : null;
