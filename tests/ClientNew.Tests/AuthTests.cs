@@ -231,6 +231,7 @@ public class AuthTests(ClientHarness client)
     {
         using var server = Connected();
         Rms.DeleteStorage("ResVersion");
+        ServerListScreen.bigOk = false;
         GameCanvas.currentScreen = null;
         void Send(Action<CmdModel> write) => server.Send(ClientHarness.Frame(-74, P(write)));
         void Next(sbyte action)
