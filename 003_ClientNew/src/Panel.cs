@@ -49,6 +49,8 @@ public class Panel
     public MyVector vTop = new MyVector();
     public MyVector logChat = new MyVector();
     public sbyte typeTop;
+    public sbyte requestRecieve;
+    public sbyte requestMaxCap;
 
     /// <summary>
     /// Panel types: the index of the panel's tabs in tabName. 1, 7, 21 and 25 are the ones the
@@ -323,7 +325,9 @@ public class Panel
 
     public void updateRequest(sbyte recieve, sbyte maxCap)
     {
-        throw new NotImplementedException();
+        // The count of the donation request the open clan view shows: given so far of at most.
+        requestRecieve = recieve;
+        requestMaxCap = maxCap;
     }
 
     public class IntrinsicSlotInfo

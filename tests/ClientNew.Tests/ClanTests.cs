@@ -37,9 +37,10 @@ public class ClanTests(ClientHarness harness)
             m.writeInt(7).writeInt(43200);
             WriteMember(m, 2, "Gohan", 1, "@num:5");
             m.writeInt(8).writeInt(0);
-            m.writeByte(3);
+            m.writeByte(4);
             Msg(m, 1, 100, 2).writeByte(1).writeByte(5).writeByte(1);
             Msg(m, 2, 101, 2);
+            Msg(m, 0, 102, 2).writeUTF("Meet at the lookout tonight, bring beans and your best gear").writeByte(3);
             // The donation request again, one more given: it replaces the first in place.
             Msg(m, 1, 100, 2).writeByte(2).writeByte(5).writeByte(0);
         }));
@@ -51,11 +52,16 @@ public class ClanTests(ClientHarness harness)
         Assert.Equal(("Goku", "1.234.567", 7, "01/01/1970"), (goku.name, goku.exp, goku.curClanPoint, goku.joinTime));
         Assert.Equal("5", ((Member)GameCanvas.panel.myMember.elementAt(1)).exp);
 
-        Assert.Equal(2, ClanMessage.vMessage.size());
+        Assert.Equal(3, ClanMessage.vMessage.size());
         var request = (ClanMessage)ClanMessage.vMessage.elementAt(0);
         Assert.Equal((100, 2, 5, 1000000005), (request.id, (int)request.recieve, (int)request.maxCap, request.time));
         Assert.Single(request.option);
         Assert.Equal(101, ((ClanMessage)ClanMessage.vMessage.elementAt(1)).id);
+        // A chat line wider than the panel is wrapped to it.
+        var chat = (ClanMessage)ClanMessage.vMessage.elementAt(2);
+        Assert.True(chat.chat.Length > 1);
+        Assert.Equal("Meet at the lookout tonight, bring beans and your best gear", string.Join(" ", chat.chat));
+        Assert.All(chat.chat, line => Assert.True(mFont.tahoma_7.getWidth(line) <= Panel.WIDTH_PANEL - 10));
 
         // The open search view went back to this clan's members.
         Assert.False(GameCanvas.panel.isSearchClan);
@@ -125,6 +131,18 @@ public class ClanTests(ClientHarness harness)
 
         client.Feed(-46, ClientHarness.Payload(m => m.writeByte(4).writeByte(6).writeUTF("New slogan")));
         Assert.Equal((6, "New slogan"), ((int)Char.myCharz().clan.imgID, Char.myCharz().clan.slogan));
+    }
+
+    [Fact]
+    public void EnvironmentPairsApplyUntilABadOne()
+    {
+        BackgroudEffect.removeEffectType(13);
+        BackgroudEffect.removeEffectType(10);
+        Panel.graphics = 0;
+        client.Feed(-48, ClientHarness.Payload(m => m.writeShort(3).writeUTF("beff_clouds").writeUTF("13")
+            .writeUTF("eff").writeUTF("not.a.number.x").writeUTF("beff_water").writeUTF("10")));
+        Assert.True(BackgroudEffect.HasEffect(13));
+        Assert.False(BackgroudEffect.HasEffect(10));
     }
 
     [Fact]
