@@ -128,6 +128,38 @@ public class ItemTests
     }
 
     [Fact]
+    public void ShopOpenedFromItsItemList()
+    {
+        Char.myCharz().arrItemBody = [new Item { template = ItemTemplates.get(300), itemOption = [new ItemOption(47, [300])] }];
+        client.Feed(-44, ClientHarness.Payload(m => m.writeByte(0).writeByte(1).writeUTF("Armor\nshop").writeShort(2)
+            .writeShort(300).writeInt(1000).writeInt(5).writeByte(1).writeByte(47).writeInt(200).writeByte(1).writeByte(1)
+            .writeShort(10).writeShort(41).writeShort(12).writeShort(-1)
+            .writeShort(-1)));
+        var armor = Char.myCharz().arrItemShop[0][0];
+        Assert.Equal(("Armor", 1000, 5, true, -1), (armor.template.name, armor.buyCoin, armor.buyGold, armor.newItem, armor.compare));
+        Assert.Equal(41, armor.bodyTemp);
+        Assert.Null(Char.myCharz().arrItemShop[0][1]);
+        Assert.Equal(["Armor", "shop"], GameCanvas.panel.tabName[Panel.TYPE_SHOP][0]);
+        Assert.Equal((Panel.TYPE_SHOP, 0, true), (GameCanvas.panel.type, (int)GameCanvas.panel.shopType, GameCanvas.panel.isShow));
+        GameCanvas.panel.isShow = false;
+    }
+
+    [Fact]
+    public void BuyAndSellResultsAndTimedItems()
+    {
+        client.Feed(-43, ClientHarness.Payload(m => m.writeByte(1).writeByte(3).writeByte(10).writeUTF("Bring 10 tails")));
+        Assert.Equal((1, 3, 10, "Bring 10 tails"), ((int)GameCanvas.panel.requestResult, (int)GameCanvas.panel.requestMonNeed, (int)GameCanvas.panel.requestMonCountNeed, GameCanvas.panel.requestText));
+        client.Feed(7, ClientHarness.Payload(m => m.writeByte(0).writeShort(4).writeUTF("Sell 4 beans?")));
+        Assert.Equal((0, 4, "Sell 4 beans?"), ((int)GameCanvas.panel.saleInfo, (int)GameCanvas.panel.saleQuantity, GameCanvas.panel.saleContent));
+
+        Char.vItemTime.removeAllElements();
+        client.Feed(-106, ClientHarness.Payload(m => m.writeShort(15).writeShort(600)));
+        client.Feed(-106, ClientHarness.Payload(m => m.writeShort(15).writeShort(1800)));
+        Assert.Equal(1, Char.vItemTime.size());
+        Assert.Equal(1800, ItemTime.getItemById(15).seconds);
+    }
+
+    [Fact]
     public void ServerScreenComesBack()
     {
         GameCanvas.currentScreen = null;
