@@ -169,6 +169,10 @@ public class ClanTests(ClientHarness harness)
         Assert.Equal((true, 300, 200), (held.isMabuHold, held.cx, held.cy));
         client.Feed(52, ClientHarness.Payload(m => m.writeByte(0).writeInt(71)));
         Assert.False(held.isMabuHold);
+        // Someone off the map: nothing is held, and the frame is still handled.
+        client.Feed(52, ClientHarness.Payload(m => m.writeByte(1).writeInt(72).writeShort(1).writeShort(1)));
+        client.Feed(52, ClientHarness.Payload(m => m.writeByte(3).writeByte(40)));
+        Assert.Equal(40, GameScr.mabuPercent);
         client.Feed(52, ClientHarness.Payload(m => m.writeByte(2).writeInt(70).writeInt(71)));
         Assert.Equal(71, mabu.eatCharId);
 

@@ -124,6 +124,10 @@ public class NpcTests
         var second = (TopInfo)GameCanvas.panel.vTop.elementAt(1);
         Assert.Equal((2, 502, "Vegeta", "8999", "Vegeta planet"), (second.rank, second.pId, second.name, second.info, second.info2));
         Assert.Equal(("Strongest", Panel.TYPE_TOP, 2, 2, true), (GameCanvas.panel.topName, GameCanvas.panel.type, (int)GameCanvas.panel.typeTop, GameCanvas.panel.currentListLength, GameCanvas.panel.isShow));
+
+        // An empty ranking still replaces the old one.
+        client.Feed(-96, ClientHarness.Payload(m => m.writeByte(3).writeUTF("Richest").writeByte(0)));
+        Assert.Equal((0, 0, "Richest"), (GameCanvas.panel.vTop.size(), GameCanvas.panel.currentListLength, GameCanvas.panel.topName));
         GameCanvas.panel.isShow = false;
     }
 
