@@ -49,8 +49,6 @@ public class Panel
     public MyVector vTop = new MyVector();
     public MyVector logChat = new MyVector();
     public sbyte typeTop;
-    public sbyte requestRecieve;
-    public sbyte requestMaxCap;
 
     /// <summary>
     /// Panel types: the index of the panel's tabs in tabName. 1, 7, 21 and 25 are the ones the
@@ -75,6 +73,8 @@ public class Panel
     public sbyte saleInfo;
     public string saleContent;
     public short saleQuantity;
+    public sbyte requestRecieve;
+    public sbyte requestMaxCap;
 
     public Panel()
     {
@@ -325,7 +325,7 @@ public class Panel
 
     public void updateRequest(sbyte recieve, sbyte maxCap)
     {
-        // The count of the donation request the open clan view shows: given so far of at most.
+        // The donation request open in the clan panel: how much it has of what it asks.
         requestRecieve = recieve;
         requestMaxCap = maxCap;
     }

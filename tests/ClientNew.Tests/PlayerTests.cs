@@ -1,4 +1,6 @@
 using RALDARO.ClientNew.Engine;
+using RALDARO.ClientNew.Infrastructure.GodotAdapters;
+using RALDARO.ClientNew.Localization;
 using RALDARO.ClientNew.Network.Core;
 
 namespace ClientNew.Tests;
@@ -17,6 +19,7 @@ public class PlayerTests(ClientHarness client)
     [Fact]
     public void MyStatsAndMoneyAndAnotherPlayersInfo()
     {
+        GameCanvas.panel ??= new Panel();
         client.Feed(-42, ClientHarness.Payload(m => m
             .writeLong(100).writeLong(50).writeLong(7)          // base HP, MP, damage
             .writeLong(1200).writeLong(800).writeLong(900).writeLong(600)
@@ -26,6 +29,18 @@ public class PlayerTests(ClientHarness client)
             .writeShort(10).writeLong(4).writeByte(3)));
         var me = Char.myCharz();
         Assert.Equal(900, me.cHP);
+
+        GameScr.nClasss = [new NClass(), new NClass()];
+        client.Feed(-30, ClientHarness.Payload(m => m.writeByte(0).writeInt(5).writeByte(0).writeShort(0).writeShort(1)
+            .writeUTF("Me").writeShort(0).writeShort(0).writeLong(150).writeShort(0).writeShort(0).writeShort(1).writeByte(0)
+            .writeLong(100).writeInt(1).writeInt(2)
+            .writeByte(1).writeShort(-1).writeShort(2).writeShort(-1).writeShort(-1).writeShort(1).writeShort(-1)
+            .writeShort(1).writeShort(1).writeInt(2).writeShort(1).writeShort(2).writeShort(3)
+            .writeByte(0).writeInt(0).writeByte(0)));
+        Assert.Equal((5, "Me", 4), (me.charID, me.cName, me.statusMe));
+        Assert.Equal(1666, me.cLevelPercent);
+        Assert.Equal((2, 2), (me.luong, me.arrItemBag.Length));
+        Assert.Equal([1], Char.idHead);
         Assert.Equal(1200, me.cHPFull);
         Assert.Equal(12345, me.statPoint);
 
@@ -35,7 +50,6 @@ public class PlayerTests(ClientHarness client)
         Assert.Equal("1.234.567", me.xuStr);
         Assert.Equal(850, me.cHP);
 
-        GameScr.nClasss = [new NClass(), new NClass()];
         var other = OtherInMap(77);
         client.Feed(-30, ClientHarness.Payload(m => m.writeByte(7).writeInt(77).writeInt(-1)
             .writeByte(12).writeBoolean(false).writeShort(0).writeShort(1).writeShort(1).writeShort(6)
@@ -63,12 +77,18 @@ public class PlayerTests(ClientHarness client)
         Assert.Equal([30, 31], ch.backDecos.Select(d => (int)d.id));
         Assert.Equal(31, ch.bag);
 
+        // The same effect again replaces the first; type 1 takes it off by id, type 2 takes all.
+        client.Feed(-128, ClientHarness.Payload(m => m.writeByte(0).writeInt(78)
+            .writeShort(40).writeByte(1).writeByte(-1).writeShort(10).writeByte(1)));
+        Assert.Equal(1, ch.vEffChar.size());
         client.Feed(-128, ClientHarness.Payload(m => m.writeByte(1).writeInt(78).writeShort(40)));
         Assert.Equal(0, ch.vEffChar.size());
 
         client.Feed(-64, ClientHarness.Payload(m => m.writeInt(78).writeByte(230)));
         var back = (Effect)ch.vEffChar.elementAt(0);
         Assert.Equal((230, 5), (back.effId, back.typeEff));
+        client.Feed(-128, ClientHarness.Payload(m => m.writeByte(2).writeInt(78)));
+        Assert.Equal(0, ch.vEffChar.size());
 
         int served = ServerEffect.vEffect.size();
         client.Feed(-30, ClientHarness.Payload(m => m.writeByte(14).writeInt(78).writeLong(640).writeByte(1)));
@@ -85,6 +105,8 @@ public class PlayerTests(ClientHarness client)
     [Fact]
     public void PetInfoWithCompanionsThenNoPet()
     {
+        // The start makes the panel; a test elsewhere may have dropped it.
+        GameCanvas.panel ??= new Panel();
         client.Feed(-107, ClientHarness.Payload(m => m.writeByte(2).writeShort(55)
             .writeByte(1).writeShort(-1)
             .writeLong(500).writeLong(900).writeLong(300).writeLong(600).writeLong(80)
@@ -116,5 +138,50 @@ public class PlayerTests(ClientHarness client)
         client.Feed(-109, ClientHarness.Payload(m => m.writeInt(1100).writeInt(2100).writeInt(31).writeInt(41).writeByte(6)));
         var pet = Char.myPetz();
         Assert.Equal((1100L, 2100L, 31L, 41L, 6), (pet.cHPGoc, pet.cMPGoc, pet.cDamGoc, pet.cDefGoc, pet.cCriticalGoc));
+    }
+
+    [Fact]
+    public void RadarCardsAndTheInAppCounters()
+    {
+        client.Feed(127, ClientHarness.Payload(m => m.writeByte(0).writeShort(2)
+            .writeShort(500).writeShort(1).writeByte(10).writeByte(2).writeByte(3).writeByte(0).writeShort(501)
+            .writeUTF("Card A").writeUTF("desc").writeByte(1).writeByte(1).writeByte(1).writeByte(7).writeInt(25).writeByte(1)
+            .writeShort(600).writeShort(2).writeByte(10).writeByte(1).writeByte(0).writeByte(1)
+            .writeShort(1).writeShort(2).writeShort(3).writeShort(4)
+            .writeUTF("Card B").writeUTF("").writeByte(0).writeByte(0).writeByte(0)));
+        Assert.Same(RadarScr.gI(), GameCanvas.currentScreen);
+        Assert.Equal((2, 1), (RadarScr.list.size(), RadarScr.num));
+        var a = (Info_RadaScr)RadarScr.listUse.elementAt(0);
+        Assert.Equal(("Card A", 1, 3, 10), (a.name, (int)a.id, (int)a.amount, (int)a.maxAmount));
+        Assert.Equal((25, 1), (a.itemOption[0].param[0], (int)a.itemOption[0].activeCard));
+        var b = Info_RadaScr.GetInfo(RadarScr.list, 2);
+        Assert.Equal(2, b.charUse.body);
+
+        client.Feed(127, ClientHarness.Payload(m => m.writeByte(1).writeShort(2).writeByte(1)));
+        Assert.Equal(2, RadarScr.listUse.size());
+        client.Feed(127, ClientHarness.Payload(m => m.writeByte(2).writeShort(2).writeByte(3)));
+        Assert.Equal((2, 3), (RadarScr.num, b.level));
+
+        client.Feed(114, ClientHarness.Payload(m => m.writeUTF("shop").writeByte(2).writeByte(5)));
+        Assert.Equal((2, 5), ((int)mSystem.curINAPP, (int)mSystem.maxINAPP));
+    }
+
+    [Fact]
+    public void I18nSnapshotSavedAndAPulledButtonAnswered()
+    {
+        var json = System.Text.Encoding.UTF8.GetBytes("{\"version\": 7}");
+        client.Feed(-30, ClientHarness.Payload(m => m.writeByte(127).writeByte(1).writeInt(7).writeInt(json.Length).write(json)));
+        var file = Path.Combine(client.UserDir, "resources_cache/configs/i18n/i18n.json");
+        Assert.Equal(7, System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file))!["version"]!.GetValue<int>());
+        Assert.Equal(7, LocalizationBridge.CurrentVersion);
+
+        mResources.language = 0;
+        // Version 3 of button 9077 is not cached: the text waits for the pull.
+        Assert.Equal("...", LocalizationBridge.Resolve("@btn:3:9077"));
+        client.Feed(-30, ClientHarness.Payload(m => m.writeByte(127).writeByte(2)
+            .writeByte(1).writeInt(9077).writeShort(3).writeUTF("Mở").writeUTF("Open").writeByte(0)));
+        Assert.Equal("Mở", LocalizationBridge.Resolve("@btn:3:9077"));
+        // The pulled entry is also written into the saved snapshot, off the handler's thread.
+        Assert.True(SpinWait.SpinUntil(() => File.ReadAllText(file).Contains("9077"), 5000));
     }
 }

@@ -10,18 +10,13 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
         /// <summary>The pixels as the engine draws them.</summary>
         public Godot.Texture2D texture;
 
-        /// <summary>
-        /// The pixels, in the engine's image.
-        /// </summary>
-        public Godot.Image image;
-
         /// <summary>Decodes PNG bytes; null when they are no image.</summary>
         public static Image createImage(ReadOnlySpan<byte> data)
         {
             var img = new Godot.Image();
             if (img.LoadPngFromBuffer(data) != Godot.Error.Ok)
                 return null;
-            return new Image { image = img, texture = Godot.ImageTexture.CreateFromImage(img) };
+            return new Image { texture = Godot.ImageTexture.CreateFromImage(img) };
         }
 
         public static Image createImage(byte[] data, int offset, int length)
@@ -45,7 +40,7 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
                 data[i * 4 + 3] = processAlpha ? (byte)(argb >> 24) : (byte)0xFF;
             }
             var img = Godot.Image.CreateFromData(w, h, false, Godot.Image.Format.Rgba8, data);
-            return new Image { image = img, texture = Godot.ImageTexture.CreateFromImage(img) };
+            return new Image { texture = Godot.ImageTexture.CreateFromImage(img) };
         }
     }
 }
