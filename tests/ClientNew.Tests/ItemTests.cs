@@ -82,7 +82,14 @@ public class ItemTests
         client.Feed(-86, ClientHarness.Payload(m => m.writeByte(0).writeInt(900)));
         Assert.Equal(900, GameScr.gI().giaoDichCharId);
 
-        client.Feed(-86, ClientHarness.Payload(m => m.writeByte(1).writeInt(900)));
+        using (var server = AuthTests.Connected())
+        {
+            client.Feed(-86, ClientHarness.Payload(m => m.writeByte(1).writeInt(900)));
+            // The other player's menu is asked for on the trade's own command.
+            var (cmd, payload) = server.ReadFrame();
+            Assert.Equal(-86, cmd);
+            Assert.Equal(new byte[] { 0, 0, 3, 0x84 }, payload);
+        }
         Assert.Equal((Panel.TYPE_GIAODICH, other, true), (GameCanvas.panel.type, GameCanvas.panel.charMenu, GameCanvas.panel.isShow));
 
         GameCanvas.panel.currentTabIndex = 2;
