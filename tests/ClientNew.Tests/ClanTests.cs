@@ -131,6 +131,16 @@ public class ClanTests(ClientHarness harness)
 
         client.Feed(-46, ClientHarness.Payload(m => m.writeByte(4).writeByte(6).writeUTF("New slogan")));
         Assert.Equal((6, "New slogan"), ((int)Char.myCharz().clan.imgID, Char.myCharz().clan.slogan));
+
+        // The parts of a clan image, sent again, replace the kept ones; an image with no parts is
+        // not kept.
+        client.Feed(-63, ClientHarness.Payload(m => m.writeByte(8).writeByte(1).writeShort(700)));
+        client.Feed(-63, ClientHarness.Payload(m => m.writeByte(8).writeByte(2).writeShort(701).writeShort(702).writeShort(3).writeShort(-4)));
+        client.Feed(-63, ClientHarness.Payload(m => m.writeByte(9).writeByte(0)));
+        var parts = (ClanImage)ClanImage.idImages.get("8");
+        Assert.Equal(new short[] { 701, 702 }, parts.idImage);
+        Assert.Equal((3, -4), ((int)parts.dx, (int)parts.dy));
+        Assert.False(ClanImage.idImages.containsKey("9"));
     }
 
     [Fact]
