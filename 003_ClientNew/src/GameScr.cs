@@ -289,8 +289,8 @@ public class GameScr
 
     public void initSelectChar()
     {
-        // Called before a character enters a map or is made while the data is not all loaded; the tree
-        // gives nothing it prepares that later lines read (the stored data's readers are readPart etc.).
+        // Called while the data is not all loaded, before a character enters a map or is made. The tree
+        // gives nothing that it prepares and a later line reads, so there is nothing to do here.
     }
 
     public bool isMeCanAttackMob(Mob mobFocus)
