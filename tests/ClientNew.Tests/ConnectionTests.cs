@@ -18,7 +18,7 @@ public class ConnectionTests(ClientHarness client)
     }
 
     [Fact]
-    public void Server_frames_are_routed_whole_and_requests_arrive_framed()
+    public void ServerFramesAreRoutedWholeAndRequestsArriveFramed()
     {
         using var server = Connect();
 
@@ -47,7 +47,7 @@ public class ConnectionTests(ClientHarness client)
     }
 
     [Fact]
-    public void A_length_past_the_limit_disconnects()
+    public void ALengthPastTheLimitDisconnects()
     {
         using var server = Connect();
         // Length 10,000,001: one past what the parser accepts.

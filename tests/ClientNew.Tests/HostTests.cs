@@ -14,7 +14,7 @@ public class HostTests(ClientHarness client)
     }
 
     [Fact]
-    public void Process_runs_60_hz_steps_capped_at_a_fifth_of_a_second_and_scaled()
+    public void ProcessRuns60HzStepsCappedAtAFifthOfASecondAndScaled()
     {
         try
         {
@@ -37,7 +37,7 @@ public class HostTests(ClientHarness client)
         client.Node._Input(new InputEventKey { Keycode = key, ShiftPressed = shift, Unicode = unicode, Pressed = pressed });
 
     [Fact]
-    public void Input_is_mapped_for_the_game_and_focus_loss_clears_held_input()
+    public void InputIsMappedForTheGameAndFocusLossClearsHeldInput()
     {
         // Screen coordinates are divided by the zoom (2).
         client.Node._Input(new InputEventMouseMotion { Position = new Vector2(301, 101) });

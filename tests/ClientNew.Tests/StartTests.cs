@@ -12,7 +12,7 @@ namespace ClientNew.Tests;
 public class StartTests(ClientHarness client)
 {
     [Fact]
-    public void Ready_starts_the_client_and_a_fed_frame_reaches_its_handler()
+    public void ReadyStartsTheClientAndAFedFrameReachesItsHandler()
     {
         Assert.Same(client.Node, MainGodot.Instance);
         Assert.NotNull(DIExtensions.GetModelI<RaldaroClientTransport>());
@@ -32,7 +32,7 @@ public class StartTests(ClientHarness client)
     private static extern int setenv(string name, string value, int overwrite);
 
     [Fact]
-    public void Cdn_sync_applies_the_cluster_saves_the_files_and_skips_a_known_version()
+    public void CdnSyncAppliesTheClusterSavesTheFilesAndSkipsAKnownVersion()
     {
         string dir = Path.Combine(client.UserDir, "cdn-served");
         Directory.CreateDirectory(Path.Combine(dir, "assets", "mainImage"));
@@ -85,7 +85,7 @@ public class StartTests(ClientHarness client)
     }
 
     [Fact]
-    public void Resources_load_finds_a_downloaded_file_under_each_path_variant()
+    public void ResourcesLoadFindsADownloadedFileUnderEachPathVariant()
     {
         string cache = Path.Combine(client.UserDir, "resources_cache");
         foreach (var file in new[] { "tile/5.txt", "res/ui/b.txt", "bg/c.txt", "res/d.txt" })
