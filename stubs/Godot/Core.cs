@@ -140,9 +140,6 @@ public struct Color
 public enum Error : long
 {
     Ok = 0,
-    Failed = 1,
-    FileNotFound = 7,
-    FileCantOpen = 12,
     FileUnrecognized = 15,
     FileCorrupt = 16,
     CantCreate = 20

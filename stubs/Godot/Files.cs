@@ -54,15 +54,6 @@ public class FileAccess : RefCounted
         return skipCr ? text.Replace("\r", string.Empty) : text;
     }
 
-    /// <summary>Up to length bytes from the read position.</summary>
-    public byte[] GetBuffer(long length)
-    {
-        if (_stream == null) return Array.Empty<byte>();
-        byte[] bytes = new byte[Math.Min(length, _stream.Length - _stream.Position)];
-        _stream.ReadExactly(bytes);
-        return bytes;
-    }
-
     public ulong GetLength() => _stream == null ? 0 : (ulong)_stream.Length;
 
     public bool StoreBuffer(byte[] buffer)
@@ -71,8 +62,6 @@ public class FileAccess : RefCounted
         _stream.Write(buffer);
         return true;
     }
-
-    public bool StoreString(string @string) => StoreBuffer(Encoding.UTF8.GetBytes(@string));
 
     public void Close()
     {
@@ -99,25 +88,6 @@ public class DirAccess : RefCounted
         catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
         {
             return Error.CantCreate;
-        }
-    }
-
-    public static bool DirExistsAbsolute(string path) => Directory.Exists(ProjectSettings.GlobalizePath(path));
-
-    /// <summary>Removes a file or an empty folder.</summary>
-    public static Error RemoveAbsolute(string path)
-    {
-        string target = ProjectSettings.GlobalizePath(path);
-        try
-        {
-            if (File.Exists(target)) File.Delete(target);
-            else if (Directory.Exists(target)) Directory.Delete(target);
-            else return Error.FileNotFound;
-            return Error.Ok;
-        }
-        catch (Exception ex) when (ex is IOException or UnauthorizedAccessException)
-        {
-            return Error.Failed;
         }
     }
 }

@@ -1,5 +1,4 @@
-// Stands in for the Godot 4 engine's C# API (GodotSharp): Input and the input events. Input keeps
-// the key and mouse-button state from the events the host passes to ParseInputEvent.
+// Stands in for the Godot 4 engine's C# API (GodotSharp): Input and the input events.
 namespace Godot;
 
 public enum Key : long
@@ -63,51 +62,8 @@ public class InputEventMouseMotion : InputEventMouse
 
 public static class Input
 {
-    private static readonly object Gate = new();
-    private static readonly HashSet<Key> Keys = new();
-    private static readonly HashSet<Key> PhysicalKeys = new();
-    private static readonly HashSet<MouseButton> Buttons = new();
+    // The host passes events straight to the node's _Input and feeds Input no state, so no key is held.
+    public static bool IsKeyPressed(Key keycode) => false;
 
-    /// <summary>
-    /// Updates the pressed keys and buttons from the event. With no scene tree here, the host
-    /// passes the event on to the node's _Input itself.
-    /// </summary>
-    public static void ParseInputEvent(InputEvent @event)
-    {
-        lock (Gate)
-        {
-            if (@event is InputEventKey key)
-            {
-                Set(Keys, key.Keycode, key.Pressed);
-                Set(PhysicalKeys, key.PhysicalKeycode, key.Pressed);
-            }
-            else if (@event is InputEventMouseButton button)
-            {
-                Set(Buttons, button.ButtonIndex, button.Pressed);
-            }
-        }
-    }
-
-    // Key.None and MouseButton.None name no key or button, so they are never held.
-    private static void Set<T>(HashSet<T> set, T item, bool pressed) where T : struct, Enum
-    {
-        if (Convert.ToInt64(item) == 0) return;
-        if (pressed) set.Add(item);
-        else set.Remove(item);
-    }
-
-    public static bool IsKeyPressed(Key keycode)
-    {
-        lock (Gate) return Keys.Contains(keycode);
-    }
-
-    public static bool IsPhysicalKeyPressed(Key keycode)
-    {
-        lock (Gate) return PhysicalKeys.Contains(keycode);
-    }
-
-    public static bool IsMouseButtonPressed(MouseButton button)
-    {
-        lock (Gate) return Buttons.Contains(button);
-    }
+    public static bool IsPhysicalKeyPressed(Key keycode) => false;
 }

@@ -18,7 +18,6 @@ public class Font : Resource
 public class FontFile : Font
 {
     public byte[] Data { get; set; } = Array.Empty<byte>();
-    public int FixedSize { get; set; }
 }
 
 public class AudioStream : Resource

@@ -61,8 +61,6 @@ public class CanvasItem : Node
     }
 
     public TextureFilterEnum TextureFilter { get; set; }
-    public Color Modulate { get; set; } = new(1f, 1f, 1f);
-    public Color SelfModulate { get; set; } = new(1f, 1f, 1f);
 
     /// <summary>Host hook, not Godot API: the calls the last _Draw made, in order.</summary>
     public List<DrawCall> DrawCalls { get; } = new();
