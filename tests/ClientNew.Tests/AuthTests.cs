@@ -18,7 +18,7 @@ public class AuthTests(ClientHarness client)
         client.Feed(0, P(m =>
         {
             m.writeByte(2);
-            foreach (var name in new[] { "goku", "vegeta" })
+            foreach (var name in new[] { "ana", "bo" })
                 m.writeInt(7).writeUTF(name).writeShort(1).writeShort(2).writeShort(3).writeLong(1000);
         }));
 

@@ -46,10 +46,10 @@ public class ChatTests(ClientHarness harness)
     [Fact]
     public void SystemMessageGoesToTheInfoLine()
     {
-        client.Feed(92, ClientHarness.Payload(m => m.writeUTF("").writeUTF("Boss Cell appeared\\nat the city")));
-        Assert.Equal("Boss Cell appeared\nat the city", LastLine(GameScr.info1).text);
+        client.Feed(92, ClientHarness.Payload(m => m.writeUTF("").writeUTF("Boss Rex appeared\\nat the city")));
+        Assert.Equal("Boss Rex appeared\nat the city", LastLine(GameScr.info1).text);
         Assert.Null(LastLine(GameScr.info1).charInfo);
-        Assert.Equal("Boss Cell appeared\nat the city", ElleViaMode.lastBossNotice);
+        Assert.Equal("Boss Rex appeared\nat the city", ElleViaMode.lastBossNotice);
     }
 
     [Fact]
@@ -57,14 +57,14 @@ public class ChatTests(ClientHarness harness)
     {
         GameCanvas.panel.type = 8;
         GameCanvas.panel.isShow = true;
-        client.Feed(92, ClientHarness.Payload(m => m.writeUTF("Goku").writeUTF("hi all")
+        client.Feed(92, ClientHarness.Payload(m => m.writeUTF("Ana").writeUTF("hi all")
             .writeInt(77).writeShort(1).writeShort(2).writeShort(3).writeShort(4).writeShort(5).writeByte(0)));
         GameCanvas.panel.isShow = false;
 
         var line = LastLine(GameScr.info2);
         Assert.Equal("hi all", line.text);
         Assert.Equal(77, line.charInfo.charID);
-        Assert.Equal("Goku", line.charInfo.cName);
+        Assert.Equal("Ana", line.charInfo.cName);
         Assert.Equal(3, line.charInfo.body);
         Assert.True(line.isOnline);
         Assert.Same(line, GameCanvas.panel.logChat.elementAt(GameCanvas.panel.logChat.size() - 1));
@@ -74,9 +74,9 @@ public class ChatTests(ClientHarness harness)
     [Fact]
     public void VipChatLineIsKept()
     {
-        client.Feed(93, ClientHarness.Payload(m => m.writeUTF("VIP Vegeta: sale today")));
+        client.Feed(93, ClientHarness.Payload(m => m.writeUTF("VIP Bo: sale today")));
         var vip = GameScr.gI().vChatVip;
-        Assert.Equal("VIP Vegeta: sale today", vip.elementAt(vip.size() - 1));
+        Assert.Equal("VIP Bo: sale today", vip.elementAt(vip.size() - 1));
     }
 
     [Fact]

@@ -16,14 +16,14 @@ public class ClanTests(ClientHarness harness)
 
     private static byte[] MyClan(Action<CmdModel> membersAndMessages) => ClientHarness.Payload(m =>
     {
-        m.writeInt(42).writeUTF("Saiyans").writeUTF("Power").writeShort(3).writeUTF("900").writeUTF("Goku")
+        m.writeInt(42).writeUTF("Riders").writeUTF("Power").writeShort(3).writeUTF("900").writeUTF("Ana")
             .writeShort(2).writeShort(20).writeByte(1).writeInt(500).writeShort(4);
         membersAndMessages(m);
     });
 
     /// <summary>A clan message head: type, id, player id, name, role, time.</summary>
     private static CmdModel Msg(CmdModel m, sbyte type, int id, int playerId) =>
-        m.writeByte(type).writeInt(id).writeInt(playerId).writeUTF("Krillin").writeByte(2).writeInt(5);
+        m.writeByte(type).writeInt(id).writeInt(playerId).writeUTF("Cid").writeByte(2).writeInt(5);
 
     [Fact]
     public void MyClanWithMembersAndMessages()
@@ -33,9 +33,9 @@ public class ClanTests(ClientHarness harness)
         GameCanvas.panel.isSearchClan = true;
         client.Feed(-53, MyClan(m =>
         {
-            WriteMember(m, 1, "Goku", 0, "1234567");
+            WriteMember(m, 1, "Ana", 0, "1234567");
             m.writeInt(7).writeInt(43200);
-            WriteMember(m, 2, "Gohan", 1, "@num:5");
+            WriteMember(m, 2, "Dee", 1, "@num:5");
             m.writeInt(8).writeInt(0);
             m.writeByte(4);
             Msg(m, 1, 100, 2).writeByte(1).writeByte(5).writeByte(1);
@@ -46,10 +46,10 @@ public class ClanTests(ClientHarness harness)
         }));
 
         var clan = Char.myCharz().clan;
-        Assert.Equal((42, "Saiyans", "Goku", 2, 4), (clan.ID, clan.name, clan.leaderName, (int)clan.currMember, (int)clan.level));
+        Assert.Equal((42, "Riders", "Ana", 2, 4), (clan.ID, clan.name, clan.leaderName, (int)clan.currMember, (int)clan.level));
         Assert.Equal(1, Char.myCharz().role);
-        var goku = (Member)GameCanvas.panel.myMember.elementAt(0);
-        Assert.Equal(("Goku", "1.234.567", 7, "01/01/1970"), (goku.name, goku.exp, goku.curClanPoint, goku.joinTime));
+        var ana = (Member)GameCanvas.panel.myMember.elementAt(0);
+        Assert.Equal(("Ana", "1.234.567", 7, "01/01/1970"), (ana.name, ana.exp, ana.curClanPoint, ana.joinTime));
         Assert.Equal("5", ((Member)GameCanvas.panel.myMember.elementAt(1)).exp);
 
         Assert.Equal(3, ClanMessage.vMessage.size());
@@ -84,9 +84,9 @@ public class ClanTests(ClientHarness harness)
     [Fact]
     public void ClanSearchResultAndNoMatch()
     {
-        client.Feed(-47, ClientHarness.Payload(m => m.writeByte(1).writeInt(9).writeUTF("Namek").writeUTF("Peace").writeShort(2)
-            .writeUTF("50").writeUTF("Piccolo").writeShort(3).writeShort(10).writeInt(1700000000)));
-        Assert.Equal(("Namek", "Piccolo", 1700000000), (GameCanvas.panel.clans[0].name, GameCanvas.panel.clans[0].leaderName, GameCanvas.panel.clans[0].date));
+        client.Feed(-47, ClientHarness.Payload(m => m.writeByte(1).writeInt(9).writeUTF("Stars").writeUTF("Peace").writeShort(2)
+            .writeUTF("50").writeUTF("Eli").writeShort(3).writeShort(10).writeInt(1700000000)));
+        Assert.Equal(("Stars", "Eli", 1700000000), (GameCanvas.panel.clans[0].name, GameCanvas.panel.clans[0].leaderName, GameCanvas.panel.clans[0].date));
         Assert.True(GameCanvas.panel.isSearchClan);
         Assert.Equal(1, GameCanvas.panel.currentListLength);
 
@@ -102,17 +102,17 @@ public class ClanTests(ClientHarness harness)
         Char.myCharz().clan = new Clan();
         GameCanvas.panel.isSearchClan = GameCanvas.panel.isViewMember = GameCanvas.panel.isMessage = false;
         GameCanvas.panel.myMember = null;
-        client.Feed(-52, ClientHarness.Payload(m => { m.writeByte(0); WriteMember(m, 1, "Goku", 2, "10"); m.writeInt(0); }));
-        client.Feed(-52, ClientHarness.Payload(m => { m.writeByte(0); WriteMember(m, 2, "Gohan", 2, "10"); m.writeInt(0); }));
+        client.Feed(-52, ClientHarness.Payload(m => { m.writeByte(0); WriteMember(m, 1, "Ana", 2, "10"); m.writeInt(0); }));
+        client.Feed(-52, ClientHarness.Payload(m => { m.writeByte(0); WriteMember(m, 2, "Dee", 2, "10"); m.writeInt(0); }));
         Assert.Equal(2, GameCanvas.panel.currentListLength);
 
-        client.Feed(-52, ClientHarness.Payload(m => { m.writeByte(2); WriteMember(m, 1, "Goku", 0, "99"); m.writeInt(0); }));
+        client.Feed(-52, ClientHarness.Payload(m => { m.writeByte(2); WriteMember(m, 1, "Ana", 0, "99"); m.writeInt(0); }));
         var first = (Member)GameCanvas.panel.myMember.elementAt(0);
-        Assert.Equal(("Goku", "99"), (first.name, first.exp));
+        Assert.Equal(("Ana", "99"), (first.name, first.exp));
         Assert.Equal(0, Char.myCharz().role);
 
         client.Feed(-52, ClientHarness.Payload(m => m.writeByte(1).writeByte(0)));
-        Assert.Equal("Gohan", ((Member)GameCanvas.panel.myMember.elementAt(0)).name);
+        Assert.Equal("Dee", ((Member)GameCanvas.panel.myMember.elementAt(0)).name);
         Assert.Equal(1, GameCanvas.panel.currentListLength);
     }
 

@@ -29,7 +29,7 @@ public class LocalizationTests(ClientHarness client)
         try
         {
             mResources.language = 1;
-            Assert.Equal("Hello Goku", LocalizationBridge.Resolve("@tpl:5|Goku"));
+            Assert.Equal("Hello Ana", LocalizationBridge.Resolve("@tpl:5|Ana"));
             Assert.Equal("!Open", LocalizationBridge.Resolve("!@btn:open"));
             Assert.Equal("Open", LocalizationBridge.Resolve("@btn:3"));
             Assert.Equal("-2.500", LocalizationBridge.Resolve("@num:-2500"));
@@ -41,7 +41,7 @@ public class LocalizationTests(ClientHarness client)
             Assert.Equal("1.000/1000", LocalizationBridge.Resolve("@tpl:7|1000|1000"));
 
             mResources.language = 0;
-            Assert.Equal("Chào Goku", LocalizationBridge.Resolve("@tpl:5|Goku"));
+            Assert.Equal("Chào Ana", LocalizationBridge.Resolve("@tpl:5|Ana"));
             Assert.Equal("Xin chào", LocalizationBridge.Resolve("Hi"));
         }
         finally { mResources.language = 0; }

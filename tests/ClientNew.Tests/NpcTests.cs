@@ -11,7 +11,7 @@ public class NpcTests
     {
         client = harness.WithPanel();
         Npc.arrNpcTemplate = new NpcTemplate[10];
-        Npc.arrNpcTemplate[5] = new NpcTemplate { npcTemplateId = 5, name = "Bulma", menu = [["Shop", "1"], ["Upgrade", "2"]] };
+        Npc.arrNpcTemplate[5] = new NpcTemplate { npcTemplateId = 5, name = "Mira", menu = [["Shop", "1"], ["Upgrade", "2"]] };
         Npc.arrNpcTemplate[9] = new NpcTemplate { npcTemplateId = 9, name = "Whis", menu = [] };
         GameScr.vNpc.removeAllElements();
     }
@@ -73,27 +73,27 @@ public class NpcTests
     [Fact]
     public void TaskListKeepsEmptyStepsAndMissingCounts()
     {
-        var bulma = Focused(5);
+        var mira = Focused(5);
         client.Feed(40, ClientHarness.Payload(m => m.writeShort(12).writeByte(0).writeUTF("Find the balls").writeUTF("Seven of them").writeByte(3)
-            .writeUTF("Go to Bulma").writeByte(5).writeShort(21).writeUTF("She waits")
+            .writeUTF("Go to Mira").writeByte(5).writeShort(21).writeUTF("She waits")
             .writeUTF("").writeByte(9).writeShort(22).writeUTF("hidden tip")
             .writeUTF("Come back").writeByte(5).writeShort(21).writeUTF("Done")
             .writeShort(5).writeShort(0).writeShort(7)));
 
         var task = Char.myCharz().taskMaint;
         Assert.Equal((12, 0), (task.taskId, task.index));
-        Assert.Equal(["Go to Bulma", null, "Come back"], task.subNames);
+        Assert.Equal(["Go to Mira", null, "Come back"], task.subNames);
         Assert.Equal(["She waits", null, "Done"], task.contentInfo);
         Assert.Equal(new short[] { 0, 7, -1 }, task.counts);
         Assert.Equal(new[] { 5, 9, 5 }, GameScr.tasks);
         Assert.Equal(new[] { 21, 22, 21 }, GameScr.mapTasks);
         Assert.Equal("Find the balls", ((InfoMe.Info)GameScr.info1.vInfo.elementAt(GameScr.info1.vInfo.size() - 1)).text);
-        Assert.True(bulma.isTaskEff);
+        Assert.True(mira.isTaskEff);
 
         // The next step leads elsewhere: the mark moves with it.
         client.Feed(41, []);
         Assert.Equal((1, 0), (task.index, (int)task.count));
-        Assert.False(bulma.isTaskEff);
+        Assert.False(mira.isTaskEff);
 
         // Without the tail no count was sent.
         client.Feed(40, ClientHarness.Payload(m => m.writeShort(13).writeByte(0).writeUTF("Rest").writeUTF("").writeByte(1)
@@ -118,11 +118,11 @@ public class NpcTests
     {
         GameCanvas.panel.vTop.addElement(new TopInfo());
         client.Feed(-96, ClientHarness.Payload(m => m.writeByte(2).writeUTF("Strongest").writeByte(2)
-            .writeInt(1).writeInt(501).writeShort(1).writeShort(2).writeShort(3).writeShort(4).writeUTF("Goku").writeUTF("9000").writeUTF("Earth")
-            .writeInt(2).writeInt(502).writeShort(1).writeShort(2).writeShort(3).writeShort(4).writeUTF("Vegeta").writeUTF("8999").writeUTF("Vegeta planet")));
+            .writeInt(1).writeInt(501).writeShort(1).writeShort(2).writeShort(3).writeShort(4).writeUTF("Ana").writeUTF("9000").writeUTF("North")
+            .writeInt(2).writeInt(502).writeShort(1).writeShort(2).writeShort(3).writeShort(4).writeUTF("Bo").writeUTF("8999").writeUTF("South")));
         Assert.Equal(2, GameCanvas.panel.vTop.size());
         var second = (TopInfo)GameCanvas.panel.vTop.elementAt(1);
-        Assert.Equal((2, 502, "Vegeta", "8999", "Vegeta planet"), (second.rank, second.pId, second.name, second.info, second.info2));
+        Assert.Equal((2, 502, "Bo", "8999", "South"), (second.rank, second.pId, second.name, second.info, second.info2));
         Assert.Equal(("Strongest", Panel.TYPE_TOP, 2, 2, true), (GameCanvas.panel.topName, GameCanvas.panel.type, (int)GameCanvas.panel.typeTop, GameCanvas.panel.currentListLength, GameCanvas.panel.isShow));
 
         // An empty ranking still replaces the old one.
