@@ -37,8 +37,8 @@ public class QuestTests(ClientHarness client)
     [InlineData("""{"server": " 127.0.0.1:7000 ", "server_name": "Test"}""", "127.0.0.1", 7000, "Test")]
     [InlineData("""{"server": "https://127.0.0.1/game"}""", "127.0.0.1", 443, "Obvitia Server")]
     [InlineData("""{"server": "127.0.0.1"}""", "127.0.0.1", 14445, "Obvitia Server")]
-    [InlineData("""{"server_host": "127.0.0.2", "server_port": "7001"}""", "127.0.0.2", 7001, "Obvitia Server")]
-    [InlineData("""{"server_host": "127.0.0.3", "server_port": 7002, "auto_download_resource": false}""", "127.0.0.3", 7002, "Obvitia Server")]
+    [InlineData("""{"server_host": "localhost", "server_port": "7001"}""", "localhost", 7001, "Obvitia Server")]
+    [InlineData("""{"server_host": "localhost", "server_port": 7002, "auto_download_resource": false}""", "localhost", 7002, "Obvitia Server")]
     public void ServerJsonFormsSetTheAddress(string json, string host, int port, string name)
     {
         string path = Path.Combine(client.UserDir, "server.json");
