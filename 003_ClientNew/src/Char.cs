@@ -281,16 +281,13 @@ public class Char
 
     public void createShadow(int x, int y, int value)
     {
-        // The afterimage left where the character stood, shown for value ticks.
-        xShadow = x;
-        yShadow = y;
-        tShadow = value;
+        // The afterimage left where the character stood, shown for value ticks; nothing here draws it.
     }
 
     public void doInjure()
     {
-        // The hit pose without damage figures, the one a server effect of type 2 asks for.
-        tInjure = 4;
+        // The hit pose without damage figures, the one a server effect of type 2 asks for; the
+        // tree has no character frames to pose.
     }
 
     public void doInjure(long hpLoss, long value, bool isCrit, bool flag)
@@ -299,7 +296,6 @@ public class Char
         // miss when nothing was lost.
         cHP = Math.Max(0L, cHP - hpLoss);
         cMP = Math.Max(0L, cMP - value);
-        tInjure = 4;
         if (hpLoss > 0)
             GameScr.startFlyText("-" + hpLoss, cx, cy - ch - 10, 0, -2, isCrit ? mFont.FATAL : mFont.ORANGE);
         else
@@ -455,7 +451,6 @@ public class Char
         // value 0 plays the skill's standing frames, 1 its frames in the air.
         this.skillPaint = skillPaint;
         isSkillFly = value == 1;
-        indexSkillPaint = 0;
     }
 
     public void SetSkillPaint_NEW(short skillId, bool isPaint, sbyte blChargeEffect, sbyte cachedChargeId, sbyte blTypeSkill, short skillId2, sbyte cachedVariant)
@@ -531,13 +526,8 @@ public class Char
     /// </summary>
     public MyVector vEffChar = new MyVector();
     public bool isHide;
-    public int xShadow;
-    public int yShadow;
-    public int tShadow;
-    public int tInjure;
     public Skill previousSkill;
     public bool isSkillFly;
-    public int indexSkillPaint;
 
     public class BackDeco
     {

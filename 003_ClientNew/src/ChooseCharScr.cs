@@ -5,10 +5,9 @@ public class ChooseCharScr
     public static PlayerData[] playerData;
 
     /// <summary>
-    /// How many of playerData the screen lists; the selection starts at the first.
+    /// How many of playerData the screen lists.
     /// </summary>
     public int nChar;
-    public int indexSelect;
 
     public void switchToMe()
     {
@@ -18,6 +17,5 @@ public class ChooseCharScr
     public void updateChooseCharacter(byte value)
     {
         nChar = value;
-        indexSelect = 0;
     }
 }

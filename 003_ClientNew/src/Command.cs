@@ -11,7 +11,6 @@ public class Command
     public static Image btn1right;
     public string caption2;
     public string caption;
-    public GameCanvas actionListener;
     public int idAction;
     public object p;
 
@@ -25,7 +24,6 @@ public class Command
     public Command(string caption, GameCanvas listener, int actionId, string[] data)
     {
         this.caption = caption;
-        actionListener = listener;
         idAction = actionId;
         p = data;
     }
@@ -33,7 +31,6 @@ public class Command
     public Command(string caption, GameCanvas listener, int actionId, short data)
     {
         this.caption = caption;
-        actionListener = listener;
         idAction = actionId;
         p = data;
     }

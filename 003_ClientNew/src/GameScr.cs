@@ -104,7 +104,6 @@ public class GameScr
     public MyVector vChatVip = new MyVector();
     public int giaoDichCharId = -1;
     public bool isVSStarted;
-    public long timeStartVS;
 
     /// <summary>
     /// An effect played once at (hw, hh), the screen's middle when x is -1, moving by (value1,
@@ -379,7 +378,6 @@ public class GameScr
     {
         // The fight in the arena starts now.
         isVSStarted = true;
-        timeStartVS = mSystem.currentTimeMillis();
     }
 
     /// <summary>Makes the map screen the one the canvas paints.</summary>

@@ -4,10 +4,8 @@ public class Info_RadaScr
 {
     public short id;
     public int level;
-    public short idIcon;
     public short idOption;
     public sbyte rank;
-    public sbyte typeUse;
     public short iconUse;
     public string name;
     public string content;
@@ -46,11 +44,9 @@ public class Info_RadaScr
     public void SetInfo(short iconId, int id, short idOption, sbyte type3, sbyte type5, short iconUse, string name, string content, Char chUse, ItemOption[] itemOptions)
     {
         // type5 0 shows the card with iconUse, otherwise with the character chUse.
-        idIcon = iconId;
         this.id = (short)id;
         this.idOption = idOption;
         rank = type3;
-        typeUse = type5;
         this.iconUse = iconUse;
         this.name = name;
         this.content = content;

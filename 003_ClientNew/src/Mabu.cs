@@ -7,7 +7,6 @@ public class Mabu : Char
 {
     public sbyte skillId;
     public short timeStart;
-    public short skillValue;
     public Char[] targets;
     public int[] targetValues;
     public int eatCharId = -1;
@@ -22,7 +21,6 @@ public class Mabu : Char
     {
         this.skillId = skillId;
         this.timeStart = timeStart;
-        skillValue = value;
         targets = chars;
         targetValues = values;
     }

@@ -8,8 +8,6 @@ public class Menu
     public MyVector menuItems;
     public int pos;
     public int selected;
-    public bool showCloseButton;
-    public bool showMenu;
 
     public void startAt(MyVector menuItems, int pos)
     {
@@ -17,14 +15,12 @@ public class Menu
         this.menuItems = menuItems;
         this.pos = pos;
         selected = 0;
-        showCloseButton = true;
-        showMenu = true;
     }
 
     public void startWithoutCloseButton(MyVector menuItems, int pos)
     {
-        // A menu whose only way out is one of its commands.
+        // A menu whose only way out is one of its commands; no close button is drawn here, so it
+        // opens as any other.
         startAt(menuItems, pos);
-        showCloseButton = false;
     }
 }

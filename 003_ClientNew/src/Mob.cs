@@ -34,9 +34,7 @@ public class Mob
     public int y;
     public int yFirst;
     public int ySd;
-    public Mob mobToAttack;
     public EffectFrame[] frameCache;
-    public int tInjure;
     public int per;
 
     public Mob()
@@ -60,7 +58,6 @@ public class Mob
         // A summoned monster turns on another monster.
         if (mob == null)
             return;
-        mobToAttack = mob;
         dir = mob.x > x ? 1 : -1;
     }
 
@@ -113,7 +110,7 @@ public class Mob
 
     public void setInjure()
     {
-        tInjure = 4;
+        // The hit pose; the tree has no monster frames to pose.
     }
 
     public void startDie()

@@ -73,8 +73,6 @@ public class Panel
     public sbyte saleInfo;
     public string saleContent;
     public short saleQuantity;
-    public sbyte requestRecieve;
-    public sbyte requestMaxCap;
 
     public Panel()
     {
@@ -326,9 +324,8 @@ public class Panel
 
     public void updateRequest(sbyte recieve, sbyte maxCap)
     {
-        // The donation request open in the clan panel: how much it has of what it asks.
-        requestRecieve = recieve;
-        requestMaxCap = maxCap;
+        // The donation request open in the clan panel: how much it has of what it asks. Nothing
+        // here draws the clan panel, so nothing is kept.
     }
 
     public class IntrinsicSlotInfo

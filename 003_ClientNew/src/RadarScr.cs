@@ -6,7 +6,6 @@ public class RadarScr
     public static MyVector list = new MyVector();
     public static MyVector listUse = new MyVector();
     public static int num;
-    public static int numMax;
 
     public static RadarScr gI()
     {
@@ -31,7 +30,6 @@ public class RadarScr
     {
         // value1 cards of value2 have a level.
         num = value1;
-        numMax = value2;
     }
 
     public void SetRadarScr(MyVector list, int value, short count)

@@ -122,7 +122,6 @@ public class GameCanvas
     /// dialog is up.
     /// </summary>
     public static string dlgText;
-    public static int dlgActionId;
 
     /// <summary>
     /// Closes the OK dialog and the wait dialog.
@@ -215,7 +214,6 @@ public class GameCanvas
     public static void startOK(string info, int actionID, object p)
     {
         dlgText = info;
-        dlgActionId = actionID;
     }
 
     public static void startOKDlg(string info)
