@@ -65,18 +65,15 @@ public class CanvasItem : Node
     /// <summary>Host hook, not Godot API: the calls the last _Draw made, in order.</summary>
     public List<DrawCall> DrawCalls { get; } = new();
 
-    /// <summary>Host hook, not Godot API: set by QueueRedraw, cleared when the item is drawn.</summary>
-    public bool RedrawQueued { get; private set; }
-
     public virtual void _Draw() { }
 
-    public void QueueRedraw() => RedrawQueued = true;
+    // The host draws every frame, so a queued redraw needs no record.
+    public void QueueRedraw() { }
 
     /// <summary>NotificationDraw drops the previous drawing and runs _Draw, as the engine's redraw does.</summary>
     private protected override void OnEngineNotification(int what)
     {
         if (what != NotificationDraw) return;
-        RedrawQueued = false;
         DrawCalls.Clear();
         _Draw();
     }
@@ -84,32 +81,14 @@ public class CanvasItem : Node
     public void DrawRect(Rect2 rect, Color color, bool filled = true, float width = -1f, bool antialiased = false) =>
         DrawCalls.Add(new DrawCall(nameof(DrawRect), rect, color, filled, width));
 
-    public void DrawLine(Vector2 from, Vector2 to, Color color, float width = -1f, bool antialiased = false) =>
-        DrawCalls.Add(new DrawCall(nameof(DrawLine), from, to, color, width));
-
-    public void DrawCircle(Vector2 position, float radius, Color color, bool filled = true, float width = -1f, bool antialiased = false) =>
-        DrawCalls.Add(new DrawCall(nameof(DrawCircle), position, radius, color, filled, width));
-
-    public void DrawTexture(Texture2D texture, Vector2 position, Color? modulate = null) =>
-        DrawCalls.Add(new DrawCall(nameof(DrawTexture), texture, position, modulate));
-
     public void DrawTextureRect(Texture2D texture, Rect2 rect, bool tile, Color? modulate = null, bool transpose = false) =>
         DrawCalls.Add(new DrawCall(nameof(DrawTextureRect), texture, rect, tile, modulate, transpose));
 
     public void DrawTextureRectRegion(Texture2D texture, Rect2 rect, Rect2 srcRect, Color? modulate = null, bool transpose = false, bool clipUV = true) =>
         DrawCalls.Add(new DrawCall(nameof(DrawTextureRectRegion), texture, rect, srcRect, modulate, transpose));
 
-    public void DrawColoredPolygon(Vector2[] points, Color color, Vector2[]? uvs = null, Texture2D? texture = null) =>
-        DrawCalls.Add(new DrawCall(nameof(DrawColoredPolygon), points, color, uvs, texture));
-
-    public void DrawPolygon(Vector2[] points, Color[] colors, Vector2[]? uvs = null, Texture2D? texture = null) =>
-        DrawCalls.Add(new DrawCall(nameof(DrawPolygon), points, colors, uvs, texture));
-
     public void DrawString(Font font, Vector2 pos, string text, HorizontalAlignment alignment = HorizontalAlignment.Left, float width = -1f, int fontSize = 16, Color? modulate = null) =>
         DrawCalls.Add(new DrawCall(nameof(DrawString), font, pos, text, alignment, width, fontSize, modulate));
-
-    public void DrawSetTransform(Vector2 position, float rotation = 0f, Vector2? scale = null) =>
-        DrawCalls.Add(new DrawCall(nameof(DrawSetTransform), position, rotation, scale));
 }
 
 public class Control : CanvasItem
