@@ -54,8 +54,6 @@ public class FileAccess : RefCounted
         return skipCr ? text.Replace("\r", string.Empty) : text;
     }
 
-    public ulong GetLength() => _stream == null ? 0 : (ulong)_stream.Length;
-
     public bool StoreBuffer(byte[] buffer)
     {
         if (_stream == null || !_stream.CanWrite) return false;
