@@ -1,4 +1,4 @@
-// Imported by Core/Obvitia.cs; nothing in it is used yet.
+// Imported by Core/Obvitia.cs, which uses nothing in it.
 namespace ElleVia.Utf8.Advanced
 {
 }

@@ -1,5 +1,5 @@
-// Namespaces the client files import but hold no type of ours yet. An empty declaration is
-// enough for their using lines to resolve.
+// Namespaces the client files import that hold no type. An empty declaration is enough for
+// their using lines to resolve.
 namespace Assets.src.d { }
 namespace RALDARO.ClientNew.Gameplay.Effects { }
 namespace RALDARO.ClientNew.GameplayData { }
