@@ -67,7 +67,7 @@ public class GameCanvas
     /// <summary>
     /// Input as MainGodot hands it over, by the game's key code (MyKeyMap's, or the typed
     /// character): keys held down, keys pressed since last cleared and the last key pressed; the
-    /// pointer in game coordinates, whether the left button is down, and wheel turns not yet taken.
+    /// pointer in game coordinates and whether the left button is down.
     /// </summary>
     public static readonly HashSet<int> keyHold = new HashSet<int>();
     public static readonly HashSet<int> keyPressed = new HashSet<int>();
@@ -75,13 +75,11 @@ public class GameCanvas
     public static int px;
     public static int py;
     public static bool isPointerDown;
-    public static int scrollDelta;
 
     public static void clearAllPointerEvent()
     {
-        // A press or wheel turn from before is not carried into what comes next; the pointer stays where it is.
+        // A press from before is not carried into what comes next; the pointer stays where it is.
         isPointerDown = false;
-        scrollDelta = 0;
     }
 
     public static void clearKeyHold()
@@ -163,15 +161,10 @@ public class GameCanvas
         // image is loaded.
     }
 
-    /// <summary>
-    /// The dialog border pieces /mainImage/bd0.png to bd2.png (null while not in the resources).
-    /// </summary>
-    public static Image[] imgBorder = new Image[3];
-
     public static void loadBorder()
     {
-        for (int i = 0; i < imgBorder.Length; i++)
-            imgBorder[i] = loadImage("/mainImage/bd" + i + ".png");
+        // The dialog border pieces /mainImage/bd0.png to bd2.png: dialogs here are drawn in the
+        // theme's colours, so no piece is loaded.
     }
 
     public static Image loadImage(string path)
@@ -299,6 +292,6 @@ public class GameCanvas
 
     public void scrollMouse(int direction)
     {
-        scrollDelta += direction;
+        // Nothing here scrolls with the wheel.
     }
 }
