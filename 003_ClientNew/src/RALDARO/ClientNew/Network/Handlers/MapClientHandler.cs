@@ -6,8 +6,7 @@ namespace RALDARO.ClientNew.Network.Handlers;
 /// <summary>
 /// Receives the 20 map commands that ClientAppRoute registers for this class. Nothing in the
 /// project says what these commands carry or do: no comment, no field layout, no reader of their
-/// payload. So each method only takes its command off the route and reads nothing; a body
-/// belongs here once the layout of its command is known.
+/// payload. So each method only takes its command off the route and reads nothing.
 /// </summary>
 [Handler("v1", "cmd")]
 public class MapClientHandler
