@@ -369,7 +369,6 @@ public class GameScr
 
     public void sortSkill()
     {
-        // Skills are listed by template id.
         sortByTemplate(Char.myCharz().vSkill);
         sortByTemplate(Char.myCharz().vSkillFight);
     }

@@ -88,7 +88,6 @@ public class TileMap
 
     public static void loadMap(int tileID)
     {
-        // The map's size in pixels follows from its tiles.
         pxw = tmw * size;
         pxh = tmh * size;
     }
