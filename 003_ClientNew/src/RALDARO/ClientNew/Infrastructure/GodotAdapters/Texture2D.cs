@@ -8,15 +8,12 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
     /// </summary>
     public class Texture2D
     {
-        private int width;
-        private int height;
         /// <summary>The decoded pixels.</summary>
         internal Godot.Image image;
 
         public Texture2D(int width, int height)
         {
-            this.width = width;
-            this.height = height;
+            // The size that counts is the decoded image's.
         }
 
         public bool LoadImage(byte[] data)
@@ -25,8 +22,6 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
             if (decoded.LoadPngFromBuffer(data) != Godot.Error.Ok)
                 return false;
             image = decoded;
-            width = decoded.GetWidth();
-            height = decoded.GetHeight();
             return true;
         }
     }
