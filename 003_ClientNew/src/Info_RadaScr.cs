@@ -4,11 +4,7 @@ public class Info_RadaScr
 {
     public short id;
     public int level;
-    public short idOption;
-    public sbyte rank;
-    public short iconUse;
     public string name;
-    public string content;
     public Char charUse;
     public ItemOption[] itemOption;
     public sbyte use;
@@ -43,13 +39,10 @@ public class Info_RadaScr
 
     public void SetInfo(short iconId, int id, short idOption, sbyte type3, sbyte type5, short iconUse, string name, string content, Char chUse, ItemOption[] itemOptions)
     {
-        // type5 0 shows the card with iconUse, otherwise with the character chUse.
+        // type5 0 shows the card with iconUse, otherwise with the character chUse. Nothing here
+        // draws the card, so its icons, rank and text are not kept.
         this.id = (short)id;
-        this.idOption = idOption;
-        rank = type3;
-        this.iconUse = iconUse;
         this.name = name;
-        this.content = content;
         charUse = chUse;
         itemOption = itemOptions;
     }
