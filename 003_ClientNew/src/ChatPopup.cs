@@ -10,7 +10,6 @@ public class ChatPopup
     /// </summary>
     public static ChatPopup currChatPopup;
     public string[] says;
-    public int delay;
     public Npc c;
 
     /// <summary>
@@ -20,7 +19,6 @@ public class ChatPopup
     {
         ChatPopup chatPopup = new ChatPopup();
         chatPopup.says = chatMessage.Split('\n');
-        chatPopup.delay = time;
         chatPopup.c = npc;
         currChatPopup = chatPopup;
     }

@@ -13,9 +13,6 @@ public class CrackBallScr
 
     public short[] idBalls;
     public short[] idResults;
-    public byte isBa;
-    public int clanBallTime;
-    public short price;
 
     /// <summary>
     /// The cracked balls' results; the screen stays open to show them.
@@ -29,9 +26,6 @@ public class CrackBallScr
     {
         idBalls = ids;
         idResults = null;
-        this.isBa = isBa;
-        this.clanBallTime = clanBallTime;
-        price = value;
         RALDARO.ClientNew.Engine.GameCanvas.currentScreen = this;
     }
 }

@@ -2,14 +2,13 @@ using System;
 using RALDARO.ClientNew.Engine;
 
 /// <summary>
-/// The small notice box over the game: a title, an optional second line, and how long it stays.
+/// The small notice box over the game: a title and an optional second line.
 /// </summary>
 public class InfoDlg
 {
     public static bool isShow;
     public static string title;
     public static string subtitle;
-    public static int delay;
     public static bool isWait;
 
     public static void hide()
@@ -22,10 +21,10 @@ public class InfoDlg
 
     public static void show(string text1, string text2, int value)
     {
-        // A dialog with a title and a line under it, shown for value ticks.
+        // A dialog with a title and a line under it; nothing here counts down the value ticks it
+        // would stay for, so it stays until hidden.
         title = text1;
         subtitle = text2;
-        delay = value;
         isWait = false;
         isShow = true;
     }

@@ -8,7 +8,6 @@ public class InfoPhuBan
     public int point1;
     public int point2;
     public int timeLimit;
-    public long timeStart;
 
     public InfoPhuBan(int value1, int value2, string text1, string text2, int value3, int value4)
     {
@@ -27,11 +26,10 @@ public class InfoPhuBan
     }
 
     /// <summary>
-    /// Restarts the countdown: time seconds from now.
+    /// Restarts the countdown at time seconds.
     /// </summary>
     public void updateTime(int value, int time)
     {
         timeLimit = time;
-        timeStart = RALDARO.ClientNew.Infrastructure.GodotAdapters.mSystem.currentTimeMillis();
     }
 }

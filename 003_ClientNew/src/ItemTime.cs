@@ -5,8 +5,6 @@ public class ItemTime
     public short id;
 
     public int seconds;
-    public long curr;
-    public long last;
 
     public ItemTime(short id, short seconds)
     {
@@ -37,6 +35,5 @@ public class ItemTime
     {
         // The timer starts again from seconds.
         this.seconds = seconds;
-        curr = last = RALDARO.ClientNew.Infrastructure.GodotAdapters.mSystem.currentTimeMillis();
     }
 }

@@ -6,7 +6,6 @@ using System;
 public class Mabu : Char
 {
     public sbyte skillId;
-    public short timeStart;
     public Char[] targets;
     public int[] targetValues;
     public int eatCharId = -1;
@@ -20,7 +19,6 @@ public class Mabu : Char
     public void setSkill(sbyte skillId, short timeStart, short value, Char[] chars, int[] values)
     {
         this.skillId = skillId;
-        this.timeStart = timeStart;
         targets = chars;
         targetValues = values;
     }

@@ -6,15 +6,11 @@ using System;
 public class Menu
 {
     public MyVector menuItems;
-    public int pos;
-    public int selected;
 
     public void startAt(MyVector menuItems, int pos)
     {
-        // The menu opens with these commands at position pos.
+        // The menu opens with these commands; nothing here draws it, so its position pos is not kept.
         this.menuItems = menuItems;
-        this.pos = pos;
-        selected = 0;
     }
 
     public void startWithoutCloseButton(MyVector menuItems, int pos)

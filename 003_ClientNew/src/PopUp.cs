@@ -2,13 +2,9 @@ using System;
 
 public class PopUp
 {
-    /// <summary>
-    /// The popup background (null while not in the resources).
-    /// </summary>
-    public static RALDARO.ClientNew.Infrastructure.GodotAdapters.Image imgPopup;
-
     public static void loadBg()
     {
-        imgPopup = RALDARO.ClientNew.Engine.GameCanvas.loadImage("/mainImage/imgPopup.png");
+        // The popup background /mainImage/imgPopup.png: popups here are drawn in the theme's
+        // colours, so none is loaded.
     }
 }
