@@ -188,8 +188,6 @@ public class ImageTexture : Texture2D
     public void SetImage(Image image) =>
         _image = Image.CreateFromData(image.GetWidth(), image.GetHeight(), false, Image.Format.Rgba8, image.GetData());
 
-    public void Update(Image image) => SetImage(image);
-
     public override int GetWidth() => _image.GetWidth();
 
     public override int GetHeight() => _image.GetHeight();

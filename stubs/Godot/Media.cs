@@ -10,8 +10,6 @@ public class Font : Resource
     public Vector2 GetStringSize(string text, HorizontalAlignment alignment = HorizontalAlignment.Left, float width = -1f, int fontSize = 16) =>
         new(text.Length * fontSize / 2f, fontSize);
 
-    public float GetHeight(int fontSize = 16) => fontSize;
-
     public float GetAscent(int fontSize = 16) => fontSize * 0.8f;
 }
 

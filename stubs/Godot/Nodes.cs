@@ -102,5 +102,4 @@ public class Control : CanvasItem
 
     public Vector2 CustomMinimumSize { get; set; }
     public MouseFilterEnum MouseFilter { get; set; }
-    public Vector2 Size { get; set; }
 }
