@@ -6,7 +6,6 @@ public class Effect
 {
     public static MyVector newEff = new MyVector();
     public int effId;
-    public Char c;
     public bool enabled;
     public int indexFrom;
     public int indexTo;
@@ -35,7 +34,6 @@ public class Effect
     public Effect(int effId, Char owner, sbyte value1, int value2, short value3, sbyte value4)
     {
         this.effId = effId;
-        c = owner;
         layer = value1;
         enabled = true;
     }

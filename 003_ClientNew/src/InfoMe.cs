@@ -20,7 +20,7 @@ public class InfoMe
     public void addInfo(string info, int type)
     {
         // Messages queue up and are shown one after another.
-        vInfo.addElement(new Info { text = info, type = type });
+        vInfo.addElement(new Info { text = info });
         isUpdate = true;
         isDone = false;
     }
@@ -36,12 +36,11 @@ public class InfoMe
     }
 
     /// <summary>
-    /// One message of addInfo or addInfoWithChar: its kind, and who said it.
+    /// One message of addInfo or addInfoWithChar, and who said it.
     /// </summary>
     public class Info
     {
         public string text;
-        public int type;
         public Char charInfo;
         public bool isOnline;
     }

@@ -8,11 +8,9 @@ namespace Assets.src.e;
 public class Small
 {
     public Image img;
-    public int id;
 
     public Small(Image img, int id)
     {
         this.img = img;
-        this.id = id;
     }
 }

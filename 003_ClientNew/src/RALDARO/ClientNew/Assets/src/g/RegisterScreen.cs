@@ -3,15 +3,13 @@ using System;
 namespace RALDARO.ClientNew.Assets.src.g;
 
 /// <summary>
-/// The registration screen command 42 opens, with the type byte the server sent.
+/// The registration screen command 42 opens.
 /// </summary>
 public class RegisterScreen
 {
-    public sbyte type;
-
     public RegisterScreen(sbyte type)
     {
-        this.type = type;
+        // Nothing here draws the screen, so the server's type byte is not kept.
     }
 
     public void switchToMe()
