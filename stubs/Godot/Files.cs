@@ -10,8 +10,7 @@ public class FileAccess : RefCounted
     {
         Read = 1,
         Write = 2,
-        ReadWrite = 3,
-        WriteRead = 7
+        ReadWrite = 3
     }
 
     private FileStream? _stream;

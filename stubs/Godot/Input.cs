@@ -20,7 +20,6 @@ public enum Key : long
 
 public enum MouseButton : long
 {
-    None = 0,
     Left = 1,
     Right = 2,
     WheelUp = 4,

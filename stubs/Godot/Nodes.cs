@@ -42,10 +42,7 @@ public class Node : GodotObject
 
 public enum HorizontalAlignment : long
 {
-    Left = 0,
-    Center = 1,
-    Right = 2,
-    Fill = 3
+    Left = 0
 }
 
 /// <summary>One recorded draw call: the CanvasItem method's name and its arguments.</summary>
@@ -95,8 +92,6 @@ public class Control : CanvasItem
 {
     public enum MouseFilterEnum : long
     {
-        Stop = 0,
-        Pass = 1,
         Ignore = 2
     }
 
