@@ -12,7 +12,7 @@ public class NpcTests
         client = harness.WithPanel();
         Npc.arrNpcTemplate = new NpcTemplate[10];
         Npc.arrNpcTemplate[5] = new NpcTemplate { npcTemplateId = 5, name = "Mira", menu = [["Shop", "1"], ["Upgrade", "2"]] };
-        Npc.arrNpcTemplate[9] = new NpcTemplate { npcTemplateId = 9, name = "Whis", menu = [] };
+        Npc.arrNpcTemplate[9] = new NpcTemplate { npcTemplateId = 9, name = "Elder", menu = [] };
         GameScr.vNpc.removeAllElements();
     }
 
@@ -44,7 +44,7 @@ public class NpcTests
         Char.myCharz().cgender = 1;
         GameScr.info1.charId[1][2] = 44;
         client.Feed(32, ClientHarness.Payload(m => m.writeShort(9).writeUTF("Train harder").writeByte(1).writeUTF("OK")));
-        Assert.Equal((9, 44, "Whis"), (ChatPopup.currChatPopup.c.npcId, ChatPopup.currChatPopup.c.avatar, ChatPopup.currChatPopup.c.template.name));
+        Assert.Equal((9, 44, "Elder"), (ChatPopup.currChatPopup.c.npcId, ChatPopup.currChatPopup.c.avatar, ChatPopup.currChatPopup.c.template.name));
 
         // The avatar sent after the menu wins.
         client.Feed(32, ClientHarness.Payload(m => m.writeShort(9).writeUTF("Again").writeByte(0).writeInt(3001)));
