@@ -335,9 +335,12 @@ public class ServerTransport : IDisposable
             HandleSocketError(e.SocketError);
         }
         
-        // Continue to accepting clients so long as the server is still listening
+        // Continue to accepting clients so long as the server is still listening. A Stop racing
+        // this completion may already have disposed the listener and the event args.
         if (IsAccepting)
-            StartAccept(e);
+        {
+            try { StartAccept(e); } catch (ObjectDisposedException) { }
+        }
     }
     #endregion
     #region Session management
