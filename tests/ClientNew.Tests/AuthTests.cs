@@ -360,7 +360,7 @@ public class AuthTests(ClientHarness client)
     [Fact]
     public void BagListAndQuantityKeepPotionCount()
     {
-        ItemTemplates.UpsertAtomic(new ItemTemplate(300, 6, 0, "potion", "", 0, 0, 0, 0, false));
+        client.FeedItems(300, (6, "potion"));
         client.Feed(-36, P(m => m.writeByte(0).writeShort(2).writeShort(-1)
             .writeShort(300).writeInt(10).writeUTF("i").writeUTF("c").writeByte(0)));
         Assert.Null(Char.myCharz().arrItemBag[0]);

@@ -45,6 +45,54 @@ public sealed class ClientHarness : IDisposable
         CmdModel.Update();
     }
 
+    /// <summary>The map catalog (-84): map names, then NPC templates (name, menu) and mob templates (name) by position.</summary>
+    public void FeedMapCatalog(string[] maps, (string name, string[][] menu)[] npcs, params string[] mobs) => Feed(-84, Payload(m =>
+    {
+        m.writeByte(1).writeShort(maps.Length);
+        foreach (var map in maps)
+            m.writeUTF(map);
+        m.writeShort(npcs.Length);
+        foreach (var (name, menu) in npcs)
+        {
+            m.writeUTF(name).writeShort(0).writeShort(0).writeShort(0).writeShort(menu.Length);
+            foreach (var entry in menu)
+            {
+                m.writeByte(entry.Length);
+                foreach (var text in entry)
+                    m.writeUTF(text);
+            }
+        }
+        m.writeShort(mobs.Length);
+        foreach (var mob in mobs)
+            m.writeShort(0).writeUTF(mob).writeLong(100).writeShort(0).writeShort(0).writeShort(0);
+    }));
+
+    /// <summary>The skill catalog (-82): per class its skill templates (id, type, max point), each with its skills (id, point).</summary>
+    public void FeedClasses(params (short id, sbyte type, sbyte maxPoint, (short id, sbyte point)[] skills)[][] classes) => Feed(-82, Payload(m =>
+    {
+        m.writeByte(1).writeByte(0).writeByte(classes.Length);
+        foreach (var templates in classes)
+        {
+            m.writeUTF("").writeByte(templates.Length);
+            foreach (var (id, type, maxPoint, skills) in templates)
+            {
+                m.writeShort(id).writeUTF("").writeByte(maxPoint).writeByte(0).writeByte(type).writeShort(0).writeUTF("").writeUTF("")
+                    .writeByte(skills.Length);
+                foreach (var (skillId, point) in skills)
+                    m.writeShort(skillId).writeByte(point).writeLong(0).writeShort(0).writeInt(0).writeShort(0).writeShort(0)
+                        .writeByte(1).writeShort(0).writeShort(0).writeUTF("");
+            }
+        }
+    }));
+
+    /// <summary>Item templates (type, name) from id <paramref name="first"/> on (-81 type 2).</summary>
+    public void FeedItems(short first, params (short type, string name)[] items) => Feed(-81, Payload(m =>
+    {
+        m.writeByte(1).writeByte(2).writeShort(first).writeShort(first + items.Length);
+        foreach (var (type, name) in items)
+            m.writeShort(type).writeShort(0).writeUTF(name).writeUTF("").writeShort(0).writeInt(0).writeShort(0).writeShort(0).writeBoolean(false);
+    }));
+
     /// <summary>One host frame: _Process, the deferred calls, then _Draw.</summary>
     public void Step(double delta = 1.0 / 60.0)
     {

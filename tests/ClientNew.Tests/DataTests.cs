@@ -31,10 +31,9 @@ public class DataTests(ClientHarness client)
     [Fact]
     public void MonsterDataKeepsItsTypeAndBossFramesForTheLiveMob()
     {
-        var templates = Mob.arrMobTemplate;
         try
         {
-            Mob.arrMobTemplate = [new MobTemplate(), new MobTemplate()];
+            client.FeedMapCatalog([], [], "", "");
             var mob = new Mob { templateId = 1, frameCache = [] };
             GameScr.vMob.removeAllElements();
             GameScr.vMob.addElement(mob);
@@ -48,7 +47,6 @@ public class DataTests(ClientHarness client)
         }
         finally
         {
-            Mob.arrMobTemplate = templates;
             GameScr.vMob.removeAllElements();
         }
     }

@@ -41,7 +41,7 @@ public class DrawTests(ClientHarness client)
     {
         var me = Me();
         (me.cHP, me.cHPFull, me.cMP, me.cMPFull) = (1500, 3000, 200, 400);
-        Mob.arrMobTemplate = [new MobTemplate { name = "Slime" }];
+        client.FeedMapCatalog([], [], "Slime");
         me.mobFocus = new Mob(1, false, false, false, false, false, 0, 5, 700, 0, 1000, 50, 50, 5, 0);
         var screen = GameCanvas.currentScreen;
         GameScr.gI().switchToMe();
@@ -199,7 +199,7 @@ public class DrawTests(ClientHarness client)
         // Book 1425 gives skill 24 painted as type 2, five frames, kept by name as the server sent them.
         for (int i = 0; i < 5; i++)
             ImgByName.saveRMS($"Skills_24_2_{i}", 0, Png(), 0, 0);
-        ItemTemplates.UpsertAtomic(new ItemTemplate(1425, 35, 0, "Book", "", 0, 0, 0, 0, false));
+        client.FeedItems(1425, (35, "Book"));
 
         // My worn items (-37): the book alone.
         client.Feed(-37, ClientHarness.Payload(m => m.writeByte(0).writeShort(1).writeByte(1)

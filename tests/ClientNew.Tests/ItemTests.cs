@@ -11,9 +11,9 @@ public class ItemTests
     public ItemTests(ClientHarness harness)
     {
         client = harness.WithPanel();
-        ItemTemplates.UpsertAtomic(new ItemTemplate(300, 0, 0, "Armor", "", 0, 0, 0, 0, false) { part = 41 });
-        ItemTemplates.UpsertAtomic(new ItemTemplate(301, 1, 0, "Pants", "", 0, 0, 0, 0, false) { part = 42 });
-        ItemTemplates.UpsertAtomic(new ItemTemplate(302, 12, 0, "Bean", "", 0, 0, 0, 0, false));
+        client.FeedItems(300, (0, "Armor"), (1, "Pants"), (12, "Bean"));
+        // No frame carries a template's part.
+        (ItemTemplates.get(300).part, ItemTemplates.get(301).part) = (41, 42);
     }
 
     /// <summary>A worn or boxed item: template, quantity, info, content, then its options.</summary>

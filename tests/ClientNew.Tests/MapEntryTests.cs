@@ -1,13 +1,11 @@
 using Godot;
 using RALDARO.ClientNew.Engine;
-using RALDARO.ClientNew.Network.Core;
-using RALDARO.ClientNew.Network.Handlers;
 
 namespace ClientNew.Tests;
 
 /// <summary>
-/// Entering a map: ClientPacketHelper.LoadInfoMap, the one way into the map screen. No command
-/// routes to it in the tree, so its frame is parsed by the client and handed to it here.
+/// The catalogs and entering a map: MapClientHandler's -84, -82, -81 and -80, joined to
+/// ClientPacketHelper's catalog readers and LoadInfoMap, the one way into the map screen.
 /// </summary>
 [Collection("Client")]
 public class MapEntryTests(ClientHarness client)
@@ -16,7 +14,7 @@ public class MapEntryTests(ClientHarness client)
     public void MapInfoOpensTheMapScreenAroundMeWithMyHudAndRightDragMovesTheView()
     {
         GameCanvas.panel ??= new Panel();
-        GameScr.nClasss = [new NClass()];
+        client.FeedClasses([], []);
         client.Feed(-30, ClientHarness.Payload(m => m.writeByte(0).writeInt(5).writeByte(0).writeShort(0).writeShort(1)
             .writeUTF("Hero").writeShort(0).writeShort(0).writeLong(150).writeShort(0).writeShort(0).writeShort(0).writeByte(0)
             .writeLong(100).writeInt(1).writeInt(2).writeByte(0).writeShort(0).writeShort(0).writeShort(0)
@@ -30,12 +28,9 @@ public class MapEntryTests(ClientHarness client)
         GameMidlet.gameCanvas.pointerPressed(5, 5);
         try
         {
-            client.Feeder.Receive(ClientHarness.Frame(0, ClientHarness.Payload(m => m.writeShort(700).writeShort(200)
+            client.Feed(-80, ClientHarness.Payload(m => m.writeShort(700).writeShort(200)
                 .writeShort(0).writeShort(0).writeShort(0).writeShort(0).writeShort(0).writeShort(0).writeShort(0)
-                .writeByte(0).writeByte(0))));
-            Assert.True(CmdModel.cmdChannel.Reader.TryRead(out var item));
-            using (item.packet)
-                ClientPacketHelper.LoadInfoMap(item.packet);
+                .writeByte(0).writeByte(0)));
 
             Assert.Same(GameScr.gI(), GameCanvas.currentScreen);
             Assert.False(GameCanvas.isPointerDown);
@@ -54,5 +49,21 @@ public class MapEntryTests(ClientHarness client)
         {
             (TileMap.size, TileMap.tmw, TileMap.tmh, GameCanvas.currentScreen) = saved;
         }
+    }
+
+    [Fact]
+    public void CatalogsFillMapNamesTemplatesAndItemOptionsAndTheItemCatalogIsSaved()
+    {
+        TileMap.mapID = 1;
+        client.FeedMapCatalog(["Village", "Forest"], [("Elder", [["Talk"]])], "Slime");
+        Assert.Equal(["Village", "Forest"], TileMap.mapNames);
+        Assert.Equal("Forest", TileMap.mapName);
+        Assert.Equal(("Elder", "Talk"), (Npc.arrNpcTemplate[0].name, Npc.arrNpcTemplate[0].menu[0][0]));
+        Assert.Equal("Slime", Mob.arrMobTemplate[0].name);
+
+        var options = ClientHarness.Payload(m => m.writeByte(1).writeByte(0).writeShort(2).writeUTF("+# HP").writeByte(0).writeUTF("+# MP").writeByte(1));
+        client.Feed(-81, options);
+        Assert.Equal(["+# HP", "+# MP"], GameScr.gI().iOptionTemplates.Select(o => o.name));
+        Assert.Equal(options, Rms.loadRMS("NRitem0"));
     }
 }

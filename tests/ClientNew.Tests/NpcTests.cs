@@ -10,9 +10,11 @@ public class NpcTests
     public NpcTests(ClientHarness harness)
     {
         client = harness.WithPanel();
-        Npc.arrNpcTemplate = new NpcTemplate[10];
-        Npc.arrNpcTemplate[5] = new NpcTemplate { npcTemplateId = 5, name = "Mira", menu = [["Shop", "1"], ["Upgrade", "2"]] };
-        Npc.arrNpcTemplate[9] = new NpcTemplate { npcTemplateId = 9, name = "Elder", menu = [] };
+        var npcs = new (string name, string[][] menu)[10];
+        Array.Fill(npcs, ("", []));
+        npcs[5] = ("Mira", [["Shop", "1"], ["Upgrade", "2"]]);
+        npcs[9] = ("Elder", []);
+        client.FeedMapCatalog([], npcs);
         GameScr.vNpc.removeAllElements();
     }
 

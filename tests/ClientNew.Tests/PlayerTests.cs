@@ -30,7 +30,7 @@ public class PlayerTests(ClientHarness client)
         var me = Char.myCharz();
         Assert.Equal(900, me.cHP);
 
-        GameScr.nClasss = [new NClass(), new NClass()];
+        client.FeedClasses([], []);
         client.Feed(-30, ClientHarness.Payload(m => m.writeByte(0).writeInt(5).writeByte(0).writeShort(0).writeShort(1)
             .writeUTF("Me").writeShort(0).writeShort(0).writeLong(150).writeShort(0).writeShort(0).writeShort(1).writeByte(0)
             .writeLong(100).writeInt(1).writeInt(2)

@@ -6,13 +6,8 @@ public class SkillTests(ClientHarness client)
     [Fact]
     public void MySkillListShortcutsAndCooldownAndASkillUsedByAnother()
     {
-        GameScr.nClasss = [new NClass(), new NClass()];
-        var basic = new SkillTemplate { id = 0, type = 1 };
-        var heal = new SkillTemplate { id = 1, type = 4, maxPoint = 7 };
-        var kick = new SkillTemplate { id = 3, type = 1, maxPoint = 7 };
-        Skills.add(new Skill { skillId = 130, template = kick });
-        Skills.add(new Skill { skillId = 110, template = heal, point = 2 });
-        Skills.add(new Skill { skillId = 100, template = basic });
+        // Class 1's skill templates kick, heal and basic, each with one skill.
+        client.FeedClasses([], [(3, 1, 7, [(130, 0)]), (1, 4, 7, [(110, 2)]), (0, 1, 0, [(100, 0)])]);
         var me = Char.myCharz();
 
         client.Feed(-30, ClientHarness.Payload(m => m.writeByte(1).writeByte(1).writeLong(0)));

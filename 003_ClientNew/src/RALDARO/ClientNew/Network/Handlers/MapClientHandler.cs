@@ -6,7 +6,9 @@ namespace RALDARO.ClientNew.Network.Handlers;
 /// <summary>
 /// Receives the 20 map commands that ClientAppRoute registers for this class. Nothing in the
 /// project says what these commands carry or do: no comment, no field layout, no reader of their
-/// payload. So each method only takes its command off the route and reads nothing.
+/// payload. So each method only takes its command off the route and reads nothing, except the
+/// first four: ClientPacketHelper's map, skill and item catalog readers and its map entry are
+/// joined on -84, -82, -81 and -80, numbers chosen here in the order the helpers stand.
 /// </summary>
 [Handler("v1", "cmd")]
 public class MapClientHandler
@@ -14,21 +16,27 @@ public class MapClientHandler
     [Route("MSG", "/-84")]
     public void HandleCmd_Minus84(RaldaroClientTransport client, CmdModel packet)
     {
+        ClientPacketHelper.CreateMap(packet);
+        ClientPacketHelper.RefreshLiveEntitiesOnCatalogUpdate(true, false);
     }
 
     [Route("MSG", "/-82")]
     public void HandleCmd_Minus82(RaldaroClientTransport client, CmdModel packet)
     {
+        ClientPacketHelper.CreateSkill(packet);
+        ClientPacketHelper.RefreshLiveEntitiesOnCatalogUpdate(false, true);
     }
 
     [Route("MSG", "/-81")]
     public void HandleCmd_Minus81(RaldaroClientTransport client, CmdModel packet)
     {
+        ClientPacketHelper.LoadItemNew(packet, true);
     }
 
     [Route("MSG", "/-80")]
     public void HandleCmd_Minus80(RaldaroClientTransport client, CmdModel packet)
     {
+        ClientPacketHelper.LoadInfoMap(packet);
     }
 
     [Route("MSG", "/-76")]
