@@ -138,4 +138,15 @@ public class HttpTests
         // The Host header is added to the finished request, ahead of its body.
         Assert.Contains("POST /echo HTTP/1.1\r\nContent-Type: application/json\r\nContent-Length: 7\r\nHost: 127.0.0.1\r\n\r\n{\"a\":1}", server.Requests);
     }
+
+    [Fact]
+    public void Head_response_ends_at_its_header_while_the_server_keeps_the_connection_open()
+    {
+        // The Content-Length is what a GET would carry; no body follows, and the server keeps the
+        // connection open until the client closes it.
+        using var server = new TestHttpServer(_ => "HTTP/1.1 200 OK\r\nContent-Length: 42\r\nX-Id: h\r\n\r\n");
+        DIExtensions.SetModelT<HttpClient>(() => new HttpClient("127.0.0.1", server.Port));
+
+        Assert.Equal("200|h|", Await((ok, fail) => HttpClient.SendHeadRequest("/hello"u8, ok, fail)));
+    }
 }

@@ -55,6 +55,14 @@ public class HttpsTests
     }
 
     [Fact]
+    public void Head_over_tls_ends_at_its_header_while_the_server_keeps_the_connection_open()
+    {
+        using var server = new TestHttpServer(_ => "HTTP/1.1 200 OK\r\nContent-Length: 42\r\nX-Id: h\r\n\r\n", Trusted);
+        DIExtensions.SetModelT<HttpsClient>(() => new HttpsClient(new SslContext(SslProtocols.Tls12 | SslProtocols.Tls13), "127.0.0.1", server.Port));
+        Assert.Equal("200|h|", HttpTests.Await((ok, fail) => HttpsClient.SendHeadRequest("/file"u8, ok, fail)));
+    }
+
+    [Fact]
     public void Untrusted_certificate_fails_the_connection()
     {
         Assert.Equal("error: Failed to connect to the server.", Get(MakeCertificate()));

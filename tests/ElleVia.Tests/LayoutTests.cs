@@ -24,6 +24,15 @@ public class LayoutTests
         public string Owner { get => Encoding.UTF8.GetString(GetFieldSpan(2)); set => SetFieldSpan(2, Encoding.UTF8.GetBytes(value)); }
     }
 
+    internal class Chest : LayoutModel<Chest>
+    {
+        private Bag? bag;
+        public Chest() => _totalFields = 2;
+        public Bag Bag { get { GetChildLayout(0, ref bag); return bag!; } }
+        public int BagSize => GetFieldSpan(0).Length;
+        public string Tail { get => Encoding.UTF8.GetString(GetFieldSpan(1)); set => SetFieldSpan(1, Encoding.UTF8.GetBytes(value)); }
+    }
+
     [Fact]
     public void Record_fields_grow_shrink_and_reload_from_the_buffer()
     {
@@ -45,8 +54,12 @@ public class LayoutTests
     {
         DIExtensions.SetModelT<Item>();
         DIExtensions.SetModelT<Bag>();
-        using var bag = ObjectPool.Rent<Bag>();
-        bag.Attach();
+        DIExtensions.SetModelT<Chest>();
+        // Two levels: the item sits in the bag, the bag in the chest, ahead of the chest's tail.
+        using var chest = ObjectPool.Rent<Chest>();
+        chest.Attach();
+        chest.Tail = "end";
+        var bag = chest.Bag;
         bag.Id = 1;
         bag.Owner = "zoe";
 
@@ -61,10 +74,14 @@ public class LayoutTests
         Assert.Equal(12 + 16 + 4 + 5, bag.ItemSize);
         bag.Owner = "zed!";
         Assert.Equal("sword", bag.Item.Name);
+        // The item's growth reaches the chest too: its field holds the whole bag, and its tail moved.
+        Assert.Equal(12 + 24 + 4 + bag.ItemSize + 4, chest.BagSize);
+        Assert.Equal("end", chest.Tail);
 
-        using var copy = ObjectPool.Rent<Bag>();
-        copy.Attach(bag.Buffer!);
-        Assert.Equal("zed!", copy.Owner);
-        Assert.Equal("sword", copy.Item.Name);
+        using var copy = ObjectPool.Rent<Chest>();
+        copy.Attach(chest.Buffer!);
+        Assert.Equal("zed!", copy.Bag.Owner);
+        Assert.Equal("sword", copy.Bag.Item.Name);
+        Assert.Equal("end", copy.Tail);
     }
 }

@@ -35,12 +35,19 @@ public class UdpTests
     {
         public readonly ConcurrentQueue<string> Datagrams = new();
         public int Sends;
+        public int DatagramSends;
         public string Received => string.Concat(Datagrams);
 
         protected internal override void OnReceived(byte[] buffer, long offset, long size) =>
             Datagrams.Enqueue(Encoding.UTF8.GetString(buffer, (int)offset, (int)size));
 
         protected internal override void OnSent(long sent, long pending) => Interlocked.Increment(ref Sends);
+
+        protected override void OnSent(EndPoint endpoint, long sent)
+        {
+            Interlocked.Increment(ref DatagramSends);
+            base.OnSent(endpoint, sent);
+        }
     }
 
     [Fact]
@@ -68,6 +75,7 @@ public class UdpTests
         Assert.Equal(3, server.ServerInfo.Metric.DatagramsReceived);
         Assert.Equal(13, server.ServerInfo.Metric.BytesSent);
         Assert.Equal(2, a.Sends);
+        Assert.Equal(2, a.DatagramSends);
         Assert.Equal(9, a.SessionInfo.Metric.BytesSent);
         Assert.Equal(4, b.SessionInfo.Metric.BytesSent);
     }

@@ -208,6 +208,17 @@ public abstract class HttpModel<T> : PooledObject<T> where T : HttpModel<T>
     public bool IsPendingBody() => _headerParsed && !_bodyParsed && !IsErrorSet;
 
     /// <summary>
+    /// Called once the header is parsed, for a message that ends at its header (a response to
+    /// HEAD): the body is empty whatever Content-Length or Transfer-Encoding say.
+    /// </summary>
+    [MethodImpl(MethodImplOptions.AggressiveInlining)]
+    public void EndAtHeader()
+    {
+        _bodyLength = 0;
+        _chunked = false;
+    }
+
+    /// <summary>
     /// Takes the next received piece while the header is incomplete; true once the header is
     /// complete and parsed. Bytes after the header stay in the Cache for ReceiveBody.
     /// </summary>

@@ -78,8 +78,12 @@ public class LayoutModel : PooledObject
                 Buffer.Shift(GetBaseOffset() + payloadLength, diff);
             else
                 Buffer.Unshift(GetBaseOffset() + payloadLength, -diff);
-            Buffer.Write(GetBaseOffset() - 4, payloadLength + diff, true);
-            ShiftFieldOffsets(parentOffset, childIndex, diff);
+            // Every enclosing record's field grows with it, up to the top-level record.
+            for (var layout = this; layout.parentOffset >= 0; layout = layout.parent!)
+            {
+                Buffer.Write(layout.GetBaseOffset() - 4, Buffer.Read<int>(layout.GetBaseOffset() - 4) + diff, true);
+                ShiftFieldOffsets(layout.parentOffset, layout.childIndex, diff);
+            }
         }
 
         Buffer.Write(GetBaseOffset(), MagicNumber, true);
@@ -232,12 +236,13 @@ public class LayoutModel : PooledObject
             ShiftFieldOffsets(GetBaseOffset(), (int) fieldIndex, diff);
 
             // Notify parent of size change if we're nested
-            if (parentOffset >= 0)
+            for (var layout = this; layout.parentOffset >= 0; layout = layout.parent!)
             {
                 // This record sits inside its parent's field, so that field's length and the
-                // parent's later fields move by the same amount.
-                Buffer.Write(GetBaseOffset() - 4, Buffer.Read<int>(GetBaseOffset() - 4) + diff, true);
-                ShiftFieldOffsets(parentOffset, childIndex, diff);
+                // parent's later fields move by the same amount, and so on up every enclosing
+                // record.
+                Buffer.Write(layout.GetBaseOffset() - 4, Buffer.Read<int>(layout.GetBaseOffset() - 4) + diff, true);
+                ShiftFieldOffsets(layout.parentOffset, layout.childIndex, diff);
             }
         }
 
@@ -261,6 +266,7 @@ public class LayoutModel : PooledObject
         // Set up ownership link
         child.childIndex = (int) childIndex;
         child.parentOffset = GetBaseOffset();
+        child.parent = this;
 
         // With parentOffset set, Attach leaves the buffer's reference count alone.
         child.Attach(Buffer!); // do not null check as we're passing the requested object
@@ -316,10 +322,12 @@ public class LayoutModel : PooledObject
 
         childIndex = -1;
         parentOffset = -1;
+        parent = null;
     }
 
     private int childIndex = -1;
     private int parentOffset = -1;
+    private LayoutModel? parent;
 
     #endregion
 }

@@ -34,6 +34,11 @@ public class HttpsClient : SslClient
     public ResponseModel Response => ResponseModel ??= ObjectPool.Rent<ResponseModel>();
 
     /// <summary>
+    /// Set when the request last sent is HEAD, whose response ends at its header.
+    /// </summary>
+    private bool _headSent;
+
+    /// <summary>
     /// Represents an action to be invoked when a response is received.
     /// </summary>
     private Action<ResponseModel>? _onResponse;
@@ -145,6 +150,7 @@ public class HttpsClient : SslClient
         // The Host header is added from the client's own Host at send time, so callers build
         // requests without it. The same step runs in the async variant.
         request.AddHeader("Host"u8, Host.AsSpan());
+        _headSent = request.FirstSpan.SequenceEqual("HEAD"u8);
         // The explicit conversion turns the request into its wire bytes. Send is synchronous and
         // returns the byte count.
         return Send((ReadOnlySpan<byte>)request);
@@ -165,6 +171,7 @@ public class HttpsClient : SslClient
     public bool SendRequestAsync(RequestModel request)
     {
         request.AddHeader("Host"u8, Host.AsSpan());
+        _headSent = request.FirstSpan.SequenceEqual("HEAD"u8);
         // SendAsync only reports whether the send was started. Completion is not awaited here.
         return SendAsync((ReadOnlySpan<byte>)request);
     }
@@ -183,7 +190,13 @@ public class HttpsClient : SslClient
         if (Response.IsPendingHeader())
         {
             if (Response.ReceiveHeader(buffer, (int)offset, (int)size))
+            {
+                // A response to HEAD has no body, whatever its Content-Length says, so the body
+                // step below completes it.
+                if (_headSent)
+                    Response.EndAtHeader();
                 OnReceivedResponseHeader(Response);
+            }
             // ReceiveBody still runs after this with no new bytes. A response completed by the
             // chunk that finished the header can therefore be delivered in the same call.
             size = 0;

@@ -16,6 +16,10 @@ namespace ElleVia.NetCoreServer.Client
 	{
 		private RequestModel? _request;
 		private ResponseModel? _response;
+		/// <summary>
+		/// Set when the request last sent is HEAD, whose response ends at its header.
+		/// </summary>
+		private bool _headSent;
 		private Action<ResponseModel>? _onResponse;
 		private Action<ResponseModel>? _onResponseHeader;
 		private Action<ResponseModel, string>? _onResponseError;
@@ -58,6 +62,7 @@ namespace ElleVia.NetCoreServer.Client
 			// The Host header is filled from this client's Host on every send, including for a
 			// caller-supplied request.
 			request.AddHeader<byte, char>("Host"u8, Host);
+			_headSent = request.FirstSpan.SequenceEqual("HEAD"u8);
 			return base.Send<byte>(request);
 		}
 
@@ -68,6 +73,7 @@ namespace ElleVia.NetCoreServer.Client
 		public bool SendRequestAsync(RequestModel request)
 		{
 			request.AddHeader<byte, char>("Host"u8, Host);
+			_headSent = request.FirstSpan.SequenceEqual("HEAD"u8);
 			return SendAsync<byte>(request);
 		}
 
@@ -79,7 +85,13 @@ namespace ElleVia.NetCoreServer.Client
 			if (Response.IsPendingHeader())
 			{
 				if (Response.ReceiveHeader(buffer, (int)offset, (int)size))
+				{
+					// A response to HEAD has no body, whatever its Content-Length says, so the body
+					// step below completes it.
+					if (_headSent)
+						Response.EndAtHeader();
 					OnReceivedResponseHeader(Response);
+				}
 				size = 0;
 			}
 			// A bad header is checked before the body step, so it disconnects without attempting
@@ -112,8 +124,8 @@ namespace ElleVia.NetCoreServer.Client
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		protected override void OnDisconnected()
 		{
-			// A response whose body is valid at disconnect is still delivered before the models
-			// are disposed.
+			// A response whose body is still pending at disconnect is delivered as it stands,
+			// before the models are disposed.
 			if (Response.IsPendingBody())
 				OnReceivedResponse(Response);
 			

@@ -339,7 +339,13 @@ public class ServerTransport : IDisposable
         // this completion may already have disposed the listener and the event args.
         if (IsAccepting)
         {
-            try { StartAccept(e); } catch (ObjectDisposedException) { }
+            try
+            {
+                StartAccept(e);
+            }
+            catch (ObjectDisposedException)
+            {
+            }
         }
     }
     #endregion

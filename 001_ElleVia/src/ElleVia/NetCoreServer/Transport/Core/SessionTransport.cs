@@ -104,7 +104,7 @@ public partial class SessionTransport : IDisposable
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         get
         {
-            // Rents on first access, and again after ReleaseBuffers has nulled the field, so
+            // Rents on first access, and again after Dispose has nulled the field, so
             // SessionInfo always reads through a buffer.
             _Cache ??= ObjectPool.Rent<Buffer>();
             // An empty buffer holds no SessionInfo yet. Laying one out here gives a
@@ -354,9 +354,14 @@ public partial class SessionTransport : IDisposable
         // queued bytes plus in-flight asynchronous bytes.
         if (sent > 0)
         {
-            SessionInfo.Metric.BytesSent += sent;
             Server.ServerInfo.Metric.BytesSent += sent;
-            OnSent(sent, SessionInfo.Metric.BytesPending + SessionInfo.Metric.BytesSending);
+            // A UDP client's SendRaw has already counted the datagram's bytes for the session and
+            // raised OnSent, through OnSent(EndPoint, long).
+            if (this is not UDP.UdpClient)
+            {
+                SessionInfo.Metric.BytesSent += sent;
+                OnSent(sent, SessionInfo.Metric.BytesPending + SessionInfo.Metric.BytesSending);
+            }
         }
 
         // An error disconnects even after some bytes went out, and that partial count is still
@@ -723,9 +728,9 @@ public partial class SessionTransport : IDisposable
             // Dispose managed resources here...
             Disconnect();
 
-            // The cache outlives Disconnect, so options set on a client survive a reconnect. It
-            // goes back to the pool only here; any later SessionInfo access rents a new,
-            // default-initialized one.
+            // The cache outlives Disconnect, so options set on a client and its traffic counters
+            // survive a reconnect. It goes back to the pool only here; any later SessionInfo
+            // access rents a new, default-initialized one.
             _Cache?.Dispose();
             _Cache = null;
         }

@@ -132,13 +132,17 @@ namespace ElleVia.NetCoreServer.Transport.UDP
 
             try
             {
-                // Only the datagram count is kept here: Send, the caller, counts the bytes and
-                // raises OnSent. A disposed socket returns 0 and leaves socketError at Success.
+                // Metrics and OnSent are updated only when bytes actually went out. A disposed
+                // socket returns 0 and leaves socketError at Success.
                 int sent = Socket.SendTo(buffer, SocketFlags.None, Endpoint);
                 if (sent > 0)
                 {
                     // Update the datagrams sent metric
                     SessionInfo.Metric.DatagramsSent++;
+                    SessionInfo.Metric.BytesSent += sent;
+
+                    // Call the datagram sent handler
+                    OnSent(Endpoint, sent);
                 }
 
                 return sent;
