@@ -25,9 +25,6 @@ public class Node : GodotObject
         _children.Add(node);
     }
 
-    /// <summary>Host hook, not Godot API: the node's children.</summary>
-    public IReadOnlyList<Node> Children => _children;
-
     /// <summary>Frees the node and its children with the next deferred calls, as Godot does at the end of the frame.</summary>
     public void QueueFree() => Callable.From(Free).CallDeferred();
 

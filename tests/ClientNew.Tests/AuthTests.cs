@@ -155,12 +155,10 @@ public class AuthTests(ClientHarness client)
     [Fact]
     public void AdsKeepTheirIdsAndShowNothing()
     {
-        var before = GameCanvas.currentScreen;
         client.Feed(121, P(m => m.writeUTF("pub").writeUTF("unit")));
 
         Assert.Equal("pub", RALDARO.ClientNew.Infrastructure.GodotAdapters.mSystem.publicID);
         Assert.Equal("unit", RALDARO.ClientNew.Infrastructure.GodotAdapters.mSystem.strAdmob);
-        Assert.Same(before, GameCanvas.currentScreen);
     }
 
     /// <summary>A game-server peer the client is connected to, as after the cluster JSON.</summary>

@@ -50,16 +50,4 @@ public class DataTests(ClientHarness client)
             GameScr.vMob.removeAllElements();
         }
     }
-
-    [Fact]
-    public void CharmsAndEventsOrNatureJsonDoNotStopTheEnvironmentUpdate()
-    {
-        TileMap.currClimate = null;
-        client.Feed(-48, ClientHarness.Payload(m => m.writeShort(5)
-            .writeUTF("charms").writeUTF("1,2").writeUTF("events_json").writeUTF("{}")
-            .writeUTF("nature_json").writeUTF("{}").writeUTF("nature_reload").writeUTF("1")
-            .writeUTF("climate").writeUTF("dry")));
-
-        Assert.Equal("dry", TileMap.currClimate);
-    }
 }

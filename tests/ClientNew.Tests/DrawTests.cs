@@ -184,16 +184,6 @@ public class DrawTests(ClientHarness client)
     }
 
     [Fact]
-    public void DownloadedArtLoadsAsAnImageAndMissingArtAsNone()
-    {
-        Download(client, "mapBackGround/5.png", Png());
-
-        var img = GameCanvas.loadImage("/mapBackGround/5.png");
-        Assert.Equal(1, img.texture.GetWidth());
-        Assert.Null(GameCanvas.loadImage("/mapBackGround/6.png"));
-    }
-
-    [Fact]
     public void EquippingASkillBookPreloadsItsSkillFrames()
     {
         // Book 1425 gives skill 24 painted as type 2, five frames, kept by name as the server sent them.

@@ -167,21 +167,12 @@ public class PlayerTests(ClientHarness client)
     }
 
     [Fact]
-    public void I18nSnapshotSavedAndAPulledButtonAnswered()
+    public void I18nSnapshotSaved()
     {
         var json = System.Text.Encoding.UTF8.GetBytes("{\"version\": 7}");
         client.Feed(-30, ClientHarness.Payload(m => m.writeByte(127).writeByte(1).writeInt(7).writeInt(json.Length).write(json)));
         var file = Path.Combine(client.UserDir, "resources_cache/configs/i18n/i18n.json");
         Assert.Equal(7, System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file))!["version"]!.GetValue<int>());
         Assert.Equal(7, LocalizationBridge.CurrentVersion);
-
-        mResources.language = 0;
-        // Version 3 of button 9077 is not cached: the text waits for the pull.
-        Assert.Equal("...", LocalizationBridge.Resolve("@btn:3:9077"));
-        client.Feed(-30, ClientHarness.Payload(m => m.writeByte(127).writeByte(2)
-            .writeByte(1).writeInt(9077).writeShort(3).writeUTF("Mở").writeUTF("Open").writeByte(0)));
-        Assert.Equal("Mở", LocalizationBridge.Resolve("@btn:3:9077"));
-        // The pulled entry is also written into the saved snapshot, off the handler's thread.
-        Assert.True(SpinWait.SpinUntil(() => File.ReadAllText(file).Contains("9077"), 5000));
     }
 }

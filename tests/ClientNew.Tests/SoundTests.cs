@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Text;
 using Godot;
 using RALDARO.ClientNew.Network.Handlers;
@@ -25,11 +26,14 @@ public class SoundTests(ClientHarness client)
 
         ClientPacketHelper.KeyValueAction("weather", "RainLight");
         client.Step();
-        var player = client.Node.Children.OfType<AudioStreamPlayer>().Single(p => p.Playing);
-        Assert.Equal(AudioStreamWav.LoopModeEnum.Forward, Assert.IsType<AudioStreamWav>(player.Stream).LoopMode);
+        // The rain's source, as Sound keeps it by background id.
+        var sources = (Dictionary<int, AudioSource>)typeof(Sound).GetField("bgSounds", BindingFlags.NonPublic | BindingFlags.Static)!.GetValue(null)!;
+        var rain = sources[SoundMn.RAIN];
+        Assert.True(rain.isPlaying);
+        Assert.Equal(AudioStreamWav.LoopModeEnum.Forward, Assert.IsType<AudioStreamWav>(rain.clip.stream).LoopMode);
 
         ClientPacketHelper.KeyValueAction("weather", "Snow");
         client.Step();
-        Assert.False(player.Playing);
+        Assert.False(rain.isPlaying);
     }
 }

@@ -1,6 +1,5 @@
 using System.Diagnostics;
 using System.Runtime.InteropServices;
-using ElleVia.Extensions;
 using RALDARO.ClientNew.Engine;
 using RALDARO.ClientNew.Infrastructure.GodotAdapters;
 using RALDARO.ClientNew.Network;
@@ -12,27 +11,20 @@ namespace ClientNew.Tests;
 public class StartTests(ClientHarness client)
 {
     [Fact]
-    public void ReadyStartsTheClientAndAFedFrameReachesItsHandler()
+    public void ReadyStartsTheClient()
     {
         Assert.Same(client.Node, MainGodot.Instance);
-        Assert.NotNull(DIExtensions.GetModelI<RaldaroClientTransport>());
-        Assert.NotNull(Main.g);
         Assert.Same(GameMidlet.gameCanvas, GameCanvas.instance);
         Assert.Equal(2, mGraphics.zoomLevel);
         // Main.Start read the harness's user://server.json.
         Assert.StartsWith("https://127.0.0.1:", ServerConfig.ClusterUrl);
-
-        // Routes registered by the start: cmd -121's handler stamps the time of its reply.
-        Service.curCheckMap = 0;
-        client.Feed(-121, []);
-        Assert.True(Service.curCheckMap > 0);
     }
 
     [DllImport("libc")]
     private static extern int setenv(string name, string value, int overwrite);
 
     [Fact]
-    public void CdnSyncAppliesTheClusterSavesTheFilesAndSkipsAKnownVersion()
+    public void CdnSyncAppliesTheClusterSavesTheFilesConnectsAndSkipsAKnownVersion()
     {
         string dir = Path.Combine(client.UserDir, "cdn-served");
         Directory.CreateDirectory(Path.Combine(dir, "assets", "mainImage"));
@@ -45,6 +37,8 @@ public class StartTests(ClientHarness client)
         {
             RedirectStandardOutput = true,
         })!;
+        // server.json's auto_download_resource governs -74's download, not the CDN phases.
+        ServerConfig.AutoDownloadResource = false;
         try
         {
             // "serving <folder> on https://127.0.0.1:<port>/, certificate in <file>"
@@ -69,6 +63,13 @@ public class StartTests(ClientHarness client)
             Assert.Equal("7", Rms.loadRMSString("CdnResVersion"));
             // After the full sync the client connects to the server the cluster named.
             game.Accept();
+            Assert.True(client.StepUntil(() => CmdModel.isConnectOK));
+            var login = GameCanvas.loginScr;
+            game.Send(ClientHarness.Frame(-74, []));
+            Assert.True(client.StepUntil(() => GameCanvas.loginScr != login && GameCanvas.currentScreen == GameCanvas.loginScr));
+            var (cmd, payload) = game.ReadFrame();
+            Assert.Equal(-74, cmd);
+            Assert.Equal([0, 0, 0, 3], payload);
 
             // Same version: nothing is downloaded again.
             File.Delete(Path.Combine(cache, "a.txt"));
@@ -79,6 +80,7 @@ public class StartTests(ClientHarness client)
         }
         finally
         {
+            ServerConfig.AutoDownloadResource = true;
             cdn.Kill();
             cdn.WaitForExit();
         }

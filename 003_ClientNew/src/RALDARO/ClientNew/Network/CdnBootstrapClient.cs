@@ -100,8 +100,8 @@ public static class CdnBootstrapClient
                 {
                     IsBootstrapDone = bootstrapReady;
                     HasFailed = !bootstrapReady;
-                    // server.json's auto_download_resource starts phase 2 once the bootstrap is in.
-                    if (bootstrapReady && ServerConfig.AutoDownloadResource)
+                    // Phase 2 runs in the background once the bootstrap is in.
+                    if (bootstrapReady)
                         StartAssetsDownload();
                 }
             }
