@@ -41,6 +41,27 @@ public class FileCacheTests : IDisposable
     }
 
     [Fact]
+    public void A_leading_slash_folder_resolves_under_the_base_directory()
+    {
+        using var cache = new FileCache(lazy: false);
+        var name = Path.GetFileName(dir);
+        var local = Directory.CreateDirectory(Path.Combine(cache.BaseDirectory, name)).FullName;
+        try
+        {
+            File.WriteAllText(Path.Combine(local, "a.txt"), "local");
+
+            Assert.True(cache.InsertPath("/" + name, "/www"));
+            Assert.True(cache.FindPath("/" + name));
+            Assert.Equal("local", Read(cache, "/www/a.txt"));
+        }
+        finally
+        {
+            cache.RemovePath(local);
+            Directory.Delete(local, true);
+        }
+    }
+
+    [Fact]
     public void Lazy_entries_load_on_first_read_and_expire_to_a_reload()
     {
         File.WriteAllText(Path.Combine(dir, "a.txt"), "one");

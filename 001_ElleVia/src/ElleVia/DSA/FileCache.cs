@@ -474,7 +474,7 @@ public class FileCache : IDisposable
 
         try
         {
-            if (Path.IsPathFullyQualified(path))
+            if (Path.IsPathFullyQualified(path) && !((path[0] == '/' || path[0] == '\\') && Directory.Exists(Path.Combine(BaseDirectory, path.TrimStart('/', '\\')))))
                 return Path.GetFullPath(path);
 
             // Leading slashes are trimmed, so "/wwwroot" resolves under BaseDirectory and not at
