@@ -29,6 +29,19 @@ public class BufferTests
     }
 
     [Fact]
+    public void A_shifted_buffer_is_empty_once_consumed_and_replaces_the_right_bytes()
+    {
+        using var buffer = ObjectPool.Rent<Buffer>();
+        buffer.Append("ab"u8);
+        buffer.Shift(2);
+        Assert.True(buffer.IsEmpty);
+
+        buffer.Append("key=old;next"u8);
+        Assert.True(Buffer.ReplaceValue(buffer, buffer.AsSpan(4, 3), "newer"u8));
+        Assert.Equal("key=newer;next", buffer.AsString());
+    }
+
+    [Fact]
     public void Grows_past_its_capacity_keeping_content()
     {
         using var buffer = ObjectPool.Rent<Buffer>();

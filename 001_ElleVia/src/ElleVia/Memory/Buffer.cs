@@ -40,7 +40,7 @@ public partial class Buffer : PooledObject<Buffer>, IBufferWriter<byte>
     public bool IsEmpty
     {
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        get => Size == 0;
+        get => Size == Offset;
     }
 
     /// <summary>
@@ -681,7 +681,7 @@ public partial class Buffer : PooledObject<Buffer>, IBufferWriter<byte>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public Memory<byte> GetMemory(int sizeHint = 0)
     {
-        Reserve(Size + sizeHint);
+        Reserve(Size + Math.Max(sizeHint, 1));
 
         return new Memory<byte>(Data, (int)Size, (int)(Capacity - Size));
     }
@@ -693,7 +693,7 @@ public partial class Buffer : PooledObject<Buffer>, IBufferWriter<byte>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public Span<byte> GetSpan(int sizeHint = 0)
     {
-        Reserve(Size + sizeHint);
+        Reserve(Size + Math.Max(sizeHint, 1));
 
         return new Span<byte>(Data, (int)Size, (int)(Capacity - Size));
     }
@@ -1894,7 +1894,7 @@ public partial class Buffer : PooledObject<Buffer>, IBufferWriter<byte>
         if (oldValue.IsEmpty || newValue.IsEmpty || buffer == null)
             return false;
 
-        long valuePosition = GetOffset<byte>(buffer, oldValue);
+        long valuePosition = GetOffset<byte>(buffer.DataSpan(), oldValue);
 
         // Ensure the found value is within our logical buffer bounds
         if ((ulong)valuePosition > (ulong)buffer.Size || valuePosition + oldValue.Length > buffer.Size)
