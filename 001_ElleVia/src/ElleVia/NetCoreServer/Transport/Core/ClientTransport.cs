@@ -399,6 +399,12 @@ public class ClientTransport : SessionTransport
         {
             // Handle any connection errors that occur
             HandleError(e.SocketError);
+
+            // Release the socket and event args, as the synchronous path does.
+            UnhookEvents();
+            Socket.Close();
+            Socket.Dispose();
+            DisposeEventArgs();
             
             // A failed attempt raises OnDisconnected without OnDisconnecting, and IsConnected
             // stays false.
