@@ -218,29 +218,27 @@ public class StreamClientTransport : ClientTransport
             // Swap send buffers 
             lock (syncLock)
             {
-                // Swaps only when the in-flight buffer is empty; otherwise nothing is started in
-                // this pass.
-                if (!inFlightBuffer.IsEmpty)
-                {
-                    break;
-                }
-
-                // Swap send buffers 
-                inFlightBuffer = Interlocked.Exchange(ref sendBuffer!, inFlightBuffer);
-                // The swapped-in buffer is sent from its start, and the empty former in-flight
-                // buffer becomes the queue.
-                sentOffset = 0;
-
-                // Clear pending operations counter
-                SessionInfo.Metric.BytesPending = 0;
-                SessionInfo.Metric.BytesSending += inFlightBuffer.Size;
-
-                // Nothing was queued, so sending is cleared under the lock and the next SendAsync
-                // starts a new pass. OnEmpty runs outside the lock.
+                // Swaps only when the in-flight buffer is empty; otherwise its unsent tail is
+                // posted in this pass.
                 if (inFlightBuffer.IsEmpty)
                 {
-                    empty = true;
-                    sending = false;
+                    // Swap send buffers 
+                    inFlightBuffer = Interlocked.Exchange(ref sendBuffer!, inFlightBuffer);
+                    // The swapped-in buffer is sent from its start, and the empty former in-flight
+                    // buffer becomes the queue.
+                    sentOffset = 0;
+
+                    // Clear pending operations counter
+                    SessionInfo.Metric.BytesPending = 0;
+                    SessionInfo.Metric.BytesSending += inFlightBuffer.Size;
+
+                    // Nothing was queued, so sending is cleared under the lock and the next SendAsync
+                    // starts a new pass. OnEmpty runs outside the lock.
+                    if (inFlightBuffer.IsEmpty)
+                    {
+                        empty = true;
+                        sending = false;
+                    }
                 }
             }
 

@@ -100,23 +100,22 @@ public class StreamSessionTransport : SessionTransport
 
             lock (syncLock)
             {
-                // The previous pass still owns the in-flight buffer.
-                if (!inFlightBuffer.IsEmpty)
-                {
-                    break;
-                }
-
-                // Swap send buffers: the queued data goes in flight, the empty buffer becomes the queue.
-                inFlightBuffer = Interlocked.Exchange(ref sendBuffer!, inFlightBuffer);
-                sentOffset = 0;
-
-                SessionInfo.Metric.BytesPending = 0;
-                SessionInfo.Metric.BytesSending += inFlightBuffer.Size;
-
+                // While the in-flight buffer still holds bytes, its unsent tail is posted in this
+                // pass instead of swapping.
                 if (inFlightBuffer.IsEmpty)
                 {
-                    empty = true;
-                    sending = false;
+                    // Swap send buffers: the queued data goes in flight, the empty buffer becomes the queue.
+                    inFlightBuffer = Interlocked.Exchange(ref sendBuffer!, inFlightBuffer);
+                    sentOffset = 0;
+
+                    SessionInfo.Metric.BytesPending = 0;
+                    SessionInfo.Metric.BytesSending += inFlightBuffer.Size;
+
+                    if (inFlightBuffer.IsEmpty)
+                    {
+                        empty = true;
+                        sending = false;
+                    }
                 }
             }
 
