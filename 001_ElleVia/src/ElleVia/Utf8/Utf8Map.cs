@@ -195,7 +195,12 @@ public class Utf8Map<T>(bool ignoreCase = false)
         // The factory runs only on a miss and receives ByteString.CopyFrom of the key rather than
         // the span itself.
         var newValue = valueFactory(ByteString.CopyFrom(key));
-        return AddOrUpdate(key, newValue) ? newValue : throw new InvalidOperationException("Failed to add or update value.");
+        while (!TryAdd(key, newValue))
+        {
+            if (TryGetValue(key, out existingValue))
+                return existingValue;
+        }
+        return newValue;
     }
 
     /// <summary>
