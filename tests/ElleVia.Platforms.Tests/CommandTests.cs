@@ -110,6 +110,15 @@ public class CommandTests
     }
 
     [Fact]
+    public void Os_command_with_much_error_output_finishes()
+    {
+        var run = Task.Run(() => ObvitiaCMD.Execute<char>("/cmd seq 50000 1>&2; echo done"));
+
+        Assert.True(run.Wait(10_000), "the command did not finish");
+        Assert.True(run.Result);
+    }
+
+    [Fact]
     public void Unknown_command_is_reported_as_not_run()
     {
         Assert.False(ObvitiaCMD.Execute<char>("no such command"));

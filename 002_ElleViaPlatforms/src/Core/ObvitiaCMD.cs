@@ -128,8 +128,9 @@ namespace ElleVia.Platforms.Core
                 };
 
                 using Process? process = Process.Start(startInfo);
+                var errorTask = process?.StandardError.ReadToEndAsync();
                 string? output = process?.StandardOutput.ReadToEnd();
-                string? error = process?.StandardError.ReadToEnd();
+                string? error = errorTask?.Result;
                 process?.WaitForExit();
 
                 if (!string.IsNullOrEmpty(output)) Console.Write(output);
