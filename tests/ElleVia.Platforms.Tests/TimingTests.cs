@@ -65,6 +65,19 @@ public class TimingTests
     }
 
     [Fact]
+    public void Interval_cleared_before_it_is_due_never_fires()
+    {
+        Obvitia.CMD("sa");
+        var fired = 0;
+
+        var interval = Time.SetInterval(() => Interlocked.Increment(ref fired), 50);
+        interval.IsRunning = false;
+        Thread.Sleep(300);
+
+        Assert.Equal(0, Volatile.Read(ref fired));
+    }
+
+    [Fact]
     public void Timer_timeout_and_interval_fire()
     {
         using var timeout = new ManualResetEventSlim();

@@ -75,7 +75,8 @@ namespace ElleVia.Platforms.Pool
         }
 
         /// <summary>
-        /// Clearing this lets the current run finish, but schedules no further run.
+        /// Clearing this lets the current run finish, but no further run fires, even one already
+        /// scheduled.
         /// </summary>
         public bool IsRunning { get; set; } = true;
 
@@ -90,6 +91,8 @@ namespace ElleVia.Platforms.Pool
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
         protected override void ExecuteEvent()
         {
+            if (!IsRunning) return;
+
             if (Precondition())
             {
                 // Exceptions are logged and swallowed, so a failing callback still keeps
