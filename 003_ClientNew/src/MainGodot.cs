@@ -193,9 +193,9 @@ public partial class MainGodot : Control
             bool isAnyTFieldNode = ChatTextField.gI() != null && ChatTextField.gI().isShow || TField.currentTField != null;
 
             // Khi giữ Shift ngoài ô nhập: bỏ qua phím mũi tên và WASD
-            if (isShiftDown && !isAnyTFieldNode)
+            if (isShiftDown && !isAnyTFieldNode && keyEvent.Pressed)
             {
-                // Returning here drops both the press and the release of these keys.
+                // Returning here drops only the press of these keys; releases still pass through.
                 if (keycode == Key.Up || keycode == Key.Down || keycode == Key.Left || keycode == Key.Right ||
                     keycode == Key.A || keycode == Key.D || keycode == Key.W || keycode == Key.S)
                 {

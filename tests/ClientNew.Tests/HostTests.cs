@@ -60,6 +60,10 @@ public class HostTests(ClientHarness client)
         Assert.Equal(-1, GameCanvas.keyAsciiPress);
         Key(Godot.Key.Up, pressed: false);
         Assert.DoesNotContain(-1, GameCanvas.keyHold);
+        // A key held before Shift went down is still let go.
+        Key(Godot.Key.Up);
+        Key(Godot.Key.Up, shift: true, pressed: false);
+        Assert.DoesNotContain(-1, GameCanvas.keyHold);
 
         // In a text field the typed character wins; outside, it does for characters past 'z'.
         TField.currentTField = new TField();
