@@ -14,7 +14,7 @@ public class LocalizationTests(ClientHarness client)
          "templates": {
            "5": {"v": 1, "vi": "Chào {0}", "en": "Hello {0}", "params": ["raw"]},
            "7": {"vi": "{0}/{1}", "en": "{0}/{1}", "params": ["NUMBER", "bogus"]}},
-         "buttons": {"3": {"v": 2, "vi": "Mở", "en": "Open", "key": "open"}},
+         "buttons": {"3": {"v": 2, "vi": "Mở", "en": "Open", "key": "open"}, "4": {"vi": "Đi {a}", "en": "Go {a}"}},
          "rules": {"ui": {"Xin chào": "Hi"}}}
         """;
 
@@ -32,6 +32,8 @@ public class LocalizationTests(ClientHarness client)
             Assert.Equal("Hello Ana", LocalizationBridge.Resolve("@tpl:5|Ana"));
             Assert.Equal("!Open", LocalizationBridge.Resolve("!@btn:open"));
             Assert.Equal("Open", LocalizationBridge.Resolve("@btn:3"));
+            // A label whose braces are no placeholder is shown as stored.
+            Assert.Equal("Go {a}", LocalizationBridge.Resolve("@btn:4|x"));
             Assert.Equal("-2.500", LocalizationBridge.Resolve("@num:-2500"));
             Assert.Equal("x", LocalizationBridge.Resolve("@num:x"));
             Assert.Equal("hard", LocalizationBridge.Resolve("@lvl:2"));

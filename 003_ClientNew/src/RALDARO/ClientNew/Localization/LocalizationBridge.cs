@@ -1438,7 +1438,8 @@ namespace RALDARO.ClientNew.Localization
                                     var args = new List<string>();
                                     for (int p = 1; p < tokens.Length; p++)
                                         args.Add(ResolveParam(tokens[p]));
-                                    return prefix + FormatSafely(btnRaw, args);
+                                    try { return prefix + FormatSafely(btnRaw, args); }
+                                    catch (FormatException) { return prefix + btnRaw; }
                                 }
                             }
                             return prefix + btnRaw;
