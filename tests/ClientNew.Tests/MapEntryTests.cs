@@ -52,6 +52,29 @@ public class MapEntryTests(ClientHarness client)
     }
 
     [Fact]
+    public void WithLowGraphicsANewMapDropsTheLastMapsEffects()
+    {
+        var saved = GameCanvas.currentScreen;
+        GameCanvas.lowGraphic = true;
+        TileMap.mapID = 1;
+        EffecMn.vEff.removeAllElements();
+        EffecMn.addEff(new Effect(1, 0, 0, 0, 0, 0) { isMapStaticEff = true });
+        try
+        {
+            client.Feed(-80, ClientHarness.Payload(m => m.writeShort(700).writeShort(200)
+                .writeShort(0).writeShort(0).writeShort(0).writeShort(0).writeShort(0).writeShort(0)
+                .writeShort(1).writeUTF("eff").writeUTF("8.1.10.20.2").writeByte(0).writeByte(0)));
+
+            Assert.Equal([8], Enumerable.Range(0, EffecMn.vEff.size()).Select(i => ((Effect)EffecMn.vEff.elementAt(i)).effId));
+        }
+        finally
+        {
+            GameCanvas.lowGraphic = false;
+            GameCanvas.currentScreen = saved;
+        }
+    }
+
+    [Fact]
     public void CatalogsFillMapNamesTemplatesAndItemOptionsAndTheItemCatalogIsSaved()
     {
         TileMap.mapID = 1;

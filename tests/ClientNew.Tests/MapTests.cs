@@ -160,7 +160,7 @@ public class MapTests(ClientHarness client)
     }
 
     [Fact]
-    public void MapEffectsWithFiveOrEightFieldsDoNotStopThePatch()
+    public void MapEffectsWithFiveEightOrSixteenFieldsDoNotStopThePatch()
     {
         try
         {
@@ -168,8 +168,12 @@ public class MapTests(ClientHarness client)
             TileMap.mapID = 22;
             TileMap.currClimate = null;
             EffecMn.vEff.removeAllElements();
-            client.Feed(-30, MapPatch(22, [("eff", "8.1.10.20.2"), ("eff", "9.1.10.20.-1.1.0.3"), ("climate", "cold")], 0));
-            Assert.Equal([8, 9], Enumerable.Range(0, EffecMn.vEff.size()).Select(i => ((Effect)EffecMn.vEff.elementAt(i)).effId));
+            client.Feed(-30, MapPatch(22, [("eff", "8.1.10.20.2"), ("eff", "9.1.10.20.-1.1.0.3"),
+                ("eff", "10.1.10.20.-1.1.0.3.5.0.0.0.0.0.0.2"), ("climate", "cold")], 0));
+            Assert.Equal([8, 9, 10], Enumerable.Range(0, EffecMn.vEff.size()).Select(i => ((Effect)EffecMn.vEff.elementAt(i)).effId));
+            // Sixteen fields are the older layout, whose last field is the trans.
+            var legacy = (Effect)EffecMn.vEff.elementAt(2);
+            Assert.Equal((true, 2), (legacy.enabled, legacy.trans));
             Assert.Equal("cold", TileMap.currClimate);
         }
         // The map the patch was for is no longer loaded for the tests after this one.

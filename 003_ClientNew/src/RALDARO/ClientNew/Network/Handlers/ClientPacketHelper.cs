@@ -1099,6 +1099,24 @@ public static class ClientPacketHelper
                 BgItem.clearHashTable();
             BgItem.vKeysNew.removeAllElements();
 
+            // Effects, weather flags and sky settings are reset before the key/value loop, on both
+            // graphics paths, so each map's settings start from the same defaults.
+            BackgroudEffect.isFog = false;
+            BackgroudEffect.nCloud = 0;
+            EffecMn.vEff.removeAllElements();
+            BackgroudEffect.clearAll();
+            Effect.newEff.removeAllElements();
+            Effect.ClearPendingEffectReloads();
+            TileMap.allowFlood = true;
+            Sound.sTopSoundBG(SoundMn.RAIN);
+            GameCanvas.customSkyColor = -1;
+            GameCanvas.customBgLayersStr = null;
+            GameCanvas.isNightSky = false;
+            GameCanvas.isBoltEff = false;
+            GameCanvas.boltActive = false;
+            GameCanvas.lightningStrikesRemaining = 0;
+            GameCanvas.lightningTimer = 0;
+
             // ---- Background items (high graphics) ----
             if (!GameCanvas.lowGraphic || TileMap.isVoDaiMap() || TileMap.mapID is 45 or 46 or 47 or 48)
             {
@@ -1215,24 +1233,6 @@ public static class ClientPacketHelper
                         i--;
                     }
                 }
-
-                // Effects, weather flags and sky settings are reset before the key/value loop, so
-                // each map's settings start from the same defaults.
-                BackgroudEffect.isFog = false;
-                BackgroudEffect.nCloud = 0;
-                EffecMn.vEff.removeAllElements();
-                BackgroudEffect.clearAll();
-                Effect.newEff.removeAllElements();
-                Effect.ClearPendingEffectReloads();
-                TileMap.allowFlood = true;
-                Sound.sTopSoundBG(SoundMn.RAIN);
-                GameCanvas.customSkyColor = -1;
-                GameCanvas.customBgLayersStr = null;
-                GameCanvas.isNightSky = false;
-                GameCanvas.isBoltEff = false;
-                GameCanvas.boltActive = false;
-                GameCanvas.lightningStrikesRemaining = 0;
-                GameCanvas.lightningTimer = 0;
 
                 short kvCount = packet.Read<short>();
                 for (int i = 0; i < kvCount; i++)
@@ -1367,8 +1367,11 @@ public static class ClientPacketHelper
             else if (p.Length == 16)
             {
                 // Tương thích ngược
-                if (eff.enabled && int.TryParse(p[15], out int legacyTrans) && legacyTrans > 1)
+                if (int.TryParse(p[15], out int legacyTrans) && legacyTrans > 1)
+                {
+                    eff.enabled = true;
                     eff.trans = legacyTrans;
+                }
             }
             EffecMn.addEff(eff);
             return;
