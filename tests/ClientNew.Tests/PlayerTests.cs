@@ -124,6 +124,12 @@ public class PlayerTests(ClientHarness client)
         Assert.Equal(3, Char.companionMaxSlots);
         Assert.True(GameCanvas.panel.isShow && GameCanvas.panel.type == Panel.TYPE_PET_MAIN);
 
+        // A stranger whose name holds the companion's is not taken for it.
+        OtherInMap(79).cName = "Allyson";
+        client.Feed(-30, ClientHarness.Payload(m => m.writeByte(14).writeInt(79).writeLong(500).writeByte(0)
+            .writeLong(900).writeLong(10).writeLong(20).writeLong(99999)));
+        Assert.Equal(1000, Char.companionParty[0].exp);
+
         client.Feed(-109, ClientHarness.Payload(m => m.writeLong(1000).writeLong(2000).writeLong(30).writeLong(40).writeInt(5)));
         Assert.Equal((1000L, 2000L, 30L, 40L, 5), (pet.cHPGoc, pet.cMPGoc, pet.cDamGoc, pet.cDefGoc, pet.cCriticalGoc));
 

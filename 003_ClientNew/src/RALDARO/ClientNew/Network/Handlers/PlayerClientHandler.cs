@@ -2152,9 +2152,7 @@ public class PlayerClientHandler
                             var compName = (comp.name ?? "").TrimStart('$', '#').Trim();
                             if (!string.IsNullOrEmpty(charName) && !string.IsNullOrEmpty(compName))
                             {
-                                if (string.Equals(charName, compName, StringComparison.OrdinalIgnoreCase) ||
-                                    charName.Contains(compName, StringComparison.OrdinalIgnoreCase) ||
-                                    compName.Contains(charName, StringComparison.OrdinalIgnoreCase))
+                                if (string.Equals(charName, compName, StringComparison.OrdinalIgnoreCase))
                                 {
                                     comp.exp = ch.cExp;
                                     comp.level = ch.clevel;

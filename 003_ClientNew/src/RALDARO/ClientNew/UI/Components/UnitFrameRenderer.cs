@@ -65,12 +65,9 @@ public static class UnitFrameRenderer
                 string cleanSlotName = (slot.name ?? "").TrimStart('$', '#').Trim();
                 if (!string.IsNullOrEmpty(cleanTargetName) && !string.IsNullOrEmpty(cleanSlotName))
                 {
+                    // Names match only when they are equal, ignoring case. The first matching slot
+                    // in party order wins.
                     bool isMatch = string.Equals(cleanTargetName, cleanSlotName, StringComparison.OrdinalIgnoreCase);
-                    // Names also match when either contains the other, ignoring case, so a short
-                    // slot name can claim a longer target name. The first matching slot in party
-                    // order wins.
-                    if (!isMatch && cleanTargetName.Contains(cleanSlotName, StringComparison.OrdinalIgnoreCase)) isMatch = true;
-                    if (!isMatch && cleanSlotName.Contains(cleanTargetName, StringComparison.OrdinalIgnoreCase)) isMatch = true;
 
                     if (isMatch)
                     {
