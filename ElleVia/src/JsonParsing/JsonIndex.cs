@@ -6,19 +6,18 @@ using ElleVia.Extensions;
 namespace JsonParsing;
 
 /// <summary>
-/// Nodes live in one flat array and form a tree through indices: Value6 is the parent, Value7 the
-/// first child, Value8 the next sibling, and -1 means none. Value1/Value2 hold the key offset and
-/// length, Value3/Value4 the value offset and length, Value5 the kind, and Value9 marks a removed
-/// node. All offsets refer to the span given to Parse, so later calls must pass that same buffer.
+/// Nodes live in one flat array and form a tree through the indices Parent, FirstChild and
+/// NextSibling, where -1 means none. All offsets refer to the span given to Parse, so later calls
+/// must pass that same buffer.
 /// </summary>
 [System.Reflection.DefaultMember("Item")]
 internal sealed class JsonIndex
 {
     /// <summary>
     /// Nodes are never moved, so an index stays valid until the next Parse or Clear. Removed nodes
-    /// remain in place, flagged in Value9.
+    /// remain in place, flagged in IsRemoved.
     /// </summary>
-    private PacketHeader[] _nodes = new PacketHeader[32];
+    private JsonIndexNode[] _nodes = new JsonIndexNode[32];
     private int _removedCount;
     /// <summary>
     /// For example, 26 removed out of 100 nodes is above 0.25, so ReplaceValue sets the pending
@@ -36,7 +35,7 @@ internal sealed class JsonIndex
     private void SetCompactionPending(bool value) => _compactionPending = value;
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public PacketHeader GetNode(int index) => _nodes[index];
+    public JsonIndexNode GetNode(int index) => _nodes[index];
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void Clear()
@@ -69,34 +68,34 @@ internal sealed class JsonIndex
         }
 
         // The root is always index 0, which is where FindPath starts. It has no key and no parent.
-        var rootIdx = AddNode(new PacketHeader { Value1 = -1, Value2 = 0, Value3 = start, Value5 = rootType, Value6 = -1, Value7 = -1, Value8 = -1 });
+        var rootIdx = AddNode(new JsonIndexNode { KeyOffset = -1, KeyLength = 0, ValueOffset = start, Kind = rootType, Parent = -1, FirstChild = -1, NextSibling = -1 });
         int next;
         int end;
         if (rootType == 0) next = ParseObject(span, start, rootIdx, out end);
         else next = ParseArray(span, start, rootIdx, out end);
-        _nodes[rootIdx].Value7 = next;
-        _nodes[rootIdx].Value4 = end - start;
+        _nodes[rootIdx].FirstChild = next;
+        _nodes[rootIdx].ValueLength = end - start;
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void ExpandNode(ReadOnlySpan<byte> span, int index)
     {
         var item = _nodes[index];
-        // Value7 == -1 on a container means an empty container or one reset by ReplaceValue. It is
-        // parsed again from Value3 in the current span.
-        if (item.Value7 != -1 || item.Value9) return; // Already parsed or tombstoned
-        if (item.Value5 != 0 && item.Value5 != 1) return; // Only objects and arrays can have children lazily
+        // FirstChild == -1 on a container means an empty container or one reset by ReplaceValue. It is
+        // parsed again from ValueOffset in the current span.
+        if (item.FirstChild != -1 || item.IsRemoved) return; // Already parsed or tombstoned
+        if (item.Kind != 0 && item.Kind != 1) return; // Only objects and arrays can have children lazily
 
         int next;
         int end;
-        if (item.Value5 == 0) next = ParseObject(span, item.Value3, index, out end);
-        else next = ParseArray(span, item.Value3, index, out end);
+        if (item.Kind == 0) next = ParseObject(span, item.ValueOffset, index, out end);
+        else next = ParseArray(span, item.ValueOffset, index, out end);
 
-        _nodes[index].Value7 = next;
+        _nodes[index].FirstChild = next;
         // A length already set by ReplaceValue is kept.
-        if (_nodes[index].Value4 == 0)
+        if (_nodes[index].ValueLength == 0)
         {
-            _nodes[index].Value4 = end - item.Value3;
+            _nodes[index].ValueLength = end - item.ValueOffset;
         }
     }
 
@@ -126,12 +125,12 @@ internal sealed class JsonIndex
             var part = path.Slice(start, end - start);
 
             var item = _nodes[parentIndex];
-            if (item.Value9)
+            if (item.IsRemoved)
                 return -1;
 
-            if (item.Value7 == -1)
+            if (item.FirstChild == -1)
             {
-                if (item.Value5 == 0 || item.Value5 == 1)
+                if (item.Kind == 0 || item.Kind == 1)
                 {
                     ExpandNode(span, parentIndex);
                     // item is a copy, so it must be re-read after ExpandNode writes to the array.
@@ -143,14 +142,14 @@ internal sealed class JsonIndex
 
             // Removed elements are not counted as positions. A non-numeric part on an array
             // matches neither branch and fails the lookup.
-            if (item.Value5 == 1 && JsonExtensions.TryParseIndex(part, out var arrIndex))
+            if (item.Kind == 1 && JsonExtensions.TryParseIndex(part, out var arrIndex))
             {
                 var iter = 0;
-                var elem = item.Value7;
+                var elem = item.FirstChild;
                 while (elem != -1)
                 {
                     var e = _nodes[elem];
-                    if (!e.Value9)
+                    if (!e.IsRemoved)
                     {
                         if (iter == arrIndex)
                         {
@@ -159,18 +158,18 @@ internal sealed class JsonIndex
                         }
                         iter++;
                     }
-                    elem = e.Value8;
+                    elem = e.NextSibling;
                 }
             }
-            else if (item.Value5 == 0)
+            else if (item.Kind == 0)
             {
-                var prop = item.Value7;
+                var prop = item.FirstChild;
                 while (prop != -1)
                 {
                     var e = _nodes[prop];
-                    if (!e.Value9)
+                    if (!e.IsRemoved)
                     {
-                        var keySpan = span.Slice(e.Value1, e.Value2);
+                        var keySpan = span.Slice(e.KeyOffset, e.KeyLength);
                         // Keys are compared as the raw bytes between the quotes, with escapes not
                         // decoded.
                         if (ElleVia.Memory.Buffer.Equals<byte>(keySpan, part, false))
@@ -179,7 +178,7 @@ internal sealed class JsonIndex
                             break;
                         }
                     }
-                    prop = e.Value8;
+                    prop = e.NextSibling;
                 }
             }
 
@@ -198,28 +197,28 @@ internal sealed class JsonIndex
         if (shiftBy == 0) return;
         for (var i = 0; i < this.GetCount(); i++)
         {
-            if (_nodes[i].Value9) continue;
+            if (_nodes[i].IsRemoved) continue;
 
-            if (_nodes[i].Value1 > offset)
-                _nodes[i].Value1 += shiftBy;
+            if (_nodes[i].KeyOffset > offset)
+                _nodes[i].KeyOffset += shiftBy;
 
-            if (_nodes[i].Value3 > offset)
-                _nodes[i].Value3 += shiftBy;
+            if (_nodes[i].ValueOffset > offset)
+                _nodes[i].ValueOffset += shiftBy;
             // A container holding the edited bytes grows or shrinks with them.
-            else if (_nodes[i].Value3 < offset && _nodes[i].Value3 + _nodes[i].Value4 > offset)
-                _nodes[i].Value4 += shiftBy;
+            else if (_nodes[i].ValueOffset < offset && _nodes[i].ValueOffset + _nodes[i].ValueLength > offset)
+                _nodes[i].ValueLength += shiftBy;
         }
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public void ReplaceValue(int index, int length, byte type)
     {
-        var oldChild = _nodes[index].Value7;
+        var oldChild = _nodes[index].FirstChild;
         Tombstone(oldChild);
 
-        _nodes[index].Value7 = -1;
-        _nodes[index].Value4 = length;
-        _nodes[index].Value5 = type;
+        _nodes[index].FirstChild = -1;
+        _nodes[index].ValueLength = length;
+        _nodes[index].Kind = type;
 
         if (this.GetCount() > 0 && (double)_removedCount / this.GetCount() > CompactionThreshold)
         {
@@ -301,45 +300,45 @@ internal sealed class JsonIndex
 
             // The node is added before its children, so a parent's index is always lower than its
             // children's. Siblings are linked in document order through prev.
-            var idx = AddNode(new PacketHeader
+            var idx = AddNode(new JsonIndexNode
             {
-                Value1 = keyStart,
-                Value2 = keyLen,
-                Value3 = off,
-                Value5 = valType,
-                Value6 = parentIndex,
-                Value7 = -1,
-                Value8 = -1
+                KeyOffset = keyStart,
+                KeyLength = keyLen,
+                ValueOffset = off,
+                Kind = valType,
+                Parent = parentIndex,
+                FirstChild = -1,
+                NextSibling = -1
             });
 
             if (first == -1) first = idx;
-            if (prev != -1) _nodes[prev].Value8 = idx;
+            if (prev != -1) _nodes[prev].NextSibling = idx;
             prev = idx;
 
             int end;
             if (valType == 0)
             {
                 var child = ParseObject(span, off, idx, out end);
-                _nodes[idx].Value7 = child;
+                _nodes[idx].FirstChild = child;
             }
             else if (valType == 1)
             {
                 var child = ParseArray(span, off, idx, out end);
-                _nodes[idx].Value7 = child;
+                _nodes[idx].FirstChild = child;
             }
             else
             {
                 JsonExtensions.SkipValue(span, off, out var valueEnd);
                 // primitive; its child index stays -1.
                 var valueLen = valueEnd - off;
-                _nodes[idx].Value4 = valueLen;
+                _nodes[idx].ValueLength = valueLen;
                 off = valueEnd;
                 continue;
             }
 
             // The container length runs from its opening bracket to one past the closing one; for
             // {"a":1} at 5, end 12 gives 7.
-            _nodes[idx].Value4 = end - off;
+            _nodes[idx].ValueLength = end - off;
             off = end;
         }
 
@@ -375,42 +374,42 @@ internal sealed class JsonIndex
             var valType = GetKindAt(span, off);
 
             // Array elements have no key.
-            var idx = AddNode(new PacketHeader
+            var idx = AddNode(new JsonIndexNode
             {
-                Value1 = -1,
-                Value2 = 0,
-                Value3 = off,
-                Value5 = valType,
-                Value6 = parentIndex,
-                Value7 = -1,
-                Value8 = -1
+                KeyOffset = -1,
+                KeyLength = 0,
+                ValueOffset = off,
+                Kind = valType,
+                Parent = parentIndex,
+                FirstChild = -1,
+                NextSibling = -1
             });
 
             if (first == -1) first = idx;
-            if (prev != -1) _nodes[prev].Value8 = idx;
+            if (prev != -1) _nodes[prev].NextSibling = idx;
             prev = idx;
 
             int end;
             if (valType == 0)
             {
                 var child = ParseObject(span, off, idx, out end);
-                _nodes[idx].Value7 = child;
+                _nodes[idx].FirstChild = child;
             }
             else if (valType == 1)
             {
                 var child = ParseArray(span, off, idx, out end);
-                _nodes[idx].Value7 = child;
+                _nodes[idx].FirstChild = child;
             }
             else
             {
                 JsonExtensions.SkipValue(span, off, out var valueEnd);
                 var valueLen = valueEnd - off;
-                _nodes[idx].Value4 = valueLen;
+                _nodes[idx].ValueLength = valueLen;
                 off = valueEnd;
                 continue;
             }
 
-            _nodes[idx].Value4 = end - off;
+            _nodes[idx].ValueLength = end - off;
             off = end;
         }
 
@@ -439,18 +438,18 @@ internal sealed class JsonIndex
         while (firstChild != -1)
         {
             ref var item = ref _nodes[firstChild];
-            if (!item.Value9)
+            if (!item.IsRemoved)
             {
-                item.Value9 = true;
+                item.IsRemoved = true;
                 _removedCount++;
-                Tombstone(item.Value7);
+                Tombstone(item.FirstChild);
             }
-            firstChild = item.Value8;
+            firstChild = item.NextSibling;
         }
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    private int AddNode(in PacketHeader item)
+    private int AddNode(in JsonIndexNode item)
     {
         if (this.GetCount() == _nodes.Length)
         {
@@ -470,12 +469,12 @@ internal sealed class JsonIndex
     public int CountChildren(int index)
     {
         var count = 0;
-        var child = _nodes[index].Value7;
+        var child = _nodes[index].FirstChild;
         while (child != -1)
         {
             var item = _nodes[child];
-            if (!item.Value9) count++;
-            child = item.Value8;
+            if (!item.IsRemoved) count++;
+            child = item.NextSibling;
         }
         return count;
     }

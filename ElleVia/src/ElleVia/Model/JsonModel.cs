@@ -164,9 +164,8 @@ public class JsonModel : PooledObject<JsonModel>
 
             var node = tape.GetNode(index);
 
-            // Node Value3 and Value4 are the value's byte offset and length in the buffer. The
-            // slice points into the buffer rather than copying it.
-            return span.Slice(node.Value3, node.Value4);
+            // The slice points into the buffer rather than copying it.
+            return span.Slice(node.ValueOffset, node.ValueLength);
         }
 
         return span.Find(path);
@@ -208,8 +207,8 @@ public class JsonModel : PooledObject<JsonModel>
             }
 
             var node = tape.GetNode(index);
-            tokenStart = node.Value3;
-            oldLength = node.Value4;
+            tokenStart = node.ValueOffset;
+            oldLength = node.ValueLength;
             tapeIndex = index;
         }
         else
@@ -389,10 +388,10 @@ public class JsonModel : PooledObject<JsonModel>
             }
 
             var node = tape.GetNode(tapeIndex);
-            offset = node.Value3;
-            length = node.Value4;
-            // Value5 holds the container kind, using the same 0/1 encoding as GetKind.
-            parent = node.Value5;
+            offset = node.ValueOffset;
+            length = node.ValueLength;
+            // Kind uses the same 0/1 encoding for containers as GetKind.
+            parent = node.Kind;
         }
         else
         {
@@ -718,8 +717,8 @@ public class JsonModel : PooledObject<JsonModel>
             }
 
             var node = tape.GetNode(tapeIndex);
-            offset = node.Value3;
-            parent = node.Value5;
+            offset = node.ValueOffset;
+            parent = node.Kind;
         }
         else
         {
