@@ -27,6 +27,7 @@ internal class FrameCodec : PooledObject<FrameCodec>
     
     private const long MaxPayloadLength = 64L * 1024 * 1024;
     public const byte FinBit = 0x80;
+    private const byte MaskBit = 0x80;
     public const byte ContinuationOpcode = 0x0;
     public const byte TextOpcode = 0x1;
     public const byte BinaryOpcode = 0x2;
@@ -51,17 +52,17 @@ internal class FrameCodec : PooledObject<FrameCodec>
         destination[position++] = (byte)(FinBit | opcode);
         if (payloadLen <= 125)
         {
-            destination[position++] = (byte)((masked ? FinBit : 0) | payloadLen);
+            destination[position++] = (byte)((masked ? MaskBit : 0) | payloadLen);
         }
         else if (payloadLen <= 65535)
         {
-            destination[position++] = (byte)((masked ? FinBit : 0) | 126);
+            destination[position++] = (byte)((masked ? MaskBit : 0) | 126);
             System.Buffers.Binary.BinaryPrimitives.WriteUInt16BigEndian(destination.Slice(position, 2), (ushort)payloadLen);
             position += 2;
         }
         else
         {
-            destination[position++] = (byte)((masked ? FinBit : 0) | 127);
+            destination[position++] = (byte)((masked ? MaskBit : 0) | 127);
             System.Buffers.Binary.BinaryPrimitives.WriteUInt64BigEndian(destination.Slice(position, 8), (ulong)payloadLen);
             position += 8;
         }

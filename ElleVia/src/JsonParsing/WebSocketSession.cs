@@ -22,7 +22,7 @@ namespace JsonParsing
 		private FrameCodec? _protocol;
 		internal readonly bool IsClient;
 
-		private readonly bool _clientFrame;
+		private readonly bool _expectMaskedFrames;
 		protected readonly IWebSocketHandler handler;
 
 		public bool IsWsConnected;
@@ -36,7 +36,7 @@ namespace JsonParsing
 			IsClient = sessionTransport is ClientTransport;
 			// Incoming frames must be masked exactly when this side is the server. Once connected,
 			// a frame whose Masked flag differs from this is closed with status 1002.
-			_clientFrame = !IsClient;
+			_expectMaskedFrames = !IsClient;
 			handler = impl;
 			GenerateKey();
 		}
@@ -48,26 +48,26 @@ namespace JsonParsing
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public long SendFrame<T>(ReadOnlySpan<T> buffer, byte opCode, int mask = 0)
+		public long SendFrame<T>(ReadOnlySpan<T> buffer, byte opCode, int closeCode = 0)
 			where T : unmanaged
 		{
 			// The pooled frame buffer is disposed when this method returns.
-			using var msg = GetMessageBuffer<T>(opCode, buffer, mask);
+			using var msg = GetMessageBuffer<T>(opCode, buffer, closeCode);
 			return _transport.Send<byte>((ReadOnlySpan<byte>)msg);
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		public bool SendFrameAsync<T>(ReadOnlySpan<T> buffer, byte opCode, int mask = 0)
+		public bool SendFrameAsync<T>(ReadOnlySpan<T> buffer, byte opCode, int closeCode = 0)
 			where T : unmanaged
 		{
-			using var msg = GetMessageBuffer<T>(opCode, buffer, mask);
+			using var msg = GetMessageBuffer<T>(opCode, buffer, closeCode);
 			{
 				return _transport.SendAsync<byte>((ReadOnlySpan<byte>)msg);
 			}
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private Buffer GetMessageBuffer<T>(byte opcode, ReadOnlySpan<T> buffer, int mask = 0)
+		private Buffer GetMessageBuffer<T>(byte opcode, ReadOnlySpan<T> buffer, int closeCode = 0)
 			where T : unmanaged
 		{
 			// Byte spans pass straight through. Char spans are first appended to a rented Buffer.
@@ -75,7 +75,7 @@ namespace JsonParsing
 			// payload.
 			if (typeof(T) == typeof(byte))
 				return GetMessageBuffer(opcode,
-					MemoryMarshal.AsBytes<T>(buffer), mask);
+					MemoryMarshal.AsBytes<T>(buffer), closeCode);
 
 			if (typeof(T) == typeof(char))
 				using (var msg = ObjectPool.Rent<Buffer>())
@@ -83,26 +83,26 @@ namespace JsonParsing
 					msg.Append<T>(buffer);
 					// WriteFrame copies the payload into a separate frame buffer, so the
 					// intermediate buffer can be returned here.
-					return GetMessageBuffer(opcode, (ReadOnlySpan<byte>)msg, mask);
+					return GetMessageBuffer(opcode, (ReadOnlySpan<byte>)msg, closeCode);
 				}
 
 			var span = MemoryMarshal.AsBytes(buffer);
-			return GetMessageBuffer(opcode, span, mask);
+			return GetMessageBuffer(opcode, span, closeCode);
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private Buffer GetMessageBuffer(byte opCode, ReadOnlySpan<byte> buffer, int mask = 0)
+		private Buffer GetMessageBuffer(byte opCode, ReadOnlySpan<byte> buffer, int closeCode = 0)
 		{
-			// Only the low four bits are the opcode, so masked is true for a close frame (8) even
+			// Only the low four bits are the opcode, so isClose is true for a close frame (8) even
 			// with FIN set.
-			var masked = (opCode & 0x0F) == 8;
-			var bufferSize = FrameCodec.GetFrameSize(buffer.Length, masked, IsClient);
+			var isClose = (opCode & 0x0F) == FrameCodec.CloseOpcode;
+			var bufferSize = FrameCodec.GetFrameSize(buffer.Length, isClose, IsClient);
 			var dataFrame = ObjectPool.Rent<Buffer>();
 			// Size the buffer to the upper bound first, then shrink it to the bytes WriteFrame
 			// actually wrote.
 			dataFrame.Resize(bufferSize);
 			var actualSize = FrameCodec.WriteFrame(opCode, IsClient, maskKey, buffer,
-				dataFrame.Data.AsSpan(0, bufferSize), mask);
+				dataFrame.Data.AsSpan(0, bufferSize), closeCode);
 			dataFrame.Resize(actualSize);
 			return dataFrame;
 		}
@@ -126,7 +126,7 @@ namespace JsonParsing
 				buffer = [];
 
 				// The masking rule is enforced only after the connection is marked connected.
-				if (IsWsConnected && dataFrame.Masked != _clientFrame)
+				if (IsWsConnected && dataFrame.Masked != _expectMaskedFrames)
 				{
 					handler.OnWsClose(null!, 0, 0, 1002);
 					_protocol.DisposeBuffers();
@@ -212,7 +212,7 @@ namespace JsonParsing
 			var source = _protocol.ReceiveBuffer.AsSpan(offset, size);
 			// Opcodes 3 to 7 and 0xB to 0xF are reserved. The frame is closed with 1002 and the
 			// buffered bytes are dropped.
-			if (frame.Opcode > 0xA || frame.Opcode is >= 0x3 and <= 0x7)
+			if (frame.Opcode > FrameCodec.PongOpcode || frame.Opcode is >= 0x3 and <= 0x7)
 			{
 				_protocol.ProtocolError = true;
 				_protocol.ReceiveBuffer?.Resize(0);
@@ -221,7 +221,7 @@ namespace JsonParsing
 			}
 
 
-			if (frame.Opcode == 0x0)
+			if (frame.Opcode == FrameCodec.ContinuationOpcode)
 			{
 				// The handler gets the whole message only when the final fragment arrives. The
 				// message is disposed right after the callback, so the handler must not keep the
@@ -238,8 +238,8 @@ namespace JsonParsing
 			switch (frame.Opcode)
 			{
 				// Only 8, 9 and 0xA reach this case, because higher opcodes were rejected above.
-				case >= 0x8:
-					TfConActual(frame);
+				case >= FrameCodec.CloseOpcode:
+					HandleControlFrame(frame);
 					return;
 				default:
 					// A final text or binary frame is delivered straight from the receive buffer
@@ -253,20 +253,20 @@ namespace JsonParsing
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
-		private void TfConActual(FrameCodec.FrameHeader frame)
+		private void HandleControlFrame(FrameCodec.FrameHeader frame)
 		{
 			var size = (int)frame.PayloadLength;
 			var source = _protocol.ReceiveBuffer.Data;
 			var offset = frame.PayloadOffset;
 			switch (frame.Opcode)
 			{
-				case 0x9:
+				case FrameCodec.PingOpcode:
 					handler.OnWsPing(source, offset, size);
 					break;
-				case 0xA:
+				case FrameCodec.PongOpcode:
 					handler.OnWsPong(source, offset, size);
 					break;
-				case 0x8:
+				case FrameCodec.CloseOpcode:
 					var status = 1000;
 
 					// A payload shorter than 2 bytes carries no status, so 1000 is reported, and a

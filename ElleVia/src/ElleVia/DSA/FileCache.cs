@@ -736,7 +736,7 @@ public class FileCache : IDisposable
     }
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    private bool RemoveFile(string watchPath, string rawFullPath)
+    private bool RemoveFile(string watchPath, string cacheKey)
     {
         lock (_dictionaryLock)
         {
@@ -744,12 +744,12 @@ public class FileCache : IDisposable
             {
                 if (_fileToKeysMap.TryGetValue<char>(watchPath, out var set))
                 {
-                    // The second argument is the cache key, as OnFileDeleted passes it, and the
-                    // key set holds cache keys.
-                    set.Remove(rawFullPath);
+                    // cacheKey is the key OnFileDeleted and OnFileRenamed pass, and the key set
+                    // holds cache keys.
+                    set.Remove(cacheKey);
                 }
 
-                return Remove(rawFullPath.AsSpan());
+                return Remove(cacheKey.AsSpan());
             }
             catch (Exception)
             {
@@ -1026,13 +1026,12 @@ public class FileCache : IDisposable
             string normalizedPath = fullPath.Replace('\\', '/').TrimEnd('/');
             // rawDirectory must be in Normalize form (forward slashes, no trailing slash) so it
             // matches the normalized full path. InsertPath stores it that way.
-            string rawDir = rawDirectory;
             string cachePrefix = prefix.TrimEnd('/');
             // Maps a disk path to a cache key by swapping the directory for the prefix. For
             // example, directory "C:/site/www", prefix "/static/", file "C:\site\www\css\a.css"
             // gives "C:/site/www/css/a.css" and then "/static/css/a.css". With prefix "/" the
             // result is "/css/a.css".
-            string relative = normalizedPath.Replace(rawDir, cachePrefix);
+            string relative = normalizedPath.Replace(rawDirectory, cachePrefix);
             return relative.StartsWith('/') ? relative : "/" + relative;
         }
     }

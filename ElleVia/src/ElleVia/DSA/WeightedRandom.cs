@@ -73,8 +73,8 @@ namespace ElleVia.DSA
                 throw new InvalidOperationException("RandomCollection is empty.");
 
             // The draw falls in [0, total), scaled from NextDouble.
-            double totalWeight = rand.NextDouble() * this.totalWeight;
-            int index = cumulativeWeights.BinarySearch(totalWeight);
+            double draw = rand.NextDouble() * this.totalWeight;
+            int index = cumulativeWeights.BinarySearch(draw);
 
             // A miss gives the complement of the first larger total, and that item is picked. An
             // exact hit lies on a boundary and belongs to the next item. With totals 2, 5 and 10,

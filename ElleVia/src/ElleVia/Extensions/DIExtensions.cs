@@ -114,7 +114,7 @@ public static class DIExtensions
         var parameters = ctor.GetParameters();
         if (parameters.Length == 0)
         {
-            InstanceHolder<TService>.Instance = ParameterlessFactory<TImplementation>.Invoke2();
+            InstanceHolder<TService>.Instance = ParameterlessFactory<TImplementation>.Create();
             return;
         }
         var callExpressions = parameters.Select(p => { return Expression.Call(GetModelIMethod.MakeGenericMethod(p.ParameterType)); });
@@ -150,7 +150,7 @@ public static class DIExtensions
         var parameters = ctor.GetParameters();
         if (parameters.Length == 0)
         {
-            FactoryHolder<TService>.Factory = ParameterlessFactory<TImplementation>.Invoke2;
+            FactoryHolder<TService>.Factory = ParameterlessFactory<TImplementation>.Create;
             return;
         }
         var callExpressions = parameters.Select(p =>
@@ -228,6 +228,6 @@ public static class DIExtensions
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static T Invoke2() => Factory();
+        public static T Create() => Factory();
     }
 }

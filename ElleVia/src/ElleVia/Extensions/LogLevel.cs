@@ -32,7 +32,7 @@ namespace ElleVia.Extensions
         /// </summary>
         FATAL,
 
-        // The same levels under the names Obvitia (002) logs with.
+        // The same levels under the names Obvitia (ElleVia.Platforms) logs with.
         Info = INFO,
         Warn = WARN,
         Error = ERROR,

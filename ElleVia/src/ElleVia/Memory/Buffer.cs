@@ -1164,10 +1164,10 @@ public partial class Buffer : PooledObject<Buffer>, IBufferWriter<byte>
             if (aByte == bByte)
                 continue;
 
-            byte au = aByte is >= (byte)'A' and <= (byte)'Z' ? (byte)(aByte | 0x20) : aByte;
-            byte bu = bByte is >= (byte)'A' and <= (byte)'Z' ? (byte)(bByte | 0x20) : bByte;
+            byte aLower = aByte is >= (byte)'A' and <= (byte)'Z' ? (byte)(aByte | 0x20) : aByte;
+            byte bLower = bByte is >= (byte)'A' and <= (byte)'Z' ? (byte)(bByte | 0x20) : bByte;
 
-            if (au != bu)
+            if (aLower != bLower)
                 return false;
         }
 

@@ -24,7 +24,7 @@ public struct ByteRange(int offset, int length)
 /// <summary>
 /// A name and a value inside the Cache: one header line, or one cookie.
 /// </summary>
-public readonly struct CookiePair(ByteRange name, ByteRange value)
+public readonly struct NameValueRange(ByteRange name, ByteRange value)
 {
     public readonly ByteRange Name = name;
     public readonly ByteRange Value = value;

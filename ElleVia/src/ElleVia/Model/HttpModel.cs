@@ -61,7 +61,7 @@ public abstract class HttpModel<T> : PooledObject<T> where T : HttpModel<T>
     /// <summary>
     /// Number of header lines.
     /// </summary>
-    public int Headers => (int)(NameValueHeader.Size / Unsafe.SizeOf<CookiePair>());
+    public int Headers => (int)(NameValueHeader.Size / Unsafe.SizeOf<NameValueRange>());
 
     /// <summary>
     /// Set when received bytes are not a valid HTTP message; cleared by Clear.
@@ -80,7 +80,7 @@ public abstract class HttpModel<T> : PooledObject<T> where T : HttpModel<T>
             return false;
         }
 
-        var pair = NameValueHeader.Read<CookiePair>((long)index * Unsafe.SizeOf<CookiePair>());
+        var pair = NameValueHeader.Read<NameValueRange>((long)index * Unsafe.SizeOf<NameValueRange>());
         name = Slice(pair.Name);
         value = Slice(pair.Value);
         return true;
@@ -143,7 +143,7 @@ public abstract class HttpModel<T> : PooledObject<T> where T : HttpModel<T>
         Cache.Append(": "u8);
         var valueRange = AppendRange(value);
         Cache.Append("\r\n"u8);
-        NameValueHeader.Append(new CookiePair(nameRange, valueRange));
+        NameValueHeader.Append(new NameValueRange(nameRange, valueRange));
         return (T)this;
     }
 
@@ -169,7 +169,7 @@ public abstract class HttpModel<T> : PooledObject<T> where T : HttpModel<T>
 
         var at = _body.GetOffset() - 2;
         Cache.Write<byte>(at, line.AsReadOnlySpan(), false);
-        NameValueHeader.Append(new CookiePair(new ByteRange(at, nameLength), new ByteRange(at + valueOffset, valueLength)));
+        NameValueHeader.Append(new NameValueRange(new ByteRange(at, nameLength), new ByteRange(at + valueOffset, valueLength)));
         _body = new ByteRange(_body.GetOffset() + (int)line.Size, _body.GetLength());
         return (T)this;
     }
@@ -313,7 +313,7 @@ public abstract class HttpModel<T> : PooledObject<T> where T : HttpModel<T>
 
             var name = line.Slice(0, colon);
             var value = Buffer.Trim(line.Slice(colon + 1));
-            NameValueHeader.Append(new CookiePair(new ByteRange(pos, colon), new ByteRange(HttpModel.AbsoluteOffset(data, value), value.Length)));
+            NameValueHeader.Append(new NameValueRange(new ByteRange(pos, colon), new ByteRange(HttpModel.AbsoluteOffset(data, value), value.Length)));
 
             if (Buffer.Equals<byte>(name, "Content-Length"u8, true))
             {

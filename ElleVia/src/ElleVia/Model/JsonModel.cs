@@ -98,7 +98,7 @@ public class JsonModel : PooledObject<JsonModel>
         jsonIndex.Parse(Cache.AsReadOnlySpan());
         // Parsing here bypasses the lazy threshold. The counter is set to the threshold so that,
         // if the parse yields no nodes, the next query reparses instead of scanning.
-        queryCount = 3;
+        queryCount = LazyBuildThreshold;
     }
 
     /// <summary>

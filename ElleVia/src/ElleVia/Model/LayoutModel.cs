@@ -96,12 +96,12 @@ public class LayoutModel : PooledObject
         for (uint fieldIndex = 0; fieldIndex < _totalFields; fieldIndex++)
         {
             // order: 12+(fieldIndex)*4
-            var ofstOfstIdx = GetBaseOffset() + HeaderSize + (int) fieldIndex * 4;
+            var offsetIndex = GetBaseOffset() + HeaderSize + (int) fieldIndex * 4;
 
             // remember that data block consists of (Length | Data) consecutive ranges
-            var ofstId = HeaderSize + (int) _totalFields * 4 + (int) fieldIndex * 4;
+            var fieldOffset = HeaderSize + (int) _totalFields * 4 + (int) fieldIndex * 4;
 
-            Buffer.Write(ofstOfstIdx, ofstId, true);
+            Buffer.Write(offsetIndex, fieldOffset, true);
         }
 
         // Initialize Length values to 0

@@ -131,8 +131,8 @@ public class ResponseModel : HttpModel<ResponseModel>, IRoutable
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
     public ResponseModel SetBegin<TProtocol>(int status, ReadOnlySpan<TProtocol> protocol) where TProtocol : unmanaged
     {
-        if (!StatusPhrases.TryGetValue(status, out var pharse)) pharse = UnknownStatusPhrase;
-        return protocol.IsEmpty ? this.SetBegin(status, (ReadOnlySpan<byte>)pharse, "HTTP/1.1"u8) : this.SetBegin(status, (ReadOnlySpan<byte>)pharse, protocol);
+        if (!StatusPhrases.TryGetValue(status, out var phrase)) phrase = UnknownStatusPhrase;
+        return protocol.IsEmpty ? this.SetBegin(status, (ReadOnlySpan<byte>)phrase, "HTTP/1.1"u8) : this.SetBegin(status, (ReadOnlySpan<byte>)phrase, protocol);
     }
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
     public ResponseModel SetBegin<TPhrase, TProtocol>(int status, ReadOnlySpan<TPhrase> statusPhrase, ReadOnlySpan<TProtocol> protocol) where TPhrase : unmanaged where TProtocol : unmanaged
@@ -147,11 +147,11 @@ public class ResponseModel : HttpModel<ResponseModel>, IRoutable
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
     public ResponseModel SetCookie<TName, TValue, TPath, TDomain>(ReadOnlySpan<TName> name, ReadOnlySpan<TValue> value, ReadOnlySpan<TPath> path = default, ReadOnlySpan<TDomain> domain = default, int maxAge = 86400, bool secure = true, bool strict = true, bool httpOnly = true) where TName : unmanaged where TValue : unmanaged where TPath : unmanaged where TDomain : unmanaged
     {
-        ByteRange headerNameSpan = new((int)this.Cache.Size, 0);
+        ByteRange headerNameRange = new((int)this.Cache.Size, 0);
         this.Cache.Append("Set-Cookie"u8);
-        headerNameSpan.SetLength((int)this.Cache.Size - headerNameSpan.GetOffset());
+        headerNameRange.SetLength((int)this.Cache.Size - headerNameRange.GetOffset());
         this.Cache.Append(": "u8);
-        ByteRange headerValueSpan = new((int)this.Cache.Size, 0);
+        ByteRange headerValueRange = new((int)this.Cache.Size, 0);
         this.Cache.Append(name);
         this.Cache.Append((byte)'=');
         this.Cache.Append(value);
@@ -170,9 +170,9 @@ public class ResponseModel : HttpModel<ResponseModel>, IRoutable
         if (secure) this.Cache.Append("; Secure"u8);
         if (strict) this.Cache.Append("; SameSite=Strict"u8);
         if (httpOnly) this.Cache.Append("; HttpOnly"u8);
-        headerValueSpan.SetLength((int)this.Cache.Size - headerValueSpan.GetOffset());
+        headerValueRange.SetLength((int)this.Cache.Size - headerValueRange.GetOffset());
         this.Cache.Append("\r\n"u8);
-        this.NameValueHeader.Append(new CookiePair(headerNameSpan, headerValueSpan));
+        this.NameValueHeader.Append(new NameValueRange(headerNameRange, headerValueRange));
         return this;
     }
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
@@ -249,7 +249,7 @@ public class ResponseModel : HttpModel<ResponseModel>, IRoutable
         var nameSlice = Buffer.Trim(nameSpan);
         if (nameSlice.IsEmpty) return;
         var cookieSlice = Buffer.Trim(cookieSpan);
-        this.NameValueCookie.Append(new CookiePair(new ByteRange(HttpModel.AbsoluteOffset(full, nameSlice), nameSlice.Length), new ByteRange(HttpModel.AbsoluteOffset(full, cookieSlice), cookieSlice.Length)));
+        this.NameValueCookie.Append(new NameValueRange(new ByteRange(HttpModel.AbsoluteOffset(full, nameSlice), nameSlice.Length), new ByteRange(HttpModel.AbsoluteOffset(full, cookieSlice), cookieSlice.Length)));
     }
     [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.AggressiveInlining)]
     protected override void OnHeaderParsed()

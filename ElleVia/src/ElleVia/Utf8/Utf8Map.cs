@@ -21,15 +21,15 @@ public class Utf8Map<T>(bool ignoreCase = false)
     /// </summary>
     private Dictionary<ByteString, T> map = null!;
     /// <summary>
-    /// This field gets its own A built with the same ignoreCase flag as _comparer, so keys match by
-    /// the same rule before and after freezing.
+    /// This field gets its own ByteStringComparer built with the same ignoreCase flag as _comparer,
+    /// so keys match by the same rule before and after freezing.
     /// </summary>
-    private ConcurrentDictionary<ByteString, T> tmap = new(new JsonParsing.A(ignoreCase));
+    private ConcurrentDictionary<ByteString, T> tmap = new(new JsonParsing.ByteStringComparer(ignoreCase));
     /// <summary>
     /// Kept apart from tmap because tmap is dropped on Freeze, and the frozen Dictionary still
     /// needs the same ignoreCase setting.
     /// </summary>
-    private readonly JsonParsing.A _comparer = new(ignoreCase);
+    private readonly JsonParsing.ByteStringComparer _comparer = new(ignoreCase);
 
     #region Alterative Methods
 
@@ -385,9 +385,8 @@ public class Utf8Map<T>(bool ignoreCase = false)
             return;
 
         // Copy the ConcurrentDictionary into a Dictionary for faster reads
-        var fz = new Dictionary<ByteString, T>(tmap, _comparer);
         // Built with _comparer so the ignoreCase setting survives the copy.
-        map = fz;
+        map = new Dictionary<ByteString, T>(tmap, _comparer);
         // From here on, writes go to a plain Dictionary, which does not allow a write to overlap
         // any other read or write.
         tmap = null!;

@@ -295,9 +295,6 @@ public class HttpsClient : SslClient
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
     public static long SendRequest(RequestModel request, Action<ResponseModel> onResponse, Action<string>? onError = null)
     {
-        Action<string>? @on_Error = onError;
-        Action<ResponseModel> @on_Response = onResponse;
-
         // A new client comes from the DI container on each call. The request is sent on that
         // client and never on a shared one.
         var client = DIExtensions.GetModelT<HttpsClient>();
@@ -306,7 +303,7 @@ public class HttpsClient : SslClient
         // invoked, and 0 bytes are reported.
         if (!client.Connect())
         {
-            @on_Error?.Invoke("Failed to connect to the server.");
+            onError?.Invoke("Failed to connect to the server.");
             return 0;
         }
 
@@ -314,7 +311,7 @@ public class HttpsClient : SslClient
         // disconnects after calling this, so the client is not reused.
         client.OnResponseError = (r, e) =>
         {
-            @on_Error?.Invoke(e);
+            onError?.Invoke(e);
         };
 
         // The client is single-use: after the first full response it disconnects in the finally
@@ -325,11 +322,11 @@ public class HttpsClient : SslClient
             // escaping into the receive path. If onError is null, the exception is swallowed.
             try
             {
-                @on_Response.Invoke(r);
+                onResponse.Invoke(r);
             }
             catch (Exception ex)
             {
-                @on_Error?.Invoke($"Error in response handler: {ex.Message}");
+                onError?.Invoke($"Error in response handler: {ex.Message}");
             }
             finally
             {

@@ -158,17 +158,17 @@ namespace ElleVia.NetCoreServer.Client
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]
 		public static long SendRequest(RequestModel request, Action<ResponseModel> onResponse, Action<string>? onError = null)
 		{
-			var tHTTP = DIExtensions.GetModelT<HttpClient>();
+			var client = DIExtensions.GetModelT<HttpClient>();
 
-			if (!tHTTP.Connect())
+			if (!client.Connect())
 			{
 				onError?.Invoke("Failed to connect to the server.");
 				return 0;
 			}
 
 			// The callbacks are set after Connect succeeds and before the request is sent.
-			tHTTP.OnResponseError = (x, err) => onError?.Invoke(err);
-			tHTTP.OnResponse = x =>
+			client.OnResponseError = (x, err) => onError?.Invoke(err);
+			client.OnResponse = x =>
 			{
 				try
 				{
@@ -180,10 +180,10 @@ namespace ElleVia.NetCoreServer.Client
 				}
 				finally
 				{
-					tHTTP.Disconnect();
+					client.Disconnect();
 				}
 			};
-			return tHTTP.SendRequest(request);
+			return client.SendRequest(request);
 		}
 
 		[MethodImpl(MethodImplOptions.AggressiveInlining)]

@@ -474,12 +474,12 @@ public class ClientTransport : SessionTransport
             Socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.TcpKeepAliveTime, SessionInfo.Options.OptionTcpKeepAliveTime);
         
         if (SessionInfo.Options.OptionTcpKeepAliveInterval >= 0)
-            Socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.BlockSource, SessionInfo.Options.OptionTcpKeepAliveInterval);
+            Socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.TcpKeepAliveInterval, SessionInfo.Options.OptionTcpKeepAliveInterval);
         
         if (SessionInfo.Options.OptionTcpKeepAliveRetryCount >= 0)
-            Socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.DontRoute, SessionInfo.Options.OptionTcpKeepAliveRetryCount);
+            Socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.TcpKeepAliveRetryCount, SessionInfo.Options.OptionTcpKeepAliveRetryCount);
 
         if (SessionInfo.Options.OptionNoDelay)
-            Socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.Debug, true);
+            Socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.NoDelay, true);
     }
 }

@@ -83,10 +83,10 @@ public class ServerTransport : IDisposable
         }
 
         // Acquire a buffer from the pool to store the server information
-        Guard = ObjectPool.Rent<Buffer>()!;
+        _serverInfoBuffer = ObjectPool.Rent<Buffer>()!;
         
         // Initialize the server information contained within the allocated buffer.
-        Guard.InitStruct<ServerInfo>().Initialize();
+        _serverInfoBuffer.InitStruct<ServerInfo>().Initialize();
 
         // Each server instance gets a fresh random Id.
         ServerInfo.Id = Guid.NewGuid();
@@ -101,7 +101,7 @@ public class ServerTransport : IDisposable
     /// <summary>
     /// Reference to the TCP server information stored in the rented buffer. Provides access to configuration settings and operational parameters.
     /// </summary>
-    public ref ServerInfo ServerInfo => ref Guard.AsStruct<ServerInfo>();
+    public ref ServerInfo ServerInfo => ref _serverInfoBuffer.AsStruct<ServerInfo>();
 
     /// <summary>
     /// The server address (e.g., the DNS name or IP) to which this instance is bound.
@@ -274,7 +274,7 @@ public class ServerTransport : IDisposable
     /// </summary>
     protected virtual void ApplySocketOptions()
     {
-        listenSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.IpTimeToLive, ServerInfo.Options.OptionReuseAddress);
+        listenSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ReuseAddress, ServerInfo.Options.OptionReuseAddress);
         listenSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.ExclusiveAddressUse, ServerInfo.Options.OptionExclusiveAddressUse);
 
         // DualMode can only be set on IPv6 sockets.
@@ -360,7 +360,7 @@ public class ServerTransport : IDisposable
     /// Thread-safe interlocked method for generating sequential session identifiers.
     /// </summary>
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    private long NextId() => Interlocked.Increment(ref _continuumId);
+    private long NextId() => Interlocked.Increment(ref _lastSessionId);
     #endregion
 
     #region Accept/Process provider
@@ -664,8 +664,8 @@ public class ServerTransport : IDisposable
     /// <summary>
     /// Session id counter, updated only through Interlocked.Increment in NextId.
     /// </summary>
-    private long _continuumId;
-    private Buffer Guard;
+    private long _lastSessionId;
+    private Buffer _serverInfoBuffer;
 
     /// <summary>
     /// Process-wide registry of servers keyed by constructor port.

@@ -342,10 +342,9 @@ public class StreamClientTransport : ClientTransport
 
         // Check for socket error 
         // ReSharper disable once ConvertIfStatementToReturnStatement
-        long sent = asyncEvent.BytesTransferred;
         // Runs even on error, so the totals and sentOffset reflect whatever bytes were
         // transferred.
-        CompleteSend(sent);
+        CompleteSend(asyncEvent.BytesTransferred);
         if (asyncEvent.SocketError == SocketError.Success)
         {
             return true;

@@ -323,7 +323,7 @@ namespace ElleVia.NetCoreServer.Transport.UDP
             // If the buffer is to small, then resize the receive buffer
             if (size == receiveBuffer.Capacity)
             {
-                if ((SessionInfo.Options.OptionReceiveBufferLimit > 0) && (((long)2 * size) > SessionInfo.Options.OptionReceiveBufferLimit))
+                if ((SessionInfo.Options.OptionReceiveBufferLimit > 0) && (2 * size > SessionInfo.Options.OptionReceiveBufferLimit))
                 {
                     HandleError(SocketError.NoBufferSpaceAvailable);
                     Disconnect();
@@ -332,7 +332,7 @@ namespace ElleVia.NetCoreServer.Transport.UDP
  
                 // This runs after OnReceived, because the handler reads the received bytes from
                 // the current array.
-                receiveBuffer.Reserve((long)2 * size);
+                receiveBuffer.Reserve(2 * size);
             }
 
             return true;
@@ -353,9 +353,7 @@ namespace ElleVia.NetCoreServer.Transport.UDP
                 return false;
             }
 
-            long sent = e.BytesTransferred;
-
-            CompleteSend(sent);
+            CompleteSend(e.BytesTransferred);
 
             return true;
         }

@@ -9,7 +9,7 @@ namespace JsonParsing
     /// are looked up without copying: chars compare and hash as their UTF-8 bytes, so a key added
     /// as chars is found by its bytes and the other way round.
     /// </summary>
-    internal sealed class A(bool ignoreCase) :
+    internal sealed class ByteStringComparer(bool ignoreCase) :
         IEqualityComparer<ByteString>,
         IAlternateEqualityComparer<ReadOnlySpan<byte>, ByteString>,
         IAlternateEqualityComparer<ReadOnlySpan<char>, ByteString>
