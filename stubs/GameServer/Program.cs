@@ -101,8 +101,8 @@ static List<byte[]> ReadScript(string path)
     {
         lineNo++;
         string line = rawLine;
-        int hash = Comment(line);
-        if (hash >= 0) line = line.Substring(0, hash);
+        int commentStart = CommentStart(line);
+        if (commentStart >= 0) line = line.Substring(0, commentStart);
         var tokens = Regex.Matches(line, "\"([^\"]*)\"|(\\S+)").ToList();
         if (tokens.Count == 0) continue;
         if (!int.TryParse(tokens[0].Value, out int cmd) || cmd < -128 || cmd > 255)
@@ -133,7 +133,7 @@ static List<byte[]> ReadScript(string path)
 }
 
 // A # inside a quoted string is text, not a comment.
-static int Comment(string line)
+static int CommentStart(string line)
 {
     bool quoted = false;
     for (int i = 0; i < line.Length; i++)

@@ -7,8 +7,8 @@ using Buffer = ElleVia.Memory.Buffer;
 namespace ElleVia.Tests;
 
 /// <summary>
-/// What a program does before using ElleVia's pools (002's bootstrap registers every pooled type
-/// the same way), and a bounded wait for network tests.
+/// What a program does before using ElleVia's pools (Obvitia's bootstrap registers every pooled
+/// type the same way), and a bounded wait for network tests.
 /// </summary>
 internal static class TestSetup
 {

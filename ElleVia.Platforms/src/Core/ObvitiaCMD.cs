@@ -51,8 +51,7 @@ namespace ElleVia.Platforms.Core
                 {
                     if (Console.ReadKey(intercept: true).Key == ConsoleKey.F1)
                     {
-                        string? line;
-                        line = ConsoleLogger.ReadLine("> ");
+                        string? line = ConsoleLogger.ReadLine("> ");
 
                         if (line == "/quit") break;
                         if (string.IsNullOrWhiteSpace(line)) continue;
@@ -74,12 +73,9 @@ namespace ElleVia.Platforms.Core
 
             builder.Append(input);
 
-            ReadOnlySpan<byte> effectiveInput;
-
             if (StartsWith<byte>(builder.Span, "/cmd "u8))
             {
-                effectiveInput = builder.Span;
-                ExecuteOSCommand(Trim(effectiveInput.Slice(5)).ToUtf8String());
+                ExecuteOSCommand(Trim(builder.Span.Slice(5)).ToUtf8String());
                 return true;
             }
 

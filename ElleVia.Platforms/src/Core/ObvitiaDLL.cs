@@ -83,9 +83,9 @@ namespace ElleVia.Platforms.Core
 
             // Every DLL in every subfolder is loaded with no name check. Files that fail to load
             // are ignored.
-            var libDlls = Directory.GetFiles(pluginsPath, "*.dll", SearchOption.AllDirectories);
+            var pluginDlls = Directory.GetFiles(pluginsPath, "*.dll", SearchOption.AllDirectories);
 
-            foreach (var dllPath in libDlls)
+            foreach (var dllPath in pluginDlls)
             {
                 try
                 {

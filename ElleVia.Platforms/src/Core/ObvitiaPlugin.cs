@@ -37,8 +37,6 @@ namespace ElleVia.Platforms.Core
             // Emptied before filling, so the map holds only this scan.
             s_pluginMap.Clear();
 
-            var foundPlugins = new List<(Type Type, PluginAttribute Attr)>();
-
             foreach (var type in types)
             {
                 var attr = type.GetCustomAttribute<PluginAttribute>();
@@ -54,7 +52,6 @@ namespace ElleVia.Platforms.Core
                     }
 
                     group[attr.Name] = type;
-                    foundPlugins.Add((type, attr));
                 }
             }
 

@@ -120,12 +120,12 @@ internal sealed class LogManager : ManagerBase
             var (buffer, level, instance) = entry;
             // A Type passed as instance is logged under its own name; any other object is logged
             // under its runtime type name.
-            string? space = instance == null ? null : (instance as Type)?.Name ?? instance.GetType().Name;
+            string? instanceName = instance == null ? null : (instance as Type)?.Name ?? instance.GetType().Name;
             
             ReadOnlySpan<byte> span = buffer.AsSpan();
             
-            FileLogger.Format(_fileBuffer, now, level, space, span);
-            ConsoleLogger.Format(_consoleBuffer, nowTime, level, space, span);
+            FileLogger.Format(_fileBuffer, now, level, instanceName, span);
+            ConsoleLogger.Format(_consoleBuffer, nowTime, level, instanceName, span);
             
             buffer.Dispose();
             processed++;

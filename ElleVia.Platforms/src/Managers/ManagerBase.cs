@@ -53,8 +53,7 @@ public abstract class ManagerBase
         // the one inside Restart, only set the running flag and call OnStarted.
         if (Interlocked.Exchange(ref _threadSpawned, 1) == 0)
         {
-            Action<CancellationToken> action = _ => Run();
-            s_highPerformanceWorker.Enqueue(action, label, ThreadPriority);
+            s_highPerformanceWorker.Enqueue(_ => Run(), label, ThreadPriority);
         }
 
         Interlocked.Exchange(ref _running, 1);

@@ -22,8 +22,7 @@ public class FirewallMiddleware
         string address = session.Address;
         if (_blockedIps.TryGetValue(address, out var until))
         {
-            var currentTime = Time.Now;
-            if (until > currentTime)
+            if (until > Time.Now)
             {
                 return false; // Block request
             }

@@ -24,14 +24,14 @@ public class RateLimitMiddleware
     private static readonly ConcurrentDictionary<MethodInfo, RateLimiterInfo> s_methodLimiters = new();
     
     /// <summary>
-    /// Fixed-window counter: Count is the number of requests allowed since WindowStartSeconds.
+    /// Fixed-window counter: Count is the number of requests allowed since WindowStartMs.
     /// Instances are pooled and reset when rented again.
     /// </summary>
     internal class RateState : PooledObject<RateState>
     {
         public int Count;
-        public double WindowStartSeconds = Time.time;
-        public double LastAccessSeconds = Time.time;
+        public double WindowStartMs = Time.time;
+        public double LastAccessMs = Time.time;
 
         public bool IsRemoved;
 
@@ -39,9 +39,9 @@ public class RateLimitMiddleware
         protected override void Reset()
         {
             var now = Time.time;
-            WindowStartSeconds = now;
+            WindowStartMs = now;
             Count = 0;
-            LastAccessSeconds = now;
+            LastAccessMs = now;
             IsRemoved = false;
         }
     }
@@ -116,7 +116,7 @@ public class RateLimitMiddleware
     private bool AllowLong(long key, int limit, int periodSeconds)
     {
         // Time.time counts milliseconds.
-        var periodDouble = periodSeconds * 1000d;
+        var periodMs = periodSeconds * 1000d;
 
         RateState handle;
         long now;
@@ -131,13 +131,13 @@ public class RateLimitMiddleware
                 // Leaves the lock and loops to GetOrAdd again, because this state has already been
                 // taken out of the map.
                 if (handle.IsRemoved) continue;
-                handle.LastAccessSeconds = now;
+                handle.LastAccessMs = now;
                 // With limit 5 and period 5: requests 1 to 5 inside the window pass and the 6th
                 // fails. The first request 5 or more seconds after the window start opens a new
                 // window with Count 1.
-                if (now - handle.WindowStartSeconds >= periodDouble)
+                if (now - handle.WindowStartMs >= periodMs)
                 {
-                    handle.WindowStartSeconds = now;
+                    handle.WindowStartMs = now;
                     handle.Count = 1;
                     result = true;
                 }
@@ -165,7 +165,7 @@ public class RateLimitMiddleware
     private bool AllowString(ReadOnlySpan<byte> key, int limit, int periodSeconds)
     {
         // Time.time counts milliseconds.
-        var periodDouble = periodSeconds * 1000d;
+        var periodMs = periodSeconds * 1000d;
         
         RateState handle;
         long now;
@@ -179,10 +179,10 @@ public class RateLimitMiddleware
             {
                 now = Time.time;
                 if (handle.IsRemoved) continue;
-                handle.LastAccessSeconds = now;
-                if (now - handle.WindowStartSeconds >= periodDouble)
+                handle.LastAccessMs = now;
+                if (now - handle.WindowStartMs >= periodMs)
                 {
-                    handle.WindowStartSeconds = now;
+                    handle.WindowStartMs = now;
                     handle.Count = 1;
                     result = true;
                 }

@@ -40,9 +40,7 @@ namespace ElleVia.Platforms.Pool
             }
             else
             {
-                var root = ManagerBase<SimulationManager>.Resolve(Index);
-
-                root.RescheduleNextCycle<T>((T)this, 0);
+                ManagerBase<SimulationManager>.Resolve(Index).RescheduleNextCycle<T>((T)this, 0);
             }
         }
 
@@ -114,17 +112,14 @@ namespace ElleVia.Platforms.Pool
                     // a 100 ms interval and a 30 ms action, runs land about 130 ms apart.
                     SetDelay(IntervalMs);
 
-                    var root = ManagerBase<SimulationManager>.Resolve(Index);
-                    root.Reschedule((T)this, IntervalMs);
+                    ManagerBase<SimulationManager>.Resolve(Index).Reschedule((T)this, IntervalMs);
 
                     // ⚡ 不返回线程池，保留闭包和IO资源
                 }
             }
             else
             {
-                var root = ManagerBase<SimulationManager>.Resolve(Index);
-
-                root.RescheduleNextCycle<T>((T)this, 0);
+                ManagerBase<SimulationManager>.Resolve(Index).RescheduleNextCycle<T>((T)this, 0);
             }
         }
 

@@ -25,7 +25,7 @@ namespace ElleVia.Platforms.Utils
         /// <summary>
         /// Both bases come from one snapshot, so Now and UnixMilliseconds always agree.
         /// </summary>
-        private static readonly long s_baseUnixEpoch          = s_baseSnapshot.ToUnixTimeMilliseconds();
+        private static readonly long s_baseUnixMilliseconds   = s_baseSnapshot.ToUnixTimeMilliseconds();
 
         // 缓存上次的 TickCount 和转换后的时间值
         private static long s_lastTickCount = -1;
@@ -77,7 +77,7 @@ namespace ElleVia.Platforms.Utils
         public static long UnixMilliseconds
         {
             [MethodImpl(MethodImplOptions.AggressiveInlining)]
-            get => s_baseUnixEpoch + time;
+            get => s_baseUnixMilliseconds + time;
         }
 
         // === 控制方法(仅限内核使用) ===
@@ -156,7 +156,7 @@ namespace ElleVia.Platforms.Utils
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        public static (long mixNano, long maxNano, long avgNano) BenchmarkNano(Action action, int iterations = 100)
+        public static (long minNano, long maxNano, long avgNano) BenchmarkNano(Action action, int iterations = 100)
         {
             // With zero iterations, the average division throws DivideByZeroException.
             long min = long.MaxValue, max = 0, total = 0;
