@@ -290,12 +290,12 @@ public class Char
         // tree has no character frames to pose.
     }
 
-    public void doInjure(long hpLoss, long value, bool isCrit, bool flag)
+    public void doInjure(long hpLoss, long mpLoss, bool isCrit, bool flag)
     {
         // HP falls by the damage; the figure flies above the head, a critical in the fatal font, a
         // miss when nothing was lost.
         cHP = Math.Max(0L, cHP - hpLoss);
-        cMP = Math.Max(0L, cMP - value);
+        cMP = Math.Max(0L, cMP - mpLoss);
         if (hpLoss > 0)
             GameScr.startFlyText("-" + hpLoss, cx, cy - ch - 10, 0, -2, isCrit ? mFont.FATAL : mFont.ORANGE);
         else
@@ -485,12 +485,12 @@ public class Char
         isLockMove = false;
     }
 
-    public void useChargeSkill(bool flag)
+    public void useChargeSkill(bool inAir)
     {
-        // flag picks charging in the air over charging on the ground; the character holds still.
+        // inAir picks charging in the air over charging on the ground; the character holds still.
         isCharge = true;
-        isFlyAndCharge = flag;
-        isStandAndCharge = !flag;
+        isFlyAndCharge = inAir;
+        isStandAndCharge = !inAir;
         isLockMove = true;
     }
 

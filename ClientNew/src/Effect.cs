@@ -21,11 +21,10 @@ public class Effect
     /// <summary>World events the effect belongs to; empty when it belongs to none.</summary>
     public readonly List<int> eventIds = new List<int>();
 
-    public Effect(int effId, int x, int y, int loop, int dx, int dy)
+    public Effect(int effId, int x, int y, int layer, int dx, int dy)
     {
         this.effId = effId;
-        // The fourth value is the layer the effect is painted in, as -113 sends it.
-        layer = loop;
+        this.layer = layer;
         enabled = true;
         this.x = x;
         this.y = y;

@@ -19,12 +19,12 @@ public class InfoDlg
         isShow = false;
     }
 
-    public static void show(string text1, string text2, int value)
+    public static void show(string line1, string line2, int ticks)
     {
-        // A dialog with a title and a line under it; nothing here counts down the value ticks it
+        // A dialog with a title and a line under it; nothing here counts down the ticks it
         // would stay for, so it stays until hidden.
-        title = text1;
-        subtitle = text2;
+        title = line1;
+        subtitle = line2;
         isWait = false;
         isShow = true;
     }

@@ -25,16 +25,16 @@ public class Info_RadaScr
         return null;
     }
 
-    public static Char SetCharInfo(short value1, short value2, short value3, short value4)
+    public static Char SetCharInfo(short head, short body, short leg, short bag)
     {
         // The character drawn on a card: its head, body, legs and bag.
-        return new Char { head = value1, body = value2, leg = value3, bag = value4 };
+        return new Char { head = head, body = body, leg = leg, bag = bag };
     }
 
-    public void SetAmount(sbyte value1, sbyte value2)
+    public void SetAmount(sbyte amount, sbyte maxAmount)
     {
-        amount = value1;
-        maxAmount = value2;
+        this.amount = amount;
+        this.maxAmount = maxAmount;
     }
 
     public void SetInfo(short iconId, int id, short idOption, sbyte type3, sbyte type5, short iconUse, string name, string content, Char chUse, ItemOption[] itemOptions)

@@ -30,12 +30,12 @@ public class Item
         compare = RALDARO.ClientNew.Engine.GameCanvas.panel.getCompare(this);
     }
 
-    public void setPartTemp(short value1, short value2, short value3, short value4)
+    public void setPartTemp(short head, short body, short leg, short bag)
     {
         // The parts a character would wear with this item, for trying it on in a shop.
-        headTemp = value1;
-        bodyTemp = value2;
-        legTemp = value3;
-        bagTemp = value4;
+        headTemp = head;
+        bodyTemp = body;
+        legTemp = leg;
+        bagTemp = bag;
     }
 }

@@ -10,10 +10,9 @@ public class Mabu : Char
     public int[] targetValues;
     public int eatCharId = -1;
 
-    public void eat(int value)
+    public void eat(int charId)
     {
-        // value is the id of the character eaten.
-        eatCharId = value;
+        eatCharId = charId;
     }
 
     public void setSkill(sbyte skillId, short timeStart, short value, Char[] chars, int[] values)

@@ -53,9 +53,9 @@ public class Npc
         eventIds.Clear();
     }
 
-    public void setStatus(int value1, int value2)
+    public void setStatus(int status, int timeStatus)
     {
-        statusMe = value1;
-        timeStatus = value2;
+        statusMe = status;
+        this.timeStatus = timeStatus;
     }
 }

@@ -14,7 +14,7 @@ public class Panel
     public static string specialInfo;
     public static string strWantToBuy;
     public static MyVector vGameInfo = new MyVector();
-    /// <summary>Width of the panel in game pixels; the first commit names no value, 176 is chosen here.</summary>
+    /// <summary>Width of the panel in game pixels.</summary>
     public static int WIDTH_PANEL = 176;
     public Char charMenu;
     public string clanReport;
@@ -111,7 +111,7 @@ public class Panel
     public void changeIcon()
     {
         // The clan tab shows the catalogue entry of this player's clan icon.
-        tabIcon = ClanImage.getClanImage((short)Char.myCharz().clan.imgID);
+        tabIcon = ClanImage.getClanImage(Char.myCharz().clan.imgID);
     }
 
     public int getCompare(Item item)

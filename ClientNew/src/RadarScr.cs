@@ -26,10 +26,10 @@ public class RadarScr
         }
     }
 
-    public static void SetNum(int value1, int value2)
+    public static void SetNum(int leveledCount, int totalCount)
     {
-        // value1 cards of value2 have a level.
-        num = value1;
+        // leveledCount cards of totalCount have a level.
+        num = leveledCount;
     }
 
     public void SetRadarScr(MyVector list, int value, short count)

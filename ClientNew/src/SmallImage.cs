@@ -30,13 +30,13 @@ public class SmallImage
     /// Makes the small image with this id from the copy -67 stored in Rms, or the empty image
     /// while there is none. An image already made is kept.
     /// </summary>
-    public static void createImage(short data)
+    public static void createImage(short id)
     {
-        EnsureCapacity(data);
-        if (data < 0 || imgNew[data] != null)
+        EnsureCapacity(id);
+        if (id < 0 || imgNew[id] != null)
             return;
-        byte[] bytes = Rms.loadRMS(mGraphics.zoomLevel + "Small" + data);
-        imgNew[data] = new Assets.src.e.Small((bytes != null ? Image.createImage(bytes) : null) ?? imgEmpty, data);
+        byte[] bytes = Rms.loadRMS(mGraphics.zoomLevel + "Small" + id);
+        imgNew[id] = new Assets.src.e.Small((bytes != null ? Image.createImage(bytes) : null) ?? imgEmpty, id);
     }
 
     /// <summary>

@@ -17,8 +17,8 @@ public class TField
         this.inputType = inputType;
     }
 
-    public void setText(string username)
+    public void setText(string newText)
     {
-        text = username ?? string.Empty;
+        text = newText ?? string.Empty;
     }
 }

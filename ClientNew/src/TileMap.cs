@@ -100,10 +100,10 @@ public class TileMap
     {
     }
 
-    /// <summary>Whether the tile under pixel (rootWorldX, value1) has all the type flags value2.</summary>
-    public static bool tileTypeAt(int rootWorldX, int value1, int value2)
+    /// <summary>Whether the tile under pixel (px, py) has all the type flags typeFlags.</summary>
+    public static bool tileTypeAt(int px, int py, int typeFlags)
     {
-        return (tileTypeAtPixel(rootWorldX, value1) & value2) == value2;
+        return (tileTypeAtPixel(px, py) & typeFlags) == typeFlags;
     }
 
     public static int tileTypeAtPixel(int cx, int cy)

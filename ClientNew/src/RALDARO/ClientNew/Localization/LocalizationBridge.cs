@@ -831,8 +831,8 @@ namespace RALDARO.ClientNew.Localization
                 // Both casings of the prefix are tested although the comparison already ignores
                 // case; the offset 7 fits either.
                 string p1 = trimmed.Substring(7).Trim();
-                string mapEn = ViToEnMap.TryGetValue(p1, out string me) ? me : p1;
-                return "Secret Manual: " + mapEn;
+                string manualEn = ViToEnMap.TryGetValue(p1, out string me) ? me : p1;
+                return "Secret Manual: " + manualEn;
             }
 
             // Quest management & other long text
@@ -1173,8 +1173,8 @@ namespace RALDARO.ClientNew.Localization
                 {
                     string inner = rest.Substring(1, rest.Length - 2).Trim();
                     // "All" maps back to "Tất Cả", one of the two casings TranslateCore accepts.
-                    string innerEn = inner.Equals("All", StringComparison.OrdinalIgnoreCase) ? "Tất Cả" : inner.Replace("item types", "loại item");
-                    return "Auto Nhặt: [BẬT] (" + innerEn + ")";
+                    string innerVi = inner.Equals("All", StringComparison.OrdinalIgnoreCase) ? "Tất Cả" : inner.Replace("item types", "loại item");
+                    return "Auto Nhặt: [BẬT] (" + innerVi + ")";
                 }
                 return "Auto Nhặt: [BẬT]" + (string.IsNullOrEmpty(rest) ? "" : " " + rest);
             }
@@ -1184,8 +1184,8 @@ namespace RALDARO.ClientNew.Localization
                 if (rest.StartsWith("(") && rest.EndsWith(")"))
                 {
                     string inner = rest.Substring(1, rest.Length - 2).Trim();
-                    string innerEn = inner.Equals("All", StringComparison.OrdinalIgnoreCase) ? "Tất Cả" : inner.Replace("item types", "loại item");
-                    return "Auto Nhặt: [TẮT] (" + innerEn + ")";
+                    string innerVi = inner.Equals("All", StringComparison.OrdinalIgnoreCase) ? "Tất Cả" : inner.Replace("item types", "loại item");
+                    return "Auto Nhặt: [TẮT] (" + innerVi + ")";
                 }
                 return "Auto Nhặt: [TẮT]" + (string.IsNullOrEmpty(rest) ? "" : " " + rest);
             }
@@ -1492,13 +1492,13 @@ namespace RALDARO.ClientNew.Localization
                         // Tokens: skill template id or name, then level.
                         if (id == 206 && tokens.Length >= 3)
                         {
-                            string compName = tokens[1];
-                            string skillName = tokens[2];
+                            string skillName = tokens[1];
+                            string level = tokens[2];
                             if (int.TryParse(tokens[1], out int sid))
-                                compName = GetSkillName(sid, isEn);
+                                skillName = GetSkillName(sid, isEn);
                             else
-                                compName = isEn ? Translate(tokens[1]) : tokens[1];
-                            return prefix + (isEn ? $"{compName} has broken through to Lv.{skillName}!" : $"Kỹ năng {compName} đã đột phá lên Cấp {skillName}!");
+                                skillName = isEn ? Translate(tokens[1]) : tokens[1];
+                            return prefix + (isEn ? $"{skillName} has broken through to Lv.{level}!" : $"Kỹ năng {skillName} đã đột phá lên Cấp {level}!");
                         }
 
                         // Tokens: companion name, skill template id or name, then level.

@@ -294,7 +294,7 @@ public static class CdnBootstrapClient
         {
             try
             {
-                // Bust the Resources cache so all subsequent Resource.Load calls
+                // Bust the Resources cache so all subsequent Resources.Load calls
                 // resolve to the freshly downloaded CDN files instead of the default ones.
                 Resources.InvalidateCache();
 
@@ -307,7 +307,7 @@ public static class CdnBootstrapClient
                 mFont.init();
                 GraphicsMode.DrawFont = mFont.tahoma_7;
 
-                // Reload all CDN-backed assets so that GetImg / GetRes / ResLoader
+                // Reload all CDN-backed assets so that GameCanvas.loadImage / Resources.Load
                 // resolve to the newly downloaded versions instead of the embedded defaults.
                 RALDARO.ClientNew.Engine.GameCanvas.ReloadAllAssets();
 
@@ -333,7 +333,7 @@ public static class CdnBootstrapClient
                     RALDARO.ClientNew.Engine.GameCanvas.connect();
                     if (RALDARO.ClientNew.Engine.GameCanvas.currentScreen is SplashScr)
                         GameCanvas.StartUiFadeIn();
-                    if (RALDARO.ClientNew.Engine.GameCanvas.currentScreen != (object)GameCanvas.loginScr)
+                    if (RALDARO.ClientNew.Engine.GameCanvas.currentScreen != GameCanvas.loginScr)
                         GameCanvas.serverScreen.switchToMe();
                 }
 

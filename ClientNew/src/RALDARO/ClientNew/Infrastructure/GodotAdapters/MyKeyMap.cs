@@ -10,7 +10,7 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
         /// </summary>
         public static int map(Godot.Key k) => ((int)k) switch
         {
-            >= 65 and <= 90 => (int)k + 32,
+            >= (int)Key.A and <= (int)Key.Z => (int)k + 32,
             >= 48 and <= 57 => (int)k,
             >= 4194438 and <= 4194447 => (int)k - 4194438 + 48,
             32 => 32,
@@ -21,10 +21,10 @@ namespace RALDARO.ClientNew.Infrastructure.GodotAdapters
             45 => 45,
             46 => 46,
             47 => 47,
-            4194319 => -3,
-            4194320 => -1,
-            4194321 => -4,
-            4194322 => -2,
+            (int)Key.Left => -3,
+            (int)Key.Up => -1,
+            (int)Key.Right => -4,
+            (int)Key.Down => -2,
             4194332 => -21,
             4194333 => -22,
             4194334 => -23,

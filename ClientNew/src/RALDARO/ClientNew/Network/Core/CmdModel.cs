@@ -430,7 +430,7 @@ namespace RALDARO.ClientNew.Network.Core {
         protected override void Reset() {
             _cache?.Dispose();
             _cache = null;
-            Cmd = (sbyte)0;
+            Cmd = 0;
             _readOffset = 0;
             _payloadOffset = 0;
             _payloadLength = 0;

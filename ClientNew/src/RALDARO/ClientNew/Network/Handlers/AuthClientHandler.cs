@@ -65,7 +65,7 @@ namespace RALDARO.ClientNew.Network.Handlers
 			string str = LocalizationBridge.Resolve(packet.ReadString());
 			sbyte ninput = packet.Read<sbyte>();
 			// setInput runs first because the loop below indexes tf up to ninput.
-			Assets.src.g.ClientInput.gI().setInput((int)ninput, str);
+			Assets.src.g.ClientInput.gI().setInput(ninput, str);
 			for (int j = 0; j < (int)ninput; j++)
 			{
 				Assets.src.g.ClientInput.gI().tf[j].name = LocalizationBridge.Resolve(packet.ReadString());
@@ -99,7 +99,7 @@ namespace RALDARO.ClientNew.Network.Handlers
 			}
 			// C# evaluates arguments left to right, so the status byte is read before the int,
 			// matching wire order.
-			npc.setStatus((int)packet.Read<sbyte>(), packet.Read<int>());
+			npc.setStatus(packet.Read<sbyte>(), packet.Read<int>());
 		}
 
 		[Route("MSG", "/-121")]
@@ -127,7 +127,7 @@ namespace RALDARO.ClientNew.Network.Handlers
 			{
 				string str = packet.ReadString();
 				sbyte b = packet.Read<sbyte>();
-				Assets.src.g.ImageSource.vSource.addElement(new Assets.src.g.ImageSource(str, (int)b));
+				Assets.src.g.ImageSource.vSource.addElement(new Assets.src.g.ImageSource(str, b));
 			}
 			Assets.src.g.ImageSource.checkRMS();
 			Assets.src.g.ImageSource.saveRMS();
@@ -237,7 +237,7 @@ namespace RALDARO.ClientNew.Network.Handlers
 				// -1 stands for "no stored version", so any server version counts as different and
 				// the download screen is offered.
 				int num2 = string.IsNullOrEmpty(a) ? (-1) : int.Parse(a);
-				if (((SessionTransport)client).IsConnected)
+				if (client.IsConnected)
 				{
 					if (num2 == -1 || num2 != num)
 					{
@@ -260,7 +260,7 @@ namespace RALDARO.ClientNew.Network.Handlers
 				}
 				else
 				{
-					((SessionTransport)client).Disconnect();
+					client.Disconnect();
 					ServerListScreen.loadScreen = true;
 					ServerListScreen.isAutoConect = false;
 					ServerListScreen.countDieConnect = 1000;
@@ -516,17 +516,17 @@ namespace RALDARO.ClientNew.Network.Handlers
 			sbyte b2 = packet.Read<sbyte>();
 			int num4 = packet.Read<int>();
 			// The old quantity is read before it is overwritten so the drop can be computed.
-			int quantity = Char.myCharz().arrItemBag[(int)b2].quantity;
-			Char.myCharz().arrItemBag[(int)b2].quantity = num4;
+			int quantity = Char.myCharz().arrItemBag[b2].quantity;
+			Char.myCharz().arrItemBag[b2].quantity = num4;
 			// Only a drop in a type 6 stack changes hpPotion. For example, 10 to 7 subtracts 3.
-			if (Char.myCharz().arrItemBag[(int)b2].quantity < quantity && Char.myCharz().arrItemBag[(int)b2].template.type == 6)
+			if (Char.myCharz().arrItemBag[b2].quantity < quantity && Char.myCharz().arrItemBag[b2].template.type == 6)
 			{
-				GameScr.hpPotion -= quantity - Char.myCharz().arrItemBag[(int)b2].quantity;
+				GameScr.hpPotion -= quantity - Char.myCharz().arrItemBag[b2].quantity;
 			}
 			// A quantity of 0 empties the slot.
-			if (Char.myCharz().arrItemBag[(int)b2].quantity == 0)
+			if (Char.myCharz().arrItemBag[b2].quantity == 0)
 			{
-				Char.myCharz().arrItemBag[(int)b2] = null;
+				Char.myCharz().arrItemBag[b2] = null;
 			}
 		}
 
@@ -617,9 +617,9 @@ namespace RALDARO.ClientNew.Network.Handlers
 				int num2 = packet.Read<int>();
 				short num3 = packet.Read<short>();
 				int num4 = (int)packet.Read<sbyte>();
-				GameScr.phuban_Info = new InfoPhuBan((int)b, (int)num, text, text2, num2, (int)num3);
+				GameScr.phuban_Info = new InfoPhuBan(b, num, text, text2, num2, num3);
 				GameScr.phuban_Info.maxLife = num4;
-				GameScr.phuban_Info.updateLife((int)b, 0, 0);
+				GameScr.phuban_Info.updateLife(b, 0, 0);
 				return;
 			}
 			if (b2 == 1)
@@ -629,7 +629,7 @@ namespace RALDARO.ClientNew.Network.Handlers
 				InfoPhuBan phuban_Info = GameScr.phuban_Info;
 				if (phuban_Info != null)
 				{
-					phuban_Info.updatePoint((int)b, num5, num6);
+					phuban_Info.updatePoint(b, num5, num6);
 				}
 				return;
 			}
@@ -652,7 +652,7 @@ namespace RALDARO.ClientNew.Network.Handlers
 					effectId = 0;
 				}
 				GameScr.phuban_Info = null;
-				GameScr.addEffectEnd((int)effectId, -1, 0, GameCanvas.hw, GameCanvas.hh, 0, 0, -1, null);
+				GameScr.addEffectEnd(effectId, -1, 0, GameCanvas.hw, GameCanvas.hh, 0, 0, -1, null);
 				return;
 			}
 			if (b2 == 4)
@@ -662,7 +662,7 @@ namespace RALDARO.ClientNew.Network.Handlers
 				InfoPhuBan phuban_Info2 = GameScr.phuban_Info;
 				if (phuban_Info2 != null)
 				{
-					phuban_Info2.updateLife((int)b, num7, num8);
+					phuban_Info2.updateLife(b, num7, num8);
 				}
 				return;
 			}
@@ -674,7 +674,7 @@ namespace RALDARO.ClientNew.Network.Handlers
 				{
 					return;
 				}
-				phuban_Info3.updateTime((int)b, (int)time);
+				phuban_Info3.updateTime(b, time);
 			}
 		}
 
@@ -690,21 +690,21 @@ namespace RALDARO.ClientNew.Network.Handlers
 			}
 			if (b == 2)
 			{
-				int num = packet.Read<int>();
-				sbyte num2 = packet.Read<sbyte>();
-				short num3 = packet.Read<short>();
+				int charId = packet.Read<int>();
+				sbyte flag = packet.Read<sbyte>();
+				short imageId = packet.Read<short>();
 				// Stored as "imageId,flag". For example, image 12 with flag 1 gives "12,1", keyed
 				// by the id string.
-				string text = num3.ToString() + "," + num2.ToString();
-				ImgByName.getImagePath("banner_" + num3.ToString(), ImgByName.hashImagePath);
-				GameCanvas.danhHieu.put(num.ToString() + string.Empty, text);
+				string text = imageId.ToString() + "," + flag.ToString();
+				ImgByName.getImagePath("banner_" + imageId.ToString(), ImgByName.hashImagePath);
+				GameCanvas.danhHieu.put(charId.ToString() + string.Empty, text);
 				return;
 			}
 			if (b == 3)
 			{
-				short iMGID = packet.Read<short>();
-				SmallImage.createImage(iMGID);
-				BackgroudEffect.id_water1 = iMGID;
+				short imageId = packet.Read<short>();
+				SmallImage.createImage(imageId);
+				BackgroudEffect.id_water1 = imageId;
 				return;
 			}
 			if (b == 4)
@@ -720,7 +720,7 @@ namespace RALDARO.ClientNew.Network.Handlers
 			// The server index is set before the reset so the login screen uses the new server.
 			ServerListScreen.ipSelect = (int)packet.Read<sbyte>();
 			GameCanvas.instance.doResetToLoginScr(GameCanvas.serverScreen);
-			((SessionTransport)client).Disconnect();
+			client.Disconnect();
 			GameCanvas.endDlg();
 			ServerListScreen.waitToLogin = true;
 		}
@@ -749,7 +749,7 @@ namespace RALDARO.ClientNew.Network.Handlers
 			string text = packet.ReadString();
 			// Translate NPC dialog lines through the localization bridge.
 			text = LocalizationBridge.Resolve(text);
-			Npc npc = GameScr.findNPCInMap((int)npcId);
+			Npc npc = GameScr.findNPCInMap(npcId);
 			if (npc != null)
 			{
 				npc.addInfo(text);
@@ -779,7 +779,7 @@ namespace RALDARO.ClientNew.Network.Handlers
 			Char c = (charId == Char.myCharz().charID) ? Char.myCharz() : GameScr.findCharInMap(charId);
 			if (c != null)
 			{
-				c.setFusion((int)fusionState, (int)maxHp, (int)xHp, (int)xExp, (int)xDame);
+				c.setFusion(fusionState, maxHp, xHp, xExp, xDame);
 			}
 		}
 	}

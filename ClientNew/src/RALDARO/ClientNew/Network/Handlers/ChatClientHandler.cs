@@ -29,17 +29,17 @@ public class ChatClientHandler
     {
         // The clan ID that follows is read only when a target is found: another character on the
         // map, or this player with a clan. Otherwise the handler returns with that field unread.
-        int num = packet.Read<int>();
-        if (num != Char.myCharz().charID)
+        int charId = packet.Read<int>();
+        if (charId != Char.myCharz().charID)
         {
-            Char @char = GameScr.findCharInMap(num);
-            if (@char != null)
+            Char ch = GameScr.findCharInMap(charId);
+            if (ch != null)
             {
-                @char.clanID = packet.Read<int>();
+                ch.clanID = packet.Read<int>();
                 // A clan ID of -2 marks the character as a copy rather than a real clan member.
-                if (@char.clanID == -2)
+                if (ch.clanID == -2)
                 {
-                    @char.isCopy = true;
+                    ch.isCopy = true;
                 }
             }
         }
@@ -56,14 +56,14 @@ public class ChatClientHandler
     public void HandleCmd_44(RaldaroClientTransport client, CmdModel packet)
     {
         GameCanvas.debug("SA91", 2);
-        int num = packet.Read<int>();
+        int charId = packet.Read<int>();
         string text = packet.ReadString();
-        Godot.GD.Print("user id= " + num + " text= " + text);
+        Godot.GD.Print("user id= " + charId + " text= " + text);
         // This player is matched by ID, not searched for in the map. Unknown IDs are ignored.
-        Char? char2 = ((Char.myCharz().charID != num) ? GameScr.findCharInMap(num) : Char.myCharz());
-        if (char2 != null)
+        Char? ch = ((Char.myCharz().charID != charId) ? GameScr.findCharInMap(charId) : Char.myCharz());
+        if (ch != null)
         {
-            char2.addInfo(LocalizationBridge.Resolve(text));
+            ch.addInfo(LocalizationBridge.Resolve(text));
         }
     }
 
@@ -118,39 +118,37 @@ public class ChatClientHandler
         {
             GameCanvas.endDlg();
         }
-        string text = packet.ReadString();
-        string text2 = packet.ReadString();
+        string senderName = packet.ReadString();
+        string message = packet.ReadString();
         // The message goes through changeString first and is then resolved as a localization key.
-        text2 = Res.changeString(text2);
-        text2 = LocalizationBridge.Resolve(text2);
-        string arg = string.Empty;
-        Char? char2 = null;
+        message = Res.changeString(message);
+        message = LocalizationBridge.Resolve(message);
+        Char? sender = null;
         sbyte b = 0;
         // An empty sender name marks a system message. Sender appearance fields follow only when a
         // name is present.
-        if (!text.Equals(string.Empty))
+        if (!senderName.Equals(string.Empty))
         {
-            char2 = new Char();
-            char2.charID = packet.Read<int>();
-            char2.head = packet.Read<short>();
-            char2.headICON = packet.Read<short>();
-            char2.body = packet.Read<short>();
-            char2.bag = packet.Read<short>();
-            char2.leg = packet.Read<short>();
+            sender = new Char();
+            sender.charID = packet.Read<int>();
+            sender.head = packet.Read<short>();
+            sender.headICON = packet.Read<short>();
+            sender.body = packet.Read<short>();
+            sender.bag = packet.Read<short>();
+            sender.leg = packet.Read<short>();
             // This flag is passed on as a boolean (b == 0), not as a number.
             b = packet.Read<sbyte>();
-            char2.cName = text;
+            sender.cName = senderName;
         }
-        arg += text2;
         InfoDlg.hide();
-        if (text.Equals(string.Empty))
+        if (senderName.Equals(string.Empty))
         {
-            GameScr.info1.addInfo(arg, 0);
-            ElleViaMode.CheckBossNotice(arg);
+            GameScr.info1.addInfo(message, 0);
+            ElleViaMode.CheckBossNotice(message);
         }
         else
         {
-            GameScr.info2.addInfoWithChar(arg, char2, b == 0);
+            GameScr.info2.addInfoWithChar(message, sender, b == 0);
             // The message log is rebuilt only while panel type 8 is open.
             if (GameCanvas.panel.isShow && GameCanvas.panel.type == 8)
             {
@@ -169,7 +167,6 @@ public class ChatClientHandler
         // Unlike message 92, the boss check here gets the raw text, before changeString and
         // localization.
         ElleViaMode.CheckBossNotice(text);
-        string arg = LocalizationBridge.Resolve(Res.changeString(text));
-        GameScr.gI().chatVip(arg);
+        GameScr.gI().chatVip(LocalizationBridge.Resolve(Res.changeString(text)));
     }
 }

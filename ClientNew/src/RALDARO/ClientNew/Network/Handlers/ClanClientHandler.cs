@@ -271,10 +271,9 @@ public class ClanClientHandler
 					ClanImage.addClanImage(clanImage);
 					continue;
 				}
-				// The byte ID is widened to short for the lookup.
-				ClanImage.getClanImage((short)clanImage.ID).name = clanImage.name;
-				ClanImage.getClanImage((short)clanImage.ID).xu = clanImage.xu;
-				ClanImage.getClanImage((short)clanImage.ID).luong = clanImage.luong;
+				ClanImage.getClanImage(clanImage.ID).name = clanImage.name;
+				ClanImage.getClanImage(clanImage.ID).xu = clanImage.xu;
+				ClanImage.getClanImage(clanImage.ID).luong = clanImage.luong;
 			}
 			if (Char.myCharz().clan != null)
 			{
@@ -316,7 +315,7 @@ public class ClanClientHandler
 	[Route("MSG", "/51")]
 	public void HandleCmd_51(RaldaroClientTransport client, CmdModel packet)
 	{
-		Mabu mabu = (Mabu)(object)GameScr.findCharInMap(packet.Read<int>());
+		Mabu mabu = (Mabu)GameScr.findCharInMap(packet.Read<int>());
 		sbyte skillId = packet.Read<sbyte>();
 		short timeStart = packet.Read<short>();
 		short num = packet.Read<short>();
@@ -352,7 +351,7 @@ public class ClanClientHandler
 				{
 					int num3 = packet.Read<int>();
 					int num4 = packet.Read<int>();
-					((Mabu)(object)GameScr.findCharInMap(num3)).eat(num4);
+					((Mabu)GameScr.findCharInMap(num3)).eat(num4);
 					break;
 				}
 			case 0:

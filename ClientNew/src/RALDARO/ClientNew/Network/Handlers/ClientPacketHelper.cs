@@ -119,8 +119,8 @@ public static class ClientPacketHelper
             c.eff5BuffMp = packet.Read<short>();
 
             // The count is a signed byte, so a negative value reads no effects.
-            int clearVEffCount = packet.Read<sbyte>();
-            for (int i = 0; i < clearVEffCount; i++)
+            int effCount = packet.Read<sbyte>();
+            for (int i = 0; i < effCount; i++)
             {
                 var ef = new EffectChar(
                     packet.Read<sbyte>(),
@@ -411,12 +411,12 @@ public static class ClientPacketHelper
             int rmsBodyOffset = d.ReadOffset;
 
             GameScr.vcItem = d.Read<sbyte>();
-            sbyte b = d.Read<sbyte>();
+            sbyte blockType = d.Read<sbyte>();
             // The slice runs to the end of the payload, so anything the server appends after the
             // catalog is saved with it.
             byte[]? rmsBody = isSave ? d.Payload.Slice(rmsBodyOffset).ToArray() : null;
 
-            switch (b)
+            switch (blockType)
             {
                 case 0: // item option templates
                     int count0 = d.Read<short>();
@@ -611,8 +611,8 @@ public static class ClientPacketHelper
         // Byte 0 is the item catalog version and byte 1 the block type, matching the prefix that
         // LoadItemNew saves.
         GameScr.vcItem = (sbyte)d[offset++];
-        sbyte b = (sbyte)d[offset++];
-        switch (b)
+        sbyte blockType = (sbyte)d[offset++];
+        switch (blockType)
         {
             case 0:
                 int optionCount = System.Buffers.Binary.BinaryPrimitives.ReadInt16BigEndian(d.Slice(offset, 2));
@@ -638,9 +638,9 @@ public static class ClientPacketHelper
                 GameScr.gI().iOptionTemplates = options;
                 break;
             case 1:
-                int idx1 = System.Buffers.Binary.BinaryPrimitives.ReadInt16BigEndian(d.Slice(offset, 2));
+                int count = System.Buffers.Binary.BinaryPrimitives.ReadInt16BigEndian(d.Slice(offset, 2));
                 offset += 2;
-                for (int i = 0; i < idx1; i++)
+                for (int i = 0; i < count; i++)
                 {
                     short t1 = System.Buffers.Binary.BinaryPrimitives.ReadInt16BigEndian(d.Slice(offset, 2));
                     offset += 2;
@@ -666,14 +666,14 @@ public static class ClientPacketHelper
                     bool noSell1 = d[offset++] > 0;
                     ItemTemplates.UpsertAtomic(new ItemTemplate((short)i, t1, iconId1, name1, desc1, iconId, price1, pd1, ps1, noSell1));
                 }
-                if (idx1 < 750) ItemTemplates.RemoveObsoleteIds(idx1);
+                if (count < 750) ItemTemplates.RemoveObsoleteIds(count);
                 break;
             case 2:
-                short idx2_0 = System.Buffers.Binary.BinaryPrimitives.ReadInt16BigEndian(d.Slice(offset, 2));
+                short start = System.Buffers.Binary.BinaryPrimitives.ReadInt16BigEndian(d.Slice(offset, 2));
                 offset += 2;
-                int idx2_1 = System.Buffers.Binary.BinaryPrimitives.ReadInt16BigEndian(d.Slice(offset, 2));
+                int end = System.Buffers.Binary.BinaryPrimitives.ReadInt16BigEndian(d.Slice(offset, 2));
                 offset += 2;
-                for (int i = idx2_0; i < idx2_1; i++)
+                for (int i = start; i < end; i++)
                 {
                     short t1 = System.Buffers.Binary.BinaryPrimitives.ReadInt16BigEndian(d.Slice(offset, 2));
                     offset += 2;
@@ -698,7 +698,7 @@ public static class ClientPacketHelper
                     bool noSell1 = d[offset++] > 0;
                     ItemTemplates.UpsertAtomic(new ItemTemplate((short)i, t1, iconId1, name1, desc1, iconId, price1, pd1, ps1, noSell1));
                 }
-                ItemTemplates.RemoveObsoleteIds(idx2_1);
+                ItemTemplates.RemoveObsoleteIds(end);
                 break;
             case 10:
                 int setCount = System.Buffers.Binary.BinaryPrimitives.ReadInt16BigEndian(d.Slice(offset, 2));
@@ -801,11 +801,11 @@ public static class ClientPacketHelper
     // ================================================================
     // Port of Controller.loadCurrMap(sbyte teleport)
     // ================================================================
-    public static void LoadCurrMap(sbyte teleport3)
+    public static void LoadCurrMap(sbyte teleport)
     {
         // The zone-change, auto and lock state is reset before the camera and tiles load, so
         // nothing from the previous map runs during the load.
-        GD.Print($"[CONTROLER] start load map {teleport3}");
+        GD.Print($"[CONTROLER] start load map {teleport}");
         GameScr.gI().auto = 0;
         GameScr.isChangeZone = false;
         CreateCharScr.instance = null;
@@ -820,7 +820,7 @@ public static class ClientPacketHelper
 
         // Teleport type 1 keeps the camera on the character's x. Any nonzero type also passes 0 as
         // the second value, and type 0 passes -1 for both.
-        GameScr.loadCamera(false, teleport3 == 1 ? Char.myCharz().cx : -1, teleport3 != 0 ? 0 : -1);
+        GameScr.loadCamera(false, teleport == 1 ? Char.myCharz().cx : -1, teleport != 0 ? 0 : -1);
         TileMap.loadMainTile();
         TileMap.loadMap(TileMap.tileID);
 
@@ -876,7 +876,7 @@ public static class ClientPacketHelper
 
         // Types 0 and 2 add no teleport animation. Type 1 uses the character's gender as the
         // teleport kind; any other value is passed as is.
-        switch (teleport3)
+        switch (teleport)
         {
             case 0:
             case 2:
@@ -888,13 +888,13 @@ public static class ClientPacketHelper
                 Teleport.addTeleport(new Teleport(
                     Char.myCharz().cx, ty, Char.myCharz().head,
                     Char.myCharz().cdir, 1, true,
-                    teleport3 == 1 ? Char.myCharz().cgender : teleport3));
+                    teleport == 1 ? Char.myCharz().cgender : teleport));
                 Char.myCharz().isTeleport = true;
                 break;
         }
 
         // Type 2 shows the character directly instead of animating in.
-        if (teleport3 == 2)
+        if (teleport == 2)
             Char.myCharz().show();
 
         if (GameScr.gI().isRongThanXuatHien)

@@ -27,28 +27,28 @@ public class ItemClientHandler
     {
         sbyte num = packet.Read<sbyte>();
         GD.Print("server gui ve giao dich action = " + num);
-        if ((int)num == 0)
+        if (num == 0)
         {
             int charId = packet.Read<int>();
             GameScr.gI().giaodich(charId);
             return;
         }
-        if ((int)num == 1)
+        if (num == 1)
         {
-            int num3 = packet.Read<int>();
+            int charId = packet.Read<int>();
             // If the other player isn't in the current map, nothing opens and no player menu is
             // requested.
-            global::Char char2 = GameScr.findCharInMap(num3);
-            if (char2 == null)
+            global::Char ch = GameScr.findCharInMap(charId);
+            if (ch == null)
             {
                 return;
             }
-            GameCanvas.panel.setTypeGiaoDich(char2);
+            GameCanvas.panel.setTypeGiaoDich(ch);
             GameCanvas.panel.show();
-            Service.gI().getPlayerMenu(num3);
+            Service.gI().getPlayerMenu(charId);
             return;
         }
-        if ((int)num == 2)
+        if (num == 2)
         {
             sbyte b2 = packet.Read<sbyte>();
             for (int j = 0; j < GameCanvas.panel.vMyGD.size(); j++)
@@ -64,7 +64,7 @@ public class ItemClientHandler
             }
             return;
         }
-        if ((int)num == 6)
+        if (num == 6)
         {
             GameCanvas.panel.isFriendLock = true;
             if (GameCanvas.panel2 != null)
@@ -130,7 +130,7 @@ public class ItemClientHandler
             }
             return;
         }
-        if ((int)num == 7)
+        if (num == 7)
         {
             InfoDlg.hide();
             if (GameCanvas.panel.isShow)
@@ -144,7 +144,7 @@ public class ItemClientHandler
     {
         GD.Print("CAP CHAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA");
         sbyte num = packet.Read<sbyte>();
-        if ((int)num == 0)
+        if (num == 0)
         {
             ushort num2 = packet.Read<ushort>();
             GD.Print("lent =" + num2);
@@ -159,11 +159,11 @@ public class ItemClientHandler
             // 2.
             GameScr.gI().right = null;
         }
-        else if ((int)num == 1)
+        else if (num == 1)
         {
             MobCapcha.isAttack = true;
         }
-        else if ((int)num == 2)
+        else if (num == 2)
         {
             MobCapcha.explode = true;
             GameScr.gI().right = GameScr.gI().cmdFocus;
@@ -174,7 +174,7 @@ public class ItemClientHandler
     {
         sbyte num = packet.Read<sbyte>();
         GD.Print("cAction= " + num);
-        if ((int)num != 0)
+        if (num != 0)
         {
             return;
         }
@@ -231,7 +231,7 @@ public class ItemClientHandler
     {
         sbyte num = packet.Read<sbyte>();
         GD.Print("cAction= " + num);
-        if ((int)num == 0)
+        if (num == 0)
         {
             int num2 = packet.Read<short>();
             global::Char.myCharz().arrItemBox = new Item[num2];
@@ -262,7 +262,7 @@ public class ItemClientHandler
             }
             return;
         }
-        if ((int)num == 1)
+        if (num == 1)
         {
             bool isBoxClan = false;
             // The clan flag byte is optional. The length check runs first, so a packet without it
@@ -276,16 +276,16 @@ public class ItemClientHandler
             GameCanvas.panel.show();
             return;
         }
-        if ((int)num == 2)
+        if (num == 2)
         {
-            sbyte nGocRo = packet.Read<sbyte>();
+            sbyte slotIndex = packet.Read<sbyte>();
             int quantity = packet.Read<int>();
             // The slot index assumes the array was already built by action 0. A quantity of zero
             // empties the slot rather than keeping a zero-count item.
-            global::Char.myCharz().arrItemBox[(int)nGocRo].quantity = quantity;
-            if (global::Char.myCharz().arrItemBox[(int)nGocRo].quantity == 0)
+            global::Char.myCharz().arrItemBox[slotIndex].quantity = quantity;
+            if (global::Char.myCharz().arrItemBox[slotIndex].quantity == 0)
             {
-                global::Char.myCharz().arrItemBox[(int)nGocRo] = null;
+                global::Char.myCharz().arrItemBox[slotIndex] = null;
             }
         }
     }

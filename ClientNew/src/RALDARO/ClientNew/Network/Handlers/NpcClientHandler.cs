@@ -75,7 +75,7 @@ public class NpcClientHandler
                 }
             }
         }
-        Npc npcCreate = new Npc(npcTemplateId, 0, -100, 100, npcTemplateId, GameScr.info1.charId[(int)Char.myCharz().cgender][2]);
+        Npc npcCreate = new Npc(npcTemplateId, 0, -100, 100, npcTemplateId, GameScr.info1.charId[Char.myCharz().cgender][2]);
         string chatMessageNew = LocalizationBridge.Resolve(packet.ReadString());
         string[] menuNew = new string[packet.Read<sbyte>()];
         for (int i = 0; i < menuNew.Length; i++)
@@ -142,7 +142,7 @@ public class NpcClientHandler
         GameCanvas.debug("SA52", 2);
         GameCanvas.taskTick = 150;
         short id = packet.Read<short>();
-        sbyte type = packet.Read<sbyte>();
+        sbyte index = packet.Read<sbyte>();
         string name = LocalizationBridge.Resolve(Res.changeString(packet.ReadString()));
         string detail = LocalizationBridge.Resolve(Res.changeString(packet.ReadString()));
         string[] subNames = new string[packet.Read<sbyte>()];
@@ -181,7 +181,7 @@ public class NpcClientHandler
             }
         }
 
-        Char.myCharz().taskMaint = new Task(id, type, name, detail, subNames, counts, npcIdTask, subTips);
+        Char.myCharz().taskMaint = new Task(id, index, name, detail, subNames, counts, npcIdTask, subTips);
 
         if (Char.myCharz().npcFocus != null)
         {

@@ -318,11 +318,11 @@ public class PlayerClientHandler
             }
         }
 
-        if (Panel.isShowingPetIntrinsic && GameCanvas.panel.type == 25)
+        if (Panel.isShowingPetIntrinsic && GameCanvas.panel.type == Panel.TYPE_INTRINSIC)
         {
             GameCanvas.panel.showIntrinsicPanel(true);
         }
-        else if (GameCanvas.panel != null && GameCanvas.panel.isShow && GameCanvas.panel.type == 21)
+        else if (GameCanvas.panel != null && GameCanvas.panel.isShow && GameCanvas.panel.type == Panel.TYPE_PET_MAIN)
         {
             if (GameCanvas.panel.currentTabIndex == 0)
             {
@@ -336,7 +336,7 @@ public class PlayerClientHandler
         else if (GameCanvas.w > 2 * Panel.WIDTH_PANEL)
         {
             GameCanvas.panel2 = new Panel();
-            GameCanvas.panel2.tabName[7] = new string[1][] { new string[1] { string.Empty } };
+            GameCanvas.panel2.tabName[Panel.TYPE_BODY] = new string[1][] { new string[1] { string.Empty } };
             GameCanvas.panel2.setTypeBodyOnly();
             GameCanvas.panel2.show();
             GameCanvas.panel.setTypePetMain();
@@ -344,7 +344,7 @@ public class PlayerClientHandler
         }
         else
         {
-            GameCanvas.panel.tabName[21] = mResources.petMainTab;
+            GameCanvas.panel.tabName[Panel.TYPE_PET_MAIN] = mResources.petMainTab;
             GameCanvas.panel.setTypePetMain();
             GameCanvas.panel.show();
         }
@@ -629,12 +629,12 @@ public class PlayerClientHandler
         }
         else if (blInfo == 5)
         {
-            var num11 = packet.Read<int>();
+            var charId = packet.Read<int>();
             var blSkillId = packet.Read<sbyte>();
-            var num12 = packet.Read<int>();
-            var num13 = packet.Read<long>();
+            var mobId = packet.Read<int>();
+            var damage = packet.Read<long>();
             var mobHp = packet.Read<long>();
-            var ch5 = ((num11 != Char.myCharz().charID) ? GameScr.findCharInMap(num11) : Char.myCharz());
+            var ch5 = ((charId != Char.myCharz().charID) ? GameScr.findCharInMap(charId) : Char.myCharz());
             if (ch5 == null)
             {
                 return;
@@ -644,33 +644,33 @@ public class PlayerClientHandler
             {
                 ch5.setSkillPaint(GameScr.sks[blSkillId], ((TileMap.tileTypeAtPixel(ch5.cx, ch5.cy) & 2) != 2) ? 1 : 0);
             }
-            var num15 = GameScr.findMobInMap(num12);
-            if (num15 != null)
+            var mob = GameScr.findMobInMap(mobId);
+            if (mob != null)
             {
                 if (!isMe || !AutoTrainMode.isAutoTrain)
                 {
-                    ch5.cdir = ((ch5.cx <= num15.x) ? 1 : (-1));
+                    ch5.cdir = ((ch5.cx <= mob.x) ? 1 : (-1));
                 }
-                num15.hp = mobHp;
-                num15.updateHp_bar();
+                mob.hp = mobHp;
+                mob.updateHp_bar();
                 if (mobHp <= 0L)
                 {
-                    num15.startDie();
+                    mob.startDie();
                 }
                 else if (!isMe || (!AutoTrainMode.isAutoTrain && ch5.mobFocus == null))
                 {
-                    ch5.mobFocus = num15;
+                    ch5.mobFocus = mob;
                 }
 
-                if (num13 == 0L)
+                if (damage == 0L)
                 {
-                    num15.x = num15.xFirst;
-                    num15.y = num15.yFirst;
-                    GameScr.startFlyText(mResources.miss, num15.x, num15.y - num15.h, 0, -2, mFont.MISS);
+                    mob.x = mob.xFirst;
+                    mob.y = mob.yFirst;
+                    GameScr.startFlyText(mResources.miss, mob.x, mob.y - mob.h, 0, -2, mFont.MISS);
                 }
                 else
                 {
-                    GameScr.startFlyText("-" + num13.ToString(), num15.x, num15.y - num15.h, 0, -2, mFont.ORANGE);
+                    GameScr.startFlyText("-" + damage.ToString(), mob.x, mob.y - mob.h, 0, -2, mFont.ORANGE);
                 }
                 return;
             }
@@ -719,9 +719,9 @@ public class PlayerClientHandler
     [Route("MSG", "/-93")]
     public void HandleCmd_Minus93(RaldaroClientTransport client, CmdModel packet)
     {
-        var blRowEffect = packet.Read<short>();
-        BgItem.newSmallVersion = new byte[blRowEffect];
-        for (int i = 0; i < blRowEffect; i++)
+        var count = packet.Read<short>();
+        BgItem.newSmallVersion = new byte[count];
+        for (int i = 0; i < count; i++)
         {
             BgItem.newSmallVersion[i] = packet.Read<byte>();
         }
@@ -797,14 +797,13 @@ public class PlayerClientHandler
             var mapId = packet.Read<short>();
             var bgId = packet.Read<short>();
             var zoneId = packet.Read<byte>();
-            var idMap = packet.Read<int>();
+            var ownerCharId = packet.Read<int>();
             var time = packet.ReadString();
             int posX = packet.Read<short>();
             int posY = packet.Read<short>();
             sbyte thienNhiType = packet.Read<sbyte>();
             int timeRong;
-            var gameScreen = GameScr.gI();
-            gameScreen.currentDragonEffId = thienNhiType switch
+            GameScr.gI().currentDragonEffId = thienNhiType switch
             {
                 0 => 17,
                 1 => 25,
@@ -821,9 +820,9 @@ public class PlayerClientHandler
             }
             if (TileMap.mapID == mapId && TileMap.zoneID == zoneId)
             {
-                var isOwner = Char.myCharz().charID == idMap;
+                var isOwner = Char.myCharz().charID == ownerCharId;
                 GameScr.gI().activeRongThan = true;
-                GameScr.gI().isMeCallRongThan = isOwner || idMap == -1;
+                GameScr.gI().isMeCallRongThan = isOwner || ownerCharId == -1;
                 if (isOwner)
                 {
                     GameCanvas.panel.hideNow();
@@ -1016,7 +1015,7 @@ public class PlayerClientHandler
         }
         if (ch.bag >= 201 && ch.bag < 200 + 55)
         {
-            ch.addEffChar(new Effect((int)ch.bag, ch, 2, -1, 10, 1)
+            ch.addEffChar(new Effect(ch.bag, ch, 2, -1, 10, 1)
             {
                 typeEff = 5
             });
@@ -1077,7 +1076,7 @@ public class PlayerClientHandler
     public void HandleCmd_Minus60(RaldaroClientTransport client, CmdModel packet)
     {
         var charId = packet.Read<int>();
-        var skillId = -1;
+        var targetCharId = -1;
         if (charId != Char.myCharz().charID)
         {
             var ch = GameScr.findCharInMap(charId);
@@ -1097,9 +1096,9 @@ public class PlayerClientHandler
             var count = 0;
             for (; count < chArray.Length; count++)
             {
-                skillId = packet.Read<int>();
-                var attackedCh = skillId == Char.myCharz().charID ? Char.myCharz() : GameScr.findCharInMap(skillId);
-                if (skillId == Char.myCharz().charID && !GameScr.isChangeZone && GameScr.isAutoPlay && GameScr.canAutoPlay)
+                targetCharId = packet.Read<int>();
+                var attackedCh = targetCharId == Char.myCharz().charID ? Char.myCharz() : GameScr.findCharInMap(targetCharId);
+                if (targetCharId == Char.myCharz().charID && !GameScr.isChangeZone && GameScr.isAutoPlay && GameScr.canAutoPlay)
                 {
                     Service.gI().requestChangeZone(-1, -1);
                     GameScr.isChangeZone = true;
@@ -1125,13 +1124,13 @@ public class PlayerClientHandler
         {
             packet.Read<sbyte>();
             packet.Read<sbyte>();
-            skillId = packet.Read<int>();
+            targetCharId = packet.Read<int>();
         }
         if (packet.RemainingBytes >= 2)
         {
             packet.Read<sbyte>();
             var hpLoseType = packet.Read<sbyte>();
-            var attackedCh = skillId == Char.myCharz().charID ? Char.myCharz() : GameScr.findCharInMap(skillId);
+            var attackedCh = targetCharId == Char.myCharz().charID ? Char.myCharz() : GameScr.findCharInMap(targetCharId);
             if (attackedCh == null)
             {
                 return;
@@ -1517,7 +1516,7 @@ public class PlayerClientHandler
             GameCanvas.panel2 = new Panel();
             if (blInfo != 2)
             {
-                GameCanvas.panel2.tabName[7] = new string[1][] { new string[1] { string.Empty } };
+                GameCanvas.panel2.tabName[Panel.TYPE_BODY] = new string[1][] { new string[1] { string.Empty } };
                 GameCanvas.panel2.setTypeBodyOnly();
             }
             else
@@ -1526,11 +1525,11 @@ public class PlayerClientHandler
             }
             GameCanvas.panel2.show();
         }
-        GameCanvas.panel.tabName[1] = GameCanvas.panel.shopTabName;
+        GameCanvas.panel.tabName[Panel.TYPE_SHOP] = GameCanvas.panel.shopTabName;
         if (blInfo == 2)
         {
-            var array2 = GameCanvas.panel.tabName[1];
-            GameCanvas.panel.tabName[1] = ((!flag) ? new string[5][] { array2[0], array2[1], array2[2], array2[3], array2[4] } : new string[4][] { array2[0], array2[1], array2[2], array2[3] });
+            var array2 = GameCanvas.panel.tabName[Panel.TYPE_SHOP];
+            GameCanvas.panel.tabName[Panel.TYPE_SHOP] = ((!flag) ? new string[5][] { array2[0], array2[1], array2[2], array2[3], array2[4] } : new string[4][] { array2[0], array2[1], array2[2], array2[3] });
         }
         GameCanvas.panel.setTypeShop(blInfo);
         GameCanvas.panel.show();
@@ -1906,7 +1905,7 @@ public class PlayerClientHandler
                         packet.Read<short>();
                     }
                     Char.myCharz().isNhapThe = packet.Read<sbyte>() == 1;
-                    GameScr.deltaTime = mSystem.currentTimeMillis() - (long)packet.Read<int>() * (long)1000;
+                    GameScr.deltaTime = mSystem.currentTimeMillis() - (long)packet.Read<int>() * 1000;
                     GameScr.isNewMember = packet.Read<sbyte>();
                     Service.gI().updateCaption((sbyte)Char.myCharz().cgender);
                     Service.gI().androidPack();
@@ -2138,8 +2137,7 @@ public class PlayerClientHandler
                 }
                 if (packet.RemainingBytes >= 2)
                 {
-                    var level = packet.Read<short>();
-                    ch.clevel = level;
+                    ch.clevel = packet.Read<short>();
                 }
                 if (Char.companionParty != null && Char.companionParty.Count > 0)
                 {
@@ -2165,9 +2163,9 @@ public class PlayerClientHandler
 
                 if (Char.myPetz() == null)
                     break;
-                var ownOffsetMatch = (ch.cName ?? "").TrimStart('$', '#').Trim();
-                var myName = (Char.myPetz().cName ?? "").TrimStart('$', '#').Trim();
-                bool isNameMatch = !string.IsNullOrEmpty(ownOffsetMatch) && !string.IsNullOrEmpty(myName) && string.Equals(ownOffsetMatch, myName, StringComparison.OrdinalIgnoreCase);
+                var targetName = (ch.cName ?? "").TrimStart('$', '#').Trim();
+                var petName = (Char.myPetz().cName ?? "").TrimStart('$', '#').Trim();
+                bool isNameMatch = !string.IsNullOrEmpty(targetName) && !string.IsNullOrEmpty(petName) && string.Equals(targetName, petName, StringComparison.OrdinalIgnoreCase);
 
                 if (!isNameMatch)
                     break;
@@ -2199,7 +2197,7 @@ public class PlayerClientHandler
             case 35:
             {
                 var charId = packet.Read<int>();
-                if (TileMap.mapID == 130)
+                if (TileMap.isVoDaiMap())
                 {
                     GameScr.gI().starVS();
                 }
@@ -2578,8 +2576,8 @@ public class PlayerClientHandler
             for (var i = 0; i < count; i++)
             {
                 var id = packet.Read<short>();
-                var idImage = packet.Read<short>();
-                var layer = packet.Read<short>();
+                var bgX = packet.Read<short>();
+                var bgY = packet.Read<short>();
                 if (loaded && dark47)
                 {
                     var item = TileMap.getBIById(id);
@@ -2590,8 +2588,8 @@ public class PlayerClientHandler
                         dx = ((item != null) ? item.dx : ((short)0)),
                         dy = ((item != null) ? item.dy : ((short)0)),
                         layer = (item != null) ? item.layer : ((sbyte)0),
-                        x = idImage,
-                        y = layer
+                        x = bgX,
+                        y = bgY
                     };
                     if (TileMap.isExistMoreOne(newItem.id))
                     {
@@ -2698,10 +2696,10 @@ public class PlayerClientHandler
         // linger as ghost sprites after a map transition.
         if ((flags & 4) != 0)
         {
-            var extrasCount = packet.ReadString();
+            var npcDirValue = packet.ReadString();
             if (loaded)
             {
-                dirPatch = extrasCount;
+                dirPatch = npcDirValue;
                 for (var i = EffecMn.vEff.size() - 1; i >= 0; i--)
                 {
                     var eff = EffecMn.vEff.elementAt(i) as Effect;
@@ -2755,22 +2753,22 @@ public class PlayerClientHandler
             }
             for (var i = 0; i < ngCount; i++)
             {
-                var npcTemplateId = packet.Read<short>();
+                var npcStatus = packet.Read<short>();
                 var cx = packet.Read<short>();
                 var cy = packet.Read<short>();
-                var status = packet.Read<short>();
+                var templateId = packet.Read<short>();
                 var avatar = packet.Read<int>();
                 if (loaded)
                 {
-                    if (status == 4)
+                    if (templateId == 4)
                     {
-                        GameScr.gI().magicTree = new MagicTree(i, npcTemplateId, cx, cy, status, avatar);
+                        GameScr.gI().magicTree = new MagicTree(i, npcStatus, cx, cy, templateId, avatar);
                         Service.gI().magicTree(2);
                         GameScr.vNpc.addElement(GameScr.gI().magicTree);
                     }
                     else
                     {
-                        GameScr.vNpc.addElement(new Npc(i, npcTemplateId, cx, cy + 3, status, avatar));
+                        GameScr.vNpc.addElement(new Npc(i, npcStatus, cx, cy + 3, templateId, avatar));
                     }
                 }
             }
@@ -2923,7 +2921,7 @@ public class PlayerClientHandler
                 var charId = packet.Read<int>();
                 var ex = (mob != null) ? mob.x : x;
                 var ey = (mob != null) ? mob.y : y;
-                var item = new ItemMap(iconId, smallId, ex, ey, (int)x, (int)y)
+                var item = new ItemMap(iconId, smallId, ex, ey, x, y)
                 {
                     playerId = charId
                 };
@@ -3154,10 +3152,8 @@ public class PlayerClientHandler
         {
             gameScreen.zones[i] = packet.Read<short>();
             gameScreen.pts[i] = packet.Read<sbyte>();
-            var num2 = packet.Read<short>();
-            var num3 = packet.Read<short>();
-            gameScreen.numPlayer[i] = num2;
-            gameScreen.maxPlayer[i] = num3;
+            gameScreen.numPlayer[i] = packet.Read<short>();
+            gameScreen.maxPlayer[i] = packet.Read<short>();
 
             if (packet.RemainingBytes > 0 && packet.Read<sbyte>() == 1)
             {
@@ -3179,38 +3175,38 @@ public class PlayerClientHandler
         var ch = ((charId == Char.myCharz().charID || (Char.myCharz().charID == 0 && charId > 0 && Char.myCharz().cName != null)) ? Char.myCharz() : GameScr.findCharInMap(charId));
         if (blType == 1 || blType == 2)
         {
-            var num = packet.Read<short>();
-            var num2 = packet.Read<short>();
-            var num3 = (int)packet.Read<sbyte>();
-            var array = new short[num3];
-            for (var i = 0; i < num3; i++)
+            var offsetX = packet.Read<short>();
+            var offsetY = packet.Read<short>();
+            var idleCount = (int)packet.Read<sbyte>();
+            var idleFrames = new short[idleCount];
+            for (var i = 0; i < idleCount; i++)
             {
-                array[i] = packet.Read<short>();
+                idleFrames[i] = packet.Read<short>();
             }
-            var num5 = (int)packet.Read<sbyte>();
-            var array2 = new short[num5];
-            for (var i = 0; i < num5; i++)
+            var runCount = (int)packet.Read<sbyte>();
+            var runFrames = new short[runCount];
+            for (var i = 0; i < runCount; i++)
             {
-                array2[i] = packet.Read<short>();
+                runFrames[i] = packet.Read<short>();
             }
-            var num6 = (int)packet.Read<sbyte>();
-            var array3 = new short[num6];
-            for (var i = 0; i < num6; i++)
+            var attackCount = (int)packet.Read<sbyte>();
+            var attackFrames = new short[attackCount];
+            for (var i = 0; i < attackCount; i++)
             {
-                array3[i] = packet.Read<short>();
+                attackFrames[i] = packet.Read<short>();
             }
             if (ch != null)
             {
                 ch.petFollow = new Assets.src.g.PetFollow
                 {
                     isFly = (blType == 2),
-                    offsetX = num,
-                    offsetY = num2,
-                    idleFrames = array,
-                    runFrames = array2,
-                    attackFrames = array3,
-                    cmx = ch.cdir == 1 ? ch.cx - num : ch.cx + num,
-                    cmy = ch.cy - num2,
+                    offsetX = offsetX,
+                    offsetY = offsetY,
+                    idleFrames = idleFrames,
+                    runFrames = runFrames,
+                    attackFrames = attackFrames,
+                    cmx = ch.cdir == 1 ? ch.cx - offsetX : ch.cx + offsetX,
+                    cmy = ch.cy - offsetY,
                     dir = ch.cdir
                 };
                 ch.petFollow.cmtoX = ch.petFollow.cmx;
@@ -3396,8 +3392,7 @@ public class PlayerClientHandler
         if (blInfo == 0)
         {
             Panel.spearcialImage = packet.Read<short>();
-            var infoText = packet.ReadString();
-            Panel.specialInfo = infoText;
+            Panel.specialInfo = packet.ReadString();
 
             if (packet.RemainingBytes > 0)
             {
@@ -3446,7 +3441,7 @@ public class PlayerClientHandler
                     charTarget.infoSpeacialSkill[tIdx][sIdx] = packet.ReadString();
                 }
             }
-            if (GameCanvas.panel.type != 25)
+            if (GameCanvas.panel.type != Panel.TYPE_INTRINSIC)
             {
                 GameCanvas.panel.showIntrinsicPanel(false);
             }

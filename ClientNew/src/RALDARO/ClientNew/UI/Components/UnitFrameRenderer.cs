@@ -74,13 +74,13 @@ public static class UnitFrameRenderer
                         // Raising slot.exp writes back into the shared companion party entry. Exp
                         // only ever rises here, to the highest of target, slot and own-pet exp, so
                         // a stale lower value from any source never lowers the displayed level.
-                        long synchronizedExp = Math.Max((long)target.cExp, (long)slot.exp);
+                        long synchronizedExp = Math.Max(target.cExp, slot.exp);
                         if (myPet != null && !string.IsNullOrEmpty(myPet.cName))
                         {
                             string cleanPetName = (myPet.cName ?? "").TrimStart('$', '#').Trim();
                             if (string.Equals(cleanTargetName, cleanPetName, StringComparison.OrdinalIgnoreCase))
                             {
-                                synchronizedExp = Math.Max(synchronizedExp, (long)myPet.cExp);
+                                synchronizedExp = Math.Max(synchronizedExp, myPet.cExp);
                             }
                         }
                         if (synchronizedExp > slot.exp) slot.exp = synchronizedExp;
@@ -94,19 +94,19 @@ public static class UnitFrameRenderer
         
                         if (target.cMPFull > 0)
                         {
-                            mp = (long)target.cMP;
-                            maxMp = (long)target.cMPFull;
+                            mp = target.cMP;
+                            maxMp = target.cMPFull;
                         }
                         else if (myPet != null && myPet.cMPFull > 0 && string.Equals(cleanTargetName, (myPet.cName ?? "").TrimStart('$', '#').Trim(), StringComparison.OrdinalIgnoreCase))
                         {
-                            mp = (long)myPet.cMP;
-                            maxMp = (long)myPet.cMPFull;
+                            mp = myPet.cMP;
+                            maxMp = myPet.cMPFull;
                         }
                         else
                         {
                             // With no known energy maximum, show a full bar at half of max HP, or
                             // 100000 when max HP is 0. Example: cHPFull 3000 gives 1500/1500.
-                            maxMp = (long)target.cHPFull > 0 ? (long)(target.cHPFull / 2) : 100000L;
+                            maxMp = target.cHPFull > 0 ? target.cHPFull / 2 : 100000L;
                             mp = maxMp;
                         }
                         return true;
@@ -133,7 +133,7 @@ public static class UnitFrameRenderer
             else if (myPet.clevel > 0)
             {
                 level = Math.Max(1, myPet.clevel);
-                expPercent = (double)myPet.cLevelPercent / 100.0;
+                expPercent = myPet.cLevelPercent / 100.0;
             }
             else
             {
@@ -143,12 +143,12 @@ public static class UnitFrameRenderer
 
             if (myPet.cMPFull > 0)
             {
-                mp = (long)myPet.cMP;
-                maxMp = (long)myPet.cMPFull;
+                mp = myPet.cMP;
+                maxMp = myPet.cMPFull;
             }
             else
             {
-                maxMp = (long)target.cHPFull > 0 ? (long)(target.cHPFull / 2) : 100000L;
+                maxMp = target.cHPFull > 0 ? target.cHPFull / 2 : 100000L;
                 mp = maxMp;
             }
             return true;
@@ -160,7 +160,7 @@ public static class UnitFrameRenderer
             if (target.clevel > 0)
             {
                 level = Math.Max(1, target.clevel);
-                expPercent = (double)target.cLevelPercent / 100.0;
+                expPercent = target.cLevelPercent / 100.0;
             }
             else if (target.cExp > 0)
             {
@@ -174,7 +174,7 @@ public static class UnitFrameRenderer
                 expPercent = 0;
             }
 
-            maxMp = (long)target.cHPFull > 0 ? (long)(target.cHPFull / 2) : 100000L;
+            maxMp = target.cHPFull > 0 ? target.cHPFull / 2 : 100000L;
             mp = maxMp;
             return true;
         }
@@ -187,12 +187,12 @@ public static class UnitFrameRenderer
         var myChar = Char.myCharz();
         if (myChar == null) return;
 
-        long hp = (long)myChar.cHP;
+        long hp = myChar.cHP;
         // A floor of 1 keeps the bar math from dividing by zero when the maximum is unknown.
-        long hpFull = myChar.cHPFull > 0 ? (long)myChar.cHPFull : 1L;
+        long hpFull = myChar.cHPFull > 0 ? myChar.cHPFull : 1L;
 
-        long mp = (long)myChar.cMP;
-        long mpFull = myChar.cMPFull > 0 ? (long)myChar.cMPFull : 1L;
+        long mp = myChar.cMP;
+        long mpFull = myChar.cMPFull > 0 ? myChar.cMPFull : 1L;
 
         int level = myChar.clevel > 0 ? myChar.clevel : Engine.LevelExpEngine.CalculateLevelAndExp(myChar.cExp).level;
         double expPercent = myChar.cLevelPercent / 100.0;
@@ -245,10 +245,10 @@ public static class UnitFrameRenderer
         if (myChar.charFocus != null)
         {
             var target = myChar.charFocus;
-            long hp = (long)target.cHP;
+            long hp = target.cHP;
             // With no max HP, the current HP serves as the maximum, so the bar shows full. It
             // falls back to 1 when both are zero, which keeps the bar division defined.
-            long hpFull = target.cHPFull > 0 ? (long)target.cHPFull : (hp > 0 ? hp : 1L);
+            long hpFull = target.cHPFull > 0 ? target.cHPFull : (hp > 0 ? hp : 1L);
 
             bool isCompanion = TryGetCompanionInfo(target, out int compLevel, out double compExpPercent, out long compMp, out long compMaxMp);
 
@@ -282,14 +282,14 @@ public static class UnitFrameRenderer
             {
                 GameplayModes.ElleViaMode.isBoss(target);
 
-                long mp = (long)target.cMP;
-                long mpFull = (long)target.cMPFull;
+                long mp = target.cMP;
+                long mpFull = target.cMPFull;
                 // With no energy maximum, use half of max HP, filled to perCentMp percent, or full
                 // when perCentMp is not positive. Example: hpFull 10000 and perCentMp 40 give
                 // 2000/5000.
                 if (mpFull <= 0)
                 {
-                    mpFull = hpFull > 0 ? (long)(hpFull / 2) : 5000000L;
+                    mpFull = hpFull > 0 ? hpFull / 2 : 5000000L;
                     mp = mpFull * (target.perCentMp > 0 ? target.perCentMp : 100) / 100L;
                 }
 
@@ -312,8 +312,8 @@ public static class UnitFrameRenderer
         {
             var mob = myChar.mobFocus;
             string name = mob.getTemplate()?.name ?? "Quái";
-            long hp = (long)mob.hp;
-            long hpFull = mob.maxHp > 0 ? (long)mob.maxHp : (hp > 0 ? hp : 1L);
+            long hp = mob.hp;
+            long hpFull = mob.maxHp > 0 ? mob.maxHp : (hp > 0 ? hp : 1L);
             int level = mob.level;
 
             // Energy is drawn as infinite for mobs.
@@ -358,8 +358,7 @@ public static class UnitFrameRenderer
         avatarPainter?.Invoke(g, avatarX, avatarY, avatarW, avatarH);
 
         // Tên nhân vật/mục tiêu ngay bên dưới avatar (căn giữa, cắt 10 ký tự)
-        string truncatedName = TruncateName(name, 10);
-        mFont.tahoma_7b_white.drawString(g, truncatedName, avatarX + avatarW / 2, avatarY + avatarH + 1, mFont.CENTER);
+        mFont.tahoma_7b_white.drawString(g, TruncateName(name, 10), avatarX + avatarW / 2, avatarY + avatarH + 1, mFont.CENTER);
 
         // 3. Các thanh bar ngang bên phải avatar
         int barX = x + 56;
