@@ -1,3 +1,5 @@
+using RALDARO.ClientNew.Localization;
+
 namespace ClientNew.Tests;
 
 [Collection("Client")]
@@ -31,5 +33,19 @@ public class SkillTests(ClientHarness client)
         client.Feed(-45, ClientHarness.Payload(m => m.writeByte(0).writeInt(79).writeShort(2).writeShort(0).writeByte(0)));
         Assert.Same(GameScr.sks[2], other.skillPaint);
         Assert.True(other.isSkillFly);
+    }
+
+    [Fact]
+    public void AnUpgradeAfterAClassChangeIsAnnounced()
+    {
+        client.FeedClasses([], [(3, 1, 7, [(130, 0)])]);
+        // After the skill list (-30 type 2) and its shortcuts, as my character's info sets them, a
+        // class change (type 1) leaves no current skill; then skill 130 is upgraded (62, -1).
+        client.Feed(-30, ClientHarness.Payload(m => m.writeByte(2).writeByte(1).writeShort(130)));
+        GameScr.gI().loadSkillShortcut();
+        client.Feed(-30, ClientHarness.Payload(m => m.writeByte(1).writeByte(1).writeLong(0)));
+        client.Feed(-30, ClientHarness.Payload(m => m.writeByte(62).writeShort(130).writeByte(-1)));
+        Assert.Equal(mResources.hasJustUpgrade1 + mResources.hasJustUpgrade2 + "0",
+            ((InfoMe.Info)GameScr.info1.vInfo.elementAt(GameScr.info1.vInfo.size() - 1)).text);
     }
 }

@@ -77,6 +77,17 @@ public class StartTests(ClientHarness client)
             Assert.True(client.StepUntil(() => CdnBootstrapClient.IsAllSynced || CdnBootstrapClient.HasFailed));
             Assert.True(CdnBootstrapClient.IsAllSynced);
             Assert.False(File.Exists(Path.Combine(cache, "a.txt")));
+
+            // A full sync that finds a bootstrap file missing keeps no version: the next start
+            // downloads the file again.
+            File.Delete(Path.Combine(cache, "mainImage", "theme.json"));
+            foreach (var synced in new[] { false, true })
+            {
+                CdnBootstrapClient.Start($"https://{url}/cluster.json");
+                Assert.True(client.StepUntil(() => CdnBootstrapClient.IsAllSynced || CdnBootstrapClient.HasFailed));
+                Assert.Equal(synced, CdnBootstrapClient.IsAllSynced);
+            }
+            Assert.True(File.Exists(Path.Combine(cache, "mainImage", "theme.json")));
         }
         finally
         {

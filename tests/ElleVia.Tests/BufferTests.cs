@@ -26,6 +26,10 @@ public class BufferTests
         buffer.Shift(2);
         Assert.Equal(2, buffer.Offset);
         Assert.Equal((byte)6, buffer[0]);
+        // Writes count from the shifted start, as reads do.
+        buffer.Write(0, (short)0x0708);
+        buffer.WriteBE(2, (short)0x090A);
+        Assert.Equal([8, 7, 9, 10], buffer.AsSpan(0, 4).ToArray());
     }
 
     [Fact]

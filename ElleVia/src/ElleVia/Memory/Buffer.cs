@@ -392,6 +392,7 @@ public partial class Buffer : PooledObject<Buffer>, IBufferWriter<byte>
     {
         if (offset < 0)
             throw new ArgumentOutOfRangeException(nameof(offset), "Offset must be non-negative");
+        offset += Offset;
 
         int size = Unsafe.SizeOf<T>();
 
@@ -416,6 +417,7 @@ public partial class Buffer : PooledObject<Buffer>, IBufferWriter<byte>
     {
         if (offset < 0)
             throw new ArgumentOutOfRangeException(nameof(offset), "Offset must be non-negative");
+        offset += Offset;
 
         int size = Unsafe.SizeOf<T>();
 
@@ -440,6 +442,7 @@ public partial class Buffer : PooledObject<Buffer>, IBufferWriter<byte>
     {
         if (offset < 0)
             throw new ArgumentOutOfRangeException(nameof(offset), "Offset must be non-negative");
+        offset += Offset;
 
         int size = Unsafe.SizeOf<T>();
 
@@ -468,6 +471,7 @@ public partial class Buffer : PooledObject<Buffer>, IBufferWriter<byte>
     {
         if (offset < 0)
             throw new ArgumentOutOfRangeException(nameof(offset), "Offset must be non-negative");
+        offset += Offset;
 
         if (data.IsEmpty)
             return 0;
@@ -504,7 +508,7 @@ public partial class Buffer : PooledObject<Buffer>, IBufferWriter<byte>
             return bytesToWrite;
         }
 
-        return Write(offset, MemoryMarshal.AsBytes(data), true);
+        return Write(offset - Offset, MemoryMarshal.AsBytes(data), true);
     }
     #endregion
 
@@ -1916,8 +1920,9 @@ public partial class Buffer : PooledObject<Buffer>, IBufferWriter<byte>
             buffer.Unshift(valuePosition + oldSize, -sizeDiff);
         }
 
-        // Write new value at the same position (accounting for any shifts performed)
-        buffer.Write(valuePosition, newValue);
+        // Write new value at the same position (accounting for any shifts performed); Write
+        // counts from the logical start
+        buffer.Write(valuePosition - buffer.Offset, newValue);
 
         return true;
     }

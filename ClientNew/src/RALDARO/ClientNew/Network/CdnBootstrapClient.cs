@@ -318,7 +318,9 @@ public static class CdnBootstrapClient
 
                 if (fullSync)
                 {
-                    Rms.saveRMSString("CdnResVersion", ServerConfig.RemoteResVersion.ToString());
+                    // The version is kept only with every bootstrap file in, so the start after a
+                    // sync that lacks one downloads them again instead of taking the fast path.
+                    Rms.saveRMSString("CdnResVersion", RALDARO.ClientNew.Engine.GameCanvas.IsBootstrapReady() ? ServerConfig.RemoteResVersion.ToString() : string.Empty);
                     CmdModel.isLoadingData = false;
                     ServerListScreen.bigOk = true;
                     ServerListScreen.loadScreen = true;

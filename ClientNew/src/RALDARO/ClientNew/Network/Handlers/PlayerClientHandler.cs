@@ -1311,7 +1311,7 @@ public class PlayerClientHandler
                 }
                 else
                 {
-                    GameScr.findCharInMap(charId).isCharge = false;
+                    GameScr.findCharInMap(charId)?.isCharge = false;
                 }
                 return;
             }
@@ -2462,7 +2462,7 @@ public class PlayerClientHandler
                     break;
                 }
             }
-            if (Char.myCharz().myskill.template.id == skill.template.id)
+            if (Char.myCharz().myskill?.template.id == skill.template.id)
             {
                 Char.myCharz().myskill = skill;
             }
